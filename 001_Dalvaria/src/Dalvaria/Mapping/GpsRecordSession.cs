@@ -1,0 +1,253 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.InteropServices;
+
+namespace Dalvaria.Mapping
+{
+    /// <summary>
+    /// Holds one recorded GPS track: a start/end time header followed by fixed-size GpsData
+    /// records. Replay looks samples up by time.
+    /// </summary>
+    public class GpsRecordSession : IDisposable
+    {
+        private DateTime m_startTime = DateTime.Now; 
+        private DateTime m_endTime = DateTime.Now;
+
+        private bool m_modified = false;
+        public bool Modified
+        {
+            get { return m_modified; }
+        }
+
+        private string m_filename;
+
+        public void Load(string filename)
+        {
+            IntPtr mem = IntPtr.Zero;
+            FileStream fs = null;
+
+            try
+            {
+                // File layout is two Int64 tick values (start, end) followed by raw marshalled
+                // GpsData records, as written by Save.
+                fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
+                int sizeofGpsData = Marshal.SizeOf(typeof(GpsData));
+                // Count divides the whole file length, header included, by the record size.
+                // ReadBytes returns a short or empty array at end of file.
+                long count = fs.Length / sizeofGpsData;
+                
+                BinaryReader reader = new BinaryReader(fs);
+                m_startTime = new DateTime(reader.ReadInt64());
+                m_endTime = new DateTime(reader.ReadInt64());
+
+                // A single unmanaged scratch buffer is reused for every record and freed in the
+                // finally block.
+                mem = Marshal.AllocHGlobal(sizeofGpsData);
+
+                // The existing samples are cleared only after the header has been read, so a file
+                // too short for its header leaves the current data unchanged.
+                m_data.Clear();
+
+                for(int index = 0; index < count; ++index)
+                {
+                    byte[] buf = reader.ReadBytes(sizeofGpsData);
+                    Marshal.Copy(buf, 0, mem, sizeofGpsData);
+                    GpsData data = (GpsData)Marshal.PtrToStructure(mem, typeof(GpsData));
+                    m_data.Add(data);
+                }
+
+                m_modified = false;
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+            finally
+            {
+                if (mem != IntPtr.Zero)
+                {
+                    Marshal.FreeHGlobal(mem);
+                }
+
+                if (fs != null)
+                {
+                    fs.Dispose();
+                }
+            }
+
+            // The filename is remembered only when loading succeeded. On failure the exception
+            // propagates and m_filename keeps its previous value.
+            m_filename = filename;
+        }
+
+        public void Save(string filename)
+        {
+            IntPtr mem = IntPtr.Zero;
+            FileStream fs = null;
+
+            try
+            {
+                // FileMode.Create truncates an existing file, so a failed save can leave a partial
+                // file behind.
+                fs = new FileStream(filename, FileMode.Create, FileAccess.ReadWrite);
+                int sizeofGpsData = Marshal.SizeOf(typeof(GpsData));
+
+                BinaryWriter writer = new BinaryWriter(fs);
+                writer.Write(m_startTime.Ticks);
+                writer.Write(m_endTime.Ticks);
+
+                mem = Marshal.AllocHGlobal(sizeofGpsData);
+                byte[] buf = new byte[sizeofGpsData];
+
+                for (int index = 0; index < m_data.Count; ++index)
+                {
+                    // fDeleteOld is false because the scratch memory holds no earlier structure
+                    // whose references would need freeing.
+                    Marshal.StructureToPtr(m_data[index], mem, false);
+                    Marshal.Copy(mem, buf, 0, sizeofGpsData);
+                    writer.Write(buf);
+                }
+
+                m_modified = false;
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+            finally
+            {
+                if (mem != IntPtr.Zero)
+                {
+                    Marshal.FreeHGlobal(mem);
+                }
+
+                if (fs != null)
+                {
+                    fs.Dispose();
+                }
+            }
+
+            m_filename = filename;
+        }
+
+        public DateTime StartTime
+        {
+            get { return m_startTime; }
+        }
+
+        public DateTime EndTime
+        {
+            get { return m_endTime; }
+        }
+
+        private List<GpsData> m_data = new List<GpsData>();
+        public List<GpsData> Data
+        {
+            get { return m_data; }
+        }
+
+        /// <summary>
+        /// The offset is relative to the recorded start time, e.g. TimeSpan.FromSeconds(90) returns
+        /// the sample in effect 90 s after StartTime.
+        /// </summary>
+        public GpsData? GetAt(TimeSpan timeSpan)
+        {
+            return this.GetAt(m_startTime + timeSpan);
+        }
+
+        /// <summary>
+        /// Returns the last sample whose Time is at or before the given time. A time earlier than
+        /// the first sample gives null. Samples are assumed to be in ascending time order, which
+        /// Append guarantees because each uses DateTime.Now.
+        /// </summary>
+        public GpsData? GetAt(DateTime time)
+        {
+            if (m_data.Count == 0)
+            {
+                return null;
+            }
+
+            GpsData? result = null;
+
+            for (int i = 0; i < m_data.Count; ++i)
+            {
+                GpsData current = m_data[i];
+         
+                if (current.Time <= time)
+                {
+                    if (i == m_data.Count - 1 || m_data[i+1].Time > time)
+                    {
+                        result = current;
+                        break;
+                    }
+                }
+            }
+
+            return result;
+        }
+
+        public string Filename
+        {
+            get
+            {
+                // When no file has been loaded or saved, a name is built from the times, e.g.
+                // "2024-03-05_02_15_00~02_40_10". "hh" is the 12-hour clock, so morning and
+                // afternoon times look the same.
+                if (m_filename == null)
+                {
+                    m_filename = string.Format("{0:yyyy-MM-dd_hh_mm_ss}~{1:hh_mm_ss}", m_startTime, m_endTime);
+                }
+
+                return m_filename;
+            }
+        }
+
+        /// <summary>
+        /// Extends the end time on every call, even when the sample itself is dropped as a
+        /// duplicate.
+        /// </summary>
+        public void Append(Cydelio.mvGPSPos pos)
+        {
+            m_endTime = DateTime.Now;
+
+            if (m_data.Count > 0)
+            {
+                Cydelio.mvGPSPos lastPos = m_data[m_data.Count - 1].Pos;
+
+                // A fix that matches the previous one in position, heading, speed and altitude is
+                // skipped, so a stationary vehicle adds no records.
+                if (pos.oPt == lastPos.oPt &&
+                    pos.nHeading == lastPos.nHeading &&
+                    pos.nSpeedKMh == lastPos.nSpeedKMh && 
+                    pos.nAltitudeMetres == lastPos.nAltitudeMetres)
+                {
+                    return;
+                }
+            }
+
+            GpsData data = new GpsData(pos);
+            m_data.Add(data);
+            m_modified = true;
+        }
+
+        public void Dispose()
+        {
+
+        }
+    }
+
+    [Serializable]
+    public struct GpsData
+    {
+        public DateTime Time;
+        public Cydelio.mvGPSPos Pos;
+
+        public GpsData(Cydelio.mvGPSPos pos)
+        {
+            // Stamped with the local time of receipt, not the GPS time carried in the position.
+            Time = DateTime.Now;
+            Pos = pos;
+        }
+    }
+}
