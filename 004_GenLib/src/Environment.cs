@@ -9,7 +9,8 @@ namespace GenLib
         public enum PlatformEnum
         {
             WinCE = 0,
-            PPC = 1
+            PPC = 1,
+            WindowsCE = WinCE
         }
 
         public static bool PlatformWinCE

@@ -6,6 +6,9 @@ namespace GenLib.Configuration
 	public enum WasteTypeDetector
 	{
         HopperSwith,
-		ArmLift
+		ArmLift,
+		ByHopperSwitch = HopperSwith,
+		None = HopperSwith,
+		Sensor = ArmLift
 	}
 }

@@ -473,7 +473,7 @@ namespace GenLib.UI
 				childForm.Location = new System.Drawing.Point (0, 0);
 				// On Windows CE the child loses its caption and border so it fills the panel
 				// without decorations.
-				if (Environment.OSVersion.Platform.ToString () == "WinCE") {
+				if (System.Environment.OSVersion.Platform.ToString () == "WinCE") {
 					childForm.ControlBox = false;
 					childForm.Text = "";
 					childForm.FormBorderStyle = FormBorderStyle.None;

@@ -12,7 +12,9 @@ namespace GenLib.Utils
         Info,
         Normal,
         Warning,
-        Error
+        Error,
+        Critical,
+        None
     }
 
     public enum ListViewMessages
