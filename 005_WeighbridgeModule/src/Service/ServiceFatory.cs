@@ -3,7 +3,6 @@ using System.Web;
 using System.Windows.Forms;
 
 using AzureFileStorageLib;
-using ANPRLib.Utils;
 
 using GenLib.Utils;
 using Newtonsoft.Json;
