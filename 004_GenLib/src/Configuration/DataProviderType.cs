@@ -8,6 +8,8 @@ namespace GenLib.Configuration
         SerialPort,
         MTDataShell,
         Keyboard,
-        TcpConnection
+        TcpConnection,
+        Tcp = TcpConnection,
+        TcpServer = TcpConnection
     }
 }

@@ -7,7 +7,7 @@ using System.IO;
 
 namespace GenLib.Periphery
 {
-    public enum PeripheryDeviceStatus { Connecting, Connected, Disconnecting, Disconnected, ErrorOccured }
+    public enum PeripheryDeviceStatus { Connecting, Connected, Disconnecting, Disconnected, ErrorOccured, Reconnecting, NotConnected = Disconnected }
     public interface IPeripheryDevice
     {
 

@@ -15,27 +15,6 @@ using GenLib.Utils;
 namespace GenLib.Periphery
 {
     /// <summary>
-    /// Message is only set by the three-argument constructor and is null otherwise.
-    /// </summary>
-    public class StatusChangedEventArgs : EventArgs
-    {
-        public readonly PeripheryDeviceStatus OldStatus;
-        public readonly PeripheryDeviceStatus NewStatus;
-        public readonly string Message;
-
-        public StatusChangedEventArgs(PeripheryDeviceStatus from, PeripheryDeviceStatus to)
-        {
-            this.OldStatus = from;
-            this.NewStatus = to;
-        }
-
-        public StatusChangedEventArgs(PeripheryDeviceStatus from, PeripheryDeviceStatus to, string message):this(from, to)
-        {
-            Message = message;
-        }
-    }
-
-    /// <summary>
     /// Owns every peripheral and turns their raw events into lift, hopper and error events stamped
     /// with the vehicle position.
     /// </summary>

@@ -4,8 +4,8 @@
  * (on the object's class and all its base classes, public or not), and the EventHandlerList of a
  * Component or Control. RemoveAllEventHandlers clears every handler of an object's events;
  * RemoveAllEventHandlersdSubscribedBySubscriber removes only the handlers whose target is the
- * given subscriber, including lambdas written in the subscriber's own methods. Events with hand-written add/remove
- * accessors keep their handlers, since their storage is unknown.
+ * given subscriber, including lambdas written in the subscriber's own methods. Events with
+ * hand-written add/remove accessors keep their handlers, since their storage is unknown.
  */
 using System;
 using System.Collections.Generic;

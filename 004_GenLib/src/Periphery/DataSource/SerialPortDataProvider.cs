@@ -10,6 +10,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Ports;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
 using GenLib.Utils;
 
@@ -18,6 +20,7 @@ namespace GenLib.Periphery.DataSource
     public class SerialPortDataProvider : DataProvider
     {
         private static string LogSource = "SerialPortDevice";
+        private static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
         private SerialPort m_serialPort;
         
         /// <summary>
@@ -166,7 +169,7 @@ namespace GenLib.Periphery.DataSource
                 Log.Add(
                     $"Opening port:\"{this.m_serialPort.PortName}\", baud:{this.m_serialPort.BaudRate}, DataBits:{this.m_serialPort.DataBits}, Parity:{this.m_serialPort.Parity}, StopBits:{this.m_serialPort.StopBits}.",
                     LogSource);
-                m_serialPort.Open();
+                OpenPort();
                 // Covers an Open that returns without the port being open; this is handled like a
                 // thrown failure: the error is raised and a reconnect is scheduled.
                 if (!m_serialPort.IsOpen)
@@ -195,6 +198,9 @@ namespace GenLib.Periphery.DataSource
             // PortOpened is raised.
             AutoReconnectFailedCount = 0;
             Status = PeripheryDeviceStatus.Connected;
+            // Mono raises no DataReceived or PinChanged: a thread reads and polls instead.
+            if (IsMono)
+                new Thread(MonoReadLoop) { IsBackground = true, Name = "Serial " + PortName }.Start(m_serialPort);
             OnPortOpened();           
 
             TriggerHeartbeatCheck(true);
@@ -422,6 +428,92 @@ namespace GenLib.Periphery.DataSource
             }
             AppendData(buffer, count);          
         }
+        /// <summary>
+        /// Mono 6.8's Open sets DTR and RTS and fails on a line without modem signals, such as a
+        /// pty, on current kernels (ENOTTY). Then the port's stream is built the way Mono's Open
+        /// builds it, through Mono's own native calls, without setting those signals.
+        /// </summary>
+        private void OpenPort()
+        {
+            try
+            {
+                m_serialPort.Open();
+            }
+            catch (IOException) when (IsMono)
+            {
+                const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
+                var type = typeof(SerialPort).Assembly.GetType("System.IO.Ports.SerialPortStream");
+                int fd = (int)type.GetMethod("open_serial", Any).Invoke(null, new object[] { m_serialPort.PortName });
+                var stream = FormatterServices.GetUninitializedObject(type);
+                type.GetField("fd", Any).SetValue(stream, fd);
+                if (fd == -1 || !(bool)type.GetMethod("set_attributes", Any).Invoke(null, new object[] { fd, m_serialPort.BaudRate,
+                    m_serialPort.Parity, m_serialPort.DataBits, m_serialPort.StopBits, m_serialPort.Handshake }))
+                    throw;
+                type.GetField("read_timeout", Any).SetValue(stream, m_serialPort.ReadTimeout);
+                type.GetField("write_timeout", Any).SetValue(stream, m_serialPort.WriteTimeout);
+                typeof(SerialPort).GetField("stream", Any).SetValue(m_serialPort, stream);
+                typeof(SerialPort).GetField("is_open", Any).SetValue(m_serialPort, true);
+            }
+        }
+
+        /// <summary>
+        /// Under Mono: reads the port's stream (waiting at most 100 ms) and between reads polls CD,
+        /// DSR and CTS, reporting changed pins as numbers 1, 6 and 8 like m_serialPort_PinChanged
+        /// (the first poll only takes the levels). A port without these lines, such as a pty,
+        /// stops the polling. Ends when the port is closed or replaced; a read that fails on the
+        /// open, connected port is a lost device: it is closed, marked ErrorOccured, and a
+        /// reconnect is scheduled.
+        /// </summary>
+        private void MonoReadLoop(object param)
+        {
+            var port = (SerialPort)param;
+            var buffer = new byte[BufferSize];
+            int pins = -1;
+            bool pollPins = true;
+            port.ReadTimeout = 100;
+            while (port == m_serialPort && port.IsOpen)
+            {
+                try
+                {
+                    // A read that times out throws; one that returns nothing means the device hung up.
+                    int count = port.BaseStream.Read(buffer, 0, buffer.Length);
+                    if (count == 0) throw new EndOfStreamException("The device hung up.");
+                    AppendData(buffer, count);
+                }
+                catch (TimeoutException)
+                {
+                }
+                catch (Exception ex)
+                {
+                    if (port != m_serialPort || Status != PeripheryDeviceStatus.Connected) return;
+                    RaiseError(new ApplicationException(string.Format("Lost port \"{0}\": {1}", PortName, ex.Message), ex));
+                    Disconnect();
+                    Status = PeripheryDeviceStatus.ErrorOccured;
+                    ReconnectAfterInterval();
+                    return;
+                }
+                if (!pollPins) continue;
+                try
+                {
+                    int now = (port.CDHolding ? 1 : 0) | (port.DsrHolding ? 2 : 0) | (port.CtsHolding ? 4 : 0);
+                    if (pins >= 0 && now != pins)
+                    {
+                        var pinHigh = new List<int>();
+                        var pinLow = new List<int>();
+                        int[] numbers = { 1, 6, 8 };
+                        for (int bit = 0; bit < 3; bit++)
+                            if (((now ^ pins) >> bit & 1) == 1) ((now >> bit & 1) == 1 ? pinHigh : pinLow).Add(numbers[bit]);
+                        OnInputStatusChanged(pinHigh, pinLow);
+                    }
+                    pins = now;
+                }
+                catch (Exception)
+                {
+                    pollPins = false;
+                }
+            }
+        }
+
         /// <summary>
         /// base.Send runs first for every call, even with empty data. The method returns null on
         /// success or for empty data. Otherwise it returns an error message: a fixed text when no

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using GenLib.Timing;
 using GenLib.Periphery.DataSource;
 using GenLib.Utils;
 

@@ -225,6 +225,18 @@ namespace GenLib.Periphery.Scale
             {
                 return ParseExtendedStringFormat(payload, out failReason);
             }
+            else if (formatToProcess == FormatOfString.RAW)
+            {
+                // A raw string has no fixed positions: the first number and the unit after it.
+                WeightData wd;
+                if (!WeightData.TryParse(payload, out wd))
+                {
+                    failReason = string.Format("Unable to parse data: \"{0}\"", payload);
+                    return false;
+                }
+                OnWeightUpdated(new WeightUpdatedEventArgs(wd));
+                return true;
+            }
             else
             {
                 failReason = "Unknown string format.";
@@ -374,11 +386,12 @@ namespace GenLib.Periphery.Scale
                 }
             }
 
-            if (mppType == TypeOfMppReply.Standard)
+            if (mppType == TypeOfMppReply.Standard || mppType == TypeOfMppReply.MissingCount)
             {
                 // An explicitly configured reply type only requires a minimum length, so longer
-                // lines are parsed at the same positions.
-                if (payload.Length < 22)
+                // lines are parsed at the same positions. Without the count the reply ends after
+                // the unit.
+                if (payload.Length < (mppType == TypeOfMppReply.MissingCount ? 20 : 22))
                 {
                     isLengthIllegal = true;
                 }
@@ -528,7 +541,12 @@ namespace GenLib.Periphery.Scale
             ExtendedString,
 
 
-            Mpp
+            Mpp,
+
+            /// <summary>
+            /// Any other string: the first number in it and the unit after it.
+            /// </summary>
+            RAW
         }
         public enum ProtocolsForCynclicStrings
         {
@@ -541,7 +559,11 @@ namespace GenLib.Periphery.Scale
             AutoDetect,
             Standard,
             TerminalNumber,
-            SerialNumber
+            SerialNumber,
+            /// <summary>
+            /// Standard reply without the trailing count.
+            /// </summary>
+            MissingCount
         }
 
         public class MppWeightEventArgs : WeightUpdatedEventArgs

@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using GenLib.Timing;
 using GenLib.Periphery.DataSource;
 using GenLib.Utils;
 

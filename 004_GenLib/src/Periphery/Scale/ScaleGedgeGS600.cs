@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using GenLib.Timing;
 using GenLib.Periphery.DataSource;
 using GenLib.Utils;
 
@@ -12,7 +11,7 @@ namespace GenLib.Periphery.Scale
         public ScaleGedgeGS600(DataProvider provider)
             : base(provider, "GedgeGS600")
         {
-            this.ScaleType = ScaleType.Avery;
+            this.ScaleType = ScaleType.GedgeGS600;
             // STX is part of the separator here, so frames split on it as well as on ETX, CR and
             // LF.
             provider.LineSeparator = new string(new char[] { '\x02', '\x03', '\x0D', '\x0A' });

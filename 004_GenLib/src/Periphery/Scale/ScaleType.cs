@@ -23,6 +23,20 @@ namespace GenLib.Periphery.Scale
         NuweighJAC320SB400,
         NuweighJAC350,
         GedgeGS600,
-        Cardinal225
+        Cardinal225,
+        // The names the weighbridge module uses for the same models.
+        Elphinstone = Elphinestone,
+        LoadRiteLR920 = LoadRite920,
+        LoadIndicator = IconixLC44,
+        VishayD1300 = Vishay1300,
+        CustomGeneral = Avery,
+        CustomPT200 = AveryE1205,
+        CustomGedgeVQ600 = GedgeGS600,
+        CustomSR920 = Rinstrum,
+        CustomIND570 = MettlerToledoIND570,
+        CustomJAC320SB400 = NuweighJAC320SB400,
+        CustomJAC350 = NuweighJAC350,
+        CustomCI225 = Cardinal225,
+        Bilanciai_DFront = BilanciaiD400
     }
 }

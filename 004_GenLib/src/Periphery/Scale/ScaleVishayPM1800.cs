@@ -115,6 +115,7 @@ namespace GenLib.Periphery.Scale
 
 			PM1800WeightUpdatedEventArgs  e = new PM1800WeightUpdatedEventArgs(wd);
 			e.IsStable = stable;
+			e.IsMotion = !stable;
 			e.LoadFlag = laod;
 			e.IsError = error;
 

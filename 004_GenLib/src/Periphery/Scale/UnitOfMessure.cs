@@ -13,5 +13,10 @@ namespace GenLib.Periphery.Scale
         Ton, /* American Ton (2000 lbs) */
         Tonne, /* Metric Ton (1000 kgs) */
         Gramme, /* GRAMME */
+        Unknown,
+        Metric, /* a unit system, weighed in Kg */
+        Kilogram = Kg,
+        T = Tonne,
+        t = Tonne,
     }
 }
