@@ -210,14 +210,14 @@ namespace GenLib.Camera
 			try
 			{
 				//Log the power cable status change.
-				if (SystemInformation.PowerStatus.PowerLineStatus != PowerLineStatus.Online && !m_powerWentOffline)
+				if (PowerLine != PowerLineStatus.Online && !m_powerWentOffline)
 				{
 					Log.Add("Power cable is now offline.", LogSource);
 					m_powerWentOffline = true;
 				}
 
 				//Check whether we need to re-init camera if power cable is back online 
-				if (m_powerWentOffline && SystemInformation.PowerStatus.PowerLineStatus == PowerLineStatus.Online)
+				if (m_powerWentOffline && PowerLine == PowerLineStatus.Online)
 				{
 					//Re-init the camera in this case.
 					//Because the camera is not removable, it can only be bad when using despite we can't detect it.
@@ -248,6 +248,25 @@ namespace GenLib.Camera
 			finally
 			{
 				m_reconnectTimer.Enabled = true;
+			}
+		}
+
+		/// <summary>
+		/// Mono's Windows Forms has no power status on Linux and throws; the power line then counts
+		/// as online, so the reconnect check still runs.
+		/// </summary>
+		private static PowerLineStatus PowerLine
+		{
+			get
+			{
+				try
+				{
+					return SystemInformation.PowerStatus.PowerLineStatus;
+				}
+				catch (NotImplementedException)
+				{
+					return PowerLineStatus.Online;
+				}
 			}
 		}
 
@@ -579,7 +598,7 @@ namespace GenLib.Camera
 			get
 			{
 				if (string.IsNullOrEmpty(m_keepAllPhotosInPath))
-					m_keepAllPhotosInPath = Application.StartupPath + "\\ImageRecorded\\";
+					m_keepAllPhotosInPath = Path.Combine(Application.StartupPath, "ImageRecorded");
 
 				return m_keepAllPhotosInPath;
 			}

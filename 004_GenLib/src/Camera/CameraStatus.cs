@@ -8,6 +8,8 @@ namespace GenLib.Camera
         Disconnected,
         Connecting,
         Connected,
-        Error
+        Error,
+        Ready = Connected,
+        Pending = Connecting
     }
 }

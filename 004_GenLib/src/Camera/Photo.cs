@@ -24,7 +24,7 @@ namespace GenLib.Camera
 		{
 			Time		= time;
 			// The roll ages photos by system up time, so clock changes do not affect expiry.
-			TimeSinceSystemUp = Device.GetSystemUpTime();
+			TimeSinceSystemUp = TimeSpan.FromMilliseconds(System.Environment.TickCount);
 			m_image		= image;
 		}
 
