@@ -5,7 +5,6 @@ using System.Drawing.Printing;
 using System.Windows.Forms;
 using PdfiumViewer;
 using WeighbridgeModule.Config.Scale;
-using WeighbridgeModule.Exception;
 using WeighbridgeModule.Utils;
 
 namespace WeighbridgeModule.JasperPrinting

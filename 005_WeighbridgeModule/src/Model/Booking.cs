@@ -90,7 +90,7 @@ namespace WeighbridgeModule.Model
             get
             {
                 UnitOfMessure uom = default(UnitOfMessure);
-                return WeightData.TryParseUnitOfMeasurement(WeightUom, ref uom)
+                return WeightData.TryParseUnitOfMeasurement(WeightUom, out uom)
                     && ScheduledWeightAmount > 0 && ScheduledWeightTolerance >= 0;
             }
         }
@@ -156,7 +156,7 @@ namespace WeighbridgeModule.Model
                 UnitOfMessure uom = default(UnitOfMessure);
                 // An unknown unit or a non-positive amount yields WeightData.Zero, which
                 // GetScheduledWeightWarning treats as no check.
-                if (WeightData.TryParseUnitOfMeasurement(WeightUom, ref uom) && ScheduledWeightAmount > 0)
+                if (WeightData.TryParseUnitOfMeasurement(WeightUom, out uom) && ScheduledWeightAmount > 0)
                 {
                     return new WeightData(ScheduledWeightAmount, uom);
                 }

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using GenLib.Utils;
-using GenLib.DataModel;
 using GenLib.Periphery.Scale;
 
 using System.IO;
@@ -71,14 +70,14 @@ namespace WeighbridgeModule.Model
             //If UploadInProgress equals false there should be no uploads taking place or pending
             var e = new ProgressEventArgs(message, UploadingIndex, UploadPendingCount, UploadInProgress, UploadFailedCount, UploadSuccCount);
             Logger.Info(LogSource, string.Format("Upload status: \"{0}\", {1} of {2}, Succ: {3}, Failed: {4}", e.Message, e.Current, e.Total, e.Succ, e.Failed));
-            this.UploadStatusChanged.InvokeOnMainThread(this, e);
+            ThreadMarshaller.InvokeOnMainThread(this.UploadStatusChanged, this, e);
         }
 
         public event EventHandler<TicketUpdatedEventArgs> TicketUpdated;
 
         private void OnTicketUpdated(Ticket ticket)
         {
-            this.TicketUpdated.InvokeOnMainThread(this, new TicketUpdatedEventArgs(ticket));
+            ThreadMarshaller.InvokeOnMainThread(this.TicketUpdated, this, new TicketUpdatedEventArgs(ticket));
         }
         #endregion
 
@@ -185,7 +184,7 @@ namespace WeighbridgeModule.Model
                     tix.AddRange(ticket.SubTickets);
                     Repository.TicketRepository.SaveTicketsWithoutChecking(tix);
 
-                    if (ticket.SyncStatus == TicketSyncStatus.Posted)
+                    if (ticket.SyncStatus == SyncStatus.Synced)
                     {
                         UploadSuccCount++;
                         msg = string.Format("Ticket {0} uploaded succ.", ticket.TicketNumber);
@@ -250,7 +249,7 @@ namespace WeighbridgeModule.Model
                         Repository.PhotoRepository.Save(p);
                         Repository.TicketRepository.SaveTicket(t);
 
-                        if (p.SyncStatus == TicketSyncStatus.Posted)
+                        if (p.SyncStatus == SyncStatus.Synced)
                         {
                             UploadSuccCount++;
                             msg = string.Format("Photo uploaded succ. File: {0}", p.FileName);

@@ -224,7 +224,7 @@ namespace WeighbridgeModule.Model
 			set
 			{
 				WeightData weight = WeightData.Zero;
-				WeightData.TryParse(value, ref weight);
+				WeightData.TryParse(value, out weight);
 				this.WeightGross = weight;
 			}
 		}
@@ -240,7 +240,7 @@ namespace WeighbridgeModule.Model
 			set
 			{
 				WeightData weight = WeightData.Zero;
-				WeightData.TryParse(value, ref weight);
+				WeightData.TryParse(value, out weight);
 				this.WeightTare = weight;
 			}
 		}

@@ -381,7 +381,7 @@ namespace WeighbridgeModule.Repository
             {
                 // Only rows still in the default group with a service code are filled in from the
                 // service code list; the list is reloaded for each such row.
-                if (item.OperationGroup == TransOperationGroup.Default && !string.IsNullOrEmpty(item.ServiceCode))
+                if (item.OperationGroup == OperationGroup.Unknown && !string.IsNullOrEmpty(item.ServiceCode))
                 {
                     var serviceCode = GetServiceCodes().Find(x => x.Id == item.ServiceCode);
                     if (serviceCode != null)

@@ -9,7 +9,6 @@ using System.Net;
 using System.Text;
 using System.Windows.Forms;
 using GenLib.Utils;
-using GenLib.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using DalvariaApi;
@@ -1352,6 +1351,102 @@ namespace WeighbridgeModule.Service
 			}
 		}
 
+		private List<Customer> QueryCustomers(string filter)
+		{
+			Api api = CreateApiWithCredentials();
+
+			EntitySchema schema = GetEntitySchema(api, StandardEntities.Customer);
+			ApiQuery query = api.CreateQuery(schema);
+			if (Program.Settings.FilterCustomersBySiteBranch)
+			{
+				filter += GetFilterByBranchQuery();
+			}
+
+			query.Query = filter;
+			query.Output = OutputFormat.Bravobex;
+			query.Display = CustomerQueryDisplayFilter;
+
+			List<Customer> items = new List<Customer>();
+			ResultSet reader = ExecuteReader(query);
+			while (reader.Next())
+			{
+				Customer customer = new Customer();
+				FillCustomerData(customer, reader);
+				items.Add(customer);
+			}
+
+			Logger.Info(LogSource, string.Format("FindCustomers: \"{0}\" returns {1} customers.", filter, items.Count));
+			return items;
+		}
+
+		public Customer GetCustomer(decimal custNumber)
+		{
+			return QueryCustomers(string.Format(_defaultCultureInfo, "cust_number={0}", custNumber)).FirstOrDefault();
+		}
+
+		public List<Customer> FindCustomers(decimal custNum, string name, string addr)
+		{
+			// Every given criterion must match; the address text may be in any address field.
+			List<string> conditions = new List<string>();
+			if (custNum != 0)
+			{
+				conditions.Add(string.Format(_defaultCultureInfo, "cust_number={0}", custNum));
+			}
+
+			if (!string.IsNullOrWhiteSpace(name))
+			{
+				conditions.Add(string.Format("name LIKE '%{0}%'", GetEscapedString(name)));
+			}
+
+			if (!string.IsNullOrWhiteSpace(addr))
+			{
+				string a = GetEscapedString(addr);
+				conditions.Add(string.Format("(address_1 LIKE '%{0}%' OR address_2 LIKE '%{0}%' OR county LIKE '%{0}%' OR city LIKE '%{0}%' OR state LIKE '%{0}%' OR zip LIKE '%{0}%')", a));
+			}
+
+			if (conditions.Count == 0)
+			{
+				return new List<Customer>();
+			}
+
+			return QueryCustomers(string.Join(" AND ", conditions));
+		}
+
+		public List<Customer> FindCustomers(IList<decimal> custNum)
+		{
+			if (custNum == null || custNum.Count == 0)
+			{
+				return new List<Customer>();
+			}
+
+			return QueryCustomers(string.Format("cust_number IN ({0})", string.Join(",", custNum.Select(x => x.ToString(_defaultCultureInfo)))));
+		}
+
+		public Ticket GetTicketDetail(string ticketId)
+		{
+			Api api = CreateApiWithCredentials();
+
+			EntitySchema schema = GetEntitySchema(api, StandardEntities.TicketMaster);
+			ApiQuery query = api.CreateQuery(schema);
+			query.Query = string.Format("$id='{0}'", GetEscapedString(ticketId));
+			query.Display = TicketQueryDisplayFilter;
+			query.Output = OutputFormat.Json;
+			query.Expand.Add("images");
+
+			ResultSet reader = ExecuteReader(query);
+			while (reader.Next())
+			{
+				Ticket ticket = new Ticket();
+				if (FillTicketData(ticket, reader))
+				{
+					ticket.AppendLog(LogType.Info, "Downloaded from server.");
+					return ticket;
+				}
+			}
+
+			return null;
+		}
+
 		private bool FillTicketData(WeighbridgeModule.Model.Ticket ticket, ResultSet reader)
 		{
 			ticket.IdFromServer = (string)reader["$id"];
@@ -1767,7 +1862,7 @@ namespace WeighbridgeModule.Service
 		{
 			GenLib.Periphery.Scale.WeightData result = new GenLib.Periphery.Scale.WeightData();
 
-			GenLib.Periphery.Scale.WeightData.TryParse(System.Convert.ToString(amount), uom, ref result);
+			GenLib.Periphery.Scale.WeightData.TryParse(System.Convert.ToString(amount), uom, out result);
 
 			return result;
 		}
@@ -1914,7 +2009,7 @@ namespace WeighbridgeModule.Service
 			if (ticket.BillingUnitType == TicketBillingType.Weight)
 			{
 				GenLib.Periphery.Scale.UnitOfMessure uom = GenLib.Periphery.Scale.UnitOfMessure.Kilogram;
-				GenLib.Periphery.Scale.WeightData.TryParseUnitOfMeasurement(ticket.BillingUnit, ref uom);
+				GenLib.Periphery.Scale.WeightData.TryParseUnitOfMeasurement(ticket.BillingUnit, out uom);
 				GenLib.Periphery.Scale.WeightData gross = ticket.WeightGrossCombined.ConvertTo(uom);
 				GenLib.Periphery.Scale.WeightData tare = ticket.WeightTareCombined.ConvertTo(uom);
 

@@ -8,13 +8,9 @@ using GenLib.Utils;
 using Newtonsoft.Json;
 
 using DalvariaApi;
-using DalvariaApi.Models;
-using DalvariaApi.Service;
-using DalvariaApi.Utils;
 
 using WeighbridgeModule.Model;
 using WeighbridgeModule.Config;
-using WeighbridgeModule.Model.Enum;
 using WeighbridgeModule.Utils;
 
 namespace WeighbridgeModule.Service

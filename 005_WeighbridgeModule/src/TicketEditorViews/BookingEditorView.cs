@@ -179,13 +179,13 @@ namespace WeighbridgeModule.TicketEditorViews
 			{
 				result = await Task.Run(() =>
 				{
-					return result = ViewModel.Session.FindBookingsByTruck(null, truckNum, startDate, endDate);
+					return result = ViewModel.Session.FindBookingsByTruck(null, truckNum, startDate, endDate, true);
 				});
 
 				pictureBox4.Image = Properties.Resources.InfoSmall;
 				if (result.Count > 0)
 				{
-					Shared.SetLabelText(labBookingInfo, $"Found {result.Count} recent bookings.");
+					Shared.SetLabelText(labBookingInfo, $"Found {result.Count} recent bookings.", null);
 				}
 				else
 				{

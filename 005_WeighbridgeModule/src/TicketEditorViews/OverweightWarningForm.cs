@@ -70,9 +70,9 @@ namespace WeighbridgeModule.TicketEditorViews
             base.Refresh();
 
             ExtDriverOffence offence = Offence;
-            WeighingTicket ticket = ViewModel.WeighingTicket;
+            var ticket = ViewModel.WeighingTicket;
             Truck truck = ViewModel.Truck;
-            Trailer trailer = ViewModel.Trailer;
+            var trailer = ViewModel.Trailer;
             GrossWeightLimitInfo exceededLimit = ExceededLimit;
             if (exceededLimit == null)
             {

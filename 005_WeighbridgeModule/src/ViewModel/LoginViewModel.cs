@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using System.Net.NetworkInformation;
 using GenLib.Utils;
 
-using WeighbridgeModule.Administration;
 using WeighbridgeModule.Model;
 using WeighbridgeModule.Config;
 

@@ -6,18 +6,14 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using GenLib.Periphery.MagStripeCard;
-using GenLib.Periphery.Printing;
 using GenLib.Periphery.Scale;
 using GenLib.Utils;
-using RMSLib.ANPR;
 using RMSLib.AppData;
 using WeighbridgeModule.Config.Scale;
 using WeighbridgeModule.Helper;
 using WeighbridgeModule.JasperPrinting;
 using WeighbridgeModule.Model;
 using WeighbridgeModule.Repository;
-using WeighbridgeModule.Resources;
 using WeighbridgeModule.Utils;
 
 namespace WeighbridgeModule.ViewModel

@@ -4,7 +4,6 @@ using GenLib.Utils;
 using RMSLib;
 using DalvariaApi;
 using WeighbridgeModule.Repository;
-using RMSLib.Manager;
 using System.Threading;
 
 namespace WeighbridgeModule.Model.DownloadManager

@@ -438,7 +438,7 @@ namespace WeighbridgeModule.Model.DownloadManager
             }
         }
 
-        protected void ReportProgress(String msg, int percentage)
+        protected void ReportProgress(String msg, int percentage = -1)
         {
             var args = new ProgressChangedEventArgs()
             {

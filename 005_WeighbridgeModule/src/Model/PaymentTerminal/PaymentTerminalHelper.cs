@@ -1,4 +1,3 @@
-using RMSLib.ViewModel;
 
 namespace WeighbridgeModule.Model.PaymentTerminal
 {

@@ -1,0 +1,13 @@
+using System;
+
+namespace WeighbridgeModule.Config.PaymentTerminal
+{
+    /// <summary>
+    /// A SmartPay terminal, reached through the SmartPay cloud as the register below.
+    /// </summary>
+    [Serializable]
+    public class SmartPayPosSettings : PosSettingsBase
+    {
+        public SmartPayRegister Register { get; set; } = new SmartPayRegister();
+    }
+}

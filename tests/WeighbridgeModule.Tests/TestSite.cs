@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using WeighbridgeModule.Config;
+using WeighbridgeModule.Model;
+using WeighbridgeModule.Model.DownloadManager;
+using WeighbridgeModule.Repository;
+using WeighbridgeModule.ViewModel;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace WeighbridgeModule.Tests
+{
+    /// <summary>
+    /// One weighbridge site for a test: the program's data folder (~/.config under a temporary XDG_CONFIG_HOME,
+    /// one for the whole run since the local database stays open, emptied for each test), settings pointing at
+    /// a fresh copy of the server stand-in's seed data (stubs/DalvariaApi/data), and logins through
+    /// LoginViewModel as the login screen does.
+    /// </summary>
+    internal sealed class TestSite : IDisposable
+    {
+        public const string User = "operator", Password = "weigh123";
+
+        private static readonly string Root = Path.Combine(Path.GetTempPath(), "WeighbridgeTests-" + Guid.NewGuid().ToString("N"));
+        private readonly List<MainViewModel> _loggedIn = new List<MainViewModel>();
+
+        public string ServerFolder { get; } = Path.Combine(Root, "server-" + Guid.NewGuid().ToString("N"));
+        public string ServerUrl => new Uri(ServerFolder + "/").AbsoluteUri;
+
+        static TestSite()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
+            Directory.CreateDirectory(Program.AppDataPath);
+            EventHandler cleanUp = (s, e) =>
+            {
+                SQLiteDb.Close();
+                try { Directory.Delete(Root, true); } catch (IOException) { }
+            };
+            AppDomain.CurrentDomain.DomainUnload += cleanUp;
+            AppDomain.CurrentDomain.ProcessExit += cleanUp;
+        }
+
+        public TestSite(Action<string> editServerData = null)
+        {
+            string seed = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(seed, "stubs", "DalvariaApi", "data"))) seed = Path.GetDirectoryName(seed);
+            Directory.CreateDirectory(ServerFolder);
+            foreach (string file in Directory.GetFiles(Path.Combine(seed, "stubs", "DalvariaApi", "data")))
+                File.Copy(file, Path.Combine(ServerFolder, Path.GetFileName(file)));
+            editServerData?.Invoke(ServerFolder);
+
+            SetProgramField("_settings", new Settings());
+            SetProgramField("_installationSettings", new InstallationSettings { ServerUrl = ServerUrl, Company = "DEMO", SiteNumber = "400.0" });
+            Assert(SQLiteDb.Init(), "database opens");
+            SessionRepository.Clear();
+            File.Delete(Path.Combine(Program.AppDataPath, "TicketNum.dat"));
+            File.Delete(Path.Combine(Program.AppDataPath, "LastUser.xml"));
+        }
+
+        private static void SetProgramField(string name, object value)
+        {
+            typeof(Program).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+        }
+
+        private static void Assert(bool condition, string what)
+        {
+            if (!condition) throw new InvalidOperationException("Test set-up failed: " + what);
+        }
+
+        public async Task<LoginAsyncResult> LoginAsync(string user = User, string password = Password)
+        {
+            LoginAsyncResult result = await new LoginViewModel().LoginAsync(user, password);
+            if (result.SessionViewModel != null) _loggedIn.Add(result.SessionViewModel);
+            return result;
+        }
+
+        public async Task<Session> LoginAndDownloadAsync()
+        {
+            Session session = (await LoginAsync()).SessionViewModel.Session;
+            WaitForDownloads(session);
+            return session;
+        }
+
+        /// <summary>
+        /// Waits until no download of the session is pending or running.
+        /// </summary>
+        public static void WaitForDownloads(Session session, params string[] names)
+        {
+            Func<DatasetDownloadTask, bool> busy = t => (names.Length == 0 || names.Contains(t.Name))
+                && (t.Status == DownloadStatus.Pending || t.Status == DownloadStatus.Downloading);
+            DateTime end = DateTime.Now.AddSeconds(60);
+            while (session.DownloadManager.Items.Any(busy) && DateTime.Now < end) Thread.Sleep(20);
+        }
+
+        public static DatasetDownloadTask Task(Session session, string name)
+        {
+            return session.DownloadManager.Items.Single(t => t.Name == name);
+        }
+
+        public void MakeServerUnreachable()
+        {
+            Directory.Move(ServerFolder, ServerFolder + "-down");
+        }
+
+        /// <summary>
+        /// Changes one entity or data file of the server copy.
+        /// </summary>
+        public static void EditJson(string folder, string file, Action<JToken> edit)
+        {
+            string path = Path.Combine(folder, file);
+            JToken json = JToken.Parse(File.ReadAllText(path));
+            edit(json);
+            File.WriteAllText(path, json.ToString());
+        }
+
+        /// <summary>
+        /// Logs off as the main window does, and waits for the cancelled downloads to end.
+        /// </summary>
+        public void LogOff(MainViewModel vm)
+        {
+            _loggedIn.Remove(vm);
+            vm.LogOff();
+            WaitForDownloads(vm.Session);
+        }
+
+        public void Dispose()
+        {
+            foreach (MainViewModel vm in _loggedIn.ToList()) LogOff(vm);
+        }
+    }
+}
