@@ -34,11 +34,8 @@ namespace WeighbridgeModule.Tests
                 Assert.Equal(new[] { "Northside Landfill", "Cell A", "Green waste pad" }, session.SubLocations.Select(v => v.Name));
                 Assert.Equal(",MSW,ASB", SQLiteDb.Conn.Find<Vendor>("400.001").WasteTypes);
                 Assert.Equal(new[] { "P1", "P2", "P3", "P4" }, SQLiteDb.Conn.Table<BillingInfo>().ToList().Select(b => b.IdFromServer).OrderBy(i => i));
-                var bookings = SQLiteDb.Conn.Table<Booking>().ToList().Select(b => b.Id).ToList();
-                Assert.Contains("5001|1", bookings);
-                Assert.DoesNotContain("5002|1", bookings); // voided
-                Assert.DoesNotContain("5004|1", bookings); // 20 days old
-                Assert.DoesNotContain("5006|1", bookings); // closed
+                // Bookings are checked once the service codes are known (next test): at login their download
+                // runs beside the one that loads the codes.
                 Assert.Equal(4, Count<Truck>());
                 Assert.Equal(2, Count<TruckTrailer>());
                 Assert.Equal(new[] { 1001m, 1002m, 1003m, 1004m }, SQLiteDb.Conn.Table<Customer>().ToList().Select(c => c.CustomerNumber).OrderBy(n => n));
