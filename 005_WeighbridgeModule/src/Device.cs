@@ -230,10 +230,11 @@ namespace WeighbridgeModule
                 }
 
                 // The alert handler is only attached when beeping is enabled, and PlayBeepSound
-                // checks the same flag again.
+                // checks the same flag again. The threshold is set either way: the traffic light
+                // controllers follow the same alert events.
+                scale.WeightAlertThresholdInKg = settings.BeepSoundWeightThresholdInKg;
                 if (settings.BeepSoundEnabled)
                 {
-                    scale.WeightAlertThresholdInKg = settings.BeepSoundWeightThresholdInKg;
                     scale.WeightAlertActivated += Scale_WeightAlertActivated;
                 }
 

@@ -42,9 +42,9 @@ namespace WeighbridgeModule
             Logger.Info(LogSource, $"OS Version VersionString: {Environment.OSVersion.VersionString}");
 
             Logger.Info(LogSource, $"Targetting Framework: {AppDomain.CurrentDomain.SetupInformation.TargetFrameworkName}");
-            // DPI awareness is only requested on OS major version 6 or later, where that call
-            // exists.
-            if (Environment.OSVersion.Version.Major >= 6) {
+            // DPI awareness is only requested on Windows, OS major version 6 or later, where that
+            // call exists.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 6) {
                 SetProcessDPIAware(); 
             }
 
@@ -101,11 +101,20 @@ namespace WeighbridgeModule
         }
         
         /// <summary>
-        /// Order matters: settings first, because the crash reporter user id comes from the
-        /// installation settings; the data folder is created before the database is opened.
+        /// Order matters: the data folder first, because loading the settings writes into it;
+        /// then settings, because the crash reporter user id comes from the installation settings.
         /// </summary>
         static bool Init()
         {
+            // create data folder if not exists
+            var dataFolder = AppDataPath;
+            if (!Directory.Exists(dataFolder))
+            {
+                Logger.Info(LogSource, $"Creating data folder: {dataFolder}");
+                Directory.CreateDirectory(dataFolder);
+                
+            }
+
             if (!LoadSettings())
             {
                 return false;
@@ -124,15 +133,6 @@ namespace WeighbridgeModule
             FileCleaner.Instance.SetFolder(AppDataPath + @"\", "log*.TXT*", 30);
            
          
-            // create data folder if not exists
-            var dataFolder = AppDataPath;
-            if (!Directory.Exists(dataFolder))
-            {
-                Logger.Info(LogSource, $"Creating data folder: {dataFolder}");
-                Directory.CreateDirectory(dataFolder);
-                
-            }
-            
             // init database
             if (!SQLiteDb.Init())
             {

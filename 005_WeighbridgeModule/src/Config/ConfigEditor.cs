@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using Newtonsoft.Json;
-using Device = WeighbridgeModule.Devices.Device;
+using Device = WeighbridgeModule.Device;
 using GLUtils = GenLib.Utils;
 using WeighbridgeModule.Config.PaymentTerminal;
 using WeighbridgeModule.Config.Scale;
@@ -461,7 +461,7 @@ namespace WeighbridgeModule.Config
 			// 
 			// imageList1
 			// 
-			imageList1.ImageStream = (ImageListStreamer)resources.GetObject("imageList1.ImageStream");
+			imageList1.Images.AddRange(new Image[] { WeighbridgeModule.Properties.Resources.Server, WeighbridgeModule.Properties.Resources.WeightGross, WeighbridgeModule.Properties.Resources.Print, WeighbridgeModule.Properties.Resources.Camera, WeighbridgeModule.Properties.Resources.Camera, WeighbridgeModule.Properties.Resources.File, WeighbridgeModule.Properties.Resources.Settings_24, WeighbridgeModule.Properties.Resources.Key_24 });
 			imageList1.TransparentColor = Color.Transparent;
 			imageList1.Images.SetKeyName(0, "Server.png");
 			imageList1.Images.SetKeyName(1, "Scale.png");

@@ -23,7 +23,7 @@ namespace WeighbridgeModule.ViewModel
         Session _session = null;
 
         /// <summary>
-        /// The timer is created here but not enabled; nothing in this class starts it.
+        /// The auto-refresh timer is created and started here; LogOff stops it.
         /// </summary>
         private MainViewModel() {
             Filter = new TicketSearchFilter();
@@ -156,6 +156,7 @@ namespace WeighbridgeModule.ViewModel
         {
             _autoRefreshTimer = new System.Windows.Forms.Timer();
             _autoRefreshTimer.Interval = 60 * 1000; // 60 seconds
+            _autoRefreshTimer.Enabled = true;
             // Async void handler; exceptions after the try in DownloadLatestTickets are not caught
             // by the timer.
             _autoRefreshTimer.Tick += async (a, b) =>
