@@ -183,8 +183,8 @@ namespace WeighbridgeModule.Tests
 
             public Window()
             {
-                TakeWindowsFormsContext();
-                ForgetUiThread();
+                TestSite.TakeWindowsFormsContext();
+                TestSite.ForgetUiThread();
                 _answer.Tick += (s, e) =>
                 {
                     foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
@@ -243,28 +243,7 @@ namespace WeighbridgeModule.Tests
                 _answer.Dispose();
                 if (_vm != null) WaitForDownloads();
                 SynchronizationContext.SetSynchronizationContext(_testContext);
-                ForgetUiThread();
-            }
-
-            /// <summary>
-            /// Mono's WindowsFormsSynchronizationContext posts through one control, made on the first thread that used
-            /// Windows Forms in the process (a program's only UI thread); tests run on more threads than one.
-            /// </summary>
-            private static void TakeWindowsFormsContext()
-            {
-                var control = new Control();
-                IntPtr handle = control.Handle;
-                typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, control);
-                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            }
-
-            /// <summary>
-            /// ThreadMarshaller keeps the first UI thread it sees; each test's window runs on the test's own thread.
-            /// </summary>
-            private static void ForgetUiThread()
-            {
-                typeof(ThreadMarshaller).GetField("s_uiContext", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-                typeof(ThreadMarshaller).GetField("s_uiThreadId", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1);
+                TestSite.ForgetUiThread();
             }
         }
 

@@ -30,6 +30,8 @@ namespace WeighbridgeModule.Tests
 
         public ScalePanelTests()
         {
+            TestSite.TakeWindowsFormsContext();
+            TestSite.ForgetUiThread();
             SetProgramSettings(m_settings);
             Device.Instance.Settings = m_settings;
         }
@@ -39,13 +41,7 @@ namespace WeighbridgeModule.Tests
             Device.Instance.DisconnectAll();
             m_form.Dispose();
             Application.DoEvents();
-            // This test's window thread is done with: ThreadMarshaller must not keep posting the
-            // next tests' events to it (in the program the UI thread lives as long as the process).
-            foreach (var name in new[] { "s_uiContext", "s_uiThreadId" })
-            {
-                var field = typeof(GenLib.Utils.ThreadMarshaller).GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
-                field.SetValue(null, name == "s_uiContext" ? null : (object)(-1));
-            }
+            TestSite.ForgetUiThread();
         }
 
         private static void SetProgramSettings(Settings settings)

@@ -5,6 +5,8 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Windows.Forms;
+using GenLib.Utils;
 using Newtonsoft.Json.Linq;
 using WeighbridgeModule.Config;
 using WeighbridgeModule.Model;
@@ -131,6 +133,27 @@ namespace WeighbridgeModule.Tests
         public void Dispose()
         {
             foreach (MainViewModel vm in _loggedIn.ToList()) LogOff(vm);
+        }
+
+        /// <summary>
+        /// Mono's WindowsFormsSynchronizationContext posts through one control, made on the first thread that used
+        /// Windows Forms in the process (a program's only UI thread); tests run on more threads than one.
+        /// </summary>
+        internal static void TakeWindowsFormsContext()
+        {
+            var control = new Control();
+            IntPtr handle = control.Handle;
+            typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, control);
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+        }
+
+        /// <summary>
+        /// ThreadMarshaller keeps the first UI thread it sees; each test's window runs on the test's own thread.
+        /// </summary>
+        internal static void ForgetUiThread()
+        {
+            typeof(ThreadMarshaller).GetField("s_uiContext", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(ThreadMarshaller).GetField("s_uiThreadId", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1);
         }
     }
 }
