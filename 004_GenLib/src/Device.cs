@@ -6,7 +6,6 @@ using System.Windows.Forms;
 namespace GenLib
 {
     using Periphery;
-    using PIForms;
     using System.IO;
     using System.Threading;
     using Utils;
@@ -239,6 +238,13 @@ namespace GenLib
         /// </summary>
         private static void DoExitWindows(int flg)
         {
+            if (System.Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                // Through the shell this would be "shutdown -r now" or "shutdown -h now"; here it is
+                // only logged, so no machine running the program or its tests goes down.
+                Log.Add(string.Format("Not running \"shutdown {0} now\" on this system.", (flg & EWX_REBOOT) != 0 ? "-r" : "-h"), "Device");
+                return;
+            }
             IntPtr hproc = GetCurrentProcess();
             IntPtr htok = IntPtr.Zero;
             OpenProcessToken(hproc,
@@ -348,6 +354,22 @@ namespace GenLib
             string exeFile = Application.ExecutablePath;
             Log.Add(String.Format("Restarting program: \"{0}\"", exeFile), "Device");
             CrashReporter.TrackEvent("Restarting program");
+            if (System.Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                // The same through the shell: end this process, then start the program under mono.
+                int pid = System.Diagnostics.Process.GetCurrentProcess().Id;
+                string script = Path.Combine(Path.GetDirectoryName(exeFile), "RestartProgram.sh");
+                using (StreamWriter f = File.CreateText(script))
+                {
+                    f.NewLine = "\n";
+                    f.WriteLine("#!/bin/sh");
+                    f.WriteLine("kill -9 {0}", pid);
+                    f.WriteLine("while kill -0 {0} 2>/dev/null; do sleep 0.2; done", pid);
+                    f.WriteLine("exec mono \"{0}\"", exeFile);
+                }
+                Utils.AutoRunScript.CallBatchScript(script, String.Empty, false);
+                return;
+            }
             string file = Path.Combine(Path.GetDirectoryName(exeFile), "RestartProgram.bat"); 
             using (StreamWriter f = File.CreateText(file))
             {

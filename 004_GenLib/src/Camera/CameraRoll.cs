@@ -72,7 +72,7 @@ namespace GenLib.Camera
 					Photo p = m_photos.Peek();
 
 					//Use system up time rather than camera's time just in case timestamp is different.
-					if ((TimeSpan.FromMilliseconds(System.Environment.TickCount) - p.TimeSinceSystemUp).TotalSeconds < m_lengthInSecond)
+					if ((Device.GetSystemUpTime() - p.TimeSinceSystemUp).TotalSeconds < m_lengthInSecond)
 						break;
 					else
 					{

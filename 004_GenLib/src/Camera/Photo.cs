@@ -24,7 +24,7 @@ namespace GenLib.Camera
 		{
 			Time		= time;
 			// The roll ages photos by system up time, so clock changes do not affect expiry.
-			TimeSinceSystemUp = TimeSpan.FromMilliseconds(System.Environment.TickCount);
+			TimeSinceSystemUp = Device.GetSystemUpTime();
 			m_image		= image;
 		}
 

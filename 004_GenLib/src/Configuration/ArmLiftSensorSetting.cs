@@ -258,9 +258,10 @@ namespace GenLib.Configuration
 
         public override string ToString()
         {
-            // Only SerialPort writes port, baud and pin; every other provider uses the shorter
-            // layout of sensor type, input index and enabled flag.
-            if (DataProvider == DataProviderType.SerialPort)
+            // SerialPort and Keyboard write port, baud and pin, the layout Parse reads for both;
+            // every other provider uses the shorter layout of sensor type, input index and
+            // enabled flag.
+            if (DataProvider == DataProviderType.SerialPort || DataProvider == DataProviderType.Keyboard)
             {
                 // Any has no case of its own and is written as "0", which Parse maps back to Any
                 // through its default branch.

@@ -114,7 +114,7 @@ namespace GenLib.Location {
 
         private bool ConnectToSerialPort() {
             // Get GPS com config whenever we connect to GPS device.
-            string port = GenLib.Config.Vars.GPSCom.ToUpper();
+            string port = GenLib.Config.Vars.GPSCom;
             string baud = GenLib.Config.Vars.GPSBaud;
             Utils.Log.Add(string.Format("Connecting GPS to port=\"{0}\", baud=\"{1}\"...", port, baud), LogSource);
             bool changed = false;
@@ -164,7 +164,7 @@ namespace GenLib.Location {
             decimal lng = (decimal)(pos.Longitude_Decimal);
             // The library gives magnitudes only, so the sign comes from the hemisphere. Anything
             // that is not North or East becomes negative.
-            if (pos.DirectionLatitude != OpenNETCF.IO.Serial.GPS.LatitudeDirection.North) { lat = -lat; }
+            if (pos.DirectionLatitude != OpenNETCF.IO.Serial.GPS.CardinalDirection.North) { lat = -lat; }
             if (pos.DirectionLongitude != OpenNETCF.IO.Serial.GPS.CardinalDirection.East) { lng = -lng; }
 
             // Time Fix: time from Gps sensor may not be right.

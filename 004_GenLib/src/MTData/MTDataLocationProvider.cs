@@ -86,10 +86,10 @@ namespace GenLib.MTData
         private void ShellApi_GPSValueChanged(object sender, GPRMCPosition position)
         {
             Status = GpsSensorStatus.Fixed;
-            // Latitude and longitude are passed as the DegreesDecimalMinutes value cast to
-            // decimal. Speed, heading, satellite count and altitude are cast the same way.
-            var latitude=(decimal) position.Latitude.DegreesDecimalMinutes;
-            var longitude=(decimal) position.Longitude.DegreesDecimalMinutes;           
+            // The box gives signed degrees and decimal minutes (ddmm.mmmm); GpsPoint holds signed
+            // decimal degrees. Speed, heading, satellite count and altitude are cast to decimal.
+            var latitude=OpenNETCF.IO.Serial.GPS.Misc.FractionalToDecimalDegrees((decimal) position.Latitude.DegreesDecimalMinutes);
+            var longitude=OpenNETCF.IO.Serial.GPS.Misc.FractionalToDecimalDegrees((decimal) position.Longitude.DegreesDecimalMinutes);
             UpdateLocation(true, latitude, longitude, (decimal)position.SpeedAsKmh,
                 (decimal)position.Heading, (decimal)position.SatelliteCount, (decimal)position.Altitude, position.UTCDateTime);
         }

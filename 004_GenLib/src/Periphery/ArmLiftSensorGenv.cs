@@ -1,7 +1,6 @@
 using System;
 using GenLib.Utils;
 using GenLib.Periphery.DataSource;
-using GenLib.Timing;
 
 namespace GenLib.Periphery
 {

@@ -9,7 +9,6 @@ using GenLib.Location;
 using GenLib.Periphery.DataSource;
 using GenLib.Periphery.Rfid;
 using GenLib.Periphery.Scale;
-using GenLib.Timing;
 using GenLib.Utils;
 
 namespace GenLib.Periphery
@@ -407,8 +406,8 @@ namespace GenLib.Periphery
 
         void InitHopperSwitchSensor()
         {
-            // Hopper sensors are built only when waste type is taken from the arm lift.
-            if(Config.Vars.WasteTypeDetector != WasteTypeDetector.ArmLift)
+            // Hopper sensors are built only when waste type is taken from the hopper switch.
+            if(Config.Vars.WasteTypeDetector != WasteTypeDetector.HopperSwith)
             {
                 Log.Add("Hopper switch sensor is disabled.", LogSource);
                 return;

@@ -52,8 +52,10 @@ namespace GenLib.VTC
 
         public static void SetGpioOutput(int index, bool high)
         {
-            // Only GPIO 1 to 6 exist; other indexes are silently ignored.
+            // Only GPIO 1 to 6 exist; other indexes are silently ignored, and so is every call
+            // when the IO library is not there.
             if (index < 1 || index > 6) return;
+            if (!Init()) return;
             Utils.Logger.Info(LogSource, String.Format("Setting GPIO {0} to {1}.", index, high ? "High" : "Low"));
 
             int val = high ? 1 : 0;

@@ -53,7 +53,7 @@ namespace GenLib.Periphery.Rfid {
         reader.SerialPortBaudRate = Config.Vars.RfidReaderComBaudRate;
         reader.ReaderAddress = Config.Vars.RfidReaderAddress;
         reader.ReaderAddressPort = Config.Vars.RfidReaderAddressPort;
-        if (Config.Vars.RfidReaderConnection == Config.RfidReaderConnectionType.Serial) {
+        if (Config.Vars.RfidReaderConnection == GenLib.Configuration.RfidReaderConnectionType.SerialPort) {
           reader.ConnectionType = nsAlien.ComInterface.Serial;
           reader.ConnDescription = string.Format("Serial Port:{0}, Baud Rate:{1}",
             reader.SerialPortName, reader.SerialPortBaudRate);

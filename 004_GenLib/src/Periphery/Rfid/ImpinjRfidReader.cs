@@ -4,7 +4,7 @@ using System.Linq;
 
 using Impinj.OctaneSdk;
 
-using GenLib.Config;
+using static GenLib.Config;
 using GenLib.Utils;
 
 namespace GenLib.Periphery.Rfid {
