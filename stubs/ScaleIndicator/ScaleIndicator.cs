@@ -5,7 +5,8 @@
  *     <amount> [unit] [M] [N]      e.g. "12340 kg", "12.5 t M" (moving), "800 kg N" (net)
  * The current reading is sent every interval until the next line arrives. Bilanciai MPP answers
  * polls instead ("MP\r" -> weight reply, "MC\r" -> "OK"). Bytes the driver sends back (ACK, NAK)
- * are counted and logged to stderr.
+ * are counted and logged to stderr. Model "genv" stands in for a GenV arm-lift counter the same
+ * way: the amount is the lift count it sends.
  */
 using System;
 using System.Collections.Generic;
@@ -49,7 +50,7 @@ namespace ScaleIndicator
         public static readonly string[] Models =
         {
             "general", "cardinal", "e1205", "gedge", "pm1800", "rinstrum", "ind570", "vishay1300",
-            "d400-cb", "d400-ext", "d400-mpp"
+            "d400-cb", "d400-ext", "d400-mpp", "genv"
         };
 
         static string F(float v) => v.ToString("0.###", CultureInfo.InvariantCulture);
@@ -83,6 +84,8 @@ namespace ScaleIndicator
                     return Vishay(r, sequence);
                 case "d400-cb": // status, terminal, 5-digit weight, CR LF
                     return Ascii(string.Format("{0}1{1:00000}\r\n", r.Motion ? 'M' : 'S', (int)r.Amount));
+                case "genv": // GenV arm-lift counter: STX "BU", the lift count in four digits, ETX LF CR
+                    return Ascii(string.Format("\x02BU{0:0000}\x03\n\r", (int)r.Amount));
                 case "d400-ext": // display mode, net(9), tare(9), space, unit(2), 5 spare
                     return Ascii(string.Format("{0}{1,9}{2,9} {3,-2}     \r\n", r.Net ? "NT" : "GS", F(r.Amount), 0, r.Unit));
                 default:
@@ -265,7 +268,8 @@ usage: mono ScaleIndicator.exe <model> (--tcp <port> | --serial <device> [--baud
                                 [--interval <ms>] [--file <readings.txt>]
 models: general (Avery/CustomGeneral, Elphinstone, LoadRite LR920, Iconix LC44, DigiSens Metiron,
         Nuweigh JAC320/SB400 and JAC350), cardinal, e1205, gedge, pm1800, rinstrum, ind570,
-        vishay1300, d400-cb, d400-ext, d400-mpp (Bilanciai D400: CB, extended, polled MPP)
+        vishay1300, d400-cb, d400-ext, d400-mpp (Bilanciai D400: CB, extended, polled MPP),
+        genv (GenV arm-lift counter: the amount is the lift count)
 Readings come from the file, or else from standard input, one per line:
   <amount> [unit] [M] [N]     e.g.  12340 kg    12.5 t M    800 kg N
 (M = moving, N = net; the unit defaults to kg). Each is sent every interval (default 200 ms)
