@@ -508,6 +508,34 @@ namespace GenLib
         {
             get { return VTCDevice.IsDetected; }
         }
+
+        /// <summary>
+        /// Mono's Windows Forms has no power status on Linux (SystemInformation.PowerStatus
+        /// throws), so there the kernel's power-supply class is read: an attribute of the first
+        /// supply of the given type ("Mains", "Battery"), or null.
+        /// </summary>
+        private static string ReadPowerSupply(string type, string attribute)
+        {
+            const string root = "/sys/class/power_supply";
+            if (!Directory.Exists(root)) return null;
+            foreach (string dir in Directory.GetDirectories(root))
+            {
+                try
+                {
+                    if (File.ReadAllText(Path.Combine(dir, "type")).Trim() != type) continue;
+                    string file = Path.Combine(dir, attribute);
+                    if (File.Exists(file)) return File.ReadAllText(file).Trim();
+                }
+                catch (IOException) { }
+                catch (UnauthorizedAccessException) { }
+            }
+            return null;
+        }
+
+        private static bool IsUnix
+        {
+            get { return System.Environment.OSVersion.Platform == PlatformID.Unix; }
+        }
         /// <summary>
         /// On the VTC1010 the ignition line stands for outside power; IgnitionOn reports on when
         /// the IO library cannot be initialised.
@@ -518,6 +546,12 @@ namespace GenLib
             {
                 return VTCDevice.IgnitionOn ? PowerLineStatus.Online : PowerLineStatus.Offline;
             }
+            if (IsUnix)
+            {
+                string online = ReadPowerSupply("Mains", "online");
+                if (online == null) return PowerLineStatus.Unknown;
+                return online == "1" ? PowerLineStatus.Online : PowerLineStatus.Offline;
+            }
             return SystemInformation.PowerStatus.PowerLineStatus;
         }
         public static float GetBatteryLifePercent()
@@ -527,11 +561,16 @@ namespace GenLib
                 // -1 means unknown; the positive checks in IsBatteryLifeTooLow then ignore it.
                 return -1;
             }
+            if (IsUnix)
+            {
+                int capacity;
+                return int.TryParse(ReadPowerSupply("Battery", "capacity"), out capacity) ? capacity / 100f : -1;
+            }
             return SystemInformation.PowerStatus.BatteryLifePercent;
         }
         public static int GetBatteryLifeRemainingInSec()
         {
-            if (IsVTC1010)
+            if (IsVTC1010 || IsUnix)
             {
                 return -1;
             }

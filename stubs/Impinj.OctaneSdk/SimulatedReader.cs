@@ -34,6 +34,7 @@ namespace Impinj.OctaneSdk
         {
             PersistSec = persistSec;
             m_listener = new TcpListener(IPAddress.Loopback, port);
+            m_listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             m_listener.Start();
             new Thread(Accept) { IsBackground = true }.Start();
             m_timer = new Timer(_ => Tick(), null, 500, 500);

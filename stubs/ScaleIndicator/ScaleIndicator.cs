@@ -85,7 +85,7 @@ namespace ScaleIndicator
                 case "d400-cb": // status, terminal, 5-digit weight, CR LF
                     return Ascii(string.Format("{0}1{1:00000}\r\n", r.Motion ? 'M' : 'S', (int)r.Amount));
                 case "genv": // GenV arm-lift counter: STX "BU", the lift count in four digits, ETX LF CR
-                    return Ascii(string.Format("\x02BU{0:0000}\x03\n\r", (int)r.Amount));
+                    return Ascii(string.Format("\u0002BU{0:0000}\u0003\n\r", (int)r.Amount));
                 case "d400-ext": // display mode, net(9), tare(9), space, unit(2), 5 spare
                     return Ascii(string.Format("{0}{1,9}{2,9} {3,-2}     \r\n", r.Net ? "NT" : "GS", F(r.Amount), 0, r.Unit));
                 default:

@@ -30,6 +30,7 @@ namespace nsAlienRFID2
         {
             PersistSec = persistSec;
             m_listener = new TcpListener(IPAddress.Loopback, port);
+            m_listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             m_listener.Start();
             new Thread(Accept) { IsBackground = true }.Start();
         }

@@ -112,7 +112,9 @@ namespace GenLib.Periphery
             // Clears any signal left from an earlier session so the new thread does not fire at
             // once.
             m_raiseOnLift.Reset();
-            Thread thd = new Thread(new ThreadStart(TheThread));
+            // A background thread, so a provider that is disconnected but never disposed does not keep
+            // the process alive.
+            Thread thd = new Thread(new ThreadStart(TheThread)) { IsBackground = true };
             thd.Start();
             Status = PeripheryDeviceStatus.Connected;
         }
