@@ -167,7 +167,8 @@ namespace GenLib.Tests
                 sim.ReadTag("E200341100000002", 1, -42);
                 WaitFor(() => updates.Any(u => u.TagsAdded.Count > 0));
                 Assert.Equal(new[] { "E200341100000002" }, updates.SelectMany(u => u.TagsAdded).Select(t => t.TagID));
-                WaitFor(() => reader.TagList.Count == 0);
+                // Impinj's reader takes the default persist time (its FromConfig applies beep and RSSI only).
+                WaitFor(() => reader.TagList.Count == 0, 15000);
                 Assert.True(updates.Last().Updated);
                 Assert.Empty(updates.Last().TagsAdded);
                 if (sim is Alien alien) WaitFor(() => alien.ExternalOutput == 0);
@@ -231,8 +232,9 @@ namespace GenLib.Tests
                     Assert.Equal(7m, gps.Location.Satelites);
 
                     // A bad checksum is ignored.
-                    string bad = Rmc(t, 10, 10);
-                    send(bad.Substring(0, bad.Length - 4) + "00\r\n");
+                    string good = Rmc(t, 10, 10);
+                    int sum = Convert.ToInt32(good.Substring(good.Length - 4, 2), 16);
+                    send(good.Substring(0, good.Length - 4) + (sum ^ 1).ToString("X2") + "\r\n");
                     // Then creeping at 0.55 m a second: stopped.
                     for (int i = 0; i < 4; i++, t = t.AddSeconds(1), lat -= 0.000005) send(Rmc(t, lat, lng));
                     WaitFor(() => events.Contains("stopped"));
@@ -261,6 +263,7 @@ namespace GenLib.Tests
                 System.Environment.SetEnvironmentVariable("MTDATA_SHELL_PORT", box.ShellPort.ToString());
                 Config.Vars.MTDataShellEnabled = true;
                 Config.Vars.MTDataShellAddress = address.ToString();
+                Config.Vars.MTDataShellSerialPortBaudRate = 19200;
                 Config.Vars.LoadCellDataProvider = DataProviderType.MTDataShell;
                 Config.Vars.LoadCellDevice = "Elphinestone";
                 Config.Vars.ArmLiftSensorEnabled = true;
@@ -272,7 +275,7 @@ namespace GenLib.Tests
                 p.InitAll();
                 p.ConnectAll();
                 Assert.IsType<GenLib.MTData.MTDataLocationProvider>(p.GPS);
-                WaitFor(() => box.PassThroughBaud == 9600);
+                WaitFor(() => box.PassThroughBaud == 19200);
 
                 box.SetPosition(-37.8136, 144.9631, 0, 0);
                 WaitFor(() => p.GPS.Status == GpsSensorStatus.Fixed && p.GPS.Location.Latitude != 0);

@@ -120,6 +120,7 @@ namespace GenLib.Periphery
         {
             if (Config.Vars.MTDataShellEnabled)
             {
+                GenLib.MTData.MTDataShellWrapper.Instance.SerialPortBaudRate = Config.Vars.MTDataShellSerialPortBaudRate;
                 GenLib.MTData.MTDataShellWrapper.Instance.Connect(Config.Vars.MTDataShellAddress);
             }
 
