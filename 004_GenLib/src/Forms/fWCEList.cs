@@ -55,12 +55,12 @@ namespace GenLib.Forms
             //Check for some errors first
             if (pbCustom & (ptbDescField == null)) 
             {
-                PIForms.piMessage.Show("Unable to show custom text field without description field", "Unable to show list");
+                ElvoRix.piMessage.Show("Unable to show custom text field without description field", "Unable to show list");
                 return false;
             }
             if(pdt == null || pdt.Rows.Count == 0) 
             {
-                PIForms.piMessage.Show("List contains no items", "Unable to show list");
+                ElvoRix.piMessage.Show("List contains no items", "Unable to show list");
                 return false;
             }
 
@@ -134,7 +134,7 @@ namespace GenLib.Forms
             {
                 string lRes = "";
                 // An empty result falls through to return false, leaving both fields untouched.
-                PIForms.piKeyboard.Show("Please input text:", ref lRes, ptbDescField.MaxLength);
+                ElvoRix.piKeyboard.Show("Please input text:", ref lRes, ptbDescField.MaxLength);
 
                 if (lRes != "")
                 {
@@ -341,7 +341,7 @@ namespace GenLib.Forms
             // so auto-accept always passes.
             if(lbMain.SelectedIndex < 0 || lbMain.SelectedIndex > lbMain.Items.Count -1) 
             {
-                PIForms.piMessage.Show("You must select an item before pressing Accept.", "No Item Selected");
+                ElvoRix.piMessage.Show("You must select an item before pressing Accept.", "No Item Selected");
                 return;
             }
             ButtonPressed = "Accept";
