@@ -7,7 +7,7 @@ using System.IO;
 using System.Net;
 using System.Reflection;
 using System.Windows.Forms;
-using GenLib.Config;
+using static GenLib.Config;
 using GenLib.Configuration;
 using GenLib.Threads;
 using GenLib.Utils;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using GenLib.Config;
+using static GenLib.Config;
 
 namespace RMSLib.AppData
 {

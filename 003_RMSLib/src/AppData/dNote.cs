@@ -1,6 +1,6 @@
 using System;
 using GenLib.Utils;
-using GenLib.Config;
+using static GenLib.Config;
 
 namespace RMSLib.AppData
 {

@@ -2,9 +2,7 @@ using System;
 using GenLib.Utils;
 using System.Collections.Generic;
 using System.Data;
-using GenLib.Config;
-using GenLib.FileTransfer;
-using GenLib.Gps.GoogleGeoCode;
+using static GenLib.Config;
 using System.ComponentModel;
 using RMSLib.AppData.BinCollecting;
 

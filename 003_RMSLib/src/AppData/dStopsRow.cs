@@ -4,11 +4,10 @@ using System.Data;
 using System.Collections.ObjectModel;
 using System.Text;
 
-using GenLib.Config;
+using static GenLib.Config;
 using GenLib.Utils;
 using GenLib.ElvoRix;
 using GenLib.Periphery.Scale;
-using GenLib.Utils.Extensions;
 
 using RMSLib.App;
 using RMSLib.AppData.BinCollecting;

@@ -8,12 +8,7 @@
  * UnderbodyWeightReporter is a singleton that queues new positive net and gross scale readings
  * each time the GPS raises Stopped.
  */
-using GenLib.DataAccess;
-using GenLib.DataAccess.Azure;
-using GenLib.DataAccess.Local;
-using GenLib.DataAccess.Dalvaria;
 using GenLib.Utils;
-using GenLib.Utils.Enums;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections;
 using System.Data;
-using GenLib.Objects;
 using GenLib.Utils;
 using GenLib.Threads;
 using RMSLib.AppData;

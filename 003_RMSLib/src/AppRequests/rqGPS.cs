@@ -69,7 +69,7 @@ namespace RMSLib.AppRequests
                 foreach (var reqKey in reqKeys)
                 {
                     mergedIntoOtherGps = true;
-                    tQueue.SetWaitingRequest(reqKey, ht);
+                    tQueue.SetWaitingRequest((string)reqKey, ht);
                 }
             }
 

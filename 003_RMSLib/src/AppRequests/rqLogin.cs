@@ -9,7 +9,7 @@ using GenLib.Utils;
 using RMSLib.App;
 using RMSLib.AppData;
 using RMSLib.AppResponses;
-using RMSLib.AppUI.uiMain;
+using static RMSLib.AppUI.uiMain;
 
 namespace RMSLib.AppRequests
 {

@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using GenLib.Models;
 using GenLib.Utils;
 using RMSLib.AppData;
 

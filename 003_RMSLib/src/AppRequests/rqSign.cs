@@ -1,5 +1,5 @@
 using GenLib.Utils;
-using GenLib.Config;
+using static GenLib.Config;
 using GenLib.Threads;
 using RMSLib.AppData;
 

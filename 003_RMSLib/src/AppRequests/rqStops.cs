@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using GenLib.Utils;
-using GenLib.Config;
+using static GenLib.Config;
 using GenLib.Threads;
 using RMSLib.AppData;
 

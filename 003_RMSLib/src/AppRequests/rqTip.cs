@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using GenLib.Utils;
-using GenLib.Config;
+using static GenLib.Config;
 using GenLib.Threads;
 using System.Data;
 using RMSLib.AppData;
@@ -46,7 +46,6 @@ namespace RMSLib.AppRequests
 			}
 
 
-			string r = AppConfig.Regular;
 			// An empty or null odometer is stored and sent as "0".
 			if (psOdometer==null || psOdometer=="")
 			{

@@ -14,7 +14,6 @@ using RMSLib.App;
 using RMSLib.AppRequests;
 using RMSLib.AppData;
 using RMSLib.AppUI;
-using GenLib.Win32.ScanAPI;
 
 
 namespace RMSLib.AppUI

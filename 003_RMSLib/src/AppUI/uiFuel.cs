@@ -8,14 +8,12 @@
  * the screen to view mode.
  */
 using System;
-using GenLib.Win32;
 using GenLib.Utils;
 using GenLib.ElvoRix;
 using RMSLib.App;
 using RMSLib.AppUI;
 using RMSLib.AppData;
 using RMSLib.AppRequests;
-using GenLib.Win32.ScanAPI;
 using GenLib.Forms;
 using System.Windows.Forms;
 using System.Data;
@@ -107,7 +105,7 @@ namespace RMSLib.AppUI
         {
                 // Each rebind also calls RefreshData(true), which switches back to view mode, so
                 // an add or update in progress is dropped and the shown row is reloaded.
-                piList.SetField("PLEASE SELECT THE LOCATION", _tbLocationCode, tbLocation, dStaticList.DataSet.Tables["fuel"], "vendor_no", "description", true);
+                piList.SetField("PLEASE SELECT THE LOCATION", _tbLocationCode, tbLocation, dStaticList.DataSet.Tables["fuel"], "vendor_no", "description", true, false);
                 RefreshData(true);
             
         }

@@ -9,8 +9,6 @@
 using System;
 using System.Windows.Forms;
 using GenLib.Utils;
-using GenLib.XML;
-using GenLib.Web;
 using GenLib.ElvoRix;
 using GenLib.UI;
 using RMSLib.App;

@@ -10,9 +10,7 @@
 using System;
 using System.Data;
 using System.Windows.Forms;
-using GenLib.GPS;
 using GenLib.UI;
-using GenLib.Web;
 using GenLib.Utils;
 using GenLib.ElvoRix;
 using GenLib.Forms;

@@ -7,8 +7,6 @@ using GenLib.Periphery;
 using GenLib.Periphery.Scale;
 using GenLib.Periphery.Rfid;
 using GenLib.Utils;
-using GenLib.Message;
-using GenLib.WindowsUtils.IO;
 
 using System.Threading;
 using System.Data;
@@ -257,7 +255,7 @@ namespace RMSLib.AppData.BinCollecting
             string listString = string.Empty;
             foreach (BinLiftData b in bins)
             {
-                listString = (listString + b.ToString() + Environment.NewLine);
+                listString = (listString + b.ToString() + System.Environment.NewLine);
             }
             Logger.Info(LogSource, string.Format("(MAJOR-EVENT) Bins lifted:\n{0}", listString));
 

@@ -8,7 +8,6 @@
  */
 using System;
 using System.Collections.Generic;
-using GenLib.Database;
 using GenLib.Utils;
 
 namespace RMSLib.AppData.Checklist
