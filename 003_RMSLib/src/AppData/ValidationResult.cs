@@ -199,7 +199,7 @@ namespace RMSLib.AppData
 
             public int GetHashCode(ValidationResultItem obj)
             {
-                return obj.GetHashCode();
+                return (obj.Category ?? "").GetHashCode() ^ (obj.FieldName ?? "").GetHashCode() ^ (obj.ErrorMessage ?? "").GetHashCode();
             }
         }
     }
