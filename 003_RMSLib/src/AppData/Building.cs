@@ -250,7 +250,7 @@ namespace RMSLib.AppData
         public void UpdateDistanceAndAngleTo(double lat, double lng, double direction)
         {
             // sphDistance is scaled by 1000 for Distance, which is presumed to be in metres.
-            Distance = GenLib.Utils.Mapping.sphDistance(this.Latitude, this.Longitude, lat, lng) * 1000;
+            Distance = GenLib.Utils.Mapping.sphDistance(this.Longitude, this.Latitude, lng, lat) * 1000;
 
             double bearing1 = GenLib.Utils.Mapping.bearingBtwPoints(lat, lng, this.Latitude, this.Longitude);
 

@@ -105,10 +105,9 @@ namespace RMSLib.AppData
 
         public void UpdateCurrentAndNextAlert()
         {
-            // Starts from the previous NextAlert, so a past next alert is kept unless an earlier
-            // future one is found. CurrentAlert is never cleared here once set; it only moves to
-            // another current alert.
-            DriverFatigueAlert newNextAlert = NextAlert;
+            // The next alert is the earliest one still to come. CurrentAlert is never cleared here
+            // once set; it only moves to another current alert.
+            DriverFatigueAlert newNextAlert = null;
 
             foreach (DriverFatigueAlert alert in m_alerts)
             {

@@ -376,9 +376,8 @@ namespace RMSLib.AppData
                 "", DataViewRowState.CurrentRows))
             {
                 dStopsRow stop = new dStopsRow(drv.Row);
-                // Stops sorted before the current stop are counted as strings. Because "10" sorts
-                // before "9", the count follows text order, not numeric order.
-                if (stop.DataRow[Fields.SortOrder.ToString()].ToString().CompareTo(AppVars.RStopsList.CurrentStop.DataRow[Fields.SortOrder.ToString()].ToString()) < 0)
+                // Stops sorted before the current stop are counted.
+                if ((int)stop.DataRow[Fields.SortOrder.ToString()] < (int)AppVars.RStopsList.CurrentStop.DataRow[Fields.SortOrder.ToString()])
                 {
                     changeRow++;
                 }

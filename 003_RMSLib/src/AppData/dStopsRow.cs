@@ -739,8 +739,8 @@ namespace RMSLib.AppData {
             JobStatus = "F";
             IsModified = false;
 
-            // Here ModMin of 0 or below disables correction.
-            if (Vars.ModMin <= 0) {
+            // ModMin of -1 turns off correction; any other value, including 0, allows it.
+            if (Vars.ModMin == -1) {
                 CanCorrect = false;
             } else {
                 CanCorrect = true;
