@@ -58,7 +58,7 @@ namespace RMSLib.Tests
         }
 
         [Fact]
-        public void RunChecklistsNeedTheirMandatoryItems()
+        public void ChecklistsNeedTheirMandatoryItems()
         {
             LoadCodes();
             dStaticList.Checklists.Load();
@@ -82,6 +82,15 @@ namespace RMSLib.Tests
             Assert.True(lists.VerifyStartRunChecklist().AllGood);
             lists.EndRunChecklist[0].Items[0].IsChecked = true;
             Assert.True(lists.VerifyEndRunChecklist().AllGood);
+
+            // The job check list of service D1 with waste GEN; an item of an unknown group is dropped.
+            CheckItemGroup job = Assert.Single(lists.ChecklistGroups);
+            Assert.Equal(new[] { "D1", "GEN" }, new[] { job.ServiceType, job.WasteType });
+            Assert.Equal(2, job.Items.Count);
+            job.Items[0].IsChecked = true;
+            ValidationResult jobResult = job.VerifyMandatoryItems(lists.ChecklistGroups);
+            Assert.Equal("* Photo taken" + System.Environment.NewLine, jobResult.GetAllErrorMessages());
+            Assert.NotNull(jobResult.FindByFieldName("2"));
         }
     }
 }
