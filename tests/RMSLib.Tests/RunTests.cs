@@ -141,6 +141,9 @@ namespace RMSLib.Tests
             Assert.Contains("SK-100", AppVars.dataBinsOnBoard.Serials().Rows.Cast<System.Data.DataRow>().Select(r => r[0].ToString()));
             Assert.True(rqBins.Add("10459", "C10459", "SK-100", "660L", false, false, true, ref error));
             Assert.Empty(AppVars.dataBinsOnBoard.Serials().Rows);
+            var move = new dBinsRow(AppVars.dataBins.DataTable.Rows[1]);
+            Assert.Equal(new[] { "10459", "C", "10459" }, new[] { move.JobNumber, move.LocationType, move.LocationId });
+            Assert.False(move.IsEmpty);
 
             job.BulkJobStatus(ref binOn, ref binOff, ref onTodo, ref offTodo, ref tip, ref tipTodo, ref complete);
             Assert.False(offTodo);

@@ -43,8 +43,7 @@ namespace RMSLib.AppRequests
             bin.SerialNumber = psSerial;
             bin.BinType = psBinType;
             bin.BinOnAction = pbBinOnAction;
-            // IsEmpty is always stored as true, whatever pbIsEmpty holds.
-            bin.IsEmpty = true;
+            bin.IsEmpty = pbIsEmpty;
 
             // The on-board list is updated before the history row and the request, so it changes
             // even if a later step throws.
