@@ -122,7 +122,7 @@ namespace RMSLib.Tests
             job.ContainersServiced = 3;
             job.ResStopServiced();
             Assert.Equal("C", job.JobStatus);
-            Assert.Equal("12 High St, Northside, NSW 2000\r\n[D1] 2 x Wheelie bin\nGEN", Job("10457").RHeader().Substring(Job("10457").RHeader().IndexOf("12 High")));
+            Assert.Equal("9. 12 High St, Northside, NSW 2000\r\n[D1] 2 x Wheelie bin\nGEN", Job("10457").RHeader());
         }
 
         [Fact]

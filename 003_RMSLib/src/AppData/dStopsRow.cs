@@ -88,7 +88,7 @@ namespace RMSLib.AppData {
                 }
 
                 return string.Format(
-                    "{1}{2}\r\n{3}{4} x {5}\n{6}",
+                    "{0}. {1}{2}\r\n{3}{4} x {5}\n{6}",
                     lsFirstLine,
                     (IsModified && !JobFinished) ? "* " : "",
                     GetAddressString(),
