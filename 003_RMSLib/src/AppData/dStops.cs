@@ -2,9 +2,7 @@ using System;
 using GenLib.Utils;
 using System.Collections.Generic;
 using System.Data;
-using GenLib.Config;
-using GenLib.FileTransfer;
-using GenLib.Gps.GoogleGeoCode;
+using static GenLib.Config;
 using System.ComponentModel;
 using RMSLib.AppData.BinCollecting;
 
@@ -378,9 +376,8 @@ namespace RMSLib.AppData
                 "", DataViewRowState.CurrentRows))
             {
                 dStopsRow stop = new dStopsRow(drv.Row);
-                // Stops sorted before the current stop are counted as strings. Because "10" sorts
-                // before "9", the count follows text order, not numeric order.
-                if (stop.DataRow[Fields.SortOrder.ToString()].ToString().CompareTo(AppVars.RStopsList.CurrentStop.DataRow[Fields.SortOrder.ToString()].ToString()) < 0)
+                // Stops sorted before the current stop are counted.
+                if ((int)stop.DataRow[Fields.SortOrder.ToString()] < (int)AppVars.RStopsList.CurrentStop.DataRow[Fields.SortOrder.ToString()])
                 {
                     changeRow++;
                 }

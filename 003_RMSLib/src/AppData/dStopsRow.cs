@@ -4,11 +4,10 @@ using System.Data;
 using System.Collections.ObjectModel;
 using System.Text;
 
-using GenLib.Config;
+using static GenLib.Config;
 using GenLib.Utils;
 using GenLib.ElvoRix;
 using GenLib.Periphery.Scale;
-using GenLib.Utils.Extensions;
 
 using RMSLib.App;
 using RMSLib.AppData.BinCollecting;
@@ -89,7 +88,7 @@ namespace RMSLib.AppData {
                 }
 
                 return string.Format(
-                    "{1}{2}\r\n{3}{4} x {5}\n{6}",
+                    "{0}. {1}{2}\r\n{3}{4} x {5}\n{6}",
                     lsFirstLine,
                     (IsModified && !JobFinished) ? "* " : "",
                     GetAddressString(),
@@ -740,8 +739,8 @@ namespace RMSLib.AppData {
             JobStatus = "F";
             IsModified = false;
 
-            // Here ModMin of 0 or below disables correction.
-            if (Vars.ModMin <= 0) {
+            // ModMin of -1 turns off correction; any other value, including 0, allows it.
+            if (Vars.ModMin == -1) {
                 CanCorrect = false;
             } else {
                 CanCorrect = true;
