@@ -5,7 +5,7 @@
  *   PUT /api/slot/0/io/relay  takes the same shape and sets the status of each relay it names;
  *                             answers {} or {"error":{"message":...,"code":...}}.
  * Usage: mono MoxaIoLogik.exe [port]   (default 8082; 0 picks a free one). Point the traffic
- * light's controller address at 127.0.0.1:<port>. Each relay change is printed; Enter stops it.
+ * light's controller address at 127.0.0.1:<port>. Each relay change is printed; it serves until stopped (Ctrl+C or a signal).
  */
 using System;
 using System.IO;
@@ -122,8 +122,8 @@ namespace MoxaIoLogik
             {
                 server.RelayChanged += (i, s) => Console.WriteLine("{0:HH:mm:ss} relay {1} {2}", DateTime.Now, i, s > 0 ? "ON" : "OFF");
                 server.Start(args.Length > 0 ? int.Parse(args[0]) : 8082);
-                Console.WriteLine("Moxa ioLogik stand-in on 127.0.0.1:{0}; Enter stops it.", server.Port);
-                Console.ReadLine();
+                Console.WriteLine("Moxa ioLogik stand-in on 127.0.0.1:{0}; Ctrl+C stops it.", server.Port);
+                Thread.Sleep(Timeout.Infinite);
             }
         }
     }
