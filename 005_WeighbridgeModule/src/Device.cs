@@ -9,6 +9,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
+using System.Threading.Tasks;
 using WeighbridgeModule.Config;
 using WeighbridgeModule.Config.PaymentTerminal;
 using WeighbridgeModule.Config.Scale;
@@ -496,16 +497,22 @@ namespace WeighbridgeModule
                 // Each controller is tied to a scale by Id. UpdateTrafficLightWhenTicketIsSaved
                 // matches on that Id, ignoring case.
                 TrafficLightController controller = new TrafficLightController(scale.Id);
-                controller.Start();
                 _trafficLightControllers.Add(controller);
             }
 
-            foreach (var light in _trafficLights)
-            {
-                // Connections start without waiting for them, so this method returns before the
-                // lights are actually connected.
-                light.ConnectAsync().FireAndForget();
-            }
+            // This method returns before the lights are connected. The controllers start once every light has
+            // tried to connect, since a light refuses to switch before that and a controller applies the weight
+            // already on its scale when it starts.
+            StartTrafficLightControllersWhenConnected(_trafficLightControllers.ToList()).FireAndForget();
+        }
+
+        private async Task StartTrafficLightControllersWhenConnected(List<TrafficLightController> controllers)
+        {
+            try { await Task.WhenAll(_trafficLights.Select(light => light.ConnectAsync())); }
+            catch (Exception ex) { Logger.Error(LogSource, "Failed to connect a traffic light: " + ex.Message); }
+            // Controllers of lights disconnected meanwhile stay stopped.
+            try { controllers.Where(_trafficLightControllers.Contains).ToList().ForEach(c => c.Start()); }
+            catch (Exception ex) { Logger.Error(LogSource, "Failed to start the traffic light controllers: " + ex.Message); }
         }
 
         public void UpdateTrafficLightWhenTicketIsSaved(string scaleId, ScaleDirection direction)

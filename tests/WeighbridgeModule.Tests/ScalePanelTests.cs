@@ -157,6 +157,24 @@ namespace WeighbridgeModule.Tests
         }
 
         [Fact]
+        public void A_truck_already_on_the_scale_when_the_lights_connect_keeps_both_lights_red()
+        {
+            using (var moxa = new MoxaIoLogikServer())
+            using (var indicator = new Indicator("general", 100))
+            {
+                moxa.Start(0);
+                indicator.ListenTcp(0);
+                indicator.Current = Reading.Parse("5000 kg");
+                var scale = AddScale(indicator.Port);
+                scale.InboundSettings.IdOfTrafficLightBeforeScale = AddLight("Entry", moxa.Port, 0, 1);
+                scale.InboundSettings.IdOfTrafficLightAfterScale = AddLight("Exit", moxa.Port, 2, 3);
+                var view = ShowDashboard(scale);
+                WaitFor(() => moxa.GetRelay(0) == 1 && moxa.GetRelay(1) == 0 && moxa.GetRelay(2) == 1 && moxa.GetRelay(3) == 0
+                    && LightsText(view) == "● Entry \"Entry\": RED|● Exit \"Exit\": RED", "both lights red");
+            }
+        }
+
+        [Fact]
         public void Unreachable_light_controller_shows_its_error_in_the_panel()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
