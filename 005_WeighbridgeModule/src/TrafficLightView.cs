@@ -10,7 +10,7 @@ namespace WeighbridgeModule
 {
     /// <summary>
     /// Shows the traffic lights before and after the scale for one direction: the light each one
-    /// shows and, while a light is not connected, its connection status and last error. The rows
+    /// shows and, while a light is not connected or its last switch failed, its connection status and last error. The rows
     /// follow the lights' change events.
     /// </summary>
     public class TrafficLightView : UserControl
@@ -81,7 +81,7 @@ namespace WeighbridgeModule
             if (light == null)
                 return;
 
-            if (light.Status != PeripheryDeviceStatus.Connected)
+            if (light.Status != PeripheryDeviceStatus.Connected || !string.IsNullOrEmpty(light.LastError))
             {
                 // The error says more than the status, in the little room there is.
                 lab.Text = string.Format("● {0} \"{1}\": {2}", place, light.Name,

@@ -153,6 +153,12 @@ namespace WeighbridgeModule.Tests
                 indicator.Current = Reading.Parse("60 kg");
                 WaitFor(() => moxa.GetRelay(0) == 0 && moxa.GetRelay(1) == 1 && moxa.GetRelay(2) == 1
                     && LightsText(view) == "● Entry \"Entry\": GREEN|● Exit \"Exit\": RED", "the entry light green");
+
+                // The controller goes away: the next switch fails, and the panel shows why.
+                moxa.Dispose();
+                indicator.Current = Reading.Parse("20000 kg");
+                var entry = Device.Instance.FindTrafficLight(scale.InboundSettings.IdOfTrafficLightBeforeScale);
+                WaitFor(() => !string.IsNullOrEmpty(entry.LastError) && LightsText(view).StartsWith("● Entry \"Entry\": " + entry.LastError + "|"), "the failed switch");
             }
         }
 

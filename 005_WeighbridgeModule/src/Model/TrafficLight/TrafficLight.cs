@@ -104,7 +104,7 @@ namespace WeighbridgeModule.Model.TrafficLight
 
             if (!string.IsNullOrEmpty(errorMsg))
             {
-                this.LastError = errorMsg;
+                this.OnErrorOccurred(errorMsg);
                 return errorMsg;
             }
 
