@@ -54,6 +54,7 @@ namespace WeighbridgeModule
             Device.Instance.Settings = Program.Settings;
             ConnectDevices();
 
+            _vm.CurrentTruckNumber = _vm.Filter.TruckNumber = txtSearch.Text.Trim();
             _vm.Filter.OpenTicketsOnly = chkOpenOnly.Checked;
             _tickets.DataSource = _vm.Tickets;
             _vm.TicketListUpdated += Vm_TicketListUpdated;

@@ -109,6 +109,13 @@ namespace WeighbridgeModule.Tests
                 Assert.True(window.WaitFor(() => grid.Rows.Count == 1));
                 Assert.Equal("Found 1 item(s) for truck \"trk002\".", window.Find<Label>("labWarning").Text);
                 Assert.Equal("4000000000006", vm.SelectedTicketNum);
+
+                // The next session's list follows the search box, which keeps its text.
+                window.Find<Button>("btnLogOff").PerformClick();
+                Application.DoEvents();
+                window.Login(TestSite.User, TestSite.Password);
+                Assert.True(window.WaitFor(() => grid.Rows.Count > 0));
+                Assert.Equal(new object[] { 1, "trk002" }, new object[] { grid.Rows.Count, window.Find<TextBox>("txtSearch").Text });
             }
         }
 
