@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using GenLib.Configuration;
+using GenLib.Periphery.Scale;
 using GenLib.Utils;
 using WeighbridgeModule.Config;
 using WeighbridgeModule.Config.PaymentTerminal;
@@ -92,6 +93,8 @@ namespace WeighbridgeModule.Tests
             var scales = Category(1);
             Click(scales, "Add scale");
             Find<TextBox>(scales, "Name").Text = "North";
+            var type = Find<ComboBox>(scales, "Scale type");
+            type.SelectedIndex = type.Items.Cast<object>().Select(type.GetItemText).ToList().IndexOf("Avery");
             Find<ComboBox>(scales, "Connection").SelectedItem = DataProviderType.Tcp;
             Find<TextBox>(scales, "TCP host").Text = "127.0.0.1";
             Click(scales, "Add light");
@@ -122,8 +125,8 @@ namespace WeighbridgeModule.Tests
             Assert.Equal("ACME", m_editor.InstallationSettings.Company);
             Assert.Equal("127.0.0.1:8082", s.TrafficLights.Single().MoxaIoLogikSettings.IpAddr);
             var scale = s.Scales.Single();
-            Assert.Equal(new object[] { "North", 1, DataProviderType.Tcp, "127.0.0.1", s.TrafficLights[0].Id },
-                new object[] { scale.Name, scale.Index, scale.DataProviderType, scale.TcpServerHostName, scale.InboundSettings.IdOfTrafficLightBeforeScale });
+            Assert.Equal(new object[] { "North", 1, ScaleType.Avery, DataProviderType.Tcp, "127.0.0.1", s.TrafficLights[0].Id },
+                new object[] { scale.Name, scale.Index, scale.TypeOfScale, scale.DataProviderType, scale.TcpServerHostName, scale.InboundSettings.IdOfTrafficLightBeforeScale });
             var camera = s.Cameras.Single();
             Assert.Equal(new object[] { "http://127.0.0.1:8081/", true, 1 }, new object[] { camera.DevicePath, camera.IsIpCamera, camera.Index });
             var link = scale.InboundSettings.LinkedCameras.Single();

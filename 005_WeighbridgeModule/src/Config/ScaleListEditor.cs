@@ -10,6 +10,7 @@ namespace WeighbridgeModule.Config
     using System.Drawing.Printing;
     using System.IO.Ports;
     using System.Linq;
+using System.Reflection;
     using System.Windows.Forms;
     using GenLib.Configuration;
     using GenLib.Periphery.Scale;
@@ -67,7 +68,9 @@ namespace WeighbridgeModule.Config
         {
             var f = new SettingFields();
             f.AddText("Name", () => s.Name, v => s.Name = v);
-            f.AddChoice("Scale type", Enum.GetValues(typeof(ScaleType)).Cast<ScaleType>().Distinct(), () => s.TypeOfScale, v => s.TypeOfScale = v);
+            // Each type under its first name (Avery, not its alias CustomGeneral), so every entry is named alike.
+            f.AddChoice("Scale type", Enum.GetValues(typeof(ScaleType)).Cast<ScaleType>().Distinct(), () => s.TypeOfScale, v => s.TypeOfScale = v,
+                v => typeof(ScaleType).GetFields(BindingFlags.Public | BindingFlags.Static).First(x => v.Equals(x.GetValue(null))).Name);
             f.AddChoice("Connection", new[] { DataProviderType.SerialPort, DataProviderType.Tcp }, () => s.DataProviderType, v => s.DataProviderType = v,
                 v => v == DataProviderType.Tcp ? "TCP" : "Serial port");
             f.AddTextChoice("Serial port", SerialPort.GetPortNames(), () => s.Port, v => s.Port = v);
