@@ -47,6 +47,20 @@ namespace WeighbridgeModule.Tests
         }
 
         [Fact]
+        public async Task TheDownloadsStartedByTheLoginCallTheServerInParallelWithoutBeingRefused()
+        {
+            // Pages of one row keep the downloads calling the server while the login screen saves the user.
+            string log = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Logs", "log.txt");
+            int refused = File.ReadAllText(log).Split(new[] { "(401) Unauthorized" }, System.StringSplitOptions.None).Length;
+            using (var site = new TestSite(folder => TestSite.EditJson(folder, "server.json", j => j["maxPageSize"] = 1)))
+            {
+                Session session = await site.LoginAndDownloadAsync();
+                Assert.All(session.DownloadManager.Items, t => Assert.Equal(DownloadStatus.Completed, t.Status));
+            }
+            Assert.Equal(refused, File.ReadAllText(log).Split(new[] { "(401) Unauthorized" }, System.StringSplitOptions.None).Length);
+        }
+
+        [Fact]
         public async Task OfflineLoginUsesTheSavedUserWhenTheServerIsDown()
         {
             using (var site = new TestSite())
