@@ -153,6 +153,30 @@ namespace WeighbridgeModule.Tests
                 indicator.Current = Reading.Parse("60 kg");
                 WaitFor(() => moxa.GetRelay(0) == 0 && moxa.GetRelay(1) == 1 && moxa.GetRelay(2) == 1
                     && LightsText(view) == "● Entry \"Entry\": GREEN|● Exit \"Exit\": RED", "the entry light green");
+
+                // The controller goes away: the next switch fails, and the panel shows why.
+                moxa.Dispose();
+                indicator.Current = Reading.Parse("20000 kg");
+                var entry = Device.Instance.FindTrafficLight(scale.InboundSettings.IdOfTrafficLightBeforeScale);
+                WaitFor(() => !string.IsNullOrEmpty(entry.LastError) && LightsText(view).StartsWith("● Entry \"Entry\": " + entry.LastError + "|"), "the failed switch");
+            }
+        }
+
+        [Fact]
+        public void A_truck_already_on_the_scale_when_the_lights_connect_keeps_both_lights_red()
+        {
+            using (var moxa = new MoxaIoLogikServer())
+            using (var indicator = new Indicator("general", 100))
+            {
+                moxa.Start(0);
+                indicator.ListenTcp(0);
+                indicator.Current = Reading.Parse("5000 kg");
+                var scale = AddScale(indicator.Port);
+                scale.InboundSettings.IdOfTrafficLightBeforeScale = AddLight("Entry", moxa.Port, 0, 1);
+                scale.InboundSettings.IdOfTrafficLightAfterScale = AddLight("Exit", moxa.Port, 2, 3);
+                var view = ShowDashboard(scale);
+                WaitFor(() => moxa.GetRelay(0) == 1 && moxa.GetRelay(1) == 0 && moxa.GetRelay(2) == 1 && moxa.GetRelay(3) == 0
+                    && LightsText(view) == "● Entry \"Entry\": RED|● Exit \"Exit\": RED", "both lights red");
             }
         }
 
