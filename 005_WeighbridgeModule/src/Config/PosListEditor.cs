@@ -1,12 +1,15 @@
 /*
  * The "POS Term." panel of the settings dialog: the payment terminals, a PC-EFTPOS client (address and port,
  * checked with PcEftPOSSettings.Validate, without which no terminal is created) or a SmartPay register (the
- * register details sent to the SmartPay cloud).
+ * register details sent to the SmartPay cloud at its URL, and its pairing with a terminal by the code the terminal
+ * shows, through SmartPayTerminal.PairAsync).
  */
 namespace WeighbridgeModule.Config
 {
     using System.Windows.Forms;
     using WeighbridgeModule.Config.PaymentTerminal;
+    using WeighbridgeModule.Model.PaymentTerminal;
+    using WeighbridgeModule.Model.PaymentTerminal.SmartPay;
     using WeighbridgeModule.Utils;
 
     public class PosListEditor : UserControl, IConfigEditor
@@ -63,6 +66,24 @@ namespace WeighbridgeModule.Config
                 f.AddText("Zip code", () => r.ZipCode, v => r.ZipCode = v);
                 f.AddText("Email", () => r.Email, v => r.Email = v);
                 f.AddText("Phone", () => r.Phone, v => r.Phone = v);
+                f.AddText("SmartPay cloud URL", () => sp.Url, v => sp.Url = v.Trim());
+                var code = f.AddText("Pairing code", () => string.Empty, v => { });
+                var pair = f.Add("Pair with the terminal", new Button { Text = "Pair", AutoSize = true }, () => { }, () => { });
+                var result = f.Add("Pairing result", new Label { AutoSize = true }, () => { }, () => { });
+                pair.Click += async (s, e) =>
+                {
+                    // The register is paired as the fields show it.
+                    f.SaveAll();
+                    pair.Enabled = false;
+                    result.Text = "Pairing...";
+                    using (var terminal = SmartPayTerminal.Create(sp))
+                    {
+                        TransactionResult paired = await terminal.PairAsync(code.Text.Trim());
+                        result.Text = paired.Result == TransactionResultEnum.OkAccepted ? "The register is paired with the terminal."
+                            : string.IsNullOrWhiteSpace(paired.Error) ? PaymentTerminalHelper.GetTransactionResultText(paired.Result) : paired.Error;
+                    }
+                    pair.Enabled = true;
+                };
             }
             return f;
         }

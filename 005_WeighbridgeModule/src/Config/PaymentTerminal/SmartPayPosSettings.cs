@@ -9,5 +9,10 @@ namespace WeighbridgeModule.Config.PaymentTerminal
     public class SmartPayPosSettings : PosSettingsBase
     {
         public SmartPayRegister Register { get; set; } = new SmartPayRegister();
+
+        /// <summary>
+        /// The SmartPay cloud's address, handed to SmartPayTerminal.Url.
+        /// </summary>
+        public string Url { get; set; } = "https://api.smart-connect.cloud/";
     }
 }

@@ -263,7 +263,7 @@ namespace WeighbridgeModule.Model.PaymentTerminal.PCEFTPOS
 
                                 OnTransaction(eftTrans);
 
-                                tranResult.Result = eftTrans.Success ? TransactionResultEnum.Successful : TransactionResultEnum.Failed;
+                                tranResult.Result = eftTrans.Success ? TransactionResultEnum.OkAccepted : TransactionResultEnum.Failed;
                                 tranResult.Detail = eftTrans;
 
                                 if (eftTrans.Success)

@@ -46,7 +46,7 @@ namespace WeighbridgeModule.Model.PaymentTerminal.PCEFTPOS
         }
 
         /// <summary>
-        /// A failed connect counts as Error, while an exception counts as Offline.
+        /// A reachable EFT-Client counts as Ready; a failed connect or an exception counts as Offline.
         /// </summary>
         public async Task<TerminalStatusResult> GetStatusAsync()
         {
@@ -56,7 +56,7 @@ namespace WeighbridgeModule.Model.PaymentTerminal.PCEFTPOS
                 {
                     var eftResult = await eft.DoConnectAsync();
 
-                    return new TerminalStatusResult(eftResult ? TerminalStatus.Online : TerminalStatus.Error, string.Empty);
+                    return new TerminalStatusResult(eftResult ? TerminalStatus.Ready : TerminalStatus.Offline, string.Empty);
                 }
             }
             catch (Exception x)

@@ -103,7 +103,7 @@ namespace WeighbridgeModule.Model.PaymentTerminal.SmartPay
                 return null;
             }
 
-            return new SmartPayTerminal { RegisterInfo = settings.Register };
+            return new SmartPayTerminal { RegisterInfo = settings.Register, Url = settings.Url };
         }
 
         public SmartPayRegister RegisterInfo { get; private set; }
