@@ -70,6 +70,7 @@ namespace WeighbridgeModule.Tests
         {
             m_main = Task.Run(() => m_site.LoginAsync()).Result.SessionViewModel;
             TestSite.WaitForDownloads(m_main.Session);
+            Assert.True(WaitFor(() => m_main.Session.WasteTypesWithPrice.Any(w => w.Code == "MSW") && Repository.TruckRepository.GetTrucks("TRK001").Count > 0));
             TicketViewModel vm = m_main.AddTicket("TRK001", 0, null, ScaleDirection.Inbound);
             vm.SetCustomer("0", m_main.Session.Customers.FindCustomer("0", false));
             vm.UpdateWasteType(m_main.Session.WasteTypesWithPrice.First(w => w.Code == "MSW" && w.ServiceFunction == TicketServiceFunction.In));
@@ -79,6 +80,8 @@ namespace WeighbridgeModule.Tests
             // SaveAsCompleted saves only an Open ticket; a new ticket is New (reported), so it is completed here as
             // Session.AddTicketAndComplete does for the ticket window.
             m_main.Session.AddTicketAndComplete(vm.Ticket);
+            Assert.NotNull(UploadedTicket(vm.Ticket.TicketNumber, t => (string)t["ticket_status"] == "C"));
+            Assert.True(WaitFor(() => !m_main.Session.UploadInProgress));
             return m_main.EditTicket(vm.Ticket.TicketNumber, null, ScaleDirection.Inbound);
         }
 
@@ -125,11 +128,20 @@ namespace WeighbridgeModule.Tests
             return form.IsDisposed ? null : result.Text;
         }
 
+        /// <summary>
+        /// Starts an upload pass, as the session's timer does, and waits until the server holds the ticket as condition wants it.
+        /// </summary>
         private JToken UploadedTicket(string number, Func<JToken, bool> condition)
         {
+            Assert.True(WaitFor(() => !m_main.Session.UploadInProgress));
+            m_main.Session.StartUploadModifiedTickets();
             JToken found = null;
-            WaitFor(() => (found = JArray.Parse(File.ReadAllText(Path.Combine(m_site.ServerFolder, "landfill.booking.json")))
-                .FirstOrDefault(t => (string)t["ticket_number"] == number && condition(t))) != null, 30);
+            Func<JArray> tickets = () =>
+            {
+                try { return JArray.Parse(File.ReadAllText(Path.Combine(m_site.ServerFolder, "landfill.booking.json"))); }
+                catch (Exception) { return new JArray(); } // being written
+            };
+            WaitFor(() => (found = tickets().FirstOrDefault(t => (string)t["ticket_number"] == number && condition(t))) != null, 30);
             return found;
         }
 
@@ -151,6 +163,71 @@ namespace WeighbridgeModule.Tests
                 Assert.Equal(vm.Ticket.TicketNumber, vm.Ticket.TransactionIDs);
                 Assert.NotNull(UploadedTicket(vm.Ticket.TicketNumber, t => (decimal)t["VoucherPayment"] == voucher));
             }
+        }
+
+        [Fact]
+        public void CardAndCashOnPcEftposSaveTheTerminalsTransactionIdAndReceipt()
+        {
+            ConnectTerminals();
+            TicketViewModel vm = CompletedTicket();
+            decimal due = vm.Ticket.GrandTotalChargeIncTax;
+            using (var form = Open(vm))
+            {
+                Assert.True(WaitFor(() => Find<Label>(form, "labTerminalStatus").Text == "The terminal is ready to process transactions."));
+                Assert.Null(Pay(form, "EFTPOS", cash: 100));
+                Assert.Equal(new[] { due, 100m, due - 100 }, new[] { vm.Ticket.PaymentAmount, vm.Ticket.CashPayment, vm.Ticket.CardPayment });
+                Assert.Equal("1", vm.Ticket.TransactionIDs);
+                Assert.Contains("PURCHASE " + (due - 100).ToString("0.00"), vm.Ticket.Receipts);
+                Assert.Contains("00 APPROVED", vm.Ticket.Receipts);
+            }
+        }
+
+        [Fact]
+        public void ACardPaymentOnSmartPayIsRefundedAndThePaymentTotalFollows()
+        {
+            ConnectTerminals();
+            TicketViewModel vm = CompletedTicket();
+            decimal due = vm.Ticket.GrandTotalChargeIncTax;
+            using (var form = Open(vm))
+                Assert.Null(Pay(form, "Weighbridge 1"));
+            Assert.Equal(new[] { due, due }, new[] { vm.Ticket.PaymentAmount, vm.Ticket.CardPayment });
+            Assert.Equal("SP000001", vm.Ticket.TransactionIDs);
+            Assert.Contains("SMARTPAY STAND-IN", vm.Ticket.Receipts);
+
+            vm = m_main.EditTicket(vm.Ticket.TicketNumber, null, ScaleDirection.Inbound);
+            using (var form = Open(vm))
+            {
+                Assert.Equal("Refund", Find<Button>(form, "btnPay").Text);
+                Assert.Equal(new[] { "Weighbridge 1" }, Find<ComboBox>(form, "cmbTerminal").Items.Cast<object>().Select(Find<ComboBox>(form, "cmbTerminal").GetItemText));
+                Find<NumericUpDown>(form, "numRefund").Value = 100;
+                Find<Button>(form, "btnPay").PerformClick();
+                Assert.True(WaitFor(() => form.IsDisposed));
+            }
+            Assert.Equal(due - 100, vm.Ticket.PaymentAmount);
+            Assert.Equal("SP000001,SP000002", vm.Ticket.TransactionIDs);
+            Assert.NotNull(UploadedTicket(vm.Ticket.TicketNumber, t => (decimal)t["payment"] == due - 100));
+        }
+
+        [Fact]
+        public void ADeclinedCardAndAnUnreachableTerminalLeaveTheTicketUnpaidWithTheTerminalsMessage()
+        {
+            var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            closed.Start();
+            int closedPort = ((System.Net.IPEndPoint)closed.LocalEndpoint).Port;
+            closed.Stop();
+            m_settings.PosTerminals.Add(new PcEftPOSSettings { Name = "Unplugged", IpAddress = "127.0.0.1", Port = closedPort });
+            ConnectTerminals();
+            TicketViewModel vm = CompletedTicket();
+            decimal due = vm.Ticket.GrandTotalChargeIncTax;
+            using (var form = Open(vm))
+            {
+                Assert.Equal("Function was failed. 05: DECLINED", Pay(form, "EFTPOS", card: 100.51m, cash: due - 100.51m));
+                Assert.Equal("Function was failed. Not connected", Pay(form, "Unplugged", card: due, cash: 0));
+                Assert.Equal("The terminal is OFFLINE.", Find<Label>(form, "labTerminalStatus").Text);
+                Assert.False(form.IsDisposed);
+            }
+            Assert.False(vm.Ticket.Paid);
+            Assert.Equal(string.Empty, vm.Ticket.TransactionIDs);
         }
     }
 }

@@ -174,5 +174,37 @@ namespace WeighbridgeModule.Tests
             Assert.True(m_editor.Visible);
             Assert.Empty(m_editor.Settings.TrafficLights);
         }
+
+        [Fact]
+        public void ASmartPayRegisterPairsWithTheTerminalsCodeAndAWrongCodeIsRefusedWithTheCloudsMessage()
+        {
+            TestSite.TakeWindowsFormsContext();
+            using (var cloud = new SmartPayCloud.SmartPayCloudServer("123456"))
+            {
+                cloud.Start(0);
+                var pos = Category(4);
+                Click(pos, "Add SmartPay");
+                Find<TextBox>(pos, "SmartPay cloud URL").Text = "http://127.0.0.1:" + cloud.Port + "/";
+                Find<TextBox>(pos, "Register name").Text = "Weighbridge 1";
+                Func<string, string> pair = code =>
+                {
+                    Find<TextBox>(pos, "Pairing code").Text = code;
+                    Label result = Find<Label>(pos, "Pairing result");
+                    result.Text = "";
+                    Click(pos, "Pair with the terminal");
+                    DateTime end = DateTime.Now.AddSeconds(20);
+                    while ((result.Text == "" || result.Text == "Pairing...") && DateTime.Now < end) Application.DoEvents();
+                    return result.Text;
+                };
+                Assert.Equal("Pairing code \"654321\" is not valid for this terminal.", pair("654321"));
+                Assert.Equal("The register is paired with the terminal.", pair("123456"));
+                Click(m_editor, "btnOk");
+                var smartPay = (SmartPayPosSettings)m_editor.Settings.PosTerminals.Single();
+                Assert.Equal(new[] { "http://127.0.0.1:" + cloud.Port + "/", "Weighbridge 1" }, new[] { smartPay.Url, smartPay.Register.Name });
+                var status = System.Threading.Tasks.Task.Run(() => Model.PaymentTerminal.SmartPay.SmartPayTerminal.Create(smartPay).GetStatusAsync()).Result;
+                Assert.Equal(Model.PaymentTerminal.TerminalStatus.Ready, status.Status);
+            }
+            TestSite.ForgetUiThread();
+        }
     }
 }
