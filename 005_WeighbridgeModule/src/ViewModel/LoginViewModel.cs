@@ -62,19 +62,11 @@ namespace WeighbridgeModule.ViewModel
                 using (TextWriter txtWriter = new StreamWriter(_lastUserFilename))
                 {
                     XmlSerializer xmlSerializer = new XmlSerializer(typeof(User));
-                    // The password is kept in memory only and is not written to disk.
-                    string password = this.User.Password;
-                    // The finally block restores the password even if serialization throws, so the
-                    // in-memory user keeps it.
-                    try
-                    {
-                        this.User.Password = null;
-                        xmlSerializer.Serialize(txtWriter, this.User);
-                    }
-                    finally
-                    {
-                        this.User.Password = password;
-                    }
+                    // The password is kept in memory only and is not written to disk. A copy is
+                    // written without it: the session's downloads read the user's password meanwhile.
+                    User saved = (User)General.CopyFrom(this.User);
+                    saved.Password = null;
+                    xmlSerializer.Serialize(txtWriter, saved);
                 }
             }
             catch (IOException ex)
