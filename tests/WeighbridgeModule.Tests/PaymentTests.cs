@@ -166,7 +166,7 @@ namespace WeighbridgeModule.Tests
         }
 
         [Fact]
-        public void CardAndCashOnPcEftposSaveTheTerminalsTransactionIdAndReceipt()
+        public void AVoucherAmountCashAndCardOnPcEftposSaveTheTerminalsTransactionIdAndReceipt()
         {
             ConnectTerminals();
             TicketViewModel vm = CompletedTicket();
@@ -174,10 +174,10 @@ namespace WeighbridgeModule.Tests
             using (var form = Open(vm))
             {
                 Assert.True(WaitFor(() => Find<Label>(form, "labTerminalStatus").Text == "The terminal is ready to process transactions."));
-                Assert.Null(Pay(form, "EFTPOS", cash: 100));
-                Assert.Equal(new[] { due, 100m, due - 100 }, new[] { vm.Ticket.PaymentAmount, vm.Ticket.CashPayment, vm.Ticket.CardPayment });
+                Assert.Null(Pay(form, "EFTPOS", voucher: 50, cash: 100));
+                Assert.Equal(new[] { due, 50m, 100m, due - 150 }, new[] { vm.Ticket.PaymentAmount, vm.Ticket.VoucherPayment, vm.Ticket.CashPayment, vm.Ticket.CardPayment });
                 Assert.Equal("1", vm.Ticket.TransactionIDs);
-                Assert.Contains("PURCHASE " + (due - 100).ToString("0.00"), vm.Ticket.Receipts);
+                Assert.Contains("PURCHASE " + (due - 150).ToString("0.00"), vm.Ticket.Receipts);
                 Assert.Contains("00 APPROVED", vm.Ticket.Receipts);
             }
         }
