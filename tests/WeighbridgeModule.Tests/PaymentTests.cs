@@ -77,8 +77,7 @@ namespace WeighbridgeModule.Tests
             vm.UseManualWeightIn(new WeightData(20000m, UnitOfMessure.Kg));
             vm.UseManualWeightOut(new WeightData(9500m, UnitOfMessure.Kg));
             Task.Run(() => vm.RecalculateTotalChargeAsync()).Wait();
-            // SaveAsCompleted saves only an Open ticket; a new ticket is New (reported), so it is completed here as
-            // Session.AddTicketAndComplete does for the ticket window.
+            // Completed as the ticket window's SaveAsCompleted completes a new ticket.
             m_main.Session.AddTicketAndComplete(vm.Ticket);
             Assert.NotNull(UploadedTicket(vm.Ticket.TicketNumber, t => (string)t["ticket_status"] == "C"));
             Assert.True(WaitFor(() => !m_main.Session.UploadInProgress));
@@ -223,7 +222,7 @@ namespace WeighbridgeModule.Tests
             {
                 Assert.Equal("Function was failed. 05: DECLINED", Pay(form, "EFTPOS", card: 100.51m, cash: due - 100.51m));
                 Assert.Equal("Function was failed. Not connected", Pay(form, "Unplugged", card: due, cash: 0));
-                Assert.Equal("The terminal is OFFLINE.", Find<Label>(form, "labTerminalStatus").Text);
+                Assert.True(WaitFor(() => Find<Label>(form, "labTerminalStatus").Text == "The terminal is OFFLINE."));
                 Assert.False(form.IsDisposed);
             }
             Assert.False(vm.Ticket.Paid);

@@ -157,7 +157,7 @@ namespace WeighbridgeModule.TicketEditorViews
             }
             labTerminalStatus.Text = "Checking the terminal...";
             TerminalStatusResult status = await terminal.GetStatusAsync();
-            if (terminal == SelectedTerminal)
+            if (!IsDisposed && terminal == SelectedTerminal)
             {
                 labTerminalStatus.Text = WithError(PaymentTerminalHelper.GetTerminalStatusText(status.Status), status.Error);
             }
@@ -166,6 +166,15 @@ namespace WeighbridgeModule.TicketEditorViews
         private static string WithError(string text, string error)
         {
             return string.IsNullOrWhiteSpace(error) ? text : text + " " + error;
+        }
+
+        /// <summary>
+        /// The window stays open while a terminal works on a transaction, so its answer is always saved or shown.
+        /// </summary>
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            e.Cancel = e.Cancel || !btnCancel.Enabled;
+            base.OnFormClosing(e);
         }
 
         private void SetBusy(bool busy, string message)
