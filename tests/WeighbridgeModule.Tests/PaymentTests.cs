@@ -128,19 +128,26 @@ namespace WeighbridgeModule.Tests
         }
 
         /// <summary>
-        /// Starts an upload pass, as the session's timer does, and waits until the server holds the ticket as condition wants it.
+        /// Starts upload passes, as the session's timer does, until the server holds the ticket as condition wants it.
         /// </summary>
         private JToken UploadedTicket(string number, Func<JToken, bool> condition)
         {
-            Assert.True(WaitFor(() => !m_main.Session.UploadInProgress));
-            m_main.Session.StartUploadModifiedTickets();
             JToken found = null;
+            DateTime nextPass = DateTime.MinValue;
             Func<JArray> tickets = () =>
             {
                 try { return JArray.Parse(File.ReadAllText(Path.Combine(m_site.ServerFolder, "landfill.booking.json"))); }
                 catch (Exception) { return new JArray(); } // being written
             };
-            WaitFor(() => (found = tickets().FirstOrDefault(t => (string)t["ticket_number"] == number && condition(t))) != null, 30);
+            WaitFor(() =>
+            {
+                if (DateTime.Now > nextPass && !m_main.Session.UploadInProgress)
+                {
+                    m_main.Session.StartUploadModifiedTickets();
+                    nextPass = DateTime.Now.AddSeconds(5);
+                }
+                return (found = tickets().FirstOrDefault(t => (string)t["ticket_number"] == number && condition(t))) != null;
+            }, 30);
             return found;
         }
 

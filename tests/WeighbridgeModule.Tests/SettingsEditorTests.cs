@@ -171,6 +171,11 @@ namespace WeighbridgeModule.Tests
             Click(Category(4), "Add PC-EFTPOS");
             refused = Answering("OK", () => Click(m_editor, "btnOk"));
             Assert.Equal(new[] { "PC-EFTPOS terminal \"PC-EFTPOS\": enter the address of its EFT-Client and a port from 1 to 65535." }, refused);
+            Click(Category(4), "Remove");
+            Click(Category(4), "Add SmartPay");
+            Find<TextBox>(Category(4), "SmartPay cloud URL").Text = "";
+            refused = Answering("OK", () => Click(m_editor, "btnOk"));
+            Assert.Equal(new[] { "SmartPay terminal \"SmartPay\": enter the SmartPay cloud URL, e.g. https://api.smart-connect.cloud/." }, refused);
             Assert.True(m_editor.Visible);
             Assert.Empty(m_editor.Settings.TrafficLights);
         }

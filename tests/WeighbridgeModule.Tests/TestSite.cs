@@ -121,13 +121,16 @@ namespace WeighbridgeModule.Tests
         }
 
         /// <summary>
-        /// Logs off as the main window does, and waits for the cancelled downloads to end.
+        /// Logs off as the main window does, and waits for the cancelled downloads to end. A logged-off session goes
+        /// on uploading the local tickets (the login screen shows how far); its next pass is put off here, since the
+        /// next test's tickets share the local database but belong to another server.
         /// </summary>
         public void LogOff(MainViewModel vm)
         {
             _loggedIn.Remove(vm);
             vm.LogOff();
             WaitForDownloads(vm.Session);
+            vm.Session.StartUploadModifiedTickets(int.MaxValue / 1000);
         }
 
         public void Dispose()

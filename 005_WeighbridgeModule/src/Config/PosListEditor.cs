@@ -27,7 +27,9 @@ namespace WeighbridgeModule.Config
                 m_list.Describe = o => string.Format("{0} ({1})", string.IsNullOrWhiteSpace(((PosSettingsBase)o).Name) ? "(no name)" : ((PosSettingsBase)o).Name, o is PcEftPOSSettings ? "PC-EFTPOS" : "SmartPay");
                 m_list.FieldsFor = o => PosFields((PosSettingsBase)o);
                 m_list.Validate = o => o is PcEftPOSSettings pc && !pc.Validate()
-                    ? string.Format("PC-EFTPOS terminal \"{0}\": enter the address of its EFT-Client and a port from 1 to 65535.", pc.Name) : null;
+                    ? string.Format("PC-EFTPOS terminal \"{0}\": enter the address of its EFT-Client and a port from 1 to 65535.", pc.Name)
+                    : o is SmartPayPosSettings sp && !System.Uri.IsWellFormedUriString(sp.Url, System.UriKind.Absolute)
+                    ? string.Format("SmartPay terminal \"{0}\": enter the SmartPay cloud URL, e.g. https://api.smart-connect.cloud/.", sp.Name) : null;
                 m_list.AddButton("Add PC-EFTPOS", () => new PcEftPOSSettings { Name = "PC-EFTPOS" });
                 m_list.AddButton("Add SmartPay", () => new SmartPayPosSettings { Name = "SmartPay" });
                 this.Controls.Add(m_list);
@@ -76,11 +78,19 @@ namespace WeighbridgeModule.Config
                     f.SaveAll();
                     pair.Enabled = false;
                     result.Text = "Pairing...";
-                    using (var terminal = SmartPayTerminal.Create(sp))
+                    try
                     {
-                        TransactionResult paired = await terminal.PairAsync(code.Text.Trim());
-                        result.Text = paired.Result == TransactionResultEnum.OkAccepted ? "The register is paired with the terminal."
-                            : string.IsNullOrWhiteSpace(paired.Error) ? PaymentTerminalHelper.GetTransactionResultText(paired.Result) : paired.Error;
+                        using (var terminal = SmartPayTerminal.Create(sp))
+                        {
+                            TransactionResult paired = await terminal.PairAsync(code.Text.Trim());
+                            result.Text = paired.Result == TransactionResultEnum.OkAccepted ? "The register is paired with the terminal."
+                                : string.IsNullOrWhiteSpace(paired.Error) ? PaymentTerminalHelper.GetTransactionResultText(paired.Result) : paired.Error;
+                        }
+                    }
+                    catch (System.Exception ex)
+                    {
+                        // e.g. a cloud URL that is no URL
+                        result.Text = ex.Message;
                     }
                     pair.Enabled = true;
                 };

@@ -156,7 +156,16 @@ namespace WeighbridgeModule.TicketEditorViews
                 return;
             }
             labTerminalStatus.Text = "Checking the terminal...";
-            TerminalStatusResult status = await terminal.GetStatusAsync();
+            TerminalStatusResult status;
+            try
+            {
+                status = await terminal.GetStatusAsync();
+            }
+            catch (Exception ex)
+            {
+                // e.g. a SmartPay cloud URL that is no URL
+                status = new TerminalStatusResult(TerminalStatus.Unknown, ex.Message);
+            }
             if (!IsDisposed && terminal == SelectedTerminal)
             {
                 labTerminalStatus.Text = WithError(PaymentTerminalHelper.GetTerminalStatusText(status.Status), status.Error);
