@@ -58,14 +58,14 @@ namespace WeighbridgeModule.TicketEditorViews
 			await LoadCustomerInfo();
 			// The customer and price are picked automatically only for in-progress tickets; other
 			// statuses just show the loaded details.
-			if (ViewModel.Ticket.Status == Ticket.TicketStatus.TicketStatusInProgress)
+			if (ViewModel.Ticket.Status == TicketStatus.New)
 			{
 				if (m_customer != null)
 				{
 					// Only cash-customer billing entries for this customer number count. One match
 					// is applied at once, several open the customer dialog so staff pick one, and
 					// none clears any price.
-					var cashCustomers = BillingRepository.GetAllBillingInfo().FindAll(x => x.Source == BillingInfo.BillingSource.SourceFromDalvaria
+					var cashCustomers = BillingRepository.GetAllBillingInfo().FindAll(x => x.Source == BillingInfoSource.Customer
 						&& x.CustomerNumber == m_customer.CustomerNumber);
 					if (cashCustomers != null)
 					{
@@ -272,7 +272,7 @@ namespace WeighbridgeModule.TicketEditorViews
 			Shared.SetLabelText(labCustName, name, "N/A");
 			Shared.SetLabelText(labCustAddr, addr, "N/A");
 
-			if (customer != null && customer.Status != Customer.CustomerStatus.CustomerStatusNormal)
+			if (customer != null && customer.Status != CustomerStatus.Account)
 			{
 				labCustStatus.Text = customer.Status.ToString();
 				labCustStatus.Visible = true;

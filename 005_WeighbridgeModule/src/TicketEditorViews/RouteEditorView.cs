@@ -1,4 +1,3 @@
-using GenLib.WinForm;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -285,7 +284,7 @@ namespace WeighbridgeModule.TicketEditorViews
             // 
             // imageList1
             // 
-            this.imageList1.ImageStream = (ImageListStreamer)resources.GetObject("imageList1.ImageStream");
+            this.imageList1.Images.Add(Resources.Checkmark2);
             this.imageList1.TransparentColor = Color.Transparent;
             this.imageList1.Images.SetKeyName(0, "Checkmark.png");
             // 
