@@ -139,6 +139,48 @@ namespace WeighbridgeModule
             await _vm.SearchLocalTickets();
         }
 
+        /// <summary>
+        /// A new ticket for the truck typed in the search box.
+        /// </summary>
+        void btnNew_Click(object sender, EventArgs e)
+        {
+            _vm.CurrentTruckNumber = txtSearch.Text.Trim();
+            if (string.IsNullOrEmpty(_vm.CurrentTruckNumber))
+            {
+                MessageBox.Show(this, "Type the truck number in the search box first.", "New ticket", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                return;
+            }
+            OpenTicket(() => _vm.AddTicket(_vm.CurrentTruckNumber, 0, null, ScaleDirection.Inbound));
+        }
+
+        void btnEdit_Click(object sender, EventArgs e)
+        {
+            if (!_vm.EditTicketEnabled) return;
+            OpenTicket(() => _vm.EditTicket(_vm.SelectedTicketNum, null, ScaleDirection.Inbound));
+        }
+
+        /// <summary>
+        /// The ticket window on the view model made; the list is searched again after it closes.
+        /// </summary>
+        async void OpenTicket(Func<TicketViewModel> makeViewModel)
+        {
+            TicketViewModel ticketVm;
+            try
+            {
+                ticketVm = makeViewModel();
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(LogSource, $"Failed to open the ticket: {ex.Message}");
+                MessageBox.Show(this, $"Failed to open the ticket: {ex.Message}", "Ticket", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+            using (ticketVm)
+            using (var form = new TicketEditorForm { ViewModel = ticketVm })
+                form.ShowDialog(this);
+            await _vm.SearchLocalTickets();
+        }
+
         async void btnRefresh_Click(object sender, EventArgs e)
         {
             await _vm.DownloadLatestTickets();
@@ -230,6 +272,8 @@ namespace WeighbridgeModule
 
         private Panel panelMain;
         private FlowLayoutPanel panelToolbar;
+        private Button btnNew;
+        private Button btnEdit;
         private Button btnRefresh;
         private Button btnSettings;
         private Button btnLogOff;
@@ -248,6 +292,8 @@ namespace WeighbridgeModule
         {
             panelMain = new Panel { Dock = DockStyle.Fill };
             panelToolbar = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true, Padding = new Padding(3) };
+            btnNew = new Button { Name = "btnNew", Text = "&New", Size = new Size(100, 30) };
+            btnEdit = new Button { Name = "btnEdit", Text = "&Edit", Size = new Size(100, 30) };
             btnRefresh = new Button { Name = "btnRefresh", Text = "&Refresh", Size = new Size(100, 30) };
             btnSettings = new Button { Name = "btnSettings", Text = "&Settings...", Size = new Size(100, 30) };
             btnLogOff = new Button { Name = "btnLogOff", Text = "Log &off", Size = new Size(100, 30) };
@@ -275,6 +321,9 @@ namespace WeighbridgeModule
             labUploadingStatus = new ToolStripStatusLabel { Name = "labUploadingStatus" };
             timerStatus = new Timer { Interval = 10 * 1000 };
 
+            btnNew.Click += btnNew_Click;
+            btnEdit.Click += btnEdit_Click;
+            gridTickets.CellDoubleClick += (s, e) => { if (e.RowIndex >= 0) btnEdit_Click(s, e); };
             btnRefresh.Click += btnRefresh_Click;
             btnSettings.Click += btnSettings_Click;
             btnLogOff.Click += btnLogOff_Click;
@@ -284,7 +333,7 @@ namespace WeighbridgeModule
             gridTickets.SelectionChanged += gridTickets_SelectionChanged;
             timerStatus.Tick += (s, e) => RefreshUploadStatus();
 
-            panelToolbar.Controls.AddRange(new Control[] { btnRefresh, btnSettings, btnLogOff, txtSearch, btnSearch, chkOpenOnly });
+            panelToolbar.Controls.AddRange(new Control[] { btnNew, btnEdit, btnRefresh, btnSettings, btnLogOff, txtSearch, btnSearch, chkOpenOnly });
             statusStrip.Items.AddRange(new ToolStripItem[] { labUploadStatus, labUploadingStatus });
             panelMain.Controls.Add(gridTickets);
             panelMain.Controls.Add(labWarning);

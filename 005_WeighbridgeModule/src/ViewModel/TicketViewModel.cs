@@ -24,14 +24,14 @@ namespace WeighbridgeModule.ViewModel
         #region Constructors
 
         /// <summary>
-        /// A ticket that is no longer Open is edited on a copy, and the original is kept in
+        /// A ticket that is no longer New (it has been saved) is edited on a copy, and the original is kept in
         /// _originalTicket. The save methods later copy the edited fields back onto that original
-        /// and switch Ticket to it. An Open ticket is edited in place.
+        /// and switch Ticket to it. A New ticket is edited in place.
         /// </summary>
         public TicketViewModel(Session session, Ticket ticket)
         {
             Session = session;
-            if (ticket.Status != TicketStatus.Open)
+            if (ticket.Status != TicketStatus.New)
             {
                 //Make a copy from the original ticket.
                 _originalTicket = ticket;
@@ -127,7 +127,7 @@ namespace WeighbridgeModule.ViewModel
         /// </summary>
         public void Init()
         {
-            if (Ticket.Status != TicketStatus.Open)
+            if (Ticket.Status != TicketStatus.New)
             {
                 UpdateTruckTrailerBySpiltWeightType(Ticket.SplitWeightType);
             }
@@ -580,7 +580,7 @@ namespace WeighbridgeModule.ViewModel
         {
             get
             {
-                return Ticket.Status == TicketStatus.Open;
+                return Ticket.Status == TicketStatus.New;
             }
         }
 
@@ -736,7 +736,7 @@ namespace WeighbridgeModule.ViewModel
             {
                 // Correction is offered only on a non-Open ticket that is neither completed nor
                 // paid, and only once per view model.
-                return !IsMakingCorrection && !CriticalFieldsReadOnly && (Ticket.Status != TicketStatus.Open);
+                return !IsMakingCorrection && !CriticalFieldsReadOnly && (Ticket.Status != TicketStatus.New);
             }
         }
 
@@ -883,7 +883,7 @@ namespace WeighbridgeModule.ViewModel
         {
             get
             {
-                return (!CriticalFieldsReadOnly && ((Ticket.Status == TicketStatus.Open) || IsMakingCorrection));
+                return (!CriticalFieldsReadOnly && ((Ticket.Status == TicketStatus.New) || IsMakingCorrection));
             }
         }
         public bool HaulerNumberEnabled
@@ -3841,13 +3841,13 @@ namespace WeighbridgeModule.ViewModel
 
             if (Ticket.IsSubTicket)
             {
-                Ticket.Status = TicketStatus.Open;
+                Ticket.Status = TicketStatus.New;
                 return;
             }
 
 
             Logger.Info(LogSource, $"Saving ticket: {Ticket}");
-            if (Ticket.Status == TicketStatus.Open)
+            if (Ticket.Status == TicketStatus.New)
             {
                 Session.AddTicket(Ticket);
             }
@@ -3877,7 +3877,7 @@ namespace WeighbridgeModule.ViewModel
             //Make Payment -> Save();
             Ticket.Pay(voucher, voucherInPercentage, cash, card, transactionId, receipt);
 
-            if (Ticket.Status == TicketStatus.Open)
+            if (Ticket.Status == TicketStatus.New)
             {
                 if (completeAfterPay)
                 {
@@ -3936,7 +3936,7 @@ namespace WeighbridgeModule.ViewModel
             this.SaveSplitWeightInfo();
 
             Logger.Info(LogSource, $"Saving As Completed ticket: {Ticket}");
-            if (Ticket.Status == TicketStatus.Open)
+            if (Ticket.Status == TicketStatus.New)
             {
                 Session.AddTicketAndComplete(Ticket);
             }
