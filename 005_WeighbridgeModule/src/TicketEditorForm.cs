@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using GenLib.Utils;
 using RMSLib.AppData;
+using WeighbridgeModule.Helper;
 using WeighbridgeModule.Model;
 using WeighbridgeModule.TicketEditorViews;
 using WeighbridgeModule.Utils;
@@ -14,7 +15,7 @@ namespace WeighbridgeModule
 {
     /// <summary>
     /// The ticket window: the weight, booking and route editor views of one TicketViewModel, its
-    /// waste and container type, charge, sub-tickets and the view model's validation. Save and
+    /// waste type, container type and sub-location, charge, sub-tickets and the view model's validation. Save and
     /// Complete are refused while the view model reports errors for them; after a master ticket is
     /// saved the traffic lights are switched for the truck. A sub-ticket opens in a window of its
     /// own kind. The picture list and the Pay, Refund and Print buttons have their places here for
@@ -43,9 +44,13 @@ namespace WeighbridgeModule
             set
             {
                 _viewModel = value;
+                // The views show the validation as they load.
+                value.Validate();
                 weightEditorView.ViewModel = value;
                 bookingEditorView.ViewModel = value;
                 routeEditorView.ViewModel = value;
+                // The booking view takes the customer number from its label when it loads.
+                bookingEditorView.RefreshView();
             }
         }
 
@@ -56,8 +61,9 @@ namespace WeighbridgeModule
             Ticket ticket = vm.Ticket;
             Text = (ticket.IsSubTicket ? "Sub-ticket of #" + ticket.MasterTicketNumber : "Ticket #" + vm.TicketNumber) + " - " + ticket.TruckNumber;
 
-            cmbWasteType.DisplayMember = nameof(WasteType.Description);
-            cmbWasteType.Items.AddRange(vm.Session.WasteTypes.Where(x => x.Active || x.Code == ticket.WasteType).Cast<object>().ToArray());
+            // The waste types that have a price, one for each service function.
+            cmbWasteType.Format += (s, ev) => { var w = (WasteType)ev.ListItem; ev.Value = $"{w.Code} {w.Description} ({w.ServiceFunction})"; };
+            cmbWasteType.Items.AddRange(vm.Session.WasteTypesWithPrice.Where(x => x.Active || x.Code == ticket.WasteType).Cast<object>().ToArray());
             cmbContainerType.DisplayMember = nameof(ContainerType.Description);
             cmbContainerType.Items.AddRange(vm.Session.ContainerTypes.Where(x => vm.ContainerTypeSupportedByTruck(x.Code, vm.Truck)).Cast<object>().ToArray());
 
@@ -104,10 +110,13 @@ namespace WeighbridgeModule
             Ticket ticket = vm.Ticket;
             _refreshing = true;
             labTicket.Text = $"#{vm.TicketNumber}  {vm.Status}  Truck {ticket.TruckNumber} {ticket.TruckPlateNumber}";
-            cmbWasteType.SelectedItem = cmbWasteType.Items.Cast<WasteType>().FirstOrDefault(x => x.Code == ticket.WasteType);
+            cmbWasteType.SelectedItem = cmbWasteType.Items.Cast<WasteType>().FirstOrDefault(x => x.Code == ticket.WasteType && x.ServiceFunction == ticket.ServiceFunction);
             cmbContainerType.SelectedItem = cmbContainerType.Items.Cast<ContainerType>().FirstOrDefault(x => x.Code == ticket.ContainerType);
             _refreshing = false;
-            cmbWasteType.Enabled = vm.WasteTypeEnabled;
+            cmbSubLocation.Items.Clear();
+            cmbSubLocation.Items.AddRange(vm.GetMatchedSubLocations().Cast<object>().ToArray());
+            cmbSubLocation.SelectedItem = cmbSubLocation.Items.Cast<Vendor>().FirstOrDefault(x => SiteNumHelper.IsSame(x.Id, ticket.SubLocationId));
+            cmbWasteType.Enabled = cmbSubLocation.Enabled = vm.WasteTypeEnabled;
             cmbContainerType.Enabled = vm.ContainerTypeEnabled;
 
             weightEditorView.RefreshView();
@@ -181,6 +190,12 @@ namespace WeighbridgeModule
                 form.ShowDialog(this);
             }
             ticket.WasteTypeQuestionsAnswers = Question.ConcateQuestionsAnswers(questions);
+        }
+
+        void cmbSubLocation_SelectionChangeCommitted(object sender, EventArgs e)
+        {
+            ViewModel.UpdateSubLocation(cmbSubLocation.SelectedIndex);
+            ViewModel.Validate();
         }
 
         async void cmbContainerType_SelectionChangeCommitted(object sender, EventArgs e)
@@ -303,6 +318,7 @@ namespace WeighbridgeModule
         private Label labTicket;
         private ComboBox cmbWasteType;
         private ComboBox cmbContainerType;
+        private ComboBox cmbSubLocation;
         private WeightEditorView weightEditorView;
         private BookingEditorView bookingEditorView;
         private RouteEditorView routeEditorView;
@@ -326,6 +342,7 @@ namespace WeighbridgeModule
             labTicket = new Label { Name = "labTicket", AutoSize = true, Margin = new Padding(3, 8, 20, 3), Font = new Font(Font, FontStyle.Bold) };
             cmbWasteType = new ComboBox { Name = "cmbWasteType", DropDownStyle = ComboBoxStyle.DropDownList, Width = 170 };
             cmbContainerType = new ComboBox { Name = "cmbContainerType", DropDownStyle = ComboBoxStyle.DropDownList, Width = 140 };
+            cmbSubLocation = new ComboBox { Name = "cmbSubLocation", DropDownStyle = ComboBoxStyle.DropDownList, Width = 150, DisplayMember = nameof(Vendor.Name) };
             weightEditorView = new WeightEditorView { Name = "weightEditorView" };
             bookingEditorView = new BookingEditorView { Name = "bookingEditorView" };
             routeEditorView = new RouteEditorView { Name = "routeEditorView" };
@@ -346,7 +363,8 @@ namespace WeighbridgeModule
 
             var header = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 34 };
             header.Controls.AddRange(new Control[] { labTicket, new Label { Text = "Waste:", AutoSize = true, Margin = new Padding(3, 8, 0, 3) }, cmbWasteType,
-                new Label { Text = "Container:", AutoSize = true, Margin = new Padding(3, 8, 0, 3) }, cmbContainerType });
+                new Label { Text = "Container:", AutoSize = true, Margin = new Padding(3, 8, 0, 3) }, cmbContainerType,
+                new Label { Text = "Sub-location:", AutoSize = true, Margin = new Padding(3, 8, 0, 3) }, cmbSubLocation });
             var editors = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true };
             panelSubTickets.Controls.AddRange(new Control[] { lstSubTickets, btnAddSubTicket, btnEditSubTicket });
             editors.Controls.AddRange(new Control[] { weightEditorView, bookingEditorView, routeEditorView, panelSubTickets });
@@ -355,6 +373,7 @@ namespace WeighbridgeModule
 
             cmbWasteType.SelectionChangeCommitted += cmbWasteType_SelectionChangeCommitted;
             cmbContainerType.SelectionChangeCommitted += cmbContainerType_SelectionChangeCommitted;
+            cmbSubLocation.SelectionChangeCommitted += cmbSubLocation_SelectionChangeCommitted;
             lstSubTickets.SelectedIndexChanged += (s, e) => RefreshButtons();
             btnAddSubTicket.Click += btnAddSubTicket_Click;
             btnEditSubTicket.Click += btnEditSubTicket_Click;

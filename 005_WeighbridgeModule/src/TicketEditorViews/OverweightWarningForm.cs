@@ -93,9 +93,9 @@ namespace WeighbridgeModule.TicketEditorViews
             offence.TrailerID = truck.TrailerId;
             offence.Weight = exceededLimit.GrossWeight;
             offence.MaxWeight = exceededLimit.MaxWeight;
-            // A combined limit counts as Mixed. Otherwise a negative TrailerIndex means the truck
-            // itself, and any other index means a trailer.
-            offence.OverweightType = exceededLimit.IsCombined ? OverweightType.Mixed : exceededLimit.TrailerIndex < 0 ? OverweightType.Truck : OverweightType.Trailer;
+            // A combined limit counts as Mixed. Otherwise TrailerIndex 0 means the truck itself,
+            // and any other index means a trailer.
+            offence.OverweightType = exceededLimit.IsCombined ? OverweightType.Mixed : exceededLimit.TrailerIndex <= 0 ? OverweightType.Truck : OverweightType.Trailer;
 
             labDateTime.Text = $"{offence.Time.ToShortDateString()} {offence.Time.ToString("HH:mm:ss")}";
             labTruckNum.Text = offence.TruckNum; 

@@ -508,6 +508,8 @@ namespace WeighbridgeModule.TicketEditorViews
             m_overweightWarningForm.Show(this);
           }
 
+          // An open form follows the limit exceeded now (e.g. the combined limit after the truck's).
+          m_overweightWarningForm.ExceededLimit = _exceededWeightLimit;
           m_overweightWarningForm.Refresh();
           // The flag is set even when the form was already open, so it records that the warning
           // has been shown at least once.
