@@ -35,6 +35,7 @@ namespace WeighbridgeModule.Tests
         private readonly System.Windows.Forms.Timer m_answer = new System.Windows.Forms.Timer { Interval = 50 };
         private readonly List<KeyValuePair<Type, Func<Form, bool>>> m_dialogs = new List<KeyValuePair<Type, Func<Form, bool>>>();
         private readonly List<string> m_messages = new List<string>();
+        private readonly Dictionary<Form, DateTime> m_opened = new Dictionary<Form, DateTime>();
         private readonly ScaleSettings m_scale;
 
         public TicketWindowTests()
@@ -86,6 +87,14 @@ namespace WeighbridgeModule.Tests
                 {
                     m_messages.Add(form.Text + ": " + form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
                     form.DialogResult = DialogResult.Yes;
+                    continue;
+                }
+                // A dialog nobody answers fails the test instead of hanging it.
+                if (form.Modal && !m_opened.ContainsKey(form)) m_opened[form] = DateTime.Now;
+                if (form.Modal && DateTime.Now - m_opened[form] > TimeSpan.FromSeconds(45))
+                {
+                    m_messages.Add("Unanswered: " + form.Text);
+                    form.DialogResult = DialogResult.Abort;
                     continue;
                 }
                 int i = m_dialogs.FindIndex(d => d.Key == form.GetType());
@@ -273,7 +282,9 @@ namespace WeighbridgeModule.Tests
             string number = vm.Ticket.TicketNumber;
             vm.Dispose();
             form.Dispose();
-            m_vm.SearchLocalTickets().Wait();
+            m_vm.Filter.OpenTicketsOnly = true;
+            Task search = m_vm.SearchLocalTickets();
+            Assert.True(WaitFor(() => search.IsCompleted));
             Assert.Contains(m_vm.Tickets, t => t.TicketNumber == number);
             m_vm.Session.StartUploadModifiedTickets();
             Assert.True(WaitFor(() => ServerTicket(number) != null), "the ticket reaches the server");
@@ -348,6 +359,7 @@ namespace WeighbridgeModule.Tests
                     if (step == 0)
                     {
                         if (t.WasteType != "GW") Choose<WasteType>(sub, "cmbWasteType", w => w.Code == "GW");
+                        Choose<Vendor>(sub, "cmbSubLocation", v => v.Id.StartsWith("400."));
                         Answer<ManualWeightInputForm>(f => { TypeWeight(f, 3000); return true; });
                         Later(sub, "btnModifyWeightIn");
                     }
@@ -356,7 +368,7 @@ namespace WeighbridgeModule.Tests
                         Answer<ManualWeightInputForm>(f => { TypeWeight(f, weightOut); return true; });
                         Later(sub, "btnModifyWeightOut");
                     }
-                    else if (t.WeightOut.AmountInKg == weightOut)
+                    else if (t.WeightOut.AmountInKg == weightOut && Find<Button>(sub, "btnSave").Enabled)
                     {
                         Later(sub, "btnSave");
                         return true;
@@ -387,8 +399,9 @@ namespace WeighbridgeModule.Tests
         [Fact]
         public void AMissingWasteTypeIsRefusedAndAnOverweightTruckGetsTheWarningWithItsDriver()
         {
+            // TRK112's customer has no price of its own that would give the ticket a waste type.
             SetScale("30000 kg");
-            TicketEditorForm form = NewTicket("TRK001", null);
+            TicketEditorForm form = NewTicket("TRK112", null);
             TicketViewModel vm = form.ViewModel;
             Assert.False(Find<Button>(form, "btnSave").Enabled);
             Assert.Contains("Waste Type cannot be empty.", Find<Label>(form, "labValidation").Text);

@@ -520,8 +520,9 @@ namespace WeighbridgeModule.ViewModel
         public void SetBookingNum(string bookingNum)
         {
             var t = Ticket;
-            // An unchanged number is a no-op, so extra items are not revisited.
-            if (String.Equals(t.BookingNum, bookingNum))
+            // An unchanged number is a no-op, so extra items are not revisited; no number (null) and
+            // an empty box are the same.
+            if (String.Equals(t.BookingNum ?? String.Empty, bookingNum ?? String.Empty))
             {
                 Logger.Info(LogSource, $"Booking num unchanged ({t.BookingNum}).");
                 return;
