@@ -68,7 +68,7 @@ namespace WeighbridgeModule
             cmbContainerType.Items.AddRange(vm.Session.ContainerTypes.Where(x => vm.ContainerTypeSupportedByTruck(x.Code, vm.Truck)).Cast<object>().ToArray());
 
             bool sub = ticket.IsSubTicket;
-            btnComplete.Visible = btnCorrection.Visible = !sub;
+            btnComplete.Visible = !sub;
             panelSubTickets.Visible = !sub;
 
             vm.ValidationResultUpdated += ViewModel_ValidationResultUpdated;
@@ -289,7 +289,8 @@ namespace WeighbridgeModule
             if (index < 0) return;
             using (var subvm = ViewModel.EditSubTicket(index))
             {
-                // A saved sub-ticket is edited on a copy, which takes its place.
+                // A saved sub-ticket is edited on a copy (its weights through a correction), which
+                // takes its place.
                 if (ShowSubTicket(subvm))
                     ViewModel.Ticket.SubTickets[index] = subvm.Ticket;
             }

@@ -358,8 +358,13 @@ namespace WeighbridgeModule.Tests
                     Ticket t = sub.ViewModel.Ticket;
                     if (step == 0)
                     {
-                        if (t.WasteType != "GW") Choose<WasteType>(sub, "cmbWasteType", w => w.Code == "GW");
-                        Choose<Vendor>(sub, "cmbSubLocation", v => v.Id.StartsWith("400."));
+                        // A saved sub-ticket's weights change through a correction.
+                        if (Find<Button>(sub, "btnCorrection").Enabled) Find<Button>(sub, "btnCorrection").PerformClick();
+                        else
+                        {
+                            Choose<WasteType>(sub, "cmbWasteType", w => w.Code == "GW");
+                            Choose<Vendor>(sub, "cmbSubLocation", v => v.Id.StartsWith("400."));
+                        }
                         Answer<ManualWeightInputForm>(f => { TypeWeight(f, 3000); return true; });
                         Later(sub, "btnModifyWeightIn");
                     }
@@ -381,7 +386,7 @@ namespace WeighbridgeModule.Tests
             Click(form, "btnAddSubTicket");
             Assert.Single(vm.Ticket.SubTickets);
             Assert.True(vm.Ticket.SubTickets[0].IsSubTicket);
-            Assert.True(WaitFor(() => vm.Ticket.SubTicketsTotalChargeExcTax > 0 && vm.Ticket.GrandTotalChargeIncTax > own));
+            Assert.True(WaitFor(() => vm.Ticket.SubTicketsTotalChargeExcTax > 0 && vm.Ticket.GrandTotalChargeIncTax > own), vm.Ticket.BillingDetails);
             decimal twoTonnes = vm.Ticket.SubTicketsTotalChargeExcTax;
 
             Find<ListBox>(form, "lstSubTickets").SelectedIndex = 0;
@@ -391,6 +396,7 @@ namespace WeighbridgeModule.Tests
             Assert.True(WaitFor(() => vm.Ticket.SubTicketsTotalChargeExcTax > 0 && vm.Ticket.SubTicketsTotalChargeExcTax < twoTonnes));
             Save(form);
             Assert.Equal(TicketStatus.Open, vm.Ticket.SubTickets[0].Status);
+            Assert.Equal(vm.Ticket.TicketNumber, vm.Ticket.SubTickets[0].MasterTicketNumber);
             Assert.False(Session.IsTemporaryTicketNumber(vm.Ticket.SubTickets[0]));
             vm.Dispose();
             form.Dispose();

@@ -3842,7 +3842,7 @@ namespace WeighbridgeModule.ViewModel
 
             if (Ticket.IsSubTicket)
             {
-                Ticket.Status = TicketStatus.New;
+                Ticket.Status = TicketStatus.Open;
                 return;
             }
 
