@@ -68,8 +68,13 @@ namespace MoxaIoLogik
                 context.Response.StatusCode = body == null ? 404 : 200;
                 byte[] data = Encoding.UTF8.GetBytes(body ?? "");
                 context.Response.ContentType = "application/json";
-                context.Response.OutputStream.Write(data, 0, data.Length);
-                context.Response.Close();
+                // A client that has gone (a light disconnecting) must not end the server.
+                try
+                {
+                    context.Response.OutputStream.Write(data, 0, data.Length);
+                    context.Response.Close();
+                }
+                catch (IOException) { }
             }
         }
 

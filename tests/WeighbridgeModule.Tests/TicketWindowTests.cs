@@ -45,6 +45,10 @@ namespace WeighbridgeModule.Tests
             m_moxa.Start(0);
             m_vm = Task.Run(() => m_site.LoginAsync()).Result.SessionViewModel;
             TestSite.WaitForDownloads(m_vm.Session);
+            // A download at login now and then gets "(401) Unauthorized" (see the report); those lists are loaded again.
+            if (m_vm.Session.WasteTypesWithPrice.Count == 0) m_vm.Session.LoadPrices();
+            if (!m_vm.Session.SubLocations.Any(v => v.Id == "400.001" && (v.WasteTypes ?? "").Contains("MSW"))) m_vm.Session.LoadVendors(true);
+            if (m_vm.Session.Suburbs.Count == 0) m_vm.Session.LoadSuburbs(true);
 
             TestSite.TakeWindowsFormsContext();
             TestSite.ForgetUiThread();
@@ -69,6 +73,10 @@ namespace WeighbridgeModule.Tests
 
         public void Dispose()
         {
+            // The session's upload timer arms itself again after a pass with tickets; it must not outlive the test.
+            m_vm.Session.AutoUploadModifiedTickets = false;
+            Thread.Sleep(1500);
+            WaitFor(() => !m_vm.Session.UploadInProgress);
             m_answer.Dispose();
             Device.Instance.DisconnectAll();
             foreach (Form form in Application.OpenForms.Cast<Form>().ToList()) form.Dispose();
@@ -255,8 +263,9 @@ namespace WeighbridgeModule.Tests
 
             Answer<BookingListForm>(f =>
             {
-                var list = Find<ListView>(f, "lstBookings");
-                if (list.Items.Count == 0) return false;
+                var booking = Find<ListView>(f, "lstBookings").Items.Cast<ListViewItem>().FirstOrDefault(i => i.Text == "5001.1");
+                if (booking == null) return false;
+                booking.Selected = true;
                 Find<Button>(f, "btnOk").PerformClick();
                 return true;
             });
