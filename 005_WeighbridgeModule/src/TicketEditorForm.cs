@@ -341,7 +341,7 @@ namespace WeighbridgeModule
         private void InitializeComponent()
         {
             labTicket = new Label { Name = "labTicket", AutoSize = true, Margin = new Padding(3, 8, 20, 3), Font = new Font(Font, FontStyle.Bold) };
-            cmbWasteType = new ComboBox { Name = "cmbWasteType", DropDownStyle = ComboBoxStyle.DropDownList, Width = 170 };
+            cmbWasteType = new ComboBox { Name = "cmbWasteType", DropDownStyle = ComboBoxStyle.DropDownList, Width = 200, FormattingEnabled = true };
             cmbContainerType = new ComboBox { Name = "cmbContainerType", DropDownStyle = ComboBoxStyle.DropDownList, Width = 140 };
             cmbSubLocation = new ComboBox { Name = "cmbSubLocation", DropDownStyle = ComboBoxStyle.DropDownList, Width = 150, DisplayMember = nameof(Vendor.Name) };
             weightEditorView = new WeightEditorView { Name = "weightEditorView" };
@@ -362,7 +362,7 @@ namespace WeighbridgeModule
             btnPrint = new Button { Name = "btnPrint", Text = "Pr&int", Size = new Size(90, 32), Visible = false };
             btnCancel = new Button { Name = "btnCancel", Text = "Cancel", Size = new Size(90, 32) };
 
-            var header = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 34 };
+            var header = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
             header.Controls.AddRange(new Control[] { labTicket, new Label { Text = "Waste:", AutoSize = true, Margin = new Padding(3, 8, 0, 3) }, cmbWasteType,
                 new Label { Text = "Container:", AutoSize = true, Margin = new Padding(3, 8, 0, 3) }, cmbContainerType,
                 new Label { Text = "Sub-location:", AutoSize = true, Margin = new Padding(3, 8, 0, 3) }, cmbSubLocation });
@@ -390,7 +390,7 @@ namespace WeighbridgeModule
             Controls.Add(buttons);
             CancelButton = btnCancel;
             Text = "Ticket";
-            ClientSize = new Size(860, 760);
+            ClientSize = new Size(920, 760);
             StartPosition = FormStartPosition.CenterParent;
         }
     }
