@@ -24,26 +24,20 @@ namespace Dalvaria.Mapping
 
         public void Load(string filename)
         {
-            IntPtr mem = IntPtr.Zero;
             FileStream fs = null;
 
             try
             {
-                // File layout is two Int64 tick values (start, end) followed by raw marshalled
-                // GpsData records, as written by Save.
+                // File layout is two Int64 tick values (start, end) followed by GpsData records of
+                // RecordSize bytes, as written by Save.
                 fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
-                int sizeofGpsData = Marshal.SizeOf(typeof(GpsData));
+                int sizeofGpsData = GpsData.RecordSize;
                 // Count divides the whole file length, header included, by the record size.
-                // ReadBytes returns a short or empty array at end of file.
                 long count = fs.Length / sizeofGpsData;
                 
                 BinaryReader reader = new BinaryReader(fs);
                 m_startTime = new DateTime(reader.ReadInt64());
                 m_endTime = new DateTime(reader.ReadInt64());
-
-                // A single unmanaged scratch buffer is reused for every record and freed in the
-                // finally block.
-                mem = Marshal.AllocHGlobal(sizeofGpsData);
 
                 // The existing samples are cleared only after the header has been read, so a file
                 // too short for its header leaves the current data unchanged.
@@ -51,10 +45,7 @@ namespace Dalvaria.Mapping
 
                 for(int index = 0; index < count; ++index)
                 {
-                    byte[] buf = reader.ReadBytes(sizeofGpsData);
-                    Marshal.Copy(buf, 0, mem, sizeofGpsData);
-                    GpsData data = (GpsData)Marshal.PtrToStructure(mem, typeof(GpsData));
-                    m_data.Add(data);
+                    m_data.Add(GpsData.Read(reader));
                 }
 
                 m_modified = false;
@@ -65,11 +56,6 @@ namespace Dalvaria.Mapping
             }
             finally
             {
-                if (mem != IntPtr.Zero)
-                {
-                    Marshal.FreeHGlobal(mem);
-                }
-
                 if (fs != null)
                 {
                     fs.Dispose();
@@ -83,7 +69,6 @@ namespace Dalvaria.Mapping
 
         public void Save(string filename)
         {
-            IntPtr mem = IntPtr.Zero;
             FileStream fs = null;
 
             try
@@ -91,22 +76,14 @@ namespace Dalvaria.Mapping
                 // FileMode.Create truncates an existing file, so a failed save can leave a partial
                 // file behind.
                 fs = new FileStream(filename, FileMode.Create, FileAccess.ReadWrite);
-                int sizeofGpsData = Marshal.SizeOf(typeof(GpsData));
 
                 BinaryWriter writer = new BinaryWriter(fs);
                 writer.Write(m_startTime.Ticks);
                 writer.Write(m_endTime.Ticks);
 
-                mem = Marshal.AllocHGlobal(sizeofGpsData);
-                byte[] buf = new byte[sizeofGpsData];
-
                 for (int index = 0; index < m_data.Count; ++index)
                 {
-                    // fDeleteOld is false because the scratch memory holds no earlier structure
-                    // whose references would need freeing.
-                    Marshal.StructureToPtr(m_data[index], mem, false);
-                    Marshal.Copy(mem, buf, 0, sizeofGpsData);
-                    writer.Write(buf);
+                    m_data[index].Write(writer);
                 }
 
                 m_modified = false;
@@ -117,11 +94,6 @@ namespace Dalvaria.Mapping
             }
             finally
             {
-                if (mem != IntPtr.Zero)
-                {
-                    Marshal.FreeHGlobal(mem);
-                }
-
                 if (fs != null)
                 {
                     fs.Dispose();
@@ -243,11 +215,46 @@ namespace Dalvaria.Mapping
         public DateTime Time;
         public Cydelio.mvGPSPos Pos;
 
+        /// <summary>
+        /// A record's size in a file: the struct's marshalled layout, with the time as an OLE
+        /// date, the position's latitude and longitude, speed, heading and altitude, and 4 bytes
+        /// of padding.
+        /// </summary>
+        public const int RecordSize = 40;
+
         public GpsData(Cydelio.mvGPSPos pos)
         {
             // Stamped with the local time of receipt, not the GPS time carried in the position.
             Time = DateTime.Now;
             Pos = pos;
+        }
+
+        internal void Write(BinaryWriter writer)
+        {
+            writer.Write(Time.ToOADate());
+            writer.Write(Pos.oPt.nLat);
+            writer.Write(Pos.oPt.nLong);
+            writer.Write(Pos.nSpeedKMh);
+            writer.Write(Pos.nHeading);
+            writer.Write(Pos.nAltitudeMetres);
+            writer.Write(0);
+        }
+
+        internal static GpsData Read(BinaryReader reader)
+        {
+            GpsData data = new GpsData();
+            byte[] buf = reader.ReadBytes(RecordSize);
+            if (buf.Length < RecordSize)
+            {
+                throw new EndOfStreamException();
+            }
+            data.Time = DateTime.FromOADate(BitConverter.ToDouble(buf, 0));
+            data.Pos.oPt.nLat = BitConverter.ToDouble(buf, 8);
+            data.Pos.oPt.nLong = BitConverter.ToDouble(buf, 16);
+            data.Pos.nSpeedKMh = BitConverter.ToInt32(buf, 24);
+            data.Pos.nHeading = BitConverter.ToInt32(buf, 28);
+            data.Pos.nAltitudeMetres = BitConverter.ToInt32(buf, 32);
+            return data;
         }
     }
 }

@@ -23,9 +23,13 @@ namespace Dalvaria.Mapping
 
         private static readonly string LogSource = "Mapping";
 
-        public static readonly string MapDataFolder = @"C:\MapData\";
-        public static readonly string MapDataSharedFolder = @"C:\MapData\Shared";
-        public static readonly string MapDataSharedFolderFallback = @"C:\MapData_Shared";
+        /// <summary>
+        /// The map-data root: the appSettings value "MapDataFolder" of the program's config file,
+        /// or C:\MapData\. A host may set it before creating the control.
+        /// </summary>
+        public static string MapDataFolder { get; set; } = System.Configuration.ConfigurationManager.AppSettings["MapDataFolder"] ?? @"C:\MapData\";
+        public static string MapDataSharedFolder { get { return Path.Combine(MapDataFolder, "Shared"); } }
+        public static string MapDataSharedFolderFallback { get { return MapDataFolder.TrimEnd('\\', '/') + "_Shared"; } }
         public static readonly string MapDataFontFolderName = "fonts";
         public static readonly string MapDataSpeechFolderName = "Speech.Win32";
         public static long StatisOnPaint = 0;
@@ -232,15 +236,16 @@ namespace Dalvaria.Mapping
             MapDataInfo closestOlder = null;
             MapDataInfo closestNewer = null;
 
-            // When this root is missing, the search moves to C:\ and looks for sibling folders
-            // named MapData*, which also picks up the MapData_Shared fallback folder.
-            string root = @"C:\MapData\";
+            // When this root is missing, the search moves to its parent (C:\ by default) and looks
+            // for sibling folders named like it (MapData*), which also picks up the MapData_Shared
+            // fallback folder.
+            string root = MapDataFolder;
             string search = "*";
             if (!Directory.Exists(root))
             {
                 Logger.Warn(LogSource, string.Format("Map root folder \"{0}\" doesn't exist.", root));
-                root = @"C:\";
-                search = "MapData*";
+                search = Path.GetFileName(root.TrimEnd('\\', '/')) + "*";
+                root = Path.GetDirectoryName(root.TrimEnd('\\', '/')) ?? root;
                 Logger.Warn(LogSource, string.Format(@"Trying ""{0}""...", root + search));
             }
 
@@ -250,7 +255,7 @@ namespace Dalvaria.Mapping
             {
                 // The comparison is exact apart from letter case. Directory.GetDirectories returns
                 // the path as root plus name, so this skip only happens when the root is
-                // C:\MapData\.
+                // MapDataFolder itself.
                 if (MapDataSharedFolder.Equals(dir, StringComparison.OrdinalIgnoreCase))
                 {
                     // This is the map data shared folder. All the other maps stuff (such as skin and speech data) are stored there.
@@ -649,7 +654,7 @@ namespace Dalvaria.Mapping
             }
             else
             {
-                mvProgress.t_RouteProgress prog = nav.GetRouteProgress();
+                mvRouteProgress prog = nav.GetRouteProgress();
 
                 ShowTurnArrow(nextTurn.Value);
                 ShowTurnPlaceMark(nextTurn.Value);
