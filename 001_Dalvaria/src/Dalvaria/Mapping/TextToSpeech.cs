@@ -29,7 +29,7 @@ namespace Dalvaria.Mapping
         {
             GenLib.Utils.Log.Add("Clear up...", LogSource);
             // Does nothing if no message was ever spoken; otherwise it uninitialises, shuts down
-            // and disposes, in that order.
+            // and disposes, in that order, and the next message starts a new map app.
             if (_mapApp != null)
             {
                 GenLib.Utils.Log.Add("**** CALLING _mapApp.UnInitLocal()", LogSource);
@@ -38,6 +38,7 @@ namespace Dalvaria.Mapping
                 _mapApp.Shutdown();
                 GenLib.Utils.Log.Add("**** CALLING _mapApp.Dispose()", LogSource);
                 _mapApp.Dispose();
+                _mapApp = null;
             }
         }
     }
