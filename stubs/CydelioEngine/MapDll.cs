@@ -373,7 +373,7 @@ namespace CydelioEngine
                         }
                         foreach (Street st in d.Streets)
                         {
-                            PointF a = px(Geo.At(st.Pts, st.Length / 2));
+                            PointF a = px(Geo.At(st.Pts, st.Length * 0.3));
                             g.DrawString(st.Label, font, label, a.X + 6, a.Y + 6);
                         }
                     }

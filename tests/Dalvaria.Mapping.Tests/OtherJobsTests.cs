@@ -15,19 +15,22 @@ public class OtherJobsTests
     static readonly string Dir = Path.Combine(Path.GetTempPath(), "dalvaria-tests-" + Guid.NewGuid().ToString("N"));
 
     [Fact]
-    public void TextToSpeech_WritesAWav_AndSpeaksAgainAfterClearUp()
+    public void TextToSpeech_WritesAWav_BesideAMapControl_AndSpeaksAgainAfterClearUp()
     {
         string speech = Path.Combine(Dir, "speech");
         Environment.SetEnvironmentVariable("CYDELIO_SPEECH_DIR", speech);
         bool espeak = Environment.GetEnvironmentVariable("PATH").Split(':').Any(p => File.Exists(Path.Combine(p, "espeak-ng")));
-        TextToSpeech.Speak("New message from dispatcher.");
-        TextToSpeech.ClearUp();
+        // Its own map app beside the control's, which shuts down when the control goes.
+        using (new MapSite())
+            TextToSpeech.Speak("New message from dispatcher.");
         TextToSpeech.Speak("Second message.");
+        TextToSpeech.ClearUp();
+        TextToSpeech.Speak("Third message.");
         TextToSpeech.ClearUp();
         if (espeak)
         {
             FileInfo[] wavs = new DirectoryInfo(speech).GetFiles("*.wav");
-            Assert.Equal(2, wavs.Length);
+            Assert.Equal(3, wavs.Length);
             Assert.All(wavs, w => Assert.True(w.Length > 10000, w.Name));
             Assert.Equal("RIFF", new string(File.ReadAllBytes(wavs[0].FullName).Take(4).Select(b => (char)b).ToArray()));
         }
