@@ -74,6 +74,8 @@ namespace WeighbridgeModule.Tests
             TicketViewModel vm = m_main.AddTicket("TRK001", 0, null, ScaleDirection.Inbound);
             vm.SetCustomer("0", m_main.Session.Customers.FindCustomer("0", false));
             vm.UpdateWasteType(m_main.Session.WasteTypesWithPrice.First(w => w.Code == "MSW" && w.ServiceFunction == TicketServiceFunction.In));
+            vm.UpdateContainerType("SKIP");
+            vm.UpdateSubLocation("400.001");
             vm.UseManualWeightIn(new WeightData(20000m, UnitOfMessure.Kg));
             vm.UseManualWeightOut(new WeightData(9500m, UnitOfMessure.Kg));
             Task.Run(() => vm.RecalculateTotalChargeAsync()).Wait();
@@ -168,6 +170,30 @@ namespace WeighbridgeModule.Tests
                 Assert.Equal(new[] { due, voucher, due - voucher, 0m }, new[] { vm.Ticket.PaymentAmount, vm.Ticket.VoucherPayment, vm.Ticket.CashPayment, vm.Ticket.CardPayment });
                 Assert.Equal(vm.Ticket.TicketNumber, vm.Ticket.TransactionIDs);
                 Assert.NotNull(UploadedTicket(vm.Ticket.TicketNumber, t => (decimal)t["VoucherPayment"] == voucher));
+            }
+        }
+
+        [Fact]
+        public void PayInTheTicketWindowOpensThePaymentDialogForItsTicket()
+        {
+            TicketViewModel vm = CompletedTicket();
+            using (var window = new TicketEditorForm { ViewModel = vm })
+            {
+                window.Show();
+                Button pay = Find<Button>(window, "btnPay");
+                Assert.True(WaitFor(() => pay.Visible && pay.Enabled), vm.ValidationResultForCompleting?.GetAllErrorMessages());
+                PaymentForm opened = null;
+                var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                timer.Tick += (s, e) =>
+                {
+                    opened = Application.OpenForms.OfType<PaymentForm>().FirstOrDefault();
+                    if (opened != null) { timer.Stop(); opened.Close(); }
+                };
+                timer.Start();
+                pay.PerformClick();
+                timer.Dispose();
+                Assert.NotNull(opened);
+                Assert.NotEqual(DialogResult.OK, window.DialogResult);
             }
         }
 
