@@ -28,11 +28,14 @@ namespace WeighbridgeModule.Config
 
         public string DefaultPrinter { get; set; }
 
-        public string DocketTemplaetForFirstTicket { get; set; }
-        public string DocketTemplaetForTaxInvoice { get; set; }
-        public string DocketTemplaetForBillByQuantity { get; set; }
-        public string DocketTemplaetForBillByVolume { get; set; }
-        public string DocketTemplaetForOverweightNotice { get; set; }
+        /// <summary>
+        /// Jasper file names in the data folder's JasperFiles; by default the ones the program ships.
+        /// </summary>
+        public string DocketTemplaetForFirstTicket { get; set; } = "FirstWeight.jasper";
+        public string DocketTemplaetForTaxInvoice { get; set; } = "TaxInvoice.jasper";
+        public string DocketTemplaetForBillByQuantity { get; set; } = "BillByQuantity.jasper";
+        public string DocketTemplaetForBillByVolume { get; set; } = "BillByVolume.jasper";
+        public string DocketTemplaetForOverweightNotice { get; set; } = "OverweightNotice.jasper";
 
         public bool AutoFillSuburbUsingCustomerAddress { get; set; }
 

@@ -66,8 +66,8 @@ namespace WeighbridgeModule.JasperPrinting
         }
 
         /// <summary>
-        /// Creates the folder on first use; an IOException is only logged, so the path comes back
-        /// even when it does not exist.
+        /// Creates the folder on first use and installs the Jasper files shipped with the program;
+        /// an IOException is only logged, so the path comes back even when it does not exist.
         /// </summary>
         public static string JasperFilesPath
         {
@@ -76,10 +76,7 @@ namespace WeighbridgeModule.JasperPrinting
                 var path = Path.Combine(Program.AppDataPath, JasperFilesFolderName);
                 try
                 {
-                    if (!Directory.Exists(path))
-                    {
-                        Directory.CreateDirectory(path);
-                    }
+                    InstallShippedFiles(JasperFilesFolderName);
                 }
                 catch (IOException ex)
                 {
@@ -88,6 +85,31 @@ namespace WeighbridgeModule.JasperPrinting
                 }
                 return path;
             }
+        }
+
+        /// <summary>
+        /// Copies the files the program ships in a folder of this name beside its exe into the
+        /// data folder's folder of the same name, where one is missing or older, and returns the
+        /// data folder's path.
+        /// </summary>
+        private static string InstallShippedFiles(string folderName)
+        {
+            var path = Path.Combine(Program.AppDataPath, folderName);
+            Directory.CreateDirectory(path);
+            var shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, folderName);
+            if (Directory.Exists(shipped))
+            {
+                foreach (var file in Directory.GetFiles(shipped))
+                {
+                    var target = Path.Combine(path, Path.GetFileName(file));
+                    if (!File.Exists(target) || File.GetLastWriteTimeUtc(target) < File.GetLastWriteTimeUtc(file))
+                    {
+                        Logger.Info(LogSource, string.Format("Installing {0}", target));
+                        File.Copy(file, target, true);
+                    }
+                }
+            }
+            return path;
         }
 
         /// <summary>
@@ -294,13 +316,13 @@ namespace WeighbridgeModule.JasperPrinting
             // The file name holds the ticket number and local time to the second. Characters other
             // than letters, digits, '_', '-' and '.' become '_' later, so "12/34" gives
             // "Docket_12_34_…".
-            string outputPath = Program.AppDataPath + "\\Dockets\\";
+            string outputPath = Path.Combine(Program.AppDataPath, "Dockets");
             string outputFile = string.Format("Docket_{0}_{1:yyyy-MM-dd}_{1:HH-mm-ss}.pdf",
                                               ticket.TicketNumber, DateTime.Now);
 
             var values = GenerateTemplateValues(session, ticket, customer, driver);
 
-            return DoCreatePdf(values, "Template.xml", jasperFilename, outputPath, outputFile);
+            return DoCreatePdf(values, "Template.xml", jasperFilename, outputPath, outputFile, out error);
         }
 
         private static void FillDriverInfo(ExtDriver driver, Dictionary<string, string> param)
@@ -359,11 +381,11 @@ namespace WeighbridgeModule.JasperPrinting
             var now = DateTime.Now;
             param["print_date_time"] = now.ToShortDateString() + " " + now.ToString("HH:mm:ss");
 
-            var outputPath = Program.AppDataPath + "\\OverweightNotice\\";
+            var outputPath = Path.Combine(Program.AppDataPath, "OverweightNotice");
             var outputFile = string.Format("Overweight_{0}_{1:yyyy-MM-dd}_{1:HH-mm-ss}.pdf",
                                               offence.TruckNum, offence.Time);
 
-            return DoCreatePdf(param, "TemplateOverweightNotice.xml", jasperFilename, outputPath, outputFile);
+            return DoCreatePdf(param, "TemplateOverweightNotice.xml", jasperFilename, outputPath, outputFile, out error);
             
         }
 
@@ -375,13 +397,13 @@ namespace WeighbridgeModule.JasperPrinting
             string templateFilename, 
             string jasperFilename, 
             string outputFolder, 
-            string outputFile)
+            string outputFile,
+            out string error)
         {
-            // Local vars
-            string error = string.Empty;
+            error = string.Empty;
 
             // 1st, replace the XML Template 
-            string appPath = Path.Combine(Program.AppDataPath, "JasperPrinting");
+            string appPath = InstallShippedFiles("JasperPrinting");
             
             // Full path for the source template
             string templateFile = Path.Combine(appPath, templateFilename);
@@ -391,6 +413,7 @@ namespace WeighbridgeModule.JasperPrinting
             if (!File.Exists(jasperFilename))
             {
                 error = string.Format("Jasper file not found: {0}", jasperFilename);
+                Logger.Error(LogSource, error);
                 return string.Empty;
             }
 
@@ -440,7 +463,7 @@ namespace WeighbridgeModule.JasperPrinting
                 // Run the BAT file to generate the PDF
                 templateFile = Path.Combine(appPath, "GeneratePdf.bat");
 
-                if (!Directory.Exists(outputFile))
+                if (!Directory.Exists(outputFolder))
                 {
                     Directory.CreateDirectory(outputFolder);
                 }

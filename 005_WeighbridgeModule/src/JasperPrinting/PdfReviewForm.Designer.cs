@@ -86,7 +86,7 @@ namespace WeighbridgeModule.JasperPrinting
             // 
             // imageList1
             // 
-            this.imageList1.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageList1.ImageStream")));
+            this.imageList1.Images.AddRange(new System.Drawing.Image[] { global::WeighbridgeModule.Properties.Resources.Printer });
             this.imageList1.TransparentColor = System.Drawing.Color.Transparent;
             this.imageList1.Images.SetKeyName(0, "PrinterLinked.png");
             // 

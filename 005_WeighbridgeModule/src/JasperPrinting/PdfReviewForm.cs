@@ -153,7 +153,8 @@ namespace WeighbridgeModule.JasperPrinting
             string pname = lvPrinters.SelectedItems[0].Name;
             if (string.IsNullOrEmpty(pname)) return;
 
-            DocketPrinter.Print(PdfFilename, pname);
+            // A failed print shows its error and keeps the review open, so nothing is taken as printed.
+            if (!PrintDocket(pname)) return;
 
             DialogResult = DialogResult.OK;
             Close();

@@ -56,7 +56,7 @@ namespace WeighbridgeModule.PictureViews
             // 
             // imageList2
             // 
-            this.imageList2.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageList2.ImageStream")));
+            this.imageList2.Images.AddRange(new System.Drawing.Image[] { global::WeighbridgeModule.Properties.Resources.Edit, global::WeighbridgeModule.Properties.Resources.Loading, global::WeighbridgeModule.Properties.Resources.SyncFailed, global::WeighbridgeModule.Properties.Resources.CommonSmallSucc });
             this.imageList2.TransparentColor = System.Drawing.Color.Transparent;
             this.imageList2.Images.SetKeyName(0, "SyncLocalModified.png");
             this.imageList2.Images.SetKeyName(1, "SyncInProgress.png");

@@ -1899,11 +1899,11 @@ namespace WeighbridgeModule.ViewModel
             var customer = Session.Customers.FindCustomer(ticket.CustomerNumber.ToString(), false);
             var driver = Repository.ExtDriverRepository.FindById(ticket.ExtDriverId);
             pdfFilename = DocketPdfBuilder.CreatePdf(Session, ticket, customer, driver, jasperFilename, out r);
-            // A missing file overrides any message returned by the builder. Callers should check
-            // the return value rather than pdfFilename.
+            // Without a PDF the builder's own message is returned, or a general one when it gave
+            // none. Callers should check the return value rather than pdfFilename.
             if (!File.Exists(pdfFilename))
             {
-                r = "Failed to generate PDF file.";
+                r = string.IsNullOrEmpty(r) ? "Failed to generate PDF file." : r;
                 Logger.Error(LogSource, r);
             }
             return r;
@@ -1932,7 +1932,7 @@ namespace WeighbridgeModule.ViewModel
             pdfFilename = DocketPdfBuilder.CreatePdfForOverweightNotice(offence, jasperFilename, out r);
             if (!File.Exists(pdfFilename))
             {
-                r = "Failed to generate PDF file.";
+                r = string.IsNullOrEmpty(r) ? "Failed to generate PDF file." : r;
                 Logger.Error(LogSource, r);
             }
             return r;
