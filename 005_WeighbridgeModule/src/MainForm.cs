@@ -92,10 +92,39 @@ namespace WeighbridgeModule
             {
                 var view = new ScaleDashboardView { Settings = Program.Settings, ScaleSettings = scale, Location = new Point(0, top) };
                 view.InitSubViews();
+                view.CameraTakePhotoClicked += Dashboard_CameraTakePhotoClicked;
                 panelScales.Controls.Add(view);
                 view.Size = new Size(panelScales.ClientSize.Width - SystemInformation.VerticalScrollBarWidth, view.GetContentHeight());
                 top += view.Height;
             }
+        }
+
+        void Dashboard_CameraTakePhotoClicked(object sender, ScaleCameraEventArgs e)
+        {
+            // The ticket window (a later issue) shows the returned ticket view model here.
+            OpenTicketFromCamera(e.Camera);
+        }
+
+        /// <summary>
+        /// Reads the plate on a photo from the tile's camera (AnprForm) and opens the ticket of the plate's truck,
+        /// or of the plate itself when no truck has it, on the tile's scale and direction: the open ticket the list
+        /// holds for that truck, else a new one. Null when the operator closes the plate reading without a plate.
+        /// </summary>
+        internal TicketViewModel OpenTicketFromCamera(CameraView view)
+        {
+            string plate;
+            using (var anpr = new AnprForm { Camera = view.Camera })
+            {
+                if (anpr.ShowDialog(this) != DialogResult.OK || string.IsNullOrEmpty(anpr.PlateNumber)) return null;
+                plate = anpr.PlateNumber;
+            }
+            Truck truck = _vm.Session.Trucks.FindTrucksInLocalDatabase(plate).Find(t => string.Equals(t.PlateNumber, plate, StringComparison.OrdinalIgnoreCase));
+            string truckNumber = truck == null ? plate : truck.TruckNumber;
+            Logger.Info(LogSource, $"Plate {plate} read on scale {view.ScaleId} ({view.ScaleDirection}): truck {truckNumber}");
+            Ticket open = _vm.Tickets.Find(t => t.Status == TicketStatus.Open && string.Equals(t.TruckNumber, truckNumber, StringComparison.OrdinalIgnoreCase));
+            return open != null
+                ? _vm.EditTicket(open.TicketNumber, view.ScaleId, view.ScaleDirection)
+                : _vm.AddTicket(truckNumber, 0, view.ScaleId, view.ScaleDirection);
         }
 
         void Vm_TicketListUpdated(object sender, EventArgs e)

@@ -5,7 +5,7 @@
 //   users.json           [{"company", "user", "password"}]  - who may log in
 //   <entity>.json        the records of one entity, e.g. system.vendor.json for "system/vendor" ('/' -> '.')
 //   suburb.json, weighbridge_prices.json  - the data of the GetSuburb and GetWeighbridgePrices actions
-//   files/               attachments received by actions/upload_file
+//   files/               attachments received by actions/upload_file (see Server.Files.cs)
 // Text values "today", "today-N" or "today+N" (optionally followed by "THH:mm:ss") are read as that day.
 // Every call checks the credentials: the company must be "WE{dd}RAI{MM}{(dd*100+MM)%10}\<company>" for today's
 // date, and company, user and password must match users.json; otherwise a WebException "(401) Unauthorized".
@@ -21,7 +21,7 @@ using Newtonsoft.Json.Linq;
 
 namespace DalvariaApi
 {
-    internal class Server
+    internal partial class Server
     {
         private static readonly Dictionary<string, object> _locks = new Dictionary<string, object>();
         private readonly ApiCredentials _credentials;
@@ -160,6 +160,7 @@ namespace DalvariaApi
             }
 
             List<JObject> page = all.Skip(offset).Take(count).Select(r => Project(r, query)).ToList();
+            ResolveFileLinks(page);
             bool hasMore = offset + page.Count < all.Count;
             return new ResultSet(page, hasMore, hasMore ? (offset + page.Count).ToString(CultureInfo.InvariantCulture) : string.Empty);
         }
@@ -422,6 +423,7 @@ namespace DalvariaApi
             string folder = Path.Combine(_folder, "files", (string)body["linkID"] ?? string.Empty);
             Directory.CreateDirectory(folder);
             File.WriteAllBytes(Path.Combine(folder, fileName), Convert.FromBase64String((string)body["content"]));
+            AddTicketImage(body, fileName);
             return new JObject { ["error"] = string.Empty, ["linkID"] = (string)body["linkID"] + "/" + fileName };
         }
         #endregion

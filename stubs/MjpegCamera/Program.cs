@@ -2,7 +2,8 @@
  * Stand-in for a network (IP) camera: serves an MJPEG stream (multipart/x-mixed-replace of JPEG
  * frames) of generated pictures, each showing a frame counter and the time, on a loopback port.
  *
- * Usage: mono MjpegCamera.exe [port] [user password]
+ * Usage: mono MjpegCamera.exe [--picture file] [port] [user password]
+ *   --picture file send this picture (e.g. a photo of a number plate) as every frame instead
  *   port           loopback TCP port to listen on (default 8081; 0 picks a free one)
  *   user password  require these basic credentials (default: no credentials)
  * The stream is http://127.0.0.1:<port>/ (any path). Ctrl+C stops it.
@@ -11,6 +12,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -23,6 +25,7 @@ namespace MjpegCamera
         private readonly string m_authorization;
         private volatile TcpListener m_listener;
         private long m_frameCount;
+        private byte[] m_picture;
         private static readonly object s_drawLock = new object();
 
         public MjpegCameraServer(int port, string user, string password)
@@ -35,6 +38,20 @@ namespace MjpegCamera
         public int Port { get; private set; }
         public int FramesPerSecond { get; set; } = 10;
         public string Url { get { return string.Format("http://127.0.0.1:{0}/", Port); } }
+
+        /// <summary>A picture file (any format GDI+ reads) sent as every frame instead of the generated ones.</summary>
+        public string PictureFile
+        {
+            set
+            {
+                using (var img = Image.FromFile(value))
+                using (var ms = new MemoryStream())
+                {
+                    img.Save(ms, ImageFormat.Jpeg);
+                    m_picture = ms.ToArray();
+                }
+            }
+        }
 
         public void Start()
         {
@@ -88,7 +105,7 @@ namespace MjpegCamera
                     Write(stream, "HTTP/1.0 200 OK\r\nContent-Type: multipart/x-mixed-replace; boundary=frame\r\nCache-Control: no-cache\r\nConnection: close\r\n\r\n");
                     while (m_listener == listener)
                     {
-                        byte[] jpeg = DrawFrame(Interlocked.Increment(ref m_frameCount));
+                        byte[] jpeg = m_picture ?? DrawFrame(Interlocked.Increment(ref m_frameCount));
                         Write(stream, string.Format("--frame\r\nContent-Type: image/jpeg\r\nContent-Length: {0}\r\n\r\n", jpeg.Length));
                         stream.Write(jpeg, 0, jpeg.Length);
                         Write(stream, "\r\n");
@@ -131,12 +148,19 @@ namespace MjpegCamera
         public static int Main(string[] args)
         {
             int port = 8081;
+            string picture = null;
+            if (args.Length >= 2 && args[0] == "--picture")
+            {
+                picture = args[1];
+                args = args.Skip(2).ToArray();
+            }
             if ((args.Length != 0 && args.Length != 1 && args.Length != 3) || (args.Length > 0 && !int.TryParse(args[0], out port)))
             {
-                Console.Error.WriteLine("Usage: mono MjpegCamera.exe [port] [user password]");
+                Console.Error.WriteLine("Usage: mono MjpegCamera.exe [--picture file] [port] [user password]");
                 return 1;
             }
             var server = new MjpegCameraServer(port, args.Length == 3 ? args[1] : null, args.Length == 3 ? args[2] : null);
+            if (picture != null) server.PictureFile = picture;
             server.Start();
             Console.WriteLine("Serving an MJPEG stream at {0}{1}. Ctrl+C stops it.", server.Url, args.Length == 3 ? " (basic credentials required)" : "");
             Thread.Sleep(Timeout.Infinite);

@@ -2,6 +2,7 @@
  * Reads the number plate on a photo from a camera (opened from the camera preview): it takes a photo when
  * shown, shows it and runs ANPRLib's OpenAlprApiProvider on it, then shows the plate and its confidence, or the
  * error. "Take again" repeats this with a new photo. The photos are kept in the data folder's ArpnImages.
+ * OK, enabled once a plate has been read, closes the form with that plate in PlateNumber.
  */
 namespace WeighbridgeModule.Config
 {
@@ -19,6 +20,7 @@ namespace WeighbridgeModule.Config
         private readonly PictureBox m_picture = new PictureBox { Dock = DockStyle.Fill, SizeMode = PictureBoxSizeMode.Zoom, BackColor = Color.Gray };
         private readonly Label m_result = new Label { Name = "labResult", Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleLeft, Font = new Font("Microsoft Sans Serif", 14F) };
         private readonly Button m_again = new Button { Name = "btnTakeAgain", Text = "&Take again", Dock = DockStyle.Right, Width = 130 };
+        private readonly Button m_ok = new Button { Name = "btnOK", Text = "&OK", Dock = DockStyle.Right, Width = 130, DialogResult = DialogResult.OK, Enabled = false };
         private readonly OpenAlprApiProvider m_provider = new OpenAlprApiProvider { ImagePath = Path.Combine(Program.AppDataPath, "ArpnImages") };
 
         public AnprForm()
@@ -27,6 +29,7 @@ namespace WeighbridgeModule.Config
             var bottom = new Panel { Dock = DockStyle.Bottom, Height = 50, Padding = new Padding(8) };
             bottom.Controls.Add(m_result);
             bottom.Controls.Add(m_again);
+            bottom.Controls.Add(m_ok);
             bottom.Controls.Add(close);
             this.Controls.Add(m_picture);
             this.Controls.Add(bottom);
@@ -41,6 +44,11 @@ namespace WeighbridgeModule.Config
 
         public CameraBase Camera { private get; set; }
 
+        /// <summary>
+        /// The plate read from the last photo; null when none was read.
+        /// </summary>
+        public string PlateNumber { get; private set; }
+
         protected override void OnShown(EventArgs e)
         {
             base.OnShown(e);
@@ -50,6 +58,8 @@ namespace WeighbridgeModule.Config
         private async void Recognize()
         {
             m_again.Enabled = false;
+            m_ok.Enabled = false;
+            PlateNumber = null;
             var photo = Camera == null ? null : Camera.TakePhoto(false);
             if (photo == null || photo.Image == null)
             {
@@ -65,6 +75,12 @@ namespace WeighbridgeModule.Config
                     ? string.Format("Plate: {0} (confidence {1:0.#}%)", result.PlateNumber, result.Confidence)
                     : result.Error;
                 Logger.Info(LogSource, m_result.Text);
+                if (string.IsNullOrEmpty(result.Error) && !string.IsNullOrEmpty(result.PlateNumber))
+                {
+                    PlateNumber = result.PlateNumber;
+                    m_ok.Enabled = true;
+                    this.AcceptButton = m_ok;
+                }
             }
             m_again.Enabled = true;
         }
