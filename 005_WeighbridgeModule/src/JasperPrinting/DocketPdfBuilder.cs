@@ -400,7 +400,7 @@ namespace WeighbridgeModule.JasperPrinting
             string outputFile,
             out string error)
         {
-            error = string.Empty;
+            error = null;
 
             // 1st, replace the XML Template 
             string appPath = InstallShippedFiles("JasperPrinting");

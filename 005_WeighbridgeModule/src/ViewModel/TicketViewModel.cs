@@ -2274,10 +2274,11 @@ namespace WeighbridgeModule.ViewModel
             var multipleOrSplit = (sf == SplitWeightType.TrailerOnly || sf == SplitWeightType.Split);
 
             var trailerMax = Trailer != null ? Trailer.GrossMassLimit : WeightData.Zero;
+            var truckMax = Truck != null ? Truck.GrossMassLimit : WeightData.Zero;
             var currentGross = this.Ticket.WeightGrossCombined;
             
             //Combined Gross Limit
-            var max = Truck.GrossMassLimit.IsZero || trailerMax.IsZero ? WeightData.Zero : Truck.GrossMassLimit + trailerMax;            
+            var max = truckMax.IsZero || trailerMax.IsZero ? WeightData.Zero : truckMax + trailerMax;            
             list.Add(new GrossWeightLimitInfo() {
                 TrailerIndex = -1,
                 MaxWeight = max,
@@ -2289,7 +2290,7 @@ namespace WeighbridgeModule.ViewModel
             }); 
 
             //Truck gross limit
-            max = Truck.GrossMassLimit;            
+            max = truckMax;            
             list.Add(new GrossWeightLimitInfo() {
                 TrailerIndex = 0,
                 MaxWeight = max,
