@@ -370,19 +370,25 @@ namespace WeighbridgeModule.Tests
             public readonly List<string> MessageBoxes = new List<string>();
             public readonly List<Exception> Errors = new List<Exception>();
             private readonly System.Windows.Forms.Timer _timer = new System.Windows.Forms.Timer { Interval = 50 };
+            private readonly System.Windows.Forms.Timer _boxes = new System.Windows.Forms.Timer { Interval = 50 };
             private readonly List<Form> _forms = new List<Form>();
             private readonly Queue<KeyValuePair<Type, Action<Form>>> _dialogs = new Queue<KeyValuePair<Type, Action<Form>>>();
             private bool _busy;
 
             public TestWindow()
             {
-                _timer.Tick += (s, e) =>
+                // Message boxes get a timer of their own: they also come up while a dialog's answer is running.
+                _boxes.Tick += (s, e) =>
                 {
                     foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
                     {
                         MessageBoxes.Add(box.Text + ": " + box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
                         box.DialogResult = DialogResult.Yes;
                     }
+                };
+                _boxes.Start();
+                _timer.Tick += (s, e) =>
+                {
                     if (_busy || _dialogs.Count == 0) return;
                     Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType() == _dialogs.Peek().Key && f.Visible);
                     if (dialog == null) return;
@@ -466,6 +472,7 @@ namespace WeighbridgeModule.Tests
             public void Dispose()
             {
                 _timer.Dispose();
+                _boxes.Dispose();
                 foreach (Form form in _forms)
                 {
                     form.Close();
