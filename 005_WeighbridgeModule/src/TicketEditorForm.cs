@@ -7,6 +7,8 @@ using GenLib.Utils;
 using RMSLib.AppData;
 using WeighbridgeModule.Helper;
 using WeighbridgeModule.Model;
+using WeighbridgeModule.JasperPrinting;
+using WeighbridgeModule.PictureViews;
 using WeighbridgeModule.TicketEditorViews;
 using WeighbridgeModule.Utils;
 using WeighbridgeModule.ViewModel;
@@ -49,6 +51,7 @@ namespace WeighbridgeModule
                 weightEditorView.ViewModel = value;
                 bookingEditorView.ViewModel = value;
                 routeEditorView.ViewModel = value;
+                pictureListView.ViewModel = value;
                 // The booking view takes the customer number from its label when it loads.
                 bookingEditorView.RefreshView();
             }
@@ -119,6 +122,7 @@ namespace WeighbridgeModule
             cmbWasteType.Enabled = cmbSubLocation.Enabled = vm.WasteTypeEnabled;
             cmbContainerType.Enabled = vm.ContainerTypeEnabled;
 
+            pictureListView.UpdateView();
             weightEditorView.RefreshView();
             weightEditorView.RefreshWeight();
             bookingEditorView.RefreshView();
@@ -160,6 +164,19 @@ namespace WeighbridgeModule
             btnPay.Visible = !vm.Ticket.IsSubTicket;
             btnPay.Enabled = vm.ReadyToPay;
             btnRefund.Visible = vm.Ticket.Paid;
+            btnPrint.Visible = vm.Ticket.Status != TicketStatus.New && vm.PrintButtonEnabled;
+        }
+
+        void btnPrint_Click(object sender, EventArgs e)
+        {
+            string message = ViewModel.GeneratePrintDocket(out string pdfFilename, out string jasperFilename);
+            if (!string.IsNullOrEmpty(message))
+            {
+                m_formLogger.ShowMessageBox(this, message, "Docket", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                return;
+            }
+            using (var review = new PdfReviewForm { PdfFilename = pdfFilename, ShowAttachButton = true })
+                if (review.ShowDialog(this) == DialogResult.OK) ViewModel.AddAttachmentToTicket(pdfFilename, "Docket");
         }
 
         void btnPay_Click(object sender, EventArgs e)
@@ -333,6 +350,7 @@ namespace WeighbridgeModule
         private BookingEditorView bookingEditorView;
         private RouteEditorView routeEditorView;
         private Panel panelPictures;
+        private PictureListView pictureListView = new PictureListView { Name = "pictureListView", Dock = DockStyle.Fill };
         private Panel panelSubTickets;
         private ListBox lstSubTickets;
         private Button btnAddSubTicket;
@@ -392,6 +410,8 @@ namespace WeighbridgeModule
             btnCorrection.Click += btnCorrection_Click;
             btnCancel.Click += btnCancel_Click;
             btnPay.Click += btnPay_Click;
+            btnPrint.Click += btnPrint_Click;
+            panelPictures.Controls.Add(pictureListView);
             btnRefund.Click += btnPay_Click;
 
             Controls.Add(editors);

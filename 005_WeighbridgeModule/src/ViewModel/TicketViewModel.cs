@@ -1900,11 +1900,11 @@ namespace WeighbridgeModule.ViewModel
             var customer = Session.Customers.FindCustomer(ticket.CustomerNumber.ToString(), false);
             var driver = Repository.ExtDriverRepository.FindById(ticket.ExtDriverId);
             pdfFilename = DocketPdfBuilder.CreatePdf(Session, ticket, customer, driver, jasperFilename, out r);
-            // A missing file overrides any message returned by the builder. Callers should check
-            // the return value rather than pdfFilename.
+            // Without a PDF the builder's own message is returned, or a general one when it gave
+            // none. Callers should check the return value rather than pdfFilename.
             if (!File.Exists(pdfFilename))
             {
-                r = "Failed to generate PDF file.";
+                r = string.IsNullOrEmpty(r) ? "Failed to generate PDF file." : r;
                 Logger.Error(LogSource, r);
             }
             return r;
@@ -1933,7 +1933,7 @@ namespace WeighbridgeModule.ViewModel
             pdfFilename = DocketPdfBuilder.CreatePdfForOverweightNotice(offence, jasperFilename, out r);
             if (!File.Exists(pdfFilename))
             {
-                r = "Failed to generate PDF file.";
+                r = string.IsNullOrEmpty(r) ? "Failed to generate PDF file." : r;
                 Logger.Error(LogSource, r);
             }
             return r;
@@ -2275,10 +2275,11 @@ namespace WeighbridgeModule.ViewModel
             var multipleOrSplit = (sf == SplitWeightType.TrailerOnly || sf == SplitWeightType.Split);
 
             var trailerMax = Trailer != null ? Trailer.GrossMassLimit : WeightData.Zero;
+            var truckMax = Truck != null ? Truck.GrossMassLimit : WeightData.Zero;
             var currentGross = this.Ticket.WeightGrossCombined;
             
             //Combined Gross Limit
-            var max = Truck.GrossMassLimit.IsZero || trailerMax.IsZero ? WeightData.Zero : Truck.GrossMassLimit + trailerMax;            
+            var max = truckMax.IsZero || trailerMax.IsZero ? WeightData.Zero : truckMax + trailerMax;            
             list.Add(new GrossWeightLimitInfo() {
                 TrailerIndex = -1,
                 MaxWeight = max,
@@ -2290,7 +2291,7 @@ namespace WeighbridgeModule.ViewModel
             }); 
 
             //Truck gross limit
-            max = Truck.GrossMassLimit;            
+            max = truckMax;            
             list.Add(new GrossWeightLimitInfo() {
                 TrailerIndex = 0,
                 MaxWeight = max,
