@@ -200,8 +200,16 @@ namespace WeighbridgeModule.Tests
                             vm.AddAttachmentToTicket(taxInvoice, "Docket");
                             Assert.Contains(session.LoadTicketDetail("4000000000005").Photos, p => p.FileName == Path.GetFileName(taxInvoice));
 
-                            ui.Answer<PdfReviewForm>(review => ui.Find<Button>(review, "btnAttachOnly").PerformClick());
-                            Assert.Equal(DialogResult.OK, ui.Review(taxInvoice, true));
+                            // Attach only, from the ticket window's Print.
+                            using (var window = new TicketEditorForm { ViewModel = Docket(session, t => { }, out _, out _, out _) })
+                            {
+                                window.Show();
+                                Application.DoEvents();
+                                int attached = session.LoadTicketDetail("4000000000005").Photos.Count;
+                                ui.Answer<PdfReviewForm>(review => ui.Find<Button>(review, "btnAttachOnly").PerformClick());
+                                ui.Find<Button>(window, "btnPrint").PerformClick();
+                                Assert.Equal(attached + 1, session.LoadTicketDetail("4000000000005").Photos.Count);
+                            }
                             Assert.Single(Directory.GetFiles(printer.OutFolder, "*.pdf"));
                         }
 
