@@ -64,17 +64,17 @@ namespace MoxaIoLogik
                 HttpListenerContext context;
                 try { context = listener.GetContext(); }
                 catch (Exception) { return; }
-                string body = Handle(context.Request);
-                context.Response.StatusCode = body == null ? 404 : 200;
-                byte[] data = Encoding.UTF8.GetBytes(body ?? "");
-                context.Response.ContentType = "application/json";
-                // A client that has gone (a light disconnecting) must not end the server.
+                // A client that has gone (a light disconnecting), or the server stopping meanwhile, must not end the process.
                 try
                 {
+                    string body = Handle(context.Request);
+                    context.Response.StatusCode = body == null ? 404 : 200;
+                    byte[] data = Encoding.UTF8.GetBytes(body ?? "");
+                    context.Response.ContentType = "application/json";
                     context.Response.OutputStream.Write(data, 0, data.Length);
                     context.Response.Close();
                 }
-                catch (IOException) { }
+                catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException || ex is HttpListenerException) { }
             }
         }
 

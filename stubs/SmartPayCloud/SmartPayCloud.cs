@@ -88,11 +88,16 @@ namespace SmartPayCloud
                     try { answer = Handle(context.Request); }
                     catch (Exception ex) { answer = Error(ex.Message); }
                 }
-                context.Response.StatusCode = answer["Error"] != null ? 400 : 200;
-                byte[] data = Encoding.UTF8.GetBytes(answer.ToString());
-                context.Response.ContentType = "application/json";
-                context.Response.OutputStream.Write(data, 0, data.Length);
-                context.Response.Close();
+                // A client that has gone, or the server stopping meanwhile, must not end the process.
+                try
+                {
+                    context.Response.StatusCode = answer["Error"] != null ? 400 : 200;
+                    byte[] data = Encoding.UTF8.GetBytes(answer.ToString());
+                    context.Response.ContentType = "application/json";
+                    context.Response.OutputStream.Write(data, 0, data.Length);
+                    context.Response.Close();
+                }
+                catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException || ex is HttpListenerException) { }
             }
         }
 
