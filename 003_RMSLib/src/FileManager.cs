@@ -270,8 +270,7 @@ namespace RMSLib
                 }
                 else
                 {
-                    // The new hash is written to "filecrc", but this test reads "crc".
-                    if (drs[0]["crc"].ToString() != filecrc)
+                    if (drs[0]["filecrc"].ToString() != filecrc)
                     {
                         //file updated
                         File.Delete(drs[0]["filename"].ToString());

@@ -4,7 +4,7 @@
  * talks to. A loopback HTTP server; its depot (drivers, trucks, registered devices, routes with their tips,
  * sections and stops, code tables with checklists) is data/depot.xml beside the program.
  *   POST qmgr.p  form "s=<session key>" (or "MdtNo=<device>") then per request n "qn=<process>_<queue id>",
- *                "qn_syn=Y" for a synchronous one and "pn_<name>=<value>". The answer is
+ *                "qn_syn=Y" for a synchronous one and "pn_<name>=<value>"; "o=F" wants no outs but "ready". The answer is
  *                <q><ack>ids</ack><out id pr al ...>...</out>...</q>.
  *     login      device not registered: err 999; unknown driver or wrong PIN: 001; unknown truck: 004; no route
  *                for the driver: 009. An old queue (QSize > 0 while the device's last session is open): a
@@ -239,6 +239,7 @@ namespace RmsQueueServer
                     TakeInbox(session);
                     foreach (Out o in session.Pending.ToList())
                     {
+                        if (form["o"] == "F" && o.Element.GetAttribute("pr") != "ready") continue;
                         q.AppendChild(reply.ImportNode(o.Element, true));
                         if (o.Element.GetAttribute("al") == "2") session.Pending.Remove(o);
                     }

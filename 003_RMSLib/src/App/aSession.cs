@@ -3,9 +3,9 @@
  * server's session key that marks the queued requests of this session. StoreLoginDetail keeps the
  * login request's values and the login reply's (session key "s", truck not empty "NotEmp");
  * StoreRouteDetail keeps the route reply's route, shift and job numbers. SaveSession writes the
- * session to session.xml.txt in General.DataPath and Restore reads it back, so a session survives
- * a restart (CanResume says whether it may be picked up again). SetQueue hands the session key to
- * the server queue. Clear ends the session, with true also the run's data, and raises OnClear.
+ * session to session.xml.txt and the run's tables to run.xml.txt in General.DataPath and Restore
+ * reads them back, so a session survives a restart (CanResume says whether it may be picked up
+ * again). SetQueue hands the session key to the server queue. Clear ends the session, with true also the run's data, and raises OnClear.
  */
 using System;
 using System.Collections;
@@ -20,6 +20,7 @@ namespace RMSLib.App
     {
         private static readonly string LogSource = "aSession";
         private const string FileName = "session.xml.txt";
+        private const string RunFileName = "run.xml.txt";
         /// <summary>
         /// Device-added jobs are numbered from here on, so their numbers have at least three digits.
         /// </summary>
@@ -111,6 +112,15 @@ namespace RMSLib.App
             try
             {
                 dt.WriteXml(General.DataPath + FileName, XmlWriteMode.WriteSchema);
+                DataSet ds = new DataSet("run");
+                DataTable[] tables = RunTables();
+                for (int i = 0; i < tables.Length; i++)
+                {
+                    DataTable copy = tables[i].Copy();
+                    copy.TableName = "t" + i;
+                    ds.Tables.Add(copy);
+                }
+                ds.WriteXml(General.DataPath + RunFileName, XmlWriteMode.WriteSchema);
             }
             catch (Exception ex)
             {
@@ -156,6 +166,29 @@ namespace RMSLib.App
             CanResume = (bool)dr["CanResume"];
             _iLastJobNumber = (int)dr["LastJobNumber"];
             HasLoggedIn = SessionKey != "";
+
+            DataSet ds = new DataSet();
+            try
+            {
+                if (File.Exists(General.DataPath + RunFileName))
+                    ds.ReadXml(General.DataPath + RunFileName, XmlReadMode.ReadSchema);
+            }
+            catch (Exception ex)
+            {
+                Log.Add("Unable to read the saved run: " + ex.Message, LogSource);
+            }
+            DataTable[] tables = RunTables();
+            for (int i = 0; i < tables.Length; i++)
+            {
+                if (!ds.Tables.Contains("t" + i))
+                    continue;
+                tables[i].Clear();
+                foreach (DataRow row in ds.Tables["t" + i].Rows)
+                    tables[i].ImportRow(row);
+                tables[i].AcceptChanges();
+            }
+            if (ds.Tables.Count > 0)
+                AppVars.RefreshStops();
             return true;
         }
 
@@ -178,6 +211,7 @@ namespace RMSLib.App
             try
             {
                 File.Delete(General.DataPath + FileName);
+                File.Delete(General.DataPath + RunFileName);
             }
             catch (Exception ex)
             {
@@ -186,15 +220,8 @@ namespace RMSLib.App
 
             if (pbClearRunData)
             {
-                AppVars.dataStops.DataTable.Clear();
-                AppVars.dataBins.DataTable.Clear();
-                AppVars.dataTip.DataTable.Clear();
-                AppVars.dataFuel.DataTable.Clear();
-                AppVars.dataMsgDispatch.DataTable.Clear();
-                AppVars.dataMsgTruck.DataTable.Clear();
-                AppVars.dataNotes.DataTable.Clear();
-                AppVars.dataRfidTag.DataTable.Clear();
-                AppVars.BinItems.DataTable.Clear();
+                foreach (DataTable dt in RunTables())
+                    dt.Clear();
             }
 
             OnClearDelegate handler = OnClear;
@@ -208,12 +235,23 @@ namespace RMSLib.App
         }
 
         /// <summary>
-        /// true gives the queue this session's key, false takes it away (requests then go without
-        /// a session).
+        /// Hands this session's key to the queue. false sends the queue without wanting the
+        /// server's replies (o=F), as when an old session's queue is closed; true wants them.
         /// </summary>
-        public static void SetQueue(bool pbWithKey)
+        public static void SetQueue(bool pbWantReplies)
         {
-            tQueue.SessionKey = pbWithKey ? SessionKey : string.Empty;
+            tQueue.SessionKey = SessionKey;
+            tQueue.IgnoreServerResponse = !pbWantReplies;
+        }
+
+        /// <summary>
+        /// The run's tables: stops, bins, tips, fuel, messages, notes, tags and lifted bins.
+        /// </summary>
+        private static DataTable[] RunTables()
+        {
+            return new[] { AppVars.dataStops.DataTable, AppVars.dataBins.DataTable, AppVars.dataTip.DataTable,
+                AppVars.dataFuel.DataTable, AppVars.dataMsgDispatch.DataTable, AppVars.dataMsgTruck.DataTable,
+                AppVars.dataNotes.DataTable, AppVars.dataRfidTag.DataTable, AppVars.BinItems.DataTable };
         }
 
         private static string Text(Hashtable pht, string psKey)

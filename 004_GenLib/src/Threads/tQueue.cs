@@ -1248,9 +1248,7 @@ namespace GenLib.Threads
             IgnoreChanged = false;
             if (HasChanged)
             {
-                // Called without a null check: this throws if HasChanged is set and no handler is
-                // attached.
-                QueueChanged();
+                QueueChanged?.Invoke();
             }
 
             if (PostSend != null && !QueueAbort)
