@@ -37,13 +37,13 @@ namespace RMSLib
                 bool _read = false;
                 if (_ds == null)
                 {
-                    if (File.Exists(_FileStoreDirectory + @"\" + _XMLDataStore))
+                    if (File.Exists(Path.Combine(_FileStoreDirectory, _XMLDataStore)))
                     {
                         _ds = new DataSet();
                         try
                         {
-                            _ds.ReadXmlSchema(_FileStoreDirectory + @"\" + _XSDDataStore);
-                            _ds.ReadXml(_FileStoreDirectory + @"\" + _XMLDataStore);
+                            _ds.ReadXmlSchema(Path.Combine(_FileStoreDirectory, _XSDDataStore));
+                            _ds.ReadXml(Path.Combine(_FileStoreDirectory, _XMLDataStore));
                             _read = true;
                         }
                         catch (Exception E)
@@ -198,8 +198,8 @@ namespace RMSLib
             }
             bool add = true;
             // LastIndexOf('.') returns -1 for a name without an extension, and Substring(-1) then
-            // throws. For example, "C:\pics\a.jpg" with id "J1" becomes "<store>\J1.jpg".
-            string filePath = _FileStoreDirectory + @"\" + id + filename.Substring(filename.LastIndexOf('.'));
+            // throws. For example, "C:\pics\a.jpg" with id "J1" becomes "<store>/J1.jpg".
+            string filePath = Path.Combine(_FileStoreDirectory, id + filename.Substring(filename.LastIndexOf('.')));
             string filecrc = General.GenerateHash(filename);
             lock (_dataSetLock)
             {
@@ -526,8 +526,8 @@ namespace RMSLib
         {
             lock (_dataSetLock)
             {
-                DataSet.WriteXml(_FileStoreDirectory + @"\" + _XMLDataStore);
-                DataSet.WriteXmlSchema(_FileStoreDirectory + @"\" + _XSDDataStore);
+                DataSet.WriteXml(Path.Combine(_FileStoreDirectory, _XMLDataStore));
+                DataSet.WriteXmlSchema(Path.Combine(_FileStoreDirectory, _XSDDataStore));
             }
         }
         private void UploadFiles()

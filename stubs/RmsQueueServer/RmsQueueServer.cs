@@ -2,7 +2,7 @@
  * Stand-in for the maker's RMS queue server (a WebSpeed program, .../WEB/qmgr.p) and its image server
  * (.../WEB/imgr.p), which the route terminal (RMSLib through GenLib's tQueue, FileQueue and FileManager)
  * talks to. A loopback HTTP server; its depot (drivers, trucks, registered devices, routes with their tips,
- * sections and stops, code tables with checklists) is data/depot.xml beside the program.
+ * sections and stops, code tables with checklists) is fixture/depot.xml beside the program.
  *   POST qmgr.p  form "s=<session key>" (or "MdtNo=<device>") then per request n "qn=<process>_<queue id>",
  *                "qn_syn=Y" for a synchronous one and "pn_<name>=<value>"; "o=F" wants no outs but "ready". The answer is
  *                <q><ack>ids</ack><out id pr al ...>...</out>...</q>.
@@ -92,7 +92,7 @@ namespace RmsQueueServer
 
         public QueueServer(int port = 0, string workFolder = null)
         {
-            m_depot.Load(Path.Combine(Path.GetDirectoryName(typeof(QueueServer).Assembly.Location), "data", "depot.xml"));
+            m_depot.Load(Path.Combine(Path.GetDirectoryName(typeof(QueueServer).Assembly.Location), "fixture", "depot.xml"));
             WorkFolder = workFolder ?? Path.Combine(Path.GetTempPath(), "rms-queue-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(Inbox, "sent"));
             Directory.CreateDirectory(Path.Combine(WorkFolder, "images"));

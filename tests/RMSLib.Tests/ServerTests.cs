@@ -144,8 +144,22 @@ namespace RMSLib.Tests
         void SendNow(string process, int count = 1)
         {
             aThreads.Start();
-            tThreads.QueueThread.FireNow = true;
-            WaitFor(() => m_server.Find(process).Count >= count);
+            WaitFor(() =>
+            {
+                tThreads.QueueThread.FireNow = true;
+                return m_server.Find(process).Count >= count;
+            });
+        }
+
+        static dStopsRow Job(string number)
+        {
+            return AppVars.dataStops.FindStop(number);
+        }
+
+        static string Row(string job, string name, int line)
+        {
+            return "<row><job_number>" + job + "</job_number><name>" + name + "</name><address_1>1 Quay St</address_1><city>Northside</city>" +
+                "<route_line>" + line + "</route_line><containers>1</containers><serv_type>D1</serv_type><waste_type>GEN</waste_type></row>";
         }
 
         [Fact]
@@ -185,6 +199,190 @@ namespace RMSLib.Tests
             Assert.Equal(new[] { "1080", "F", key }, new[] { logoff["Odom"], logoff["NotEmp"], logoff.Session });
             Assert.Equal("Running late", m_server.Find("msgdisp").Single()["Txt"]);
             Assert.False(aSession.HasLoggedIn);
+        }
+
+        [Fact]
+        public void BulkLoginWithSeveralRoutesLetsTheDriverChoose()
+        {
+            AppConfig.AppType = AppConfig.AppTypeEnum.Bulk;
+            bool upgraded = false;
+            string error = "";
+            using (new DialogAnswerer("R2"))
+                Assert.True(rqLogin.BProcess("102", "T22", "2000", "4321", true, ref upgraded, ref error), error);
+            var logins = m_server.Find("login");
+            Assert.Equal(new string[] { null, "R2" }, logins.Select(l => l["RteNo"]));
+            Assert.Equal(new[] { "R2", "2" }, new[] { aSession.RouteNumber, aSession.ShiftNumber });
+            Assert.Equal("Dune Motors", Job("20501").CustName);
+            Assert.Null(Job("10457"));
+        }
+
+        [Fact]
+        public void JobUpdatesAndEventsReachTheServer()
+        {
+            Login("101", "1234");
+            RunTests.ShowList(AppVars.RStopsList, 2, 2);
+            RunTests.ShowList(AppVars.RStopsDoneList, 2, 2);
+            string error = "";
+
+            Job("10457").RStopServiced();
+            Job("10458").RStopFailed();
+            Assert.True(Job("10458").RMakeCorrection());
+            var row = AppVars.dataStops.DataTable.NewRow();
+            row.ItemArray = Job("10459").DataRow.ItemArray;
+            rqAddJob.Process(new dStopsRow(row), "New", 0);
+            Assert.True(rqBins.Add("", "D7", "SK-100", "660L", true, false, false, ref error));
+            Assert.False(rqTip.Save("TIP1", "GEN,T", "12000", "8000", "4000", "", "", "1010", "", ref error));
+            Assert.Equal("Please enter the docket number", error);
+            Assert.True(rqTip.Save("TIP1", "GEN,T", "12000", "8000", "4000", "D-77", "1", "1010", "", ref error), error);
+            Assert.False(rqFuel.Add("F1", "1020", "50", "", "40", "1", "", ref error));
+            Assert.Equal("Please enter the fuel receipt number", error);
+            Assert.True(rqFuel.Add("F1", "1020", "50", "R-9", "40", "1", "", ref error), error);
+            Assert.True(rqMsgDispatch.Add("__CUSTOM", "Gate locked", ref error));
+            Assert.True(rqNote.AddJobNote("10459", "Bin damaged", ref error), error);
+            rqArmlift.Add();
+            rqWeight.Add(new GenLib.Periphery.Scale.WeightData(1234.5f));
+            var bin = Job("10459").Bins[0];
+            bin.JobNumber = "10459";
+            rqBinLifted.Add(bin);
+            rqResponse.Add("10457", "job", "A");
+            rqError.Add("SV1", "10459", "RJ1");
+
+            SendNow("error");
+            Assert.Equal(new[] { "10457", "C" }, new[] { m_server.Find("job")[0]["JobNo"], m_server.Find("job")[0]["Stat"] });
+            Assert.Equal(new[] { "10458", "F" }, new[] { m_server.Find("job")[1]["JobNo"], m_server.Find("job")[1]["Stat"] });
+            Assert.Equal("10458", m_server.Find("jobc").Single()["JobNo"]);
+            Assert.Equal(new[] { "900", "Corner Store" }, new[] { m_server.Find("addjob").Single()["JobNo"], m_server.Find("addjob").Single()["Name"] });
+            Assert.Equal("SK-100", m_server.Find("bins").Single()["Serial"] ?? m_server.Find("bins").Single().Params.Values.First(v => v == "SK-100"));
+            Assert.Equal("D-77", m_server.Find("tip").Single()["Dock"] ?? m_server.Find("tip").Single().Params.Values.First(v => v == "D-77"));
+            Assert.Single(m_server.Find("fuel"));
+            Assert.Equal("Gate locked", m_server.Find("msgdisp").Single()["Txt"]);
+            Assert.Single(m_server.Find("note"));
+            Assert.Single(m_server.Find("armlift"));
+            Assert.Equal("1234.500", m_server.Find("weight").Single()["Weight"]);
+            Assert.Equal(new[] { "10459", "TAG-C" }, new[] { m_server.Find("binLifted").Single()["JobNum"], m_server.Find("binLifted").Single()["RFID"] });
+            Assert.Equal(new[] { "10457", "job", "A" }, new[] { m_server.Find("response").Single()["Id"], m_server.Find("response").Single()["Nm"], m_server.Find("response").Single()["Cd"] });
+            Assert.Equal(new[] { "SV1", "10459", "RJ1" }, new[] { m_server.Find("error").Single()["QID"], m_server.Find("error").Single()["ItemId"], m_server.Find("error").Single()["Err"] });
+            Assert.All(m_server.Requests.Where(r => r.Process != "login" && r.Process != "ack"), r => Assert.Equal(aSession.SessionKey, r.Session));
+        }
+
+        [Fact]
+        public void DispatchedJobsAreAcceptedOrRejectedJobsRemovedAndMessagesSpoken()
+        {
+            Login("101", "1234");
+            RunTests.ShowList(AppVars.RStopsList, 2, 2);
+            RunTests.ShowList(AppVars.RStopsDoneList, 2, 2);
+            m_server.Drop("jobs", "<out pr=\"job\" Ask=\"Y\"><stoplist>" + Row("20601", "Fig Bakery", 12) + Row("20602", "Gum Hotel", 13) + "</stoplist></out>");
+            m_server.Drop("removal", "<out pr=\"rjob\" JobNo=\"10459\" />");
+            m_server.Drop("message", "<out pr=\"msgtruck\"><txt>Call the office</txt></out>");
+            var console = new StringWriter();
+            TextWriter stdout = Console.Out;
+            Console.SetOut(TextWriter.Synchronized(console));
+            try
+            {
+                using (var dialogs = new DialogAnswerer("ACCEPT", "REJECT"))
+                    SendNow("response", 3);
+            }
+            finally
+            {
+                Console.SetOut(stdout);
+            }
+            Assert.Equal(new[] { "rjob 10459 A", "job 20601 Y", "job 20602 N" },
+                m_server.Find("response").Select(r => r["Nm"] + " " + r["Id"] + " " + r["Cd"]));
+            Assert.Equal("Fig Bakery", Job("20601").CustName);
+            Assert.Null(Job("20602"));
+            Assert.Null(Job("10459"));
+            Assert.Equal("Call the office", AppVars.dataMsgTruck.DataTable.Rows[0]["MsgText"]);
+            Assert.Contains("Cydelio speech: New Message from Dispatcher: Call the office.", console.ToString());
+            Assert.Empty(Directory.GetFiles(m_server.Inbox));
+        }
+
+        [Fact]
+        public void AnOldQueueIsUploadedOrMovedBeforeANewSession()
+        {
+            Login("101", "1234");
+            string old = aSession.SessionKey;
+            rqResponse.Add("10457", "job", "A");
+            // The terminal starts again with the request of the old session still queued.
+            aSession.HasActiveSession = aSession.HasLoggedIn = false;
+            aSession.SessionKey = tQueue.SessionKey = "";
+
+            Assert.Equal("", Login("101", "1234"));
+            Assert.Equal(new[] { old, old }, new[] { m_server.Find("response").Single().Session, m_server.Find("endq").Single().Session });
+            Assert.Equal(3, m_server.Find("login").Count);
+            Assert.NotEqual(old, aSession.SessionKey);
+            Assert.Equal(0, tQueue.RequestCountWithSessionKey);
+
+            // The server asks for the queue to be moved aside: it is archived.
+            File.WriteAllText(Path.Combine(m_server.WorkFolder, "qmove"), "");
+            Assert.Equal("", Login("101", "1234"));
+            Assert.Equal(5, m_server.Find("login").Count);
+            Assert.NotEmpty(Directory.GetFiles(GenLib.Utils.General.DataPath, "q_*.xml.txt"));
+        }
+
+        [Fact]
+        public void TheSessionResumesAfterARestart()
+        {
+            Login("101", "1234");
+            RunTests.ShowList(AppVars.RStopsList, 2, 2);
+            RunTests.ShowList(AppVars.RStopsDoneList, 2, 2);
+            Job("10457").RStopServiced();
+            aSession.SaveSession();
+            string key = aSession.SessionKey;
+            // A restart: the session and the run are gone from memory.
+            aSession.SessionKey = aSession.DriverID = "";
+            AppVars.dataStops.DataTable.Clear();
+
+            Assert.True(aSession.Restore());
+            Assert.True(aSession.CanResume);
+            Assert.Equal(new[] { key, "101", "R1" }, new[] { aSession.SessionKey, aSession.DriverID, aSession.RouteNumber });
+            Assert.Equal("C", Job("10457").JobStatus);
+            aSession.SetQueue();
+            aSession.HasActiveSession = true;
+            Job("10458").RStopServiced();
+            SendNow("job", 2);
+            Assert.All(m_server.Find("job"), r => Assert.Equal(key, r.Session));
+        }
+
+        [Fact]
+        public void PhotosAreRegisteredWithThumbnailsUploadedAndDownloadedBack()
+        {
+            Config.Vars.ImageCaptureEnabled = true;
+            Config.Vars.ImageMaxTries = 3;
+            Config.Vars.ImageTimeout = 15;
+            Config.Vars.GPSInterval = 1;
+            Device.DeviceId = "MDT-0001";
+            string dir = Path.Combine(Path.GetTempPath(), "rms-photos-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string photo = Path.Combine(dir, "shot.jpg");
+            using (var bmp = new System.Drawing.Bitmap(200, 100))
+                bmp.Save(photo, System.Drawing.Imaging.ImageFormat.Jpeg);
+            var files = new FileManager(Path.Combine(dir, "store"), 1000000, m_server.ImageUrl, m_server.ImageUrl, GenLib.Configuration.ImageUploadDestination.DalvariaServer);
+
+            files.UploadAsync(photo, "10457-1", "Photo", new System.Collections.Hashtable { { "JobNo", "10457" } });
+            files.UploadAsync(photo, "10457-1", "Photo", new System.Collections.Hashtable { { "JobNo", "10457" } });
+            Assert.Single(files.GetImages("10457-").Images);
+            using (var thumb = new System.Drawing.Bitmap(new MemoryStream((byte[])files.GetDataByJobNum("10457")[0]["thumb"])))
+                Assert.Equal(new System.Drawing.Size(50, 50), thumb.Size);
+            Assert.Equal(1, files.GetHighestExtra("10457-"));
+            try
+            {
+                files.StartUploadDownload();
+                WaitFor(() => m_server.Find("Job-Image-Capture").Count == 1 && files.GetDataByJobNum("10457")[0]["upload"].ToString() == "False");
+                var upload = m_server.Find("Job-Image-Capture").Single();
+                Assert.Equal(new[] { "10457", "10457-1.jpg", "MDT-0001" }, new[] { upload["JobNo"], upload["DocName"], upload["Mdt"] });
+                Assert.Equal(File.ReadAllBytes(photo), File.ReadAllBytes(Path.Combine(m_server.WorkFolder, "images", "10457-1.jpg")));
+
+                var row = files.GetDataByJobNum("10457")[0];
+                File.Delete(row["filename"].ToString());
+                row["download"] = "True";
+                WaitFor(() => row["download"].ToString() == "False");
+                Assert.Equal(File.ReadAllBytes(photo), File.ReadAllBytes(row["filename"].ToString()));
+            }
+            finally
+            {
+                files.StopUploadDownload();
+            }
+            Assert.Single(m_server.Find("Job-Image-Capture"));
         }
     }
 }

@@ -427,9 +427,11 @@ namespace GenLib.Threads
                 iCnt++;
                 sExt = "_" + iCnt.ToString();
             }
-            // File.Move throws if either queue file is missing, and then the queue is not cleared.
-            System.IO.File.Move(_sQBakFile, sLogFile + sExt + ".bak.xml.txt");
-            System.IO.File.Move(_sQFile, sLogFile + sExt + ".xml.txt");
+            // A queue file that has not been written yet is not archived.
+            if (System.IO.File.Exists(_sQBakFile))
+                System.IO.File.Move(_sQBakFile, sLogFile + sExt + ".bak.xml.txt");
+            if (System.IO.File.Exists(_sQFile))
+                System.IO.File.Move(_sQFile, sLogFile + sExt + ".xml.txt");
 
             ClearQueue(true);
             QueueChangedEvent();
