@@ -141,14 +141,14 @@ namespace RMSLib.Tests
         /// <summary>
         /// Sends the queue now, as the queue thread does when asked to.
         /// </summary>
-        void SendNow(string process, int count = 1)
+        void SendNow(string process, int count = 1, int ms = 20000)
         {
             aThreads.Start();
             WaitFor(() =>
             {
                 tThreads.QueueThread.FireNow = true;
                 return m_server.Find(process).Count >= count;
-            });
+            }, ms);
         }
 
         static dStopsRow Job(string number)
@@ -252,8 +252,8 @@ namespace RMSLib.Tests
             Assert.Equal(new[] { "10458", "F" }, new[] { m_server.Find("job")[1]["JobNo"], m_server.Find("job")[1]["Stat"] });
             Assert.Equal("10458", m_server.Find("jobc").Single()["JobNo"]);
             Assert.Equal(new[] { "900", "Corner Store" }, new[] { m_server.Find("addjob").Single()["JobNo"], m_server.Find("addjob").Single()["Name"] });
-            Assert.Equal("SK-100", m_server.Find("bins").Single()["Serial"] ?? m_server.Find("bins").Single().Params.Values.First(v => v == "SK-100"));
-            Assert.Equal("D-77", m_server.Find("tip").Single()["Dock"] ?? m_server.Find("tip").Single().Params.Values.First(v => v == "D-77"));
+            Assert.Equal(new[] { "SK-100", "T" }, new[] { m_server.Find("bins").Single()["SerNo"], m_server.Find("bins").Single()["BOn"] });
+            Assert.Equal(new[] { "D-77", "TIP1", "GEN", "T" }, new[] { m_server.Find("tip").Single()["DockNo"], m_server.Find("tip").Single()["VendId"], m_server.Find("tip").Single()["WstTp"], m_server.Find("tip").Single()["UOM"] });
             Assert.Single(m_server.Find("fuel"));
             Assert.Equal("Gate locked", m_server.Find("msgdisp").Single()["Txt"]);
             Assert.Single(m_server.Find("note"));
@@ -263,6 +263,68 @@ namespace RMSLib.Tests
             Assert.Equal(new[] { "10457", "job", "A" }, new[] { m_server.Find("response").Single()["Id"], m_server.Find("response").Single()["Nm"], m_server.Find("response").Single()["Cd"] });
             Assert.Equal(new[] { "SV1", "10459", "RJ1" }, new[] { m_server.Find("error").Single()["QID"], m_server.Find("error").Single()["ItemId"], m_server.Find("error").Single()["Err"] });
             Assert.All(m_server.Requests.Where(r => r.Process != "login" && r.Process != "ack"), r => Assert.Equal(aSession.SessionKey, r.Session));
+        }
+
+        static string Nmea(string body)
+        {
+            int sum = 0;
+            foreach (char c in body) sum ^= c;
+            return string.Format("${0}*{1:X2}\r\n", body, sum);
+        }
+
+        [Fact]
+        public void GpsIsReportedAtItsIntervalAndFillsTheWaitingRequests()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "rms-gps-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string port = Path.Combine(dir, "port"), receiver = Path.Combine(dir, "receiver");
+            var socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={port} pty,raw,echo=0,link={receiver}") { UseShellExecute = false });
+            bool feeding = true;
+            try
+            {
+                WaitFor(() => File.Exists(port) && File.Exists(receiver));
+                Config.Vars.MTDataShellEnabled = false;
+                Config.Vars.GPSCom = port;
+                Config.Vars.GPSBaud = "4800";
+                Device.Peripheries.GPS.Connect();
+                // The truck stands at 33.86 S, 151.2 E; the receiver sends a fix every second.
+                var feeder = new Thread(() =>
+                {
+                    using (var device = new FileStream(receiver, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1))
+                        while (feeding)
+                        {
+                            DateTime t = DateTime.UtcNow;
+                            byte[] b = System.Text.Encoding.ASCII.GetBytes(Nmea($"GPGGA,{t:HHmmss},3351.6000,S,15112.0000,E,1,07,1.0,35.0,M,,,,") +
+                                Nmea($"GPRMC,{t:HHmmss},A,3351.6000,S,15112.0000,E,0.0,0.0,{t:ddMMyy},,"));
+                            device.Write(b, 0, b.Length);
+                            device.Flush();
+                            Thread.Sleep(1000);
+                        }
+                }) { IsBackground = true };
+                feeder.Start();
+                WaitFor(() => Device.Peripheries.GPS.Location.IsFixed);
+
+                Login("101", "1234");
+                string error = "";
+                Assert.True(rqNote.AddJobNote("10457", "Bin damaged", ref error));
+                SendNow("note");
+                Assert.Contains("_151.200000_-33.860000_", m_server.Find("note").Single()["G"]);
+                SendNow("gps", 2, 30000);
+                var gps = m_server.Find("gps");
+                Assert.Contains("_151.200000_-33.860000_", gps[1]["G"]);
+                // Queued a GPS interval apart (queue ids begin with the time, yyMMddHHmmss).
+                Func<RmsRequest, DateTime> queued = r => DateTime.ParseExact(r.QueueId.Substring(0, 12), "yyMMddHHmmss", null);
+                Assert.InRange((queued(gps[1]) - queued(gps[0])).TotalSeconds, 9, 12);
+            }
+            finally
+            {
+                feeding = false;
+                aThreads.Stop();
+                Device.Peripheries.GPS.Disconnect();
+                Config.Vars.GPSCom = "NONE";
+                if (!socat.HasExited) socat.Kill();
+                Directory.Delete(dir, true);
+            }
         }
 
         [Fact]
