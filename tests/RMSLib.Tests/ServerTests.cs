@@ -240,7 +240,7 @@ namespace RMSLib.Tests
             Assert.True(rqMsgDispatch.Add("__CUSTOM", "Gate locked", ref error));
             Assert.True(rqNote.AddJobNote("10459", "Bin damaged", ref error), error);
             rqArmlift.Add();
-            rqWeight.Add(new GenLib.Periphery.Scale.WeightData(1234.5f));
+            rqWeight.Add(new WeightData(1234.5f));
             var bin = Job("10459").Bins[0];
             bin.JobNumber = "10459";
             rqBinLifted.Add(bin);
