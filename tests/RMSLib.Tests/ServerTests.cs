@@ -356,6 +356,12 @@ namespace RMSLib.Tests
             Assert.Equal("Call the office", AppVars.dataMsgTruck.DataTable.Rows[0]["MsgText"]);
             Assert.Contains("Cydelio speech: New Message from Dispatcher: Call the office.", console.ToString());
             Assert.Empty(Directory.GetFiles(m_server.Inbox));
+
+            // A dispatch with no jobs is reported back as error DJ1.
+            m_server.Drop("nojobs", "<out pr=\"job\" Ask=\"N\" />");
+            SendNow("error");
+            var error = m_server.Find("error").Single();
+            Assert.Equal(new[] { "", "DJ1" }, new[] { error["ItemId"], error["Err"] });
         }
 
         [Fact]

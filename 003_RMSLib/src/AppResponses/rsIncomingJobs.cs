@@ -34,7 +34,7 @@ namespace RMSLib.AppResponses
 
             if (dtJobs == null || dtJobs.Rows.Count == 0)
             {
-                rqError.Add(pqr.QueueId, "DJ1", "No jobs received in dispatched jobs response");
+                rqError.Add(pqr.QueueId, string.Empty, "DJ1"); // No jobs received in dispatched jobs response
             }
             else
             {
