@@ -51,6 +51,7 @@ namespace RMSLib.AppUI
             // it to the end, after the notify buttons.
             statusStrip1.Items.Remove(btnSystem);
             statusStrip1.Items.Add(btnSystem);
+            WireSystemMenu();
         }
 
         private ToolStripButton AddNotifyButton(RMSLib.App.StatusNotifyIcon icon)
