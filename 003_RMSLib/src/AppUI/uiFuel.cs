@@ -389,9 +389,16 @@ namespace RMSLib.AppUI
                 string error = "";
                 if (_sMode == "add")
                 {
-                    // A new stop's JobNo is the row count before saving; for example, with four
-                    // rows it is "4".
-                    lsJobNo = AppVars.dataFuel.DataTable.Rows.Count.ToString();
+                    // A new stop's JobNo follows the highest one in use, so a number freed by a
+                    // delete is not handed out again over an existing row.
+                    int liNext = 0;
+                    foreach (DataRow dr in AppVars.dataFuel.DataTable.Rows)
+                    {
+                        int liNo;
+                        if (int.TryParse(dr[dFuel.Fields.JobNo.ToString()].ToString(), out liNo) && liNo >= liNext)
+                            liNext = liNo + 1;
+                    }
+                    lsJobNo = liNext.ToString();
                 }
                 else
                 {

@@ -66,7 +66,7 @@ namespace RMSLib.AppUI
         }
 
         /// <summary>
-        /// Logs the driver off (rqLogoff with the largest odometer known), ends the session and
+        /// Logs the driver off (rqLogoff with the largest odometer known, or the start odometer when there is none), ends the session and
         /// returns to the login screen.
         /// </summary>
         public static void FireLogOff(bool pbAuto)
@@ -74,7 +74,8 @@ namespace RMSLib.AppUI
             if (aSession.HasActiveSession)
             {
                 string sError = "";
-                if (!rqLogoff.Process(AppVars.LargestOdometer(true).ToString(), pbAuto, ref sError) && !pbAuto)
+                string sOdometer = GenLib.Utils.General.IsInteger(aSession.StartOdometer) ? AppVars.LargestOdometer(true).ToString() : aSession.StartOdometer;
+                if (!rqLogoff.Process(sOdometer, pbAuto, ref sError))
                     GenLib.Utils.Log.Add("Log-off: " + sError, LogSource);
                 aSession.Clear(true);
             }
@@ -349,6 +350,28 @@ namespace RMSLib.AppUI
             uiJobDetail.bnBack = Button(fl, "Back");
             uiJobDetail.Initialise();
             uiJobDetail.Close += () => DisplayForm("jobs");
+            uiJobDetail.OnRefreshData += ShowJobDetail;
+        }
+
+        /// <summary>
+        /// The bulk job's text, its docket number and its to-dos: a button of a move still to be
+        /// made shows in the failed colour.
+        /// </summary>
+        private static void ShowJobDetail()
+        {
+            dStopsRow stop = AppVars.CurrentStop;
+            uiJobDetail.tbJobDescription.Text = stop == null ? "" : stop.BHeaderDetailed();
+            uiJobDetail.txtDrvDocketNum.Text = stop == null ? "" : stop.DriverDocketNum;
+            Todo(uiJobDetail.bnBinON, uiJobDetail.TodoBinOn);
+            Todo(uiJobDetail.bnBinOFF, uiJobDetail.TodoBinOff);
+            Todo(uiJobDetail.bnTipStop, uiJobDetail.TodoTipStop);
+            Todo(uiJobDetail.bnSign, uiJobDetail.TodoSignature);
+            Todo(uiJobDetail.bnPay, uiJobDetail.TodoPayment);
+        }
+
+        private static void Todo(Control pc, bool pbTodo)
+        {
+            pc.BackColor = pbTodo ? ColorScheme.Failed : ColorScheme.Button;
         }
 
         private static void BuildBinOn(Panel pn)
