@@ -125,5 +125,29 @@ namespace GenLib.Tests
             Assert.False(union.IsVisible(10, 100)); // outside both
             Assert.Equal(new RectangleF(0, 0, 100, 120), union.GetBounds());
         }
+
+        [Fact]
+        public void A_timer_whose_handler_rearms_it_stops_while_the_handler_runs()
+        {
+            var timer = new GenLib.Threads.tTimerThread("Test");
+            var inHandler = new ManualResetEventSlim();
+            int runs = 0;
+            timer.TimerEvent += () =>
+            {
+                Interlocked.Increment(ref runs);
+                inHandler.Set();
+                Thread.Sleep(300);
+                timer.StartTimer(0, 10);
+            };
+            timer.StartTimer(0, 10);
+            Assert.True(inHandler.Wait(5000));
+            var stop = new Thread(timer.StopTimer);
+            stop.Start();
+            Assert.True(stop.Join(5000), "StopTimer waited for ever");
+            int stoppedAt = runs;
+            Thread.Sleep(200);
+            Assert.Equal(stoppedAt, runs);
+            Assert.False(timer.TimerActive);
+        }
     }
 }

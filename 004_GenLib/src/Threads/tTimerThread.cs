@@ -20,6 +20,7 @@ namespace GenLib.Threads
         private readonly string _sName;
         private readonly object _oLock = new object();
         private Thread _thread;
+        [ThreadStatic] private static tTimerThread t_running;
         private volatile bool _bStop;
         private volatile bool _bFireNow;
         private volatile bool _bReset;
@@ -62,7 +63,8 @@ namespace GenLib.Threads
             {
                 _iIntervalSec = piIntervalSec;
                 _iCheckMs = Math.Max(10, piCheckMs);
-                if (_thread != null)
+                // A handler that re-arms its own timer while StopTimer waits for it leaves it stopped.
+                if (_thread != null || t_running == this)
                     return;
                 _bStop = false;
                 _thread = new Thread(Run) { IsBackground = true, Name = _sName };
@@ -85,6 +87,7 @@ namespace GenLib.Threads
 
         private void Run()
         {
+            t_running = this;
             DateTime lastRun = DateTime.UtcNow;
             while (!_bStop)
             {
