@@ -3,9 +3,9 @@
  * per screen (login, job tiles, job detail, bins on/off, tip, fuel, signature, payment) over the
  * status bar (MessageBarAdv). It assigns the static controls of the screen controllers before their
  * Initialise, starts bin collection and the under-body weight reports on the truck peripherals
- * (Device.Peripheries), and makes the periodic calls while a driver is logged in: replies are
- * processed, dispatched and removed jobs are offered, the correction window and the fatigue alerts
- * are kept up to date. DisplayForm shows one of the screens ("binon", "binoff", "tip", "sign",
+ * (Device.Peripheries), and while a driver is logged in runs the queue and GPS threads (aThreads:
+ * the queue is sent, replies processed, dispatched and removed jobs offered) and keeps the
+ * correction window and the fatigue alerts up to date. DisplayForm shows one of the screens ("binon", "binoff", "tip", "sign",
  * "payment", also "jobs", "detail", "fuel", "login"), FireLogOff logs the driver off (true when
  * automatic), RefreshAllData refills every job list and pick list.
  */
@@ -19,7 +19,6 @@ using GenLib.UI;
 using RMSLib.App;
 using RMSLib.AppData;
 using RMSLib.AppRequests;
-using RMSLib.AppResponses;
 
 namespace RMSLib.AppUI
 {
@@ -79,6 +78,7 @@ namespace RMSLib.AppUI
                     GenLib.Utils.Log.Add("Log-off: " + sError, LogSource);
                 aSession.Clear(true);
             }
+            aThreads.Stop();
             if (_timer != null)
                 _timer.Stop();
             if (_screens.Count > 0)
@@ -129,9 +129,6 @@ namespace RMSLib.AppUI
         {
             if (!aSession.HasActiveSession)
                 return;
-            aResponses.Process();
-            rsIncomingJobs.JobDispatcher();
-            rsRemoveJob.RJobDispatcher();
             AppVars.dataStops.CheckCorrectionPeriod();
             FatigueManager.UpdateCurrentAndNextAlert();
         }
@@ -222,6 +219,7 @@ namespace RMSLib.AppUI
         {
             FatigueManager.LoadAlertsFromAppData();
             RefreshAllData();
+            aThreads.Start();
             _timer.Start();
             DisplayForm("jobs");
         }
