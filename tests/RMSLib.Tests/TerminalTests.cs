@@ -23,7 +23,7 @@ namespace RMSLib.Tests
         /// The form and its screens are built once, on one thread that keeps running their message
         /// loop; each test runs its steps there (at most a minute).
         /// </summary>
-        static void OnTerminal(Action<Form> steps)
+        internal static void OnTerminal(Action<Form> steps)
         {
             if (s_main == null)
             {
@@ -57,7 +57,7 @@ namespace RMSLib.Tests
         /// <summary>
         /// Answers the next modal dialogs, one action each, in the order they open.
         /// </summary>
-        static void Answer(params Action<Form>[] answers)
+        internal static void Answer(params Action<Form>[] answers)
         {
             var queue = new Queue<Action<Form>>(answers);
             var seen = new HashSet<Form>();
@@ -73,7 +73,7 @@ namespace RMSLib.Tests
             timer.Start();
         }
 
-        static Control Find(Control parent, Func<Control, bool> match)
+        internal static Control Find(Control parent, Func<Control, bool> match)
         {
             foreach (Control c in parent.Controls)
             {
@@ -84,18 +84,18 @@ namespace RMSLib.Tests
             return null;
         }
 
-        static void Click(Form f, string text)
+        internal static void Click(Form f, string text)
         {
             Application.DoEvents();
             ((Button)Find(f, c => c is Button && c.Text == text && c.Visible)).PerformClick();
         }
 
-        static string Texts(Form f)
+        internal static string Texts(Form f)
         {
             return string.Join(" ", new[] { f.Text }.Concat(AllControls(f).Select(c => c.Text)));
         }
 
-        static IEnumerable<Control> AllControls(Control parent)
+        internal static IEnumerable<Control> AllControls(Control parent)
         {
             foreach (Control c in parent.Controls)
             {
@@ -104,22 +104,22 @@ namespace RMSLib.Tests
             }
         }
 
-        static Action<Form> Message(List<string> shown)
+        internal static Action<Form> Message(List<string> shown)
         {
             return f => { shown.Add(Texts(f)); Click(f, "OK"); };
         }
 
-        static Action<Form> Keyboard(string text)
+        internal static Action<Form> Keyboard(string text)
         {
             return f => { ((TextBox)Find(f, c => c is TextBox)).Text = text; Click(f, "OK"); };
         }
 
-        static Action<Form> Pick(int index)
+        internal static Action<Form> Pick(int index)
         {
             return f => { ((fWCEList)f).lbMain.SelectedIndex = index; Click(f, "Accept"); };
         }
 
-        static void AddFailureCodes()
+        internal static void AddFailureCodes()
         {
             DataTable dt = dStaticList.DataSet.Tables["failure"];
             if (dt == null)
