@@ -144,6 +144,8 @@ namespace WeighbridgeModule.Tests
                 var view = ShowDashboard(scale);
                 WaitFor(() => Device.Instance.Scales[0].Status == PeripheryDeviceStatus.Connected
                     && m_settings.TrafficLights.All(l => Device.Instance.FindTrafficLight(l.Id).Status == PeripheryDeviceStatus.Connected), "the devices");
+                // The controllers have started once the empty scale has let the truck in.
+                WaitFor(() => LightsText(view) == "● Entry \"Entry\": GREEN|● Exit \"Exit\": RED", "the empty scale's lights");
 
                 indicator.Current = Reading.Parse("20000 kg");
                 WaitFor(() => moxa.GetRelay(0) == 1 && moxa.GetRelay(1) == 0 && moxa.GetRelay(2) == 1 && moxa.GetRelay(3) == 0
