@@ -1,8 +1,9 @@
 /*
  * The in-truck route terminal: loads the settings store from the config file named on the command
- * line (a config.V2.json or a legacy config.xml.txt), sets the application type (B bulk, R regular,
- * S residential), makes this program GenLib's main assembly, loads the code lists saved by an
- * earlier run and runs the main form of RMSLib's uiMain (login, job tiles, job screens, status bar).
+ * line (a config.V2.json or a legacy config.xml.txt) and the device id from device.txt beside the
+ * program, sets the application type (B bulk, R regular, S residential), makes this program GenLib's
+ * main assembly, loads the code lists saved by an earlier run and runs the main form of RMSLib's
+ * uiMain (login, job tiles, job screens, status bar).
  * Usage: mono RmsTerminal.exe <config file> [B|R|S]
  */
 using System;
@@ -32,6 +33,7 @@ namespace RmsTerminal
             bool xml = File.ReadAllText(args[0]).TrimStart().StartsWith("<");
             File.Copy(args[0], General.CodePath + (xml ? "config.xml.txt" : "config.V2.json"));
             Console.WriteLine("Settings loaded: {0}", Config.LoadConfig());
+            Console.WriteLine("Device id (device.txt beside the program): {0}", Device.LoadDeviceInfo() ? Device.DeviceId : "none");
 
             string type = args.Length > 1 ? args[1].ToUpperInvariant() : "R";
             AppConfig.AppType = type == "B" ? AppConfig.AppTypeEnum.Bulk

@@ -167,6 +167,7 @@ namespace RMSLib.AppUI
             ColorScheme.ApplyTo(f);
 
             uiRLogin.OnLoginSuccess += LoginSuccess;
+            RMSLib.AppResponses.rsMsgTruck.MessageReceived += ShowOfficeMessage;
             StartPeripherals();
 
             _timer = new Timer();
@@ -222,6 +223,24 @@ namespace RMSLib.AppUI
             aThreads.Start();
             _timer.Start();
             DisplayForm("jobs");
+        }
+
+        /// <summary>
+        /// An office message (rsMsgTruck has stored and spoken it) shows on the status bar and
+        /// flickers until the next one.
+        /// </summary>
+        private static void ShowOfficeMessage()
+        {
+            System.Data.DataTable dt = AppVars.dataMsgTruck.DataTable;
+            if (dt.Rows.Count == 0)
+                return;
+            StatusMessage msg = StatusMessageMgr.Global.General;
+            msg.AutoUpdate = false;
+            msg.Type = GenLib.Utils.StatusMessageType.Warning;
+            msg.Text = "Message from Dispatcher: " + dt.Rows[dt.Rows.Count - 1][dMsgTruck.Fields.MsgText.ToString()];
+            msg.Flicker = true;
+            msg.AutoUpdate = true;
+            msg.Update();
         }
 
         private static Panel Screen(Form f, string psName)
@@ -304,6 +323,7 @@ namespace RMSLib.AppUI
             FlowLayoutPanel fl = Buttons(pn);
             JobList list = CurrentList;
             list.InitialiseList(pnTiles, 3, 2, new Font(FontFamily.GenericSansSerif, 10F));
+            list.Enabled = true;
             Button(fl, "Prev").Click += (s, e) => CurrentList.PreviousPage();
             Button(fl, "Next").Click += (s, e) => CurrentList.NextPage();
             if (AppConfig.Bulk)
