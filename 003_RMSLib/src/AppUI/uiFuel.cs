@@ -155,8 +155,8 @@ namespace RMSLib.AppUI
 
         private static void ChangeMode(string psMode)
         {
-            // The input fields are enabled only when the mode is "add".
-            bool lbEnabled = (psMode == "add");
+            // The input fields are enabled while a stop is added or updated.
+            bool lbEnabled = (psMode == "add" || psMode == "update");
 
             if (psMode == "view")
             {

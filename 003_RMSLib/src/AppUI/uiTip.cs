@@ -421,7 +421,7 @@ namespace RMSLib.AppUI
 					if ( RMSLib.App.aSession.TruckNotEmpty )
 						errMsg = ClearSessionAndReLogin();
 
-					if (_sMode != "add" && _sMode != "update" && Close != null) {
+					if (!AppConfig.Bulk && Close != null) {
 						Close();
 					}
 					else if (AppConfig.Bulk) { 
@@ -462,11 +462,11 @@ namespace RMSLib.AppUI
 
 			bnNext  .Enabled = false;
 			bnPrev  .Enabled = false;
-			bnFirst .Enabled = false;
-			bnLast  .Enabled = false;
+			if ( bnFirst != null ) bnFirst .Enabled = false;
+			if ( bnLast != null ) bnLast  .Enabled = false;
 			bnNew   .Enabled = false;
 			bnSave  .Enabled = false;
-			bnCancel.Enabled = false;
+			if ( bnCancel != null ) bnCancel.Enabled = false;
 
 			// The credentials are read before the session is cleared and are reused for the new
 			// login.
@@ -482,18 +482,18 @@ namespace RMSLib.AppUI
 			// Any logoff error is discarded, so only the login result is returned.
 			errMsg = "";
 
-			bool cancelled = false;
+			bool upgraded = false;
 			RMSLib.App.aSession.Clear (false);
 
-			if (rqLogin.RProcess(driverId, truckNo, odometer, pin, rundate, rundateOffset, true, ref cancelled, ref errMsg))
+			if (rqLogin.RProcess(driverId, truckNo, odometer, pin, rundate, rundateOffset, true, ref upgraded, ref errMsg))
 			{
 				uiMain.RefreshAllData();
 				uiRLogin.FireLoginSuccess();
 			}
 			else
 			{
-				// No error box is shown for a cancelled login or for the __NONE marker.
-				if (!cancelled && errMsg != "__NONE") aError.Show(errMsg, "Unable to login");
+				// No error box is shown for a cancelled route choice (the __NONE marker).
+				if (errMsg != "__NONE") aError.Show(errMsg, "Unable to login");
 
 				// On failure the app logs off and the login form is prefilled. The run date is
 				// shown as the offset when no date is set.
