@@ -1233,11 +1233,11 @@ namespace RMSLib.AppData {
             }
 
             // With CompleteJobOnFirstLift, a completed job that is still short of bins keeps
-            // accepting lifts and also queues the bin for upload. Any other finished job drops the
-            // lift.
-            if (Vars.CompleteJobOnFirstLift && JobCompleted && ContainersServiced < ContainersToService) {
+            // accepting lifts and also queues the bin for upload once the lift is recorded on it.
+            // Any other finished job drops the lift.
+            bool lbAddToCompletedJob = Vars.CompleteJobOnFirstLift && JobCompleted && ContainersServiced < ContainersToService;
+            if (lbAddToCompletedJob) {
                 Logger.Warn(LogSource, string.Format("Job#{0} is completed but not all bins are lifted. Lifted bin will be added to this job. ({1})", JobNumber, lifted));
-                rqBinLifted.Add(bin);
             } else if (JobFinished) {
                 Logger.Warn(LogSource, string.Format("Job#{0} is finished but a bin is lifted ({1}). The bin data will be discarded.", JobNumber, lifted));
                 return;
@@ -1265,6 +1265,9 @@ namespace RMSLib.AppData {
 
             AppVars.SaveBins(bin);
             ReloadBins();
+            if (lbAddToCompletedJob) {
+                rqBinLifted.Add(bin);
+            }
 
             Logger.Info(LogSource, String.Format("Job #{0}: Lifting scheduled bin: ID:\"{1}\", Weight:{2}kg", JobNumber, bin.BinID, bin.WeightInKg));
         }

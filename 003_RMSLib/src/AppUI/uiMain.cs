@@ -188,12 +188,46 @@ namespace RMSLib.AppUI
                 Device.Peripheries.ConnectAll();
                 AppVars.BinCollector.Init();
                 AppVars.BinCollector.ShouldSelectJob += (s, e) => SelectJob(e.JobNumber);
+                AppVars.BinCollector.BinsLifted += (s, e) => RecordLiftedBins(e.LiftedBins);
                 UnderbodyWeightReporter.Instance.Scale = Device.Peripheries.Scale;
             }
             catch (Exception ex)
             {
                 GenLib.Utils.Log.Add("Peripherals: " + ex.Message, LogSource);
             }
+        }
+
+        /// <summary>
+        /// Records each lifted bin on the job its tag belongs to, else on the current job: on the
+        /// expected bin it matches, or as an unscheduled one. With CompleteJobOnFirstLift the job
+        /// counts its lifted bins as serviced and is serviced at its first lift.
+        /// </summary>
+        private static void RecordLiftedBins(List<AppData.BinCollecting.BinLiftData> plLifted)
+        {
+            if (!aSession.HasActiveSession)
+                return;
+            foreach (AppData.BinCollecting.BinLiftData lifted in plLifted)
+            {
+                dStopsRow job = string.IsNullOrEmpty(lifted.JobNumber) ? AppVars.CurrentStop : AppVars.dataStops.FindStop(lifted.JobNumber);
+                if (job == null)
+                    continue;
+                AppData.BinCollecting.BinItem bin = job.FindFirstMatchedBin(lifted);
+                if (bin != null)
+                    job.LiftBin(bin, lifted);
+                else
+                    job.LiftUnscheduledBin(lifted);
+                if (!Config.Vars.CompleteJobOnFirstLift)
+                    continue;
+                job.ContainersServiced = job.LiftedBinCount;
+                if (!job.JobFinished)
+                {
+                    if (AppConfig.Residential)
+                        job.ResStopServiced();
+                    else
+                        job.RStopServiced();
+                }
+            }
+            RefreshAllData();
         }
 
         private static void SelectJob(string psJobNumber)

@@ -293,7 +293,7 @@ namespace RMSLib.AppData.BinCollecting
             lock (m_liftingBins)
             {
                 // Try to find an existing bin
-                BinLiftData data = m_liftingBins.Find(e => e.ExpectingArmLift && string.Compare(e.WasteType, wasteType, true) == 0 && !e.ArmLifted);
+                BinLiftData data = m_liftingBins.Find(e => e.ExpectingArmLift && string.Compare(e.WasteType, stream.WasteType, true) == 0 && !e.ArmLifted);
                 if (data == null)
                 {
                     data = CreateBin(stream);

@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using GenLib;
+using GenLib.Configuration;
+using GenLib.Periphery;
+using GenLib.Periphery.Rfid;
+using GenLib.Threads;
+using RMSLib.App;
+using RMSLib.AppData;
+using RMSLib.AppUI;
+using Xunit;
+
+namespace RMSLib.Tests
+{
+    /// <summary>
+    /// The terminal's bin collection and under-body weight reports on its peripherals: an Alien
+    /// reader stand-in, the keyboard arm-lift switch, a scale and a GPS receiver on socat ptys.
+    /// </summary>
+    public class BinCollectionTests
+    {
+        /// <summary>
+        /// A socat pty pair: the terminal opens Port, the test writes the device's output.
+        /// </summary>
+        sealed class Pty : IDisposable
+        {
+            readonly string m_dir = Path.Combine(Path.GetTempPath(), "rms-pty-" + Guid.NewGuid().ToString("N"));
+            readonly Process m_socat;
+            FileStream m_device;
+
+            public Pty()
+            {
+                Directory.CreateDirectory(m_dir);
+                m_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={Port} pty,raw,echo=0,link={Device}") { UseShellExecute = false });
+                WaitFor(() => File.Exists(Port) && File.Exists(Device));
+            }
+
+            public string Port => Path.Combine(m_dir, "port");
+            string Device => Path.Combine(m_dir, "device");
+
+            public void Write(string text)
+            {
+                if (m_device == null) m_device = new FileStream(Device, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
+                byte[] b = Encoding.ASCII.GetBytes(text);
+                m_device.Write(b, 0, b.Length);
+                m_device.Flush();
+            }
+
+            public void Dispose()
+            {
+                m_device?.Dispose();
+                if (!m_socat.HasExited) m_socat.Kill();
+                Directory.Delete(m_dir, true);
+            }
+        }
+
+        static void WaitFor(Func<bool> condition, int ms = 20000, [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition() && watch.ElapsedMilliseconds < ms)
+            {
+                System.Threading.Thread.Sleep(20);
+                Application.DoEvents();
+            }
+            Assert.True(condition(), "timed out at line " + line);
+        }
+
+        /// <summary>
+        /// The host starts the peripherals once, when its form is built (maybe by another test, with
+        /// other settings): start them again with these settings as the host does, with a bin
+        /// collector of their own.
+        /// </summary>
+        static void StartPeripherals()
+        {
+            AppVars.BinCollector.Dispose();
+            typeof(AppVars).GetField("_binCollector", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(uiMain).GetMethod("StartPeripherals", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        }
+
+        static List<Dictionary<string, string>> Queued(string process)
+        {
+            return tQueue.RequestQTable.Select().Where(r => (string)r["process"] == process)
+                .Select(r => ((string)r["params"]).Split('&').Select(p => p.Split('='))
+                    .ToDictionary(p => p[0], p => Uri.UnescapeDataString(p[1].Replace('+', ' ')))).ToList();
+        }
+
+        static readonly int s_readerPort = FreePort();
+
+        static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// The peripherals of examples/RmsTerminal/config.V2.json, with the scale on a serial port.
+        /// </summary>
+        static void Settings(string scalePort, string gpsPort, bool streams)
+        {
+            var v = Config.Vars;
+            v.MTDataShellEnabled = false;
+            v.RfidEnabled = streams;
+            v.RfidReaderModel = RfidReaderModels.Alien9900;
+            v.RfidReaderConnection = RfidReaderConnectionType.Network;
+            v.RfidReaderAddress = "127.0.0.1";
+            v.RfidReaderAddressPort = s_readerPort;
+            v.RfidRssiThreshold = -50;
+            v.RfidTagListPersistTimeInSec = 6;
+            v.ArmLiftSensorEnabled = streams;
+            v.ArmLiftSensors = new List<ArmLiftSensorSetting> {
+                new ArmLiftSensorSetting { WasteType = "Recycling", DataProvider = DataProviderType.Keyboard, ComPort = "COM3", SensorType = ArmLiftSensorType.Switch, Enabled = true } };
+            v.LoadCellDataProvider = DataProviderType.SerialPort;
+            v.LoadCellDevice = "Elphinestone";
+            v.LoadCellCom = scalePort;
+            v.LoadCellBaud = "9600";
+            v.GPSCom = gpsPort;
+            v.GPSBaud = "4800";
+            v.WasteTypeDetector = WasteTypeDetector.ArmLift;
+            v.WasteStreams = streams
+                ? new List<WasteStream> { new WasteStream { Index = 0, WasteType = "GEN", HasArmLiftSensor = true, HasRfidReader = true, HasScale = true } }
+                : new List<WasteStream>();
+            // Long enough that no bin is reported for want of a signal.
+            v.MultiSignalMaxIntervalSec = 600;
+            v.CompleteJobOnFirstLift = true;
+        }
+
+        static void PressF3()
+        {
+            var m = Message.Create(IntPtr.Zero, 0x0100, (IntPtr)(112 + 2), IntPtr.Zero);
+            Assert.True(((KeyboardDataProvider)Device.Peripheries.ArmLiftSensors[0].DataProvider).PreFilterMessage(ref m));
+        }
+
+        [Fact]
+        public void TagsAndArmLiftsSelectTheJobAndRecordItsBins()
+        {
+            using (var reader = new nsAlienRFID2.SimulatedAlienReader(s_readerPort, 1.5))
+            using (var scale = new Pty())
+                TerminalTests.OnTerminal(main =>
+                {
+                    try
+                    {
+                        RunTests.LoadRun(AppConfig.AppTypeEnum.Regular);
+                        RunTests.ShowList(AppVars.RStopsList, 2, 2);
+                        RunTests.ShowList(AppVars.RStopsDoneList, 2, 2);
+                        AppVars.SelectJob("10458");
+                        aSession.HasActiveSession = true;
+                        Settings(scale.Port, "NONE", true);
+                        StartPeripherals();
+                        WaitFor(() => Device.Peripheries.RfidReader.Status == ConnectionStatus.Connected);
+                        Func<dStopsRow> job = () => AppVars.dataStops.FindStop("10457");
+
+                        // The tag selects its job; the lift and the weight complete the bin.
+                        reader.ReadTag("TAG-B", 0, -40);
+                        WaitFor(() => AppVars.CurrentStop?.JobNumber == "10457");
+                        PressF3();
+                        WaitFor(() => AppVars.BinCollector.GetBins().Any(b => b.ArmLifted));
+                        scale.Write("ST,GS,+     20kg\r\n");
+                        WaitFor(() => job().JobStatus == "C");
+                        Assert.Equal(20f, job().Bins.Single(b => b.BinID == "TAG-B" && b.Lifted && b.RfidTagDetected).WeightInKg);
+                        Assert.Equal(new[] { "10457", "TAG-B", "20" }, Queued("job").Select(r => new[] { r["JobNo"], r["Bar"], r["Wt"] }).Single());
+                        Assert.Empty(Queued("binLifted"));
+
+                        // The job, completed at its first lift, takes its other bin and reports it.
+                        reader.ReadTag("TAG-A", 0, -40);
+                        WaitFor(() => AppVars.BinCollector.GetBins().Any(b => b.HasRfidTag));
+                        // The switch takes a lift within a second of the last one for a faulty signal.
+                        var since = Stopwatch.StartNew();
+                        WaitFor(() => since.ElapsedMilliseconds > 1000);
+                        PressF3();
+                        WaitFor(() => AppVars.BinCollector.GetBins().Any(b => b.ArmLifted));
+                        scale.Write("ST,GS,+     25kg\r\n");
+                        WaitFor(() => Queued("binLifted").Count == 1);
+                        var lifted = Queued("binLifted").Single();
+                        Assert.Equal(new[] { "10457", "TAG-A", "25" }, new[] { lifted["JobNum"], lifted["RFID"], lifted["WeightKg"] });
+                        Assert.True(job().AllBinsAreLifted);
+                        Assert.Equal(2, job().ContainersServiced);
+                    }
+                    finally
+                    {
+                        aSession.HasActiveSession = false;
+                        AppConfig.AppType = AppConfig.AppTypeEnum.Bulk;
+                    }
+                });
+        }
+    }
+}
