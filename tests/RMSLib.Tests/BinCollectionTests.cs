@@ -84,6 +84,15 @@ namespace RMSLib.Tests
             typeof(uiMain).GetMethod("StartPeripherals", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
         }
 
+        /// <summary>
+        /// Sets up on the terminal's thread and starts the peripherals there; the test then waits on
+        /// its own thread, which also runs the events posted to it.
+        /// </summary>
+        static void OnTerminal(Action setup)
+        {
+            TerminalTests.OnTerminal(main => { setup(); StartPeripherals(); });
+        }
+
         static List<Dictionary<string, string>> Queued(string process)
         {
             return tQueue.RequestQTable.Select().Where(r => (string)r["process"] == process)
@@ -145,9 +154,10 @@ namespace RMSLib.Tests
         {
             using (var reader = new nsAlienRFID2.SimulatedAlienReader(s_readerPort, 1.5))
             using (var scale = new Pty())
-                TerminalTests.OnTerminal(main =>
+            {
+                try
                 {
-                    try
+                    OnTerminal(() =>
                     {
                         RunTests.LoadRun(AppConfig.AppTypeEnum.Regular);
                         RunTests.ShowList(AppVars.RStopsList, 2, 2);
@@ -155,42 +165,85 @@ namespace RMSLib.Tests
                         AppVars.SelectJob("10458");
                         aSession.HasActiveSession = true;
                         Settings(scale.Port, "NONE", true);
-                        StartPeripherals();
-                        WaitFor(() => Device.Peripheries.RfidReader.Status == ConnectionStatus.Connected);
-                        Func<dStopsRow> job = () => AppVars.dataStops.FindStop("10457");
+                    });
+                    WaitFor(() => Device.Peripheries.RfidReader.Status == ConnectionStatus.Connected);
+                    Func<dStopsRow> job = () => AppVars.dataStops.FindStop("10457");
 
-                        // The tag selects its job; the lift and the weight complete the bin.
-                        reader.ReadTag("TAG-B", 0, -40);
-                        WaitFor(() => AppVars.CurrentStop?.JobNumber == "10457");
-                        PressF3();
-                        WaitFor(() => AppVars.BinCollector.GetBins().Any(b => b.ArmLifted));
-                        scale.Write("ST,GS,+     20kg\r\n");
-                        WaitFor(() => job().JobStatus == "C");
-                        Assert.Equal(20f, job().Bins.Single(b => b.BinID == "TAG-B" && b.Lifted && b.RfidTagDetected).WeightInKg);
-                        Assert.Equal(new[] { "10457", "TAG-B", "20" }, Queued("job").Select(r => new[] { r["JobNo"], r["Bar"], r["Wt"] }).Single());
-                        Assert.Empty(Queued("binLifted"));
+                    // The tag selects its job; the lift and the weight complete the bin.
+                    reader.ReadTag("TAG-B", 0, -40);
+                    WaitFor(() => AppVars.CurrentStop?.JobNumber == "10457");
+                    PressF3();
+                    WaitFor(() => AppVars.BinCollector.GetBins().Any(b => b.ArmLifted));
+                    scale.Write("ST,GS,+     20kg\r\n");
+                    WaitFor(() => job().JobStatus == "C");
+                    Assert.Equal(20f, job().Bins.Single(b => b.BinID == "TAG-B" && b.Lifted && b.RfidTagDetected).WeightInKg);
+                    Assert.Equal(new[] { "10457", "TAG-B", "20" }, Queued("job").Select(r => new[] { r["JobNo"], r["Bar"], r["Wt"] }).Single());
+                    Assert.Empty(Queued("binLifted"));
 
-                        // The job, completed at its first lift, takes its other bin and reports it.
-                        reader.ReadTag("TAG-A", 0, -40);
-                        WaitFor(() => AppVars.BinCollector.GetBins().Any(b => b.HasRfidTag));
-                        // The switch takes a lift within a second of the last one for a faulty signal.
-                        var since = Stopwatch.StartNew();
-                        WaitFor(() => since.ElapsedMilliseconds > 1000);
-                        PressF3();
-                        WaitFor(() => AppVars.BinCollector.GetBins().Any(b => b.ArmLifted));
-                        scale.Write("ST,GS,+     25kg\r\n");
-                        WaitFor(() => Queued("binLifted").Count == 1);
-                        var lifted = Queued("binLifted").Single();
-                        Assert.Equal(new[] { "10457", "TAG-A", "25" }, new[] { lifted["JobNum"], lifted["RFID"], lifted["WeightKg"] });
-                        Assert.True(job().AllBinsAreLifted);
-                        Assert.Equal(2, job().ContainersServiced);
-                    }
-                    finally
+                    // The job, completed at its first lift, takes its other bin and reports it.
+                    reader.ReadTag("TAG-A", 0, -40);
+                    WaitFor(() => AppVars.BinCollector.GetBins().Any(b => b.HasRfidTag));
+                    // The switch takes a lift within a second of the last one for a faulty signal.
+                    var since = Stopwatch.StartNew();
+                    WaitFor(() => since.ElapsedMilliseconds > 1000);
+                    PressF3();
+                    WaitFor(() => AppVars.BinCollector.GetBins().Any(b => b.ArmLifted));
+                    scale.Write("ST,GS,+     25kg\r\n");
+                    WaitFor(() => Queued("binLifted").Count == 1);
+                    var lifted = Queued("binLifted").Single();
+                    Assert.Equal(new[] { "10457", "TAG-A", "25" }, new[] { lifted["JobNum"], lifted["RFID"], lifted["WeightKg"] });
+                    Assert.True(job().AllBinsAreLifted);
+                    Assert.Equal(2, job().ContainersServiced);
+                }
+                finally
+                {
+                    uiMain.fMain.Invoke(new MethodInvoker(() =>
                     {
                         aSession.HasActiveSession = false;
                         AppConfig.AppType = AppConfig.AppTypeEnum.Bulk;
-                    }
+                    }));
+                }
+            }
+        }
+
+        static string Nmea(string body)
+        {
+            int sum = 0;
+            foreach (char c in body) sum ^= c;
+            return string.Format("${0}*{1:X2}\r\n", body, sum);
+        }
+
+        static string Rmc(DateTime t, double lat)
+        {
+            return Nmea(string.Format(System.Globalization.CultureInfo.InvariantCulture,
+                "GPRMC,{0:HHmmss},A,{1:0000.0000},S,14457.7860,E,0.0,0.0,{0:ddMMyy},,", t, Math.Floor(lat) * 100 + (lat - Math.Floor(lat)) * 60));
+        }
+
+        [Fact]
+        public void UnderbodyWeightsAreReportedWhenTheTruckStops()
+        {
+            using (var scale = new Pty())
+            using (var gps = new Pty())
+            {
+                OnTerminal(() =>
+                {
+                    tQueue.ClearQueue(true);
+                    Settings(scale.Port, gps.Port, false);
                 });
+                scale.Write("ST,GS,+   5230kg\r\nST,NT,+   1830kg\r\n");
+                WaitFor(() => Device.Peripheries.Scale.LatestNetWeight.Weight.AmountInKg == 1830f);
+                Assert.Empty(Queued("weight"));
+
+                // North at about 80 km/h, then creeping at half a metre a second: stopped.
+                DateTime t = DateTime.UtcNow;
+                double lat = 37.8136;
+                gps.Write(Nmea("GPGGA,000000,3748.816,S,14457.786,E,1,07,1.0,35.0,M,,,,"));
+                for (int i = 0; i < 4; i++, t = t.AddSeconds(1), lat -= 0.0002) gps.Write(Rmc(t, lat));
+                for (int i = 0; i < 4; i++, t = t.AddSeconds(1), lat -= 0.000005) gps.Write(Rmc(t, lat));
+                WaitFor(() => Queued("weight").Count == 2);
+                Assert.Equal(new[] { "Net 1830.000 Kg", "Gross 5230.000 Kg" }, Queued("weight").Select(r => r["Type"] + " " + r["Weight"] + " " + r["WeightUom"]));
+                Device.Peripheries.GPS.Disconnect();
+            }
         }
     }
 }

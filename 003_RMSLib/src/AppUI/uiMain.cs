@@ -204,6 +204,11 @@ namespace RMSLib.AppUI
         /// </summary>
         private static void RecordLiftedBins(List<AppData.BinCollecting.BinLiftData> plLifted)
         {
+            if (fMain != null && fMain.InvokeRequired)
+            {
+                fMain.BeginInvoke(new Action<List<AppData.BinCollecting.BinLiftData>>(RecordLiftedBins), plLifted);
+                return;
+            }
             if (!aSession.HasActiveSession)
                 return;
             foreach (AppData.BinCollecting.BinLiftData lifted in plLifted)
