@@ -94,9 +94,12 @@ namespace RMSLib.Tests
     public class ServerTests : IDisposable
     {
         readonly QueueServer m_server = new QueueServer();
+        // The terminal's main form of another test class, if any: these tests run without it.
+        readonly Form m_mainForm = GenLib.Forms.Main.MainForm;
 
         public ServerTests()
         {
+            GenLib.Forms.Main.MainForm = null;
             Config.Vars.QueueUrl = m_server.QueueUrl;
             Config.Vars.QueueSyncUrl = m_server.QueueUrl;
             Config.Vars.ImageUploadURL = m_server.ImageUrl;
@@ -116,6 +119,7 @@ namespace RMSLib.Tests
             m_server.Dispose();
             aSession.Clear(true);
             tQueue.ClearQueue(true);
+            GenLib.Forms.Main.MainForm = m_mainForm;
         }
 
         static void WaitFor(Func<bool> condition, int ms = 20000)

@@ -130,7 +130,7 @@ namespace RMSLib.Tests
                 Assert.Null(login.OverlayIcon);
                 m_server.Drop("message", "<out pr=\"msgtruck\"><txt>Call the office</txt></out>");
                 using (new DialogAnswerer())
-                    SendUntil(() => strip.Items[0].Text == "Message from Dispatcher: Call the office" && network.OverlayIcon == null);
+                    SendUntil(() => strip.Items.Count > 0 && strip.Items[0].Text == "Message from Dispatcher: Call the office" && network.OverlayIcon == null);
                 Assert.Contains("Cydelio speech: New Message from Dispatcher: Call the office.", console.ToString());
                 var colours = new HashSet<System.Drawing.Color>();
                 for (int i = 0; i < 30; i++)

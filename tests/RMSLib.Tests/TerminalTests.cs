@@ -47,6 +47,7 @@ namespace RMSLib.Tests
                 {
                     uiMain.FireLogOff(false);
                     steps(s_main);
+                    uiMain.FireLogOff(false);
                 }
                 catch (Exception ex) { error = ex; }
             }));
