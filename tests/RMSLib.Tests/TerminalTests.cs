@@ -18,6 +18,7 @@ namespace RMSLib.Tests
     public class TerminalTests
     {
         static Form s_main;
+        static Control s_tilePanel;
 
         /// <summary>
         /// The form and its screens are built once, on one thread that keeps running their message
@@ -31,6 +32,9 @@ namespace RMSLib.Tests
                 var ui = new System.Threading.Thread(() =>
                 {
                     AppConfig.AppType = AppConfig.AppTypeEnum.Bulk;
+                    // A tile painted while another test class reloads the run under it must not end the
+                    // form's message loop for the tests after it.
+                    Application.ThreadException += (s, e) => Console.WriteLine("Terminal: " + e.Exception.Message);
                     s_main = uiMain.CreateMainForm();
                     s_main.Shown += (s, e) => ready.Set();
                     Application.Run(s_main);
@@ -39,15 +43,22 @@ namespace RMSLib.Tests
                 ui.SetApartmentState(System.Threading.ApartmentState.STA);
                 ui.Start();
                 Assert.True(ready.WaitOne(60000), "main form shown");
+                s_tilePanel = AppVars.BStopsList._TBList[0].Parent.Parent;
             }
             Exception error = null;
             IAsyncResult done = s_main.BeginInvoke(new MethodInvoker(() =>
             {
                 try
                 {
+                    // Another test class may have bound the job list to tiles of its own: bind it to the
+                    // terminal's tiles again, as the host does.
+                    if (AppVars.BStopsList._TBList[0].Parent.Parent != s_tilePanel)
+                    {
+                        s_tilePanel.Controls.Clear();
+                        AppVars.BStopsList.InitialiseList(s_tilePanel, 3, 2, s_tilePanel.Font);
+                    }
                     uiMain.FireLogOff(false);
                     steps(s_main);
-                    uiMain.FireLogOff(false);
                 }
                 catch (Exception ex) { error = ex; }
             }));
