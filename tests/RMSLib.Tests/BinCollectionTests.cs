@@ -93,6 +93,14 @@ namespace RMSLib.Tests
             TerminalTests.OnTerminal(main => { setup(); StartPeripherals(); });
         }
 
+        /// <summary>
+        /// Returns once the terminal's thread has finished what was posted to it before.
+        /// </summary>
+        static void Barrier()
+        {
+            uiMain.fMain.Invoke(new MethodInvoker(() => { }));
+        }
+
         static List<Dictionary<string, string>> Queued(string process)
         {
             return tQueue.RequestQTable.Select().Where(r => (string)r["process"] == process)
@@ -163,6 +171,7 @@ namespace RMSLib.Tests
                         RunTests.ShowList(AppVars.RStopsList, 2, 2);
                         RunTests.ShowList(AppVars.RStopsDoneList, 2, 2);
                         AppVars.SelectJob("10458");
+                        uiMain.RefreshAllData();
                         aSession.HasActiveSession = true;
                         Settings(scale.Port, "NONE", true);
                     });
@@ -175,7 +184,9 @@ namespace RMSLib.Tests
                     PressF3();
                     WaitFor(() => AppVars.BinCollector.GetBins().Any(b => b.ArmLifted));
                     scale.Write("ST,GS,+     20kg\r\n");
-                    WaitFor(() => job().JobStatus == "C");
+                    WaitFor(() => Queued("job").Count == 1);
+                    Barrier();
+                    Assert.Equal("C", job().JobStatus);
                     Assert.Equal(20f, job().Bins.Single(b => b.BinID == "TAG-B" && b.Lifted && b.RfidTagDetected).WeightInKg);
                     Assert.Equal(new[] { "10457", "TAG-B", "20" }, Queued("job").Select(r => new[] { r["JobNo"], r["Bar"], r["Wt"] }).Single());
                     Assert.Empty(Queued("binLifted"));
@@ -190,6 +201,7 @@ namespace RMSLib.Tests
                     WaitFor(() => AppVars.BinCollector.GetBins().Any(b => b.ArmLifted));
                     scale.Write("ST,GS,+     25kg\r\n");
                     WaitFor(() => Queued("binLifted").Count == 1);
+                    Barrier();
                     var lifted = Queued("binLifted").Single();
                     Assert.Equal(new[] { "10457", "TAG-A", "25" }, new[] { lifted["JobNum"], lifted["RFID"], lifted["WeightKg"] });
                     Assert.True(job().AllBinsAreLifted);
@@ -201,6 +213,7 @@ namespace RMSLib.Tests
                     {
                         aSession.HasActiveSession = false;
                         AppConfig.AppType = AppConfig.AppTypeEnum.Bulk;
+                        uiMain.RefreshAllData();
                     }));
                 }
             }
