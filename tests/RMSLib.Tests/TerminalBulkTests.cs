@@ -65,6 +65,7 @@ namespace RMSLib.Tests
             if (notes.Columns.Count == 0) { notes.Columns.Add("reason_code"); notes.Columns.Add("reason_description"); notes.Rows.Add("JN1", "Bin damaged"); }
             aSession.HasActiveSession = true;
             uiRLogin.FireLoginSuccess();
+            AnswerChecklist(main);
             AppVars.SelectJob("10458");
             dStopsRow job = AppVars.CurrentStop;
             Click(main, "Detail");
@@ -143,6 +144,7 @@ namespace RMSLib.Tests
             AppVars.dataFuel.DataTable.Clear();
             aSession.HasActiveSession = true;
             uiRLogin.FireLoginSuccess();
+            AnswerChecklist(main);
             Menu("Fuel Stops");
             Assert.Equal("fuel", uiMain.CurrentForm);
             Action<string> add = receipt =>

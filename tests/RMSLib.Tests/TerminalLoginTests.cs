@@ -88,13 +88,19 @@ namespace RMSLib.Tests
                 Assert.Equal("login", uiMain.CurrentForm);
                 LogIn(main, "1234");
                 Assert.Contains("Not able to log on, Driver Id and/or password not matching (CODE:001)", dialogs.Seen.Single());
-                Assert.Equal("jobs", uiMain.CurrentForm);
+
+                // The start-run checklist comes first: OK is refused until its mandatory items are answered.
+                Click(main, "OK");
+                Assert.Equal("checklist", uiMain.CurrentForm);
+                Assert.Matches("Truck.*Brakes tested.*Tyres", dialogs.Seen.Last().Replace("\n", " "));
+                Assert.DoesNotContain("Radio", dialogs.Seen.Last());
+                AnswerChecklist(main);
                 var tiles = AppVars.BStopsList._TBList.Cast<JobListItem>().ToList();
                 Assert.Equal(new[] { "Acme Foods", "Bell Cafe", "Corner Store", null, null, null }, tiles.Select(t => t.Job?.CustName));
 
                 // Four jobs dispatched to the run fill a second page of tiles.
                 m_server.Drop("jobs", "<out pr=\"job\"><stoplist>" + Row(20601) + Row(20602) + Row(20603) + Row(20604) + "</stoplist></out>");
-                SendUntil(() => AppVars.BStopsList.Count == 7 && dialogs.Seen.Count == 5);
+                SendUntil(() => AppVars.BStopsList.Count == 7 && dialogs.Seen.Count == 6);
                 Click(main, "Next");
                 Assert.Equal(new[] { "Shop 20604", null }, tiles.Take(2).Select(t => t.Job?.CustName));
                 typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tiles[0], new object[] { EventArgs.Empty });
@@ -105,6 +111,7 @@ namespace RMSLib.Tests
                 Assert.Equal("C", AppVars.dataStops.FindStop("20604").JobStatus);
             }
             SendUntil(() => m_server.Find("job").Any(r => r["JobNo"] == "20604" && r["Stat"] == "C"));
+            Assert.Equal("1\n1\nY\r1\n2\nGood\r1\n3\nN", m_server.Find("RunCheckList").Single()["CheckListAnswers"]);
             uiMain.FireLogOff(false);
             Assert.Equal("login", uiMain.CurrentForm);
             Assert.Equal("1000", m_server.Find("logoff").Single()["Odom"]);

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using GenLib.Forms;
 using RMSLib.App;
 using RMSLib.AppData;
+using RMSLib.AppData.Checklist;
 using RMSLib.AppUI;
 using Xunit;
 
@@ -131,6 +132,27 @@ namespace RMSLib.Tests
             return f => { ((fWCEList)f).lbMain.SelectedIndex = index; Click(f, "Accept"); };
         }
 
+        /// <summary>
+        /// Answers the start-run checklist shown after a login: ticks the mandatory items and picks
+        /// the first choice of a choice item in its code selector.
+        /// </summary>
+        internal static void AnswerChecklist(Form main)
+        {
+            Assert.Equal("checklist", uiMain.CurrentForm);
+            foreach (var row in AllControls(main).OfType<AppUI.Checklist.CheckItemControl>().Where(r => r.CheckItem.IsMandatory).ToList())
+            {
+                if (row.CheckItem is ChoiceCheckItem)
+                {
+                    Answer(f => { ((ListBox)Find(f, c => c is ListBox)).SelectedIndex = 0; Click(f, "OK"); });
+                    ((Button)Find(row, c => c.Text == "Select...")).PerformClick();
+                }
+                else
+                    typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(Find(row, c => c is PictureBox), new object[] { EventArgs.Empty });
+            }
+            Click(main, "OK");
+            Assert.Equal("jobs", uiMain.CurrentForm);
+        }
+
         internal static void AddFailureCodes()
         {
             DataTable dt = dStaticList.DataSet.Tables["failure"];
@@ -188,7 +210,7 @@ namespace RMSLib.Tests
             AddFailureCodes();
             aSession.HasActiveSession = true;
             uiRLogin.FireLoginSuccess();
-            Assert.Equal("jobs", uiMain.CurrentForm);
+            AnswerChecklist(main);
             Assert.Equal(3, AppVars.BStopsList.Count);
 
             AppVars.SelectJob("10458");

@@ -1,12 +1,12 @@
 /*
  * The main screen's controller. CreateMainForm builds the terminal's main form (fMain): one panel
- * per screen (login, job tiles, job detail, bins on/off, tip, fuel, signature, payment) over the
+ * per screen (login, start-run checklist, job tiles, job detail, bins on/off, tip, fuel, signature, payment) over the
  * status bar (MessageBarAdv). It assigns the static controls of the screen controllers before their
  * Initialise, starts bin collection and the under-body weight reports on the truck peripherals
  * (Device.Peripheries), and while a driver is logged in runs the queue and GPS threads (aThreads:
  * the queue is sent, replies processed, dispatched and removed jobs offered) and keeps the
  * correction window and the fatigue alerts up to date. DisplayForm shows one of the screens ("binon", "binoff", "tip", "sign",
- * "payment", also "jobs", "detail", "fuel", "login"), FireLogOff logs the driver off (true when
+ * "payment", also "jobs", "detail", "fuel", "login", "checklist"), FireLogOff logs the driver off (true when
  * automatic), RefreshAllData refills every job list and pick list.
  */
 using System;
@@ -164,6 +164,7 @@ namespace RMSLib.AppUI
             BuildFuel(Screen(f, "fuel"));
             BuildSign(Screen(f, "sign"));
             BuildPayment(Screen(f, "payment"));
+            BuildChecklist(Screen(f, "checklist"));
             ColorScheme.ApplyTo(f);
 
             uiRLogin.OnLoginSuccess += LoginSuccess;
@@ -258,10 +259,59 @@ namespace RMSLib.AppUI
         private static void LoginSuccess()
         {
             FatigueManager.LoadAlertsFromAppData();
+            // The checklists of the codes the login brought.
+            dStaticList.Checklists.Load();
             RefreshAllData();
             aThreads.Start();
             _timer.Start();
-            DisplayForm("jobs");
+            // A driver logging in answers the start-run checklist; the re-login after a tip goes on with the run.
+            if (CurrentForm == "login")
+                ShowStartRunChecklist();
+            else
+                DisplayForm("jobs");
+        }
+
+        private static FlowLayoutPanel _pnChecklist = null;
+
+        /// <summary>
+        /// The start-run checklist of the codes, when there is one, comes before the jobs.
+        /// </summary>
+        private static void ShowStartRunChecklist()
+        {
+            _pnChecklist.Controls.Clear();
+            foreach (AppData.Checklist.CheckItemGroup group in dStaticList.Checklists.StartRunChecklist)
+                foreach (AppData.Checklist.CheckItem item in group.Items)
+                {
+                    Checklist.CheckItemControl c = new Checklist.CheckItemControl();
+                    c.CheckItem = item;
+                    c.ColorScheme = ColorScheme;
+                    c.Width = 560;
+                    _pnChecklist.Controls.Add(c);
+                }
+            DisplayForm(_pnChecklist.Controls.Count > 0 ? "checklist" : "jobs");
+        }
+
+        /// <summary>
+        /// OK sends the answers and goes on to the jobs once every mandatory item is answered.
+        /// </summary>
+        private static void BuildChecklist(Panel pn)
+        {
+            _pnChecklist = new FlowLayoutPanel();
+            _pnChecklist.Dock = DockStyle.Fill;
+            _pnChecklist.FlowDirection = FlowDirection.TopDown;
+            _pnChecklist.AutoScroll = true;
+            pn.Controls.Add(_pnChecklist);
+            Button(Buttons(pn), "OK").Click += (s, e) =>
+            {
+                ValidationResult r = dStaticList.Checklists.VerifyStartRunChecklist();
+                if (r.HasError)
+                {
+                    aError.Show(r.GetAllErrorMessages(), "Start Run Check List");
+                    return;
+                }
+                rqRunChecklist.SendStartRunChecklist();
+                DisplayForm("jobs");
+            };
         }
 
         /// <summary>
