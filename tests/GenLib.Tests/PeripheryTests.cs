@@ -244,6 +244,11 @@ namespace GenLib.Tests
                     WaitFor(() => events.Contains("lost"), 8000);
                 }
                 Device.Peripheries.DisconnectAll();
+
+                // With no port set there is no GPS to start: connecting it reports that instead of throwing.
+                Config.Vars.GPSCom = null;
+                gps.Connect();
+                WaitFor(() => gps.Status == GpsSensorStatus.ErrorOccured);
             }
         }
 

@@ -258,5 +258,38 @@ namespace RMSLib.Tests
                 Device.Peripheries.GPS.Disconnect();
             }
         }
+
+        [Fact]
+        public void GpsIconIsPlainWithAFixAndCrossedOutOnceTheSignalIsLost()
+        {
+            using (var scale = new Pty())
+            using (var gps = new Pty())
+            {
+                OnTerminal(() => Settings(scale.Port, gps.Port, false));
+                var strip = uiMain.MessageBar.Controls.OfType<StatusStrip>().Single();
+                StatusNotifyIcon icon = strip.Items.OfType<ToolStripButton>().Select(b => b.Tag).OfType<StatusNotifyIcon>().ElementAt(2);
+                // A second without a fixed reading counts as a lost signal (30 s on the truck).
+                FieldInfo signalMaxInterval = typeof(GenLib.Location.LocationProvider).GetField("m_gpsSignalMaxInterval", BindingFlags.NonPublic | BindingFlags.Instance);
+                signalMaxInterval.SetValue(Device.Peripheries.GPS, 1000);
+                try
+                {
+                    gps.Write(Nmea("GPGGA,000000,3748.816,S,14457.786,E,1,07,1.0,35.0,M,,,,"));
+                    gps.Write(Rmc(DateTime.UtcNow, 37.8136));
+                    WaitFor(() => Device.Peripheries.GPS.Location.IsFixed);
+                    // The GPS thread's capture posts the position the icon reads.
+                    AppRequests.rqGPS.Capture();
+                    WaitFor(() => icon.OverlayIcon == null);
+
+                    WaitFor(() => !Device.Peripheries.GPS.Location.IsFixed);
+                    AppRequests.rqGPS.Capture();
+                    WaitFor(() => icon.OverlayIcon != null);
+                }
+                finally
+                {
+                    Device.Peripheries.GPS.Disconnect();
+                    signalMaxInterval.SetValue(Device.Peripheries.GPS, 30000);
+                }
+            }
+        }
     }
 }

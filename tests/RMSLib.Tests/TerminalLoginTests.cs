@@ -130,8 +130,11 @@ namespace RMSLib.Tests
                 {
                 var strip = uiMain.MessageBar.Controls.OfType<StatusStrip>().Single();
                 var icons = strip.Items.OfType<ToolStripButton>().Select(b => b.Tag).OfType<StatusNotifyIcon>().ToArray();
-                StatusNotifyIcon login = icons[0], network = icons[1];
+                StatusNotifyIcon login = icons[0], network = icons[1], battery = icons[3];
                 Assert.NotNull(login.OverlayIcon);
+                // The battery icon, tapped, flickers crossed out.
+                strip.Items.OfType<ToolStripButton>().Single(b => b.Tag == battery).PerformClick();
+                Assert.NotNull(battery.OverlayIcon);
 
                 LogIn(main, "1234");
                 Assert.Null(login.OverlayIcon);

@@ -125,7 +125,7 @@ namespace GenLib.Location {
                 changed = true;
             }
             // NONE means no GPS is configured, and the check ignores case.
-            if (port.Equals("NONE", StringComparison.OrdinalIgnoreCase) || string.IsNullOrEmpty(port)) {
+            if (string.IsNullOrEmpty(port) || port.Equals("NONE", StringComparison.OrdinalIgnoreCase)) {
                 if (changed) {
                     string err = string.Format("Couldn't connect to GPS device: Port=\"{0}\", Baud=\"{1}\"", port, baud);
                     OnErrorOccured(new ApplicationException(err)); // event will be raised asynchronously
