@@ -51,13 +51,15 @@ namespace WeighbridgeModule.Tests
         {
             // Pages of one row keep the downloads calling the server while the login screen saves the user.
             string log = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Logs", "log.txt");
-            int refused = File.ReadAllText(log).Split(new[] { "(401) Unauthorized" }, System.StringSplitOptions.None).Length;
+            // The log may not be written yet when this test runs first.
+            System.Func<int> refusals = () => File.Exists(log) ? File.ReadAllText(log).Split(new[] { "(401) Unauthorized" }, System.StringSplitOptions.None).Length : 1;
+            int refused = refusals();
             using (var site = new TestSite(folder => TestSite.EditJson(folder, "server.json", j => j["maxPageSize"] = 1)))
             {
                 Session session = await site.LoginAndDownloadAsync();
                 Assert.All(session.DownloadManager.Items, t => Assert.Equal(DownloadStatus.Completed, t.Status));
             }
-            Assert.Equal(refused, File.ReadAllText(log).Split(new[] { "(401) Unauthorized" }, System.StringSplitOptions.None).Length);
+            Assert.Equal(refused, refusals());
         }
 
         [Fact]
