@@ -278,7 +278,8 @@ namespace RMSLib.AppUI
         /// </summary>
         private static void ShowStartRunChecklist()
         {
-            _pnChecklist.Controls.Clear();
+            while (_pnChecklist.Controls.Count > 0)
+                _pnChecklist.Controls[0].Dispose();
             foreach (AppData.Checklist.CheckItemGroup group in dStaticList.Checklists.StartRunChecklist)
                 foreach (AppData.Checklist.CheckItem item in group.Items)
                 {
