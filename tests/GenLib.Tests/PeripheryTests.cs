@@ -368,6 +368,18 @@ namespace GenLib.Tests
         }
 
         [Fact]
+        public void Readme_genv_entry_without_a_baud_rate_gets_9600()
+        {
+            Assert.True(Config.SaveConfig());
+            string file = General.CodePath + "config.V2.json";
+            File.WriteAllText(file, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(file), "\"ArmLiftSensors\": \\[\\s*\\]",
+                "\"ArmLiftSensors\": [{\"WasteType\": \"Glass\", \"DataProvider\": \"SerialPort\", \"ComPort\": \"/tmp/ttyGenv\", \"SensorType\": \"GenV\", \"Enabled\": true}]"));
+            Assert.True(Config.LoadConfig());
+            using (var sensor = Device.Peripheries.CreateArmLiftSensor(Config.Vars.ArmLiftSensors[0]))
+                Assert.Equal("/tmp/ttyGenv:9600", sensor.DataProvider.Name);
+        }
+
+        [Fact]
         public void Example_prints_the_events_from_the_stand_ins()
         {
             int rfidPort = FreePort();

@@ -88,6 +88,7 @@ namespace GenLib.Configuration
         }
 
         private int m_BaudRate = 9600;
+        [System.ComponentModel.DefaultValue(9600)]
         public int BaudRate
         {
             get { return m_BaudRate; }
