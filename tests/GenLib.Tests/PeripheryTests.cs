@@ -299,6 +299,34 @@ namespace GenLib.Tests
             Config.Vars.MTDataShellEnabled = false;
         }
 
+        [Fact]
+        public void Mtdata_input_lifts_only_the_sensor_set_to_that_input()
+        {
+            IPAddress address = UniqueLoopback();
+            using (var box = new global::MTData.SimulatedBox(address, 0, 5505))
+            {
+                System.Environment.SetEnvironmentVariable("MTDATA_SHELL_PORT", box.ShellPort.ToString());
+                Config.Vars.MTDataShellEnabled = true;
+                Config.Vars.MTDataShellAddress = address.ToString();
+                Config.Vars.ArmLiftSensorEnabled = true;
+                Config.Vars.ArmLiftSensors = new[] { "General;MTDataShell;Switch;1;True", "Organics;MTDataShell;Switch;2;True" }.Select(ArmLiftSensorSetting.Parse).ToList();
+                var p = Device.Peripheries;
+                var lifts = new List<string>();
+                p.ArmLifted += (s, e) => { lock (lifts) lifts.Add(e.WasteType); };
+                p.InitAll();
+                p.ConnectAll();
+                WaitFor(() => p.ArmLiftSensors.All(x => x.Status == PeripheryDeviceStatus.Connected));
+                box.SetInputs(false, true, false, false);
+                WaitFor(() => lifts.Count == 1);
+                box.SetInputs(true, true, false, false);
+                WaitFor(() => lifts.Count == 2);
+                Thread.Sleep(300);
+                Assert.Equal(new[] { "Organics", "General" }, lifts);
+                p.DisconnectAll();
+            }
+            Config.Vars.MTDataShellEnabled = false;
+        }
+
         static void PressKey(ArmLiftSensor sensor, int key)
         {
             var m = Message.Create(IntPtr.Zero, 0x0100, (IntPtr)key, IntPtr.Zero);

@@ -74,6 +74,7 @@ namespace GenLib.Configuration
             set { m_dataProvider = value; }
         }
 
+        [System.ComponentModel.DefaultValue(1)]
         public int MTDataInputIndex
         {
             get { return m_MTDataInputIndex; }

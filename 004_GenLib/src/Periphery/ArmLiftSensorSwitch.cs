@@ -63,6 +63,11 @@ namespace GenLib.Periphery
       Init();
     }
 
+    /// <summary>
+    /// The MTData box input (1-4) this sensor answers when its provider is the box.
+    /// </summary>
+    public int MTDataInputIndex { get; set; }
+
     public GenLib.Configuration.ArmLiftSensorSetting.PinsFlag Pin
     {
       get
@@ -119,6 +124,14 @@ namespace GenLib.Periphery
       {
         pinFlag |= ArmLiftSensorSetting.PinsFlag.Pin8Cts;
         pinString += "Pin8Cts, ";
+      }
+
+      // The MTData box reports its inputs 1-4 as pins 1-4: only the sensor's own input is its
+      // signal, on whatever pins the sensor is set to.
+      if (this.DataProvider is MTDataShellDataProvider)
+      {
+        pinFlag = e.PinsTurnedOn.Contains(MTDataInputIndex) ? Pin : ArmLiftSensorSetting.PinsFlag.None;
+        pinString = pinFlag == ArmLiftSensorSetting.PinsFlag.None ? string.Empty : "Input" + MTDataInputIndex + ", ";
       }
 
       // Recorded before any filtering, so it also reflects signals that are ignored or do not

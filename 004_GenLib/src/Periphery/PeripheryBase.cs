@@ -399,7 +399,7 @@ namespace GenLib.Periphery
             }
             else if (item.SensorType == ArmLiftSensorType.Switch)
             {
-                device = new ArmLiftSensorSwitch(provider, deviceOwner, item.Pin);
+                device = new ArmLiftSensorSwitch(provider, deviceOwner, item.Pin) { MTDataInputIndex = item.MTDataInputIndex };
             }
 
             return device;
