@@ -39,6 +39,8 @@ static class Program
         form.Show();
         Pump(500);
         Console.WriteLine("Map control: Initialized={0}, {1}: {2}", map.Initialized, map.InitError, map.InitErrorMessage);
+        // Without its map data there is nothing to find or route on: the control's error ends the example.
+        if (map.InitError == MapInitError.InvalidMapData) { form.Close(); return; }
 
         // Behind the licence check: the control's own address finder and navigator.
         AddressFinder finder = map.AddressFinder;

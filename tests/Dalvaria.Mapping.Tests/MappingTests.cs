@@ -75,6 +75,20 @@ public class MappingTests
             Assert.Equal(MapInitError.InvalidMapData, site.Map.InitError);
     }
 
+    [Fact]
+    public void Example_WithAWrongMapDataFolder_PrintsTheMapDataErrorAndEnds()
+    {
+        string exe = Path.Combine(MapSite.Root, "../../../examples/MapExample/bin/Release/net48/MapExample.exe");
+        var start = new System.Diagnostics.ProcessStartInfo("mono", $"\"{exe}\" /nonexistent-map-data") { UseShellExecute = false, RedirectStandardOutput = true };
+        using (var example = System.Diagnostics.Process.Start(start))
+        {
+            string output = example.StandardOutput.ReadToEnd();
+            Assert.True(example.WaitForExit(30000));
+            Assert.Contains("InvalidMapData: Unable to find MapData folder", output);
+            Assert.Equal(0, example.ExitCode);
+        }
+    }
+
     static void Near(mvLatLongPos a, mvLatLongPos b, double tol = 1e-6)
     {
         Assert.True(Math.Abs(a.nLat - b.nLat) < tol && Math.Abs(a.nLong - b.nLong) < tol, a + " vs " + b);
