@@ -817,7 +817,8 @@ namespace CydelioEngine
                 double total = walked;
                 // Minutes at this point, in proportion along the route.
                 double minsHere = nav.RouteMins[nav.RouteMins.Count - 1] * (total == 0 ? 1 : along / total);
-                var ahead = nav.Turns.Select((t, i) => new { t, i }).Where(x => x.t.At > along + 0.5).ToList();
+                // The destination's turn stays ahead up to and at the last point.
+                var ahead = nav.Turns.Select((t, i) => new { t, i }).Where(x => x.t.At > along + 0.5 || x.i == nav.Turns.Count - 1).ToList();
                 var sb = new StringBuilder();
                 int next = ahead.Count == 0 ? nav.Turns.Count : ahead[0].i;
                 double minsLeft = nav.RouteMins[nav.RouteMins.Count - 1] - minsHere;

@@ -65,6 +65,30 @@ public class NavigatorTests
     }
 
     [Fact]
+    public void Arrival_WhenAFixLandsExactlyOnTheLastStop()
+    {
+        using (var site = new MapSite())
+        {
+            Navigator nav = site.Map.Navigator;
+            foreach (string stop in new[] { "50 Hill Rd", "90 Queen St" })
+                nav.WayPoints.Add(site.Map.AddressFinder.Find(stop + " Fairview NSW", null, true).Single());
+            bool ready = false, arrived = false;
+            nav.RouteReady += (s, e) => ready = true;
+            nav.DestinationReached += (s, e) => arrived = true;
+            nav.BeginFindRoute(false);
+            Assert.True(MapSite.Pump(5000, () => ready));
+            mvLatLongPos dest = nav.WayPoints.Last().oPt;
+            foreach (double back in new[] { 50.0, 0 })
+            {
+                var fix = new mvGPSPos { oPt = new mvLatLongPos(dest.nLat, dest.nLong + back / 92430), nHeading = 270 };
+                nav.GpsPosCalibrated = fix;
+                nav.GpsPos = fix;
+                Assert.Equal(back == 0, arrived);
+            }
+        }
+    }
+
+    [Fact]
     public void Optimise_GivesEachStopItsPlace_AndNoStopsGiveNone()
     {
         using (var site = new MapSite())
