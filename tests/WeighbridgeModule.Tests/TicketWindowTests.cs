@@ -316,6 +316,28 @@ namespace WeighbridgeModule.Tests
             vm.Dispose();
         }
 
+        TicketEditorForm WeighedTicket(MainViewModel main, string truck, string subLocation, float inKg, float outKg)
+        {
+            TicketEditorForm form = Show(main.AddTicket(truck, 0, null, ScaleDirection.Inbound));
+            Choose<WasteType>(form, "cmbWasteType", w => w.Code == "MSW");
+            Choose<Vendor>(form, "cmbSubLocation", v => v.Id == subLocation);
+            Choose<ContainerType>(form, "cmbContainerType", c => c.Code == "TRUCK");
+            Answer<ManualWeightInputForm>(f => { TypeWeight(f, inKg); return true; });
+            Click(form, "btnModifyWeightIn");
+            if (outKg == 0) return form;
+            Answer<ManualWeightInputForm>(f => { TypeWeight(f, outKg); return true; });
+            Click(form, "btnModifyWeightOut");
+            return form;
+        }
+
+        [Fact]
+        public void ATicketIsChargedItsOwnCustomersPriceNotAnotherCustomers()
+        {
+            TicketEditorForm form = WeighedTicket(m_vm, "TRK112", "400.001", 18500, 8800);
+            Assert.True(WaitFor(() => form.ViewModel.Ticket.TotalChargeExcTax == 9.7m * 150), form.ViewModel.Ticket.BillingDetails);
+            form.ViewModel.Dispose();
+        }
+
         [Fact]
         public void WeightsAreTypedInAndTheTareIsTheStoredOneOrOneUpdatedFromTheScaleAndSavedToTheServer()
         {

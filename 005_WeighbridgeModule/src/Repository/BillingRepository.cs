@@ -77,7 +77,7 @@ namespace WeighbridgeModule.Repository
             foreach (var item in list)
             {
                 // filter according to source type
-                if (type == BillingInfoSource.Contract && item.CustomerNumber != ticket.CustomerNumber)
+                if (type == BillingInfoSource.Customer && item.CustomerNumber != ticket.CustomerNumber)
                 {
                     continue;
                 }
