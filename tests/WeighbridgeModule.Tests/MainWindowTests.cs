@@ -161,6 +161,25 @@ namespace WeighbridgeModule.Tests
         }
 
         [Fact]
+        public void ATicketSavedAfterAnEmptyUploadPassUploadsOnTheMinutesRefresh()
+        {
+            using (var site = new TestSite())
+            using (var window = new Window())
+            {
+                MainViewModel vm = window.Login(TestSite.User, TestSite.Password);
+                window.WaitForDownloads();
+                Thread.Sleep(1500);
+                Assert.True(window.WaitFor(() => !vm.Session.UploadInProgress));
+                Ticket ticket = vm.Session.CreateNewTicket("TRK001");
+                TicketRepository.SaveTicket(ticket);
+                var refresh = typeof(MainViewModel).GetField("_autoRefreshTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(vm);
+                typeof(System.Windows.Forms.Timer).GetMethod("OnTick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(refresh, new object[] { EventArgs.Empty });
+                Assert.True(window.WaitFor(() => File.ReadAllText(Path.Combine(site.ServerFolder, "landfill.booking.json")).Contains(ticket.TicketNumber)));
+                vm.Session.AutoUploadModifiedTickets = false;
+            }
+        }
+
+        [Fact]
         public void SendDiagnosticsZipsTheLogsAndTheDatabaseIntoTheDataFolder()
         {
             using (new TestSite())

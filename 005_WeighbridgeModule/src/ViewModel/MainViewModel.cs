@@ -162,6 +162,7 @@ namespace WeighbridgeModule.ViewModel
             _autoRefreshTimer.Tick += async (a, b) =>
             {
                 Logger.Info(LogSource, "Auto refreshing...");
+                Session.StartUploadModifiedTickets();
                 await DownloadLatestTickets();
             };
         }
