@@ -339,6 +339,19 @@ namespace WeighbridgeModule.Tests
         }
 
         [Fact]
+        public void ACompletedTicketAtTheSiteChangesItsWasteInventory()
+        {
+            TicketEditorForm form = WeighedTicket(m_vm, "TRK112", "400.0", 12000, 10000);
+            Save(form, "btnComplete");
+            form.ViewModel.Dispose();
+            m_vm.Session.StartUploadModifiedTickets();
+            Assert.True(WaitFor(() => ServerTicket(form.ViewModel.Ticket.TicketNumber) != null && !m_vm.Session.UploadInProgress));
+            Task refresh = m_vm.DownloadLatestTickets();
+            Assert.True(WaitFor(() => refresh.IsCompleted));
+            Assert.Equal(8502m, Repository.SessionRepository.GetWasteInventory("MSW", "400.0").Single().Stock);
+        }
+
+        [Fact]
         public void WeightsAreTypedInAndTheTareIsTheStoredOneOrOneUpdatedFromTheScaleAndSavedToTheServer()
         {
             TicketEditorForm form = NewTicket("TRK001", "MSW");
