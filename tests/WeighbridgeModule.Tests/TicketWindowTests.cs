@@ -352,6 +352,22 @@ namespace WeighbridgeModule.Tests
         }
 
         [Fact]
+        public void AnOfflineSessionHasTheWasteTypesOfTheLocalPricesSoATicketIsSavedAndUploadsOnceTheServerIsBack()
+        {
+            m_site.LogOff(m_vm);
+            m_site.MakeServerUnreachable();
+            Thread.Sleep(10000); // a download is refused within 10 s of its last completion
+            MainViewModel offline = Task.Run(() => m_site.LoginAsync()).Result.SessionViewModel;
+            TestSite.WaitForDownloads(offline.Session, "Prices");
+            TicketEditorForm form = WeighedTicket(offline, "TRK112", "400.001", 18500, 0);
+            Save(form);
+            form.ViewModel.Dispose();
+            Directory.Move(m_site.ServerFolder + "-down", m_site.ServerFolder);
+            offline.Session.StartUploadModifiedTickets();
+            Assert.True(WaitFor(() => ServerTicket(form.ViewModel.Ticket.TicketNumber) != null));
+        }
+
+        [Fact]
         public void WeightsAreTypedInAndTheTareIsTheStoredOneOrOneUpdatedFromTheScaleAndSavedToTheServer()
         {
             TicketEditorForm form = NewTicket("TRK001", "MSW");

@@ -102,6 +102,13 @@ namespace WeighbridgeModule.Model
             // Reset any upload status to none.
             Repository.TicketRepository.ResetUploadingTickets();
 
+            // Offline, the downloads fail before they read the local lists; the session starts with those.
+            if (Token.User.OfflineAuthenticatedOnly)
+            {
+                LoadContainerTypes();
+                LoadVendors();
+            }
+
             StartUploadModifiedTickets();
 
             this.DownloadManager.StartAll();
@@ -1554,9 +1561,7 @@ namespace WeighbridgeModule.Model
         public void LoadPrices()
         {
             List<BillingInfo> allInfo = Service.GetPrices();
-            if (allInfo == null || allInfo.Count == 0) return;
-
-            Repository.BillingRepository.SaveBillingInfoList(allInfo, true);
+            if (allInfo != null && allInfo.Count > 0) Repository.BillingRepository.SaveBillingInfoList(allInfo, true);
 
             LoadWasteTypesWithPrice();
         }
