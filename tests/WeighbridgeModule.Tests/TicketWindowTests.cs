@@ -316,6 +316,57 @@ namespace WeighbridgeModule.Tests
             vm.Dispose();
         }
 
+        TicketEditorForm WeighedTicket(MainViewModel main, string truck, string subLocation, float inKg, float outKg)
+        {
+            TicketEditorForm form = Show(main.AddTicket(truck, 0, null, ScaleDirection.Inbound));
+            Choose<WasteType>(form, "cmbWasteType", w => w.Code == "MSW");
+            Choose<Vendor>(form, "cmbSubLocation", v => v.Id == subLocation);
+            Choose<ContainerType>(form, "cmbContainerType", c => c.Code == "TRUCK");
+            Answer<ManualWeightInputForm>(f => { TypeWeight(f, inKg); return true; });
+            Click(form, "btnModifyWeightIn");
+            if (outKg == 0) return form;
+            Answer<ManualWeightInputForm>(f => { TypeWeight(f, outKg); return true; });
+            Click(form, "btnModifyWeightOut");
+            return form;
+        }
+
+        [Fact]
+        public void ATicketIsChargedItsOwnCustomersPriceNotAnotherCustomers()
+        {
+            TicketEditorForm form = WeighedTicket(m_vm, "TRK112", "400.001", 18500, 8800);
+            Assert.True(WaitFor(() => form.ViewModel.Ticket.TotalChargeExcTax == 9.7m * 150), form.ViewModel.Ticket.BillingDetails);
+            form.ViewModel.Dispose();
+        }
+
+        [Fact]
+        public void ACompletedTicketAtTheSiteChangesItsWasteInventory()
+        {
+            TicketEditorForm form = WeighedTicket(m_vm, "TRK112", "400.0", 12000, 10000);
+            Save(form, "btnComplete");
+            form.ViewModel.Dispose();
+            m_vm.Session.StartUploadModifiedTickets();
+            Assert.True(WaitFor(() => ServerTicket(form.ViewModel.Ticket.TicketNumber) != null && !m_vm.Session.UploadInProgress));
+            Task refresh = m_vm.DownloadLatestTickets();
+            Assert.True(WaitFor(() => refresh.IsCompleted));
+            Assert.Equal(8502m, Repository.SessionRepository.GetWasteInventory("MSW", "400.0").Single().Stock);
+        }
+
+        [Fact]
+        public void AnOfflineSessionHasTheWasteTypesOfTheLocalPricesSoATicketIsSavedAndUploadsOnceTheServerIsBack()
+        {
+            m_site.LogOff(m_vm);
+            m_site.MakeServerUnreachable();
+            Thread.Sleep(10000); // a download is refused within 10 s of its last completion
+            MainViewModel offline = Task.Run(() => m_site.LoginAsync()).Result.SessionViewModel;
+            TestSite.WaitForDownloads(offline.Session, "Prices");
+            TicketEditorForm form = WeighedTicket(offline, "TRK112", "400.001", 18500, 0);
+            Save(form);
+            form.ViewModel.Dispose();
+            Directory.Move(m_site.ServerFolder + "-down", m_site.ServerFolder);
+            offline.Session.StartUploadModifiedTickets();
+            Assert.True(WaitFor(() => ServerTicket(form.ViewModel.Ticket.TicketNumber) != null));
+        }
+
         [Fact]
         public void WeightsAreTypedInAndTheTareIsTheStoredOneOrOneUpdatedFromTheScaleAndSavedToTheServer()
         {
