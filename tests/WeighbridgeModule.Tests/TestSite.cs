@@ -40,7 +40,8 @@ namespace WeighbridgeModule.Tests
             Directory.CreateDirectory(Program.AppDataPath);
             EventHandler cleanUp = (s, e) =>
             {
-                SQLiteDb.Close();
+                // The database stays open: a logged-off session's upload timer may still fire while the
+                // domain unloads, and a closed connection there threw into xunit's exit (the run hung).
                 try { Directory.Delete(Root, true); } catch (IOException) { }
             };
             AppDomain.CurrentDomain.DomainUnload += cleanUp;
