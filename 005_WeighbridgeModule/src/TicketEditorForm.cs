@@ -94,6 +94,7 @@ namespace WeighbridgeModule
 
         void ViewModel_ValidationResultUpdated(object sender, EventArgs e)
         {
+            RefreshTypes();
             RefreshValidation();
         }
 
@@ -111,11 +112,8 @@ namespace WeighbridgeModule
         {
             var vm = ViewModel;
             Ticket ticket = vm.Ticket;
-            _refreshing = true;
             labTicket.Text = $"#{vm.TicketNumber}  {vm.Status}  Truck {ticket.TruckNumber} {ticket.TruckPlateNumber}";
-            cmbWasteType.SelectedItem = cmbWasteType.Items.Cast<WasteType>().FirstOrDefault(x => x.Code == ticket.WasteType && x.ServiceFunction == ticket.ServiceFunction);
-            cmbContainerType.SelectedItem = cmbContainerType.Items.Cast<ContainerType>().FirstOrDefault(x => x.Code == ticket.ContainerType);
-            _refreshing = false;
+            RefreshTypes();
             cmbSubLocation.Items.Clear();
             cmbSubLocation.Items.AddRange(vm.GetMatchedSubLocations().Cast<object>().ToArray());
             cmbSubLocation.SelectedItem = cmbSubLocation.Items.Cast<Vendor>().FirstOrDefault(x => SiteNumHelper.IsSame(x.Id, ticket.SubLocationId));
@@ -134,6 +132,18 @@ namespace WeighbridgeModule
                 lstSubTickets.Items.Add($"{s.WasteType}  {vm.FormatWeightText(s.WeightNet)}  {(vm.PriceHidden ? TicketViewModel.HiddenPriceMask : s.TotalChargeIncTax.ToString("C"))}");
             RefreshCharge();
             RefreshValidation();
+        }
+
+        /// <summary>
+        /// The waste and container types follow the ticket, whichever view had the view model change them.
+        /// </summary>
+        void RefreshTypes()
+        {
+            Ticket ticket = ViewModel.Ticket;
+            _refreshing = true;
+            cmbWasteType.SelectedItem = cmbWasteType.Items.Cast<WasteType>().FirstOrDefault(x => x.Code == ticket.WasteType && x.ServiceFunction == ticket.ServiceFunction);
+            cmbContainerType.SelectedItem = cmbContainerType.Items.Cast<ContainerType>().FirstOrDefault(x => x.Code == ticket.ContainerType);
+            _refreshing = false;
         }
 
         void RefreshCharge()

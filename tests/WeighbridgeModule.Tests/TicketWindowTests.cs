@@ -496,6 +496,28 @@ namespace WeighbridgeModule.Tests
         }
 
         [Fact]
+        public void TheWasteAndContainerBoxesShowWhatTheCustomerAndTheBookingSet()
+        {
+            TicketEditorForm form = NewTicket("TRK001", null);
+            ComboBox waste = Find<ComboBox>(form, "cmbWasteType"), container = Find<ComboBox>(form, "cmbContainerType");
+            Assert.True(WaitFor(() => form.ViewModel.Ticket.WasteType == "MSW"));
+            Assert.True(WaitFor(() => (waste.SelectedItem as WasteType)?.Code == "MSW"));
+            Answer<BookingListForm>(f =>
+            {
+                var booking = Find<ListView>(f, "lstBookings").Items.Cast<ListViewItem>().FirstOrDefault(i => i.Text == "5001.1");
+                if (booking == null) return false;
+                booking.Selected = true;
+                Find<Button>(f, "btnOk").PerformClick();
+                return true;
+            });
+            Click(form, "btnShowBookingList");
+            Assert.True(WaitFor(() => form.ViewModel.Ticket.ContainerType == "SKIP" && form.ViewModel.Ticket.PONumber == "PO-1001"));
+            Assert.Equal(new[] { "MSW", "SKIP" }, new[] { (waste.SelectedItem as WasteType)?.Code, (container.SelectedItem as ContainerType)?.Code });
+            form.ViewModel.Dispose();
+            form.Dispose();
+        }
+
+        [Fact]
         public void NewAndEditInTheMainWindowOpenTheTicketWindow()
         {
             var main = new MainForm();
