@@ -17,7 +17,7 @@ namespace WeighbridgeModule
 {
     /// <summary>
     /// The ticket window: the weight, booking and route editor views of one TicketViewModel, its
-    /// waste type, container type and sub-location, charge, sub-tickets and the view model's validation. Save and
+    /// waste type (with its waste ID where one is required), container type and sub-location, charge, sub-tickets and the view model's validation. Save and
     /// Complete are refused while the view model reports errors for them; after a master ticket is
     /// saved the traffic lights are switched for the truck. A sub-ticket opens in a window of its
     /// own kind. The picture list and the Pay, Refund and Print buttons have their places here for
@@ -113,11 +113,12 @@ namespace WeighbridgeModule
             var vm = ViewModel;
             Ticket ticket = vm.Ticket;
             labTicket.Text = $"#{vm.TicketNumber}  {vm.Status}  Truck {ticket.TruckNumber} {ticket.TruckPlateNumber}";
+            txtWasteId.Text = ticket.WasteId;
             RefreshTypes();
             cmbSubLocation.Items.Clear();
             cmbSubLocation.Items.AddRange(vm.GetMatchedSubLocations().Cast<object>().ToArray());
             cmbSubLocation.SelectedItem = cmbSubLocation.Items.Cast<Vendor>().FirstOrDefault(x => SiteNumHelper.IsSame(x.Id, ticket.SubLocationId));
-            cmbWasteType.Enabled = cmbSubLocation.Enabled = vm.WasteTypeEnabled;
+            cmbWasteType.Enabled = cmbSubLocation.Enabled = txtWasteId.Enabled = vm.WasteTypeEnabled;
             cmbContainerType.Enabled = vm.ContainerTypeEnabled;
 
             pictureListView.UpdateView();
@@ -135,7 +136,8 @@ namespace WeighbridgeModule
         }
 
         /// <summary>
-        /// The waste and container types follow the ticket, whichever view had the view model change them.
+        /// The waste and container types (and whether a waste ID is asked) follow the ticket, whichever view had
+        /// the view model change them.
         /// </summary>
         void RefreshTypes()
         {
@@ -144,6 +146,7 @@ namespace WeighbridgeModule
             cmbWasteType.SelectedItem = cmbWasteType.Items.Cast<WasteType>().FirstOrDefault(x => x.Code == ticket.WasteType && x.ServiceFunction == ticket.ServiceFunction);
             cmbContainerType.SelectedItem = cmbContainerType.Items.Cast<ContainerType>().FirstOrDefault(x => x.Code == ticket.ContainerType);
             _refreshing = false;
+            labWasteId.Visible = txtWasteId.Visible = ViewModel.WasteIdRequired;
         }
 
         void RefreshCharge()
@@ -159,6 +162,7 @@ namespace WeighbridgeModule
             var all = ValidationResult.Combine(vm.ValidationResultForSaving, vm.ValidationResultForCompleting, true);
             labValidation.Text = (all.GetAllErrorMessages() + all.GetAllWarningMessages()).Trim();
             labValidation.BackColor = all.HasError ? Color.Pink : all.HasWarning ? Color.Khaki : SystemColors.Control;
+            txtWasteId.BackColor = all.FindByFieldName("WasteId") != null ? Color.Pink : SystemColors.Window;
             RefreshButtons();
         }
 
@@ -226,6 +230,12 @@ namespace WeighbridgeModule
                 form.ShowDialog(this);
             }
             ticket.WasteTypeQuestionsAnswers = Question.ConcateQuestionsAnswers(questions);
+        }
+
+        void txtWasteId_TextChanged(object sender, EventArgs e)
+        {
+            ViewModel.Ticket.WasteId = txtWasteId.Text.Trim();
+            ViewModel.Validate();
         }
 
         void cmbSubLocation_SelectionChangeCommitted(object sender, EventArgs e)
@@ -354,6 +364,8 @@ namespace WeighbridgeModule
 
         private Label labTicket;
         private ComboBox cmbWasteType;
+        private Label labWasteId;
+        private TextBox txtWasteId;
         private ComboBox cmbContainerType;
         private ComboBox cmbSubLocation;
         private WeightEditorView weightEditorView;
@@ -379,6 +391,8 @@ namespace WeighbridgeModule
         {
             labTicket = new Label { Name = "labTicket", AutoSize = true, Margin = new Padding(3, 8, 20, 3), Font = new Font(Font, FontStyle.Bold) };
             cmbWasteType = new ComboBox { Name = "cmbWasteType", DropDownStyle = ComboBoxStyle.DropDownList, Width = 200, FormattingEnabled = true };
+            labWasteId = new Label { Name = "labWasteId", Text = "Waste ID:", AutoSize = true, Margin = new Padding(3, 8, 0, 3), Visible = false };
+            txtWasteId = new TextBox { Name = "txtWasteId", Width = 100, Visible = false };
             cmbContainerType = new ComboBox { Name = "cmbContainerType", DropDownStyle = ComboBoxStyle.DropDownList, Width = 140 };
             cmbSubLocation = new ComboBox { Name = "cmbSubLocation", DropDownStyle = ComboBoxStyle.DropDownList, Width = 150, DisplayMember = nameof(Vendor.Name) };
             weightEditorView = new WeightEditorView { Name = "weightEditorView" };
@@ -400,7 +414,7 @@ namespace WeighbridgeModule
             btnCancel = new Button { Name = "btnCancel", Text = "Cancel", Size = new Size(90, 32) };
 
             var header = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
-            header.Controls.AddRange(new Control[] { labTicket, new Label { Text = "Waste:", AutoSize = true, Margin = new Padding(3, 8, 0, 3) }, cmbWasteType,
+            header.Controls.AddRange(new Control[] { labTicket, new Label { Text = "Waste:", AutoSize = true, Margin = new Padding(3, 8, 0, 3) }, cmbWasteType, labWasteId, txtWasteId,
                 new Label { Text = "Container:", AutoSize = true, Margin = new Padding(3, 8, 0, 3) }, cmbContainerType,
                 new Label { Text = "Sub-location:", AutoSize = true, Margin = new Padding(3, 8, 0, 3) }, cmbSubLocation });
             var editors = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true };
@@ -411,6 +425,7 @@ namespace WeighbridgeModule
 
             cmbWasteType.SelectionChangeCommitted += cmbWasteType_SelectionChangeCommitted;
             cmbContainerType.SelectionChangeCommitted += cmbContainerType_SelectionChangeCommitted;
+            txtWasteId.TextChanged += txtWasteId_TextChanged;
             cmbSubLocation.SelectionChangeCommitted += cmbSubLocation_SelectionChangeCommitted;
             lstSubTickets.SelectedIndexChanged += (s, e) => RefreshButtons();
             btnAddSubTicket.Click += btnAddSubTicket_Click;

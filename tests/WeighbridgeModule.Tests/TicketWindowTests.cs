@@ -496,6 +496,21 @@ namespace WeighbridgeModule.Tests
         }
 
         [Fact]
+        public void AWasteTypeThatRequiresAWasteIdTakesItInItsBox()
+        {
+            Answer<WasteTypeAlertForm>(f => { f.DialogResult = DialogResult.Cancel; return true; });
+            TicketEditorForm form = NewTicket("TRK001", "ASB");
+            TextBox wasteId = Find<TextBox>(form, "txtWasteId");
+            Assert.True(wasteId.Visible && wasteId.BackColor == System.Drawing.Color.Pink);
+            Assert.Contains("Waste ID is required.", Find<Label>(form, "labValidation").Text);
+            wasteId.Text = "WID-7";
+            Assert.Equal("WID-7", form.ViewModel.Ticket.WasteId);
+            Assert.DoesNotContain("Waste ID", Find<Label>(form, "labValidation").Text);
+            form.ViewModel.Dispose();
+            form.Dispose();
+        }
+
+        [Fact]
         public void TheWasteAndContainerBoxesShowWhatTheCustomerAndTheBookingSet()
         {
             TicketEditorForm form = NewTicket("TRK001", null);
