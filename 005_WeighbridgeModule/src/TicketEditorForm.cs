@@ -213,14 +213,14 @@ namespace WeighbridgeModule
         }
 
         /// <summary>
-        /// A waste type with questions shows its alert with them; the answers go onto the ticket,
-        /// and one left unanswered keeps the ticket from being saved.
+        /// A waste type with special instructions or questions shows its alert with them; the answers go onto
+        /// the ticket, and one left unanswered keeps the ticket from being saved.
         /// </summary>
         void AskWasteTypeQuestions(WasteType wasteType)
         {
             Ticket ticket = ViewModel.Ticket;
             var questions = wasteType == null ? null : Question.GetQuestions(ViewModel.Session, wasteType, ticket);
-            if (questions == null || questions.Count == 0)
+            if (questions == null || questions.Count == 0 && string.IsNullOrWhiteSpace(wasteType.SpecialInstructions))
             {
                 ticket.WasteTypeQuestionsAnswers = string.Empty;
                 return;

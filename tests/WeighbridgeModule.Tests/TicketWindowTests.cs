@@ -496,6 +496,18 @@ namespace WeighbridgeModule.Tests
         }
 
         [Fact]
+        public void AWasteTypeWithSpecialInstructionsAndNoQuestionsShowsThem()
+        {
+            string shown = null;
+            Answer<WasteTypeAlertForm>(f => { shown = f.Controls.OfType<FlowLayoutPanel>().Single().Controls[0].Text; f.DialogResult = DialogResult.OK; return true; });
+            TicketEditorForm form = NewTicket("TRK001", null);
+            Choose<WasteType>(form, "cmbWasteType", w => w.Code == "GW");
+            Assert.Equal("Tip on the green waste pad", shown);
+            form.ViewModel.Dispose();
+            form.Dispose();
+        }
+
+        [Fact]
         public void AWasteTypeThatRequiresAWasteIdTakesItInItsBox()
         {
             Answer<WasteTypeAlertForm>(f => { f.DialogResult = DialogResult.Cancel; return true; });
