@@ -215,6 +215,18 @@ namespace WeighbridgeModule.Tests
         }
 
         [Fact]
+        public void TheCashBesideACardPartOnSmartPayIsNotChargedToTheCard()
+        {
+            ConnectTerminals();
+            TicketViewModel vm = CompletedTicket();
+            string request = null;
+            m_smartPay.Request += r => request = r;
+            using (var form = Open(vm))
+                Assert.Null(Pay(form, "Weighbridge 1", voucher: 10, percent: true, cash: 100));
+            Assert.Contains(" Card.Purchase total " + vm.Ticket.CardPayment.ToString("0.00") + " cash 0.00: OK-ACCEPTED", request);
+        }
+
+        [Fact]
         public void ACardPaymentOnSmartPayIsRefundedAndThePaymentTotalFollows()
         {
             ConnectTerminals();

@@ -226,9 +226,7 @@ namespace WeighbridgeModule.TicketEditorViews
                 TransactionResult result;
                 try
                 {
-                    result = cash > 0
-                        ? await terminal.PurchaseByCardAndCashAsync(transactionId, card + cash, cash)
-                        : await terminal.PurchaseByCardAsync(transactionId, card);
+                    result = await terminal.PurchaseByCardAsync(transactionId, card);
                 }
                 catch (Exception ex)
                 {
