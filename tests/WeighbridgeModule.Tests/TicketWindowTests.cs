@@ -523,6 +523,36 @@ namespace WeighbridgeModule.Tests
         }
 
         [Fact]
+        public void TheCustomerSearchShowsItsPricesAndControlsAndForgetsThePricesOfTheLastCustomer()
+        {
+            TicketEditorForm form = NewTicket("TRK001", null);
+            Func<Control, bool> inSight = c => c.Parent.ClientRectangle.Contains(c.Bounds) && c.FindForm().ClientRectangle.Contains(c.Parent.Bounds);
+            string shown = null, afterNoResult = null;
+            Answer<CustomerSearchForm>(f =>
+            {
+                var prices = Find<ListBox>(f, "lstPrices");
+                if (prices.Items.Count == 0) return false;
+                shown = prices.GetItemText(prices.Items[0]) + inSight(Find<CheckBox>(f, "chkOnServer")) + inSight(Find<Button>(f, "btnSearch"));
+                Find<TextBox>(f, "txtNumber").Text = "999999";
+                Find<Button>(f, "btnSearch").PerformClick();
+                Answer<CustomerSearchForm>(g =>
+                {
+                    if (Find<Label>(g, "labStatus").Text != "0 customer(s) found.") return false;
+                    afterNoResult = prices.Items.Count + " " + Find<Button>(g, "btnOk").Enabled;
+                    g.DialogResult = DialogResult.Cancel;
+                    return true;
+                });
+                return true;
+            });
+            Click(form, "btnEditCustomer");
+            Assert.StartsWith("MSW-ACME", shown);
+            Assert.EndsWith("TrueTrue", shown);
+            Assert.Equal("0 False", afterNoResult);
+            form.ViewModel.Dispose();
+            form.Dispose();
+        }
+
+        [Fact]
         public void TheWasteAndContainerBoxesShowWhatTheCustomerAndTheBookingSet()
         {
             TicketEditorForm form = NewTicket("TRK001", null);

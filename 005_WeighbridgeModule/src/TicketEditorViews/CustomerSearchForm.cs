@@ -23,7 +23,7 @@ namespace WeighbridgeModule.TicketEditorViews
         private readonly CheckBox chkOnServer = new CheckBox { Name = "chkOnServer", Text = "On server", AutoSize = true };
         private readonly Button btnSearch = new Button { Name = "btnSearch", Text = "Search" };
         private readonly ListBox lstCustomers = new ListBox { Name = "lstCustomers", Dock = DockStyle.Fill };
-        private readonly ListBox lstPrices = new ListBox { Name = "lstPrices", Dock = DockStyle.Bottom, Height = 110 };
+        private readonly ListBox lstPrices = new ListBox { Name = "lstPrices", Dock = DockStyle.Bottom, Height = 110, FormattingEnabled = true };
         private readonly Label labStatus = new Label { Name = "labStatus", Dock = DockStyle.Bottom, Height = 20 };
         private readonly Button btnOk = new Button { Name = "btnOk", Text = "OK", Enabled = false };
 
@@ -39,7 +39,7 @@ namespace WeighbridgeModule.TicketEditorViews
         {
             Text = "Customer";
             StartPosition = FormStartPosition.CenterParent;
-            Size = new Size(560, 480);
+            Size = new Size(760, 480);
             var search = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 34 };
             search.Controls.AddRange(new Control[] { new Label { Text = "No.", AutoSize = true, Margin = new Padding(3, 7, 0, 0) }, txtNumber,
                 new Label { Text = "Name", AutoSize = true, Margin = new Padding(3, 7, 0, 0) }, txtName,
@@ -81,6 +81,7 @@ namespace WeighbridgeModule.TicketEditorViews
             bool onServer = chkOnServer.Checked;
             labStatus.Text = "Searching...";
             lstCustomers.Items.Clear();
+            ShowPrices();
             try
             {
                 List<Customer> found = await Task.Run(() => Session.Customers.FindCustomers(number, name, address, onServer));
