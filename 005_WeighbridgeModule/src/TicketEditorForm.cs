@@ -162,6 +162,8 @@ namespace WeighbridgeModule
             var all = ValidationResult.Combine(vm.ValidationResultForSaving, vm.ValidationResultForCompleting, true);
             labValidation.Text = (all.GetAllErrorMessages() + all.GetAllWarningMessages()).Trim();
             labValidation.BackColor = all.HasError ? Color.Pink : all.HasWarning ? Color.Khaki : SystemColors.Control;
+            // The area grows with the messages, so each of them can be read.
+            labValidation.Height = Math.Max(64, TextRenderer.MeasureText(labValidation.Text, labValidation.Font, new Size(labValidation.ClientSize.Width - 8, 0), TextFormatFlags.WordBreak).Height + 8);
             txtWasteId.BackColor = all.FindByFieldName("WasteId") != null ? Color.Pink : SystemColors.Window;
             RefreshButtons();
         }

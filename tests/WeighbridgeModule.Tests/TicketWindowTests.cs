@@ -523,6 +523,18 @@ namespace WeighbridgeModule.Tests
         }
 
         [Fact]
+        public void EveryMessageOfTheViewModelCanBeReadInTheMessageArea()
+        {
+            TicketEditorForm form = NewTicket("TRK112", null);
+            Label messages = Find<Label>(form, "labValidation");
+            Assert.True(messages.Text.Split('\n').Length >= 5, messages.Text);
+            var text = TextRenderer.MeasureText(messages.Text, messages.Font, new System.Drawing.Size(messages.ClientSize.Width - 8, 0), TextFormatFlags.WordBreak);
+            Assert.True(text.Height <= messages.ClientSize.Height - 8, text + " in " + messages.ClientSize);
+            form.ViewModel.Dispose();
+            form.Dispose();
+        }
+
+        [Fact]
         public void TheCustomerSearchShowsItsPricesAndControlsAndForgetsThePricesOfTheLastCustomer()
         {
             TicketEditorForm form = NewTicket("TRK001", null);
