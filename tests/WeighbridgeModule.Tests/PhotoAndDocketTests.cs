@@ -276,6 +276,23 @@ namespace WeighbridgeModule.Tests
             return vm;
         }
 
+        [Fact]
+        public void ThePlateReadingDialogShowsItsWholeMessage()
+        {
+            OnNewThread(() =>
+            {
+                using (var anpr = new AnprForm())
+                {
+                    anpr.Show();
+                    Application.DoEvents();
+                    Label result = (Label)anpr.Controls.Find("labResult", true).Single();
+                    Size text = TextRenderer.MeasureText(result.Text, result.Font, new Size(result.ClientSize.Width, 0), TextFormatFlags.WordBreak);
+                    Assert.StartsWith("Unable to take a photo", result.Text);
+                    Assert.True(text.Height <= result.ClientSize.Height, text + " in " + result.ClientSize);
+                }
+            });
+        }
+
         private static string ReadPlate(TestWindow ui, AnprForm anpr, bool ok)
         {
             Label result = ui.Find<Label>(anpr, "labResult");

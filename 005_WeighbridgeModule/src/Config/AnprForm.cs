@@ -26,7 +26,7 @@ namespace WeighbridgeModule.Config
         public AnprForm()
         {
             var close = new Button { Name = "btnClose", Text = "&Close", Dock = DockStyle.Right, Width = 130, DialogResult = DialogResult.Cancel };
-            var bottom = new Panel { Dock = DockStyle.Bottom, Height = 50, Padding = new Padding(8) };
+            var bottom = new Panel { Dock = DockStyle.Bottom, Height = 90, Padding = new Padding(8) };
             bottom.Controls.Add(m_result);
             bottom.Controls.Add(m_again);
             bottom.Controls.Add(m_ok);
