@@ -371,6 +371,9 @@ namespace WeighbridgeModule.Tests
                         if (Find<Button>(sub, "btnCorrection").Enabled) Find<Button>(sub, "btnCorrection").PerformClick();
                         else
                         {
+                            // GW's alert opens within this tick: a timer of its own answers it.
+                            var alert = new System.Windows.Forms.Timer { Interval = 50, Enabled = true };
+                            alert.Tick += (s, e) => { foreach (var f in Application.OpenForms.OfType<WasteTypeAlertForm>().ToList()) { f.DialogResult = DialogResult.OK; alert.Dispose(); } };
                             Choose<WasteType>(sub, "cmbWasteType", w => w.Code == "GW");
                             Choose<Vendor>(sub, "cmbSubLocation", v => v.Id.StartsWith("400."));
                         }
