@@ -422,6 +422,9 @@ namespace WeighbridgeModule.Tests
                         if (Find<Button>(sub, "btnCorrection").Enabled) Find<Button>(sub, "btnCorrection").PerformClick();
                         else
                         {
+                            // GW's alert opens within this tick: a timer of its own answers it.
+                            var alert = new System.Windows.Forms.Timer { Interval = 50, Enabled = true };
+                            alert.Tick += (s, e) => { foreach (var f in Application.OpenForms.OfType<WasteTypeAlertForm>().ToList()) { f.DialogResult = DialogResult.OK; alert.Dispose(); } };
                             Choose<WasteType>(sub, "cmbWasteType", w => w.Code == "GW");
                             Choose<Vendor>(sub, "cmbSubLocation", v => v.Id.StartsWith("400."));
                         }
@@ -543,6 +546,97 @@ namespace WeighbridgeModule.Tests
             Assert.Equal("Q1,Y|Q2,Y", vm.Ticket.WasteTypeQuestionsAnswers);
             Assert.DoesNotContain("questions", Find<Label>(form, "labValidation").Text);
             vm.Dispose();
+            form.Dispose();
+        }
+
+        [Fact]
+        public void AWasteTypeWithSpecialInstructionsAndNoQuestionsShowsThem()
+        {
+            string shown = null;
+            Answer<WasteTypeAlertForm>(f => { shown = f.Controls.OfType<FlowLayoutPanel>().Single().Controls[0].Text; f.DialogResult = DialogResult.OK; return true; });
+            TicketEditorForm form = NewTicket("TRK001", null);
+            Choose<WasteType>(form, "cmbWasteType", w => w.Code == "GW");
+            Assert.Equal("Tip on the green waste pad", shown);
+            form.ViewModel.Dispose();
+            form.Dispose();
+        }
+
+        [Fact]
+        public void AWasteTypeThatRequiresAWasteIdTakesItInItsBox()
+        {
+            Answer<WasteTypeAlertForm>(f => { f.DialogResult = DialogResult.Cancel; return true; });
+            TicketEditorForm form = NewTicket("TRK001", "ASB");
+            TextBox wasteId = Find<TextBox>(form, "txtWasteId");
+            Assert.True(wasteId.Visible && wasteId.BackColor == System.Drawing.Color.Pink);
+            Assert.Contains("Waste ID is required.", Find<Label>(form, "labValidation").Text);
+            wasteId.Text = "WID-7";
+            Assert.Equal("WID-7", form.ViewModel.Ticket.WasteId);
+            Assert.DoesNotContain("Waste ID", Find<Label>(form, "labValidation").Text);
+            form.ViewModel.Dispose();
+            form.Dispose();
+        }
+
+        [Fact]
+        public void EveryMessageOfTheViewModelCanBeReadInTheMessageArea()
+        {
+            TicketEditorForm form = NewTicket("TRK112", null);
+            Label messages = Find<Label>(form, "labValidation");
+            Assert.True(messages.Text.Split('\n').Length >= 5, messages.Text);
+            var text = TextRenderer.MeasureText(messages.Text, messages.Font, new System.Drawing.Size(messages.ClientSize.Width - 8, 0), TextFormatFlags.WordBreak);
+            Assert.True(text.Height <= messages.ClientSize.Height - 8, text + " in " + messages.ClientSize);
+            form.ViewModel.Dispose();
+            form.Dispose();
+        }
+
+        [Fact]
+        public void TheCustomerSearchShowsItsPricesAndControlsAndForgetsThePricesOfTheLastCustomer()
+        {
+            TicketEditorForm form = NewTicket("TRK001", null);
+            Func<Control, bool> inSight = c => c.Parent.ClientRectangle.Contains(c.Bounds) && c.FindForm().ClientRectangle.Contains(c.Parent.Bounds);
+            string shown = null, afterNoResult = null;
+            Answer<CustomerSearchForm>(f =>
+            {
+                var prices = Find<ListBox>(f, "lstPrices");
+                if (prices.Items.Count == 0) return false;
+                shown = prices.GetItemText(prices.Items[0]) + inSight(Find<CheckBox>(f, "chkOnServer")) + inSight(Find<Button>(f, "btnSearch"));
+                Find<TextBox>(f, "txtNumber").Text = "999999";
+                Find<Button>(f, "btnSearch").PerformClick();
+                Answer<CustomerSearchForm>(g =>
+                {
+                    if (Find<Label>(g, "labStatus").Text != "0 customer(s) found.") return false;
+                    afterNoResult = prices.Items.Count + " " + Find<Button>(g, "btnOk").Enabled;
+                    g.DialogResult = DialogResult.Cancel;
+                    return true;
+                });
+                return true;
+            });
+            Click(form, "btnEditCustomer");
+            Assert.StartsWith("MSW-ACME", shown);
+            Assert.EndsWith("TrueTrue", shown);
+            Assert.Equal("0 False", afterNoResult);
+            form.ViewModel.Dispose();
+            form.Dispose();
+        }
+
+        [Fact]
+        public void TheWasteAndContainerBoxesShowWhatTheCustomerAndTheBookingSet()
+        {
+            TicketEditorForm form = NewTicket("TRK001", null);
+            ComboBox waste = Find<ComboBox>(form, "cmbWasteType"), container = Find<ComboBox>(form, "cmbContainerType");
+            Assert.True(WaitFor(() => form.ViewModel.Ticket.WasteType == "MSW"));
+            Assert.True(WaitFor(() => (waste.SelectedItem as WasteType)?.Code == "MSW"));
+            Answer<BookingListForm>(f =>
+            {
+                var booking = Find<ListView>(f, "lstBookings").Items.Cast<ListViewItem>().FirstOrDefault(i => i.Text == "5001.1");
+                if (booking == null) return false;
+                booking.Selected = true;
+                Find<Button>(f, "btnOk").PerformClick();
+                return true;
+            });
+            Click(form, "btnShowBookingList");
+            Assert.True(WaitFor(() => form.ViewModel.Ticket.ContainerType == "SKIP" && form.ViewModel.Ticket.PONumber == "PO-1001"));
+            Assert.Equal(new[] { "MSW", "SKIP" }, new[] { (waste.SelectedItem as WasteType)?.Code, (container.SelectedItem as ContainerType)?.Code });
+            form.ViewModel.Dispose();
             form.Dispose();
         }
 
