@@ -21,11 +21,22 @@ namespace RMSLib.Tests
     public class TerminalBulkTests
     {
         /// <summary>
-        /// A tap on a pick-list box: its focus opens the list.
+        /// A tap on a pick-list box: its focus opens the list once the tap is handled.
         /// </summary>
         static void Tap(TextBox tb)
         {
             typeof(Control).GetMethod("OnGotFocus", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tb, new object[] { EventArgs.Empty });
+            Application.DoEvents();
+        }
+
+        /// <summary>
+        /// A tap at the middle of a control, through the X server (as a finger's tap comes), then its handling.
+        /// </summary>
+        static void XTap(Control c)
+        {
+            var p = c.PointToScreen(new System.Drawing.Point(c.Width / 2, c.Height / 2));
+            System.Diagnostics.Process.Start("xdotool", "mousemove " + p.X + " " + p.Y + " click 1").WaitForExit();
+            for (int i = 0; i < 20; i++) { System.Threading.Thread.Sleep(50); Application.DoEvents(); }
         }
 
         static string[] Requests(string process)
@@ -130,6 +141,34 @@ namespace RMSLib.Tests
             Assert.Contains("Stat=C", update);
             Assert.Contains("JNCd=JN1", update);
             Assert.Contains("Sign=" + job.Signature, update);
+            uiMain.FireLogOff(false);
+            });
+        }
+
+        [Fact]
+        public void BinOffLocationPickedByTapsThenSaveIsReached()
+        {
+            OnTerminal(main =>
+            {
+            RunTests.LoadRun(AppConfig.AppTypeEnum.Bulk);
+            aSession.HasActiveSession = true;
+            uiRLogin.FireLoginSuccess();
+            AnswerChecklist(main);
+            AppVars.SelectJob("10458");
+            Click(main, "Detail");
+            Click(main, "Bin On");
+            uiBinOn.tbSerial.Text = "S200";
+            Answer(Pick(0));
+            Tap(uiBinOn.tbLocation);
+            Click(main, "Save");
+            Click(main, "Bin Off");
+            // A list opened again by the tap on Save is cancelled.
+            Timer lists = Answer(Pick(0), f => Click(f, "Cancel"));
+            XTap(uiBinOff.tbLocation);
+            XTap(uiBinOff.bnSave);
+            lists.Stop();
+            Assert.Equal("detail", uiMain.CurrentForm);
+            Assert.Contains("BOn=F", Requests("bins").Last());
             uiMain.FireLogOff(false);
             });
         }

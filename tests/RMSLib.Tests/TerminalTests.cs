@@ -70,7 +70,7 @@ namespace RMSLib.Tests
         /// <summary>
         /// Answers the next modal dialogs, one action each, in the order they open.
         /// </summary>
-        internal static void Answer(params Action<Form>[] answers)
+        internal static Timer Answer(params Action<Form>[] answers)
         {
             var queue = new Queue<Action<Form>>(answers);
             var seen = new HashSet<Form>();
@@ -84,6 +84,7 @@ namespace RMSLib.Tests
                 if (queue.Count == 0) timer.Stop();
             };
             timer.Start();
+            return timer;
         }
 
         internal static Control Find(Control parent, Func<Control, bool> match)

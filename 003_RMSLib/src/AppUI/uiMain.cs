@@ -345,6 +345,15 @@ namespace RMSLib.AppUI
         }
 
         /// <summary>
+        /// A field raises its focus event (a pick list opens on it) once the tap that focused it is handled: a
+        /// list shown within the tap's mouse-down left the field holding the mouse under Mono, so every later tap reopened it.
+        /// </summary>
+        private class TapBox : TextBox
+        {
+            protected override void OnGotFocus(EventArgs e) { BeginInvoke(new Action(() => base.OnGotFocus(e))); }
+        }
+
+        /// <summary>
         /// Lays fields out in rows: a label and its box per row, buttons along the bottom.
         /// </summary>
         private static TextBox Field(Panel pn, string psLabel)
@@ -354,7 +363,7 @@ namespace RMSLib.AppUI
             l.Text = psLabel;
             l.Location = new Point(8, y + 4);
             l.Size = new Size(160, 24);
-            TextBox tb = new TextBox();
+            TextBox tb = new TapBox();
             tb.Name = psLabel;
             tb.Location = new Point(176, y);
             tb.Size = new Size(400, 28);
