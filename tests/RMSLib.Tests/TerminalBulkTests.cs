@@ -174,6 +174,30 @@ namespace RMSLib.Tests
         }
 
         [Fact]
+        public void TipNetWeightIsWeightInLessWeightOutTypedOnThePads()
+        {
+            OnTerminal(main =>
+            {
+            RunTests.LoadRun(AppConfig.AppTypeEnum.Bulk);
+            aSession.HasActiveSession = true;
+            uiRLogin.FireLoginSuccess();
+            AnswerChecklist(main);
+            AppVars.SelectJob("10458");
+            Click(main, "Detail");
+            Click(main, "Tip");
+            Click(main, "New");
+            foreach (var w in new[] { Tuple.Create(uiTip.tbWeightIn, "18450"), Tuple.Create(uiTip.tbWeightOut, "11200") })
+            {
+                Answer(f => { foreach (char d in w.Item2) Click(f, d.ToString()); Click(f, "Accept"); });
+                XTap(w.Item1);
+            }
+            Assert.Equal("7250.00", uiTip.tbNetWeight.Text);
+            Click(main, "Cancel");
+            uiMain.FireLogOff(false);
+            });
+        }
+
+        [Fact]
         public void FuelStopsAreAddedUpdatedAndDeletedWithoutReusingANumber()
         {
             OnTerminal(main =>

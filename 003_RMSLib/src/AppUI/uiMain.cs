@@ -525,6 +525,8 @@ namespace RMSLib.AppUI
             uiTip.tbWTUOM = Field(pn, "Waste/UOM");
             uiTip.tbWeightIn = Field(pn, "Weight in");
             uiTip.tbWeightOut = Field(pn, "Weight out");
+            uiTip.tbWeightIn.TextChanged += uiTip.tbWeightIn_TextChanged;
+            uiTip.tbWeightOut.TextChanged += uiTip.tbWeightOut_TextChanged;
             uiTip.tbNetWeight = Field(pn, "Net weight");
             uiTip.tbDocketNumber = Field(pn, "Docket");
             uiTip.tbOdometer = Field(pn, "Odometer");

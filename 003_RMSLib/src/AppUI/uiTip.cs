@@ -700,13 +700,16 @@ namespace RMSLib.AppUI
 			}
 		}
 
+		/// <summary>
+		/// A weight entered sets the net weight (the number pad's value comes after its box has lost the focus); clearing the boxes does not.
+		/// </summary>
 		public static void tbWeightIn_TextChanged(object sender, EventArgs e)
 		{
-			if ( bCalcWeight ) CalculateWeight();
+			if ( ((TextBox)sender).Text != "" ) CalculateWeight();
 		}
 		public static void tbWeightOut_TextChanged(object sender, EventArgs e)
 		{
-			if ( bCalcWeight ) CalculateWeight();
+			if ( ((TextBox)sender).Text != "" ) CalculateWeight();
 		}
 
 		private static void tbWeightIn_GotFocus(object sender, EventArgs e)
