@@ -219,6 +219,46 @@ namespace RMSLib.Tests
             }
         }
 
+        [Fact]
+        public void TimedOutBinsWithoutAnArmLiftAreNotRecorded()
+        {
+            using (var reader = new nsAlienRFID2.SimulatedAlienReader(s_readerPort, 1.5))
+            using (var scale = new Pty())
+            {
+                try
+                {
+                    OnTerminal(() =>
+                    {
+                        RunTests.LoadRun(AppConfig.AppTypeEnum.Regular);
+                        RunTests.ShowList(AppVars.RStopsList, 2, 2);
+                        aSession.HasActiveSession = true;
+                        Settings(scale.Port, "NONE", true);
+                        Config.Vars.MultiSignalMaxIntervalSec = 1;
+                    });
+                    WaitFor(() => Device.Peripheries.RfidReader.Status == ConnectionStatus.Connected);
+                    reader.ReadTag("TAG-C", 0, -40);
+                    WaitFor(() => AppVars.CurrentStop?.JobNumber == "10459");
+                    // Weights, but no arm lift: the bins time out.
+                    scale.Write("ST,GS,+   5420kg\r\n");
+                    WaitFor(() => AppVars.BinCollector.GetBins().Any(b => b.HasWeight));
+                    WaitFor(() => !AppVars.BinCollector.GetBins().Any());
+                    Barrier();
+                    Assert.Empty(Queued("binLifted"));
+                    Assert.Empty(Queued("job"));
+                    Assert.Equal(0, AppVars.dataStops.FindStop("10459").LiftedBinCount);
+                }
+                finally
+                {
+                    uiMain.fMain.Invoke(new MethodInvoker(() =>
+                    {
+                        aSession.HasActiveSession = false;
+                        AppConfig.AppType = AppConfig.AppTypeEnum.Bulk;
+                        uiMain.RefreshAllData();
+                    }));
+                }
+            }
+        }
+
         static string Nmea(string body)
         {
             int sum = 0;

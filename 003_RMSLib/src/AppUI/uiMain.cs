@@ -200,7 +200,7 @@ namespace RMSLib.AppUI
         }
 
         /// <summary>
-        /// Records each lifted bin on the job its tag belongs to, else on the current job: on the
+        /// Records each lifted bin (a timed-out one only with its arm lift) on the job its tag belongs to, else on the current job: on the
         /// expected bin it matches, or as an unscheduled one. With CompleteJobOnFirstLift the job
         /// counts its lifted bins as serviced and is serviced at its first lift.
         /// </summary>
@@ -215,6 +215,9 @@ namespace RMSLib.AppUI
                 return;
             foreach (AppData.BinCollecting.BinLiftData lifted in plLifted)
             {
+                // A bin that timed out without an arm lift was never lifted.
+                if (lifted.Status == AppData.BinCollecting.BinLiftStatus.TimedOut && !lifted.ArmLifted)
+                    continue;
                 dStopsRow job = string.IsNullOrEmpty(lifted.JobNumber) ? AppVars.CurrentStop : AppVars.dataStops.FindStop(lifted.JobNumber);
                 if (job == null)
                     continue;
