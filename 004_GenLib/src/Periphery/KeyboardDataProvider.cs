@@ -106,7 +106,7 @@ namespace GenLib.Periphery
                 RaiseError(new ApplicationException(errMsg));
                 return;
             }
-            Log.Add(string.Format("Press key F{0} to simulate an arm-lift signal on {1}", m_expectingKey, m_keyName), LogSource);
+            Log.Add(string.Format("Press key F{0} to simulate an arm-lift signal on {1}", m_expectingKey + 1, m_keyName), LogSource);
             Application.AddMessageFilter(this);
             m_quitThread = false;
             // Clears any signal left from an earlier session so the new thread does not fire at
