@@ -181,6 +181,8 @@ namespace RMSLib.Tests
                     // The tag selects its job; the lift and the weight complete the bin.
                     reader.ReadTag("TAG-B", 0, -40);
                     WaitFor(() => AppVars.CurrentStop?.JobNumber == "10457");
+                    Barrier();
+                    Assert.Equal("10457", AppVars.RStopsList._TBList.OfType<JobListItem>().Single(t => t.IsSelected).Job.JobNumber);
                     PressF3();
                     WaitFor(() => AppVars.BinCollector.GetBins().Any(b => b.ArmLifted));
                     scale.Write("ST,GS,+     20kg\r\n");

@@ -247,8 +247,11 @@ namespace RMSLib.AppUI
                 fMain.BeginInvoke(new Action<string>(SelectJob), psJobNumber);
                 return;
             }
-            if (aSession.HasActiveSession)
-                AppVars.SelectJob(psJobNumber);
+            if (!aSession.HasActiveSession)
+                return;
+            AppVars.SelectJob(psJobNumber);
+            // The current job's tile shows it at once.
+            CurrentList.RefreshData();
         }
 
         /// <summary>
