@@ -119,6 +119,41 @@ namespace RMSLib.Tests
         }
 
         [Fact]
+        public void ARestartedTerminalResumesItsRunAndSendsWhatWasQueuedBeforeIt()
+        {
+            OnTerminal(main =>
+            {
+            AppConfig.AppType = AppConfig.AppTypeEnum.Regular;
+            try
+            {
+                RunTests.ShowList(AppVars.RStopsList, 2, 2);
+                RunTests.ShowList(AppVars.RStopsDoneList, 2, 2);
+                using (new DialogAnswerer("CONFIRM"))
+                {
+                    LogIn(main, "1234");
+                    AppVars.SelectJob("10457");
+                    uiRJobDetail.ServiceStop();
+                }
+                // Killed before the queue went: a new terminal has only what was saved.
+                aThreads.Stop();
+                aSession.HasActiveSession = false;
+                AppVars.dataStops.DataTable.Clear();
+                tQueue.RequestQTable.Clear();
+                tQueue.RequestQTable.DataSet?.Tables.Clear();
+                typeof(uiMain).GetMethod("Resume", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+                Assert.Equal("jobs", uiMain.CurrentForm);
+                Assert.Equal("C", AppVars.dataStops.FindStop("10457").JobStatus);
+                SendUntil(() => m_server.Find("job").Any(r => r["JobNo"] == "10457" && r["Stat"] == "C"));
+            }
+            finally
+            {
+                uiMain.FireLogOff(false);
+                AppConfig.AppType = AppConfig.AppTypeEnum.Bulk;
+            }
+            });
+        }
+
+        [Fact]
         public void OfficeMessageShowsFlickersAndIsSpokenWhileTheIconsFollowTheLoginAndTheNetwork()
         {
             var console = new StringWriter();

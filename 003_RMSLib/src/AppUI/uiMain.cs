@@ -15,6 +15,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using GenLib;
 using GenLib.ElvoRix;
+using GenLib.Threads;
 using GenLib.UI;
 using RMSLib.App;
 using RMSLib.AppData;
@@ -137,7 +138,7 @@ namespace RMSLib.AppUI
 
         /// <summary>
         /// Builds the main form with all screens and starts the peripherals' consumers. The login
-        /// screen shows first.
+        /// screen shows first, unless the saved session resumes its run.
         /// </summary>
         public static Form CreateMainForm()
         {
@@ -175,8 +176,39 @@ namespace RMSLib.AppUI
             _timer.Interval = 5000;
             _timer.Tick += (s, e) => Tick();
 
-            DisplayForm("login");
+            tQueue.QueueChanged += SaveRun;
+            Resume();
             return f;
+        }
+
+        /// <summary>
+        /// The queue and the run saved before a restart: a run that can resume goes on where it was left.
+        /// </summary>
+        private static void Resume()
+        {
+            tQueue.LoadQueue();
+            if (aSession.Restore() && aSession.CanResume)
+            {
+                aSession.HasActiveSession = true;
+                aSession.SetQueue();
+                LoginSuccess();
+            }
+            else
+                DisplayForm("login");
+        }
+
+        /// <summary>
+        /// The run is saved with each change of the queue, so that what was queued and the jobs it tells of survive a restart.
+        /// </summary>
+        private static void SaveRun()
+        {
+            if (fMain != null && fMain.InvokeRequired)
+            {
+                fMain.BeginInvoke(new Action(SaveRun));
+                return;
+            }
+            if (aSession.HasActiveSession)
+                aSession.SaveSession();
         }
 
         /// <summary>
