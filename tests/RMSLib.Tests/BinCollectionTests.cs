@@ -160,6 +160,8 @@ namespace RMSLib.Tests
         [Fact]
         public void TagsAndArmLiftsSelectTheJobAndRecordItsBins()
         {
+            string logFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", "log.txt");
+            long logStart = File.Exists(logFile) ? new FileInfo(logFile).Length : 0;
             using (var reader = new nsAlienRFID2.SimulatedAlienReader(s_readerPort, 1.5))
             using (var scale = new Pty())
             {
@@ -177,6 +179,12 @@ namespace RMSLib.Tests
                     });
                     WaitFor(() => Device.Peripheries.RfidReader.Status == ConnectionStatus.Connected);
                     Func<dStopsRow> job = () => AppVars.dataStops.FindStop("10457");
+                    // The keyboard sensor on COM3 names the key it answers (PressF3: VK_F1 + 2).
+                    using (var log = new FileStream(logFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                    {
+                        log.Seek(logStart, SeekOrigin.Begin);
+                        Assert.Contains("Press key F3 to simulate an arm-lift signal on COM3", new StreamReader(log).ReadToEnd());
+                    }
 
                     // The tag selects its job; the lift and the weight complete the bin.
                     reader.ReadTag("TAG-B", 0, -40);

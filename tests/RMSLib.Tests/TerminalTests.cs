@@ -36,6 +36,8 @@ namespace RMSLib.Tests
                     // A tile painted while another test class reloads the run under it must not end the
                     // form's message loop for the tests after it.
                     Application.ThreadException += (s, e) => Console.WriteLine("Terminal: " + e.Exception.Message);
+                    // A run an earlier test process saved is not resumed here.
+                    aSession.Clear(true);
                     s_main = uiMain.CreateMainForm();
                     s_main.Shown += (s, e) => ready.Set();
                     Application.Run(s_main);
