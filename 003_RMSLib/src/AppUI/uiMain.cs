@@ -202,11 +202,6 @@ namespace RMSLib.AppUI
         /// </summary>
         private static void SaveRun()
         {
-            if (fMain != null && fMain.InvokeRequired)
-            {
-                fMain.BeginInvoke(new Action(SaveRun));
-                return;
-            }
             if (aSession.HasActiveSession)
                 aSession.SaveSession();
         }
