@@ -160,6 +160,8 @@ namespace RMSLib.Tests
         [Fact]
         public void TagsAndArmLiftsSelectTheJobAndRecordItsBins()
         {
+            string logFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", "log.txt");
+            long logStart = File.Exists(logFile) ? new FileInfo(logFile).Length : 0;
             using (var reader = new nsAlienRFID2.SimulatedAlienReader(s_readerPort, 1.5))
             using (var scale = new Pty())
             {
@@ -177,10 +179,18 @@ namespace RMSLib.Tests
                     });
                     WaitFor(() => Device.Peripheries.RfidReader.Status == ConnectionStatus.Connected);
                     Func<dStopsRow> job = () => AppVars.dataStops.FindStop("10457");
+                    // The keyboard sensor on COM3 names the key it answers (PressF3: VK_F1 + 2).
+                    using (var log = new FileStream(logFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                    {
+                        log.Seek(logStart, SeekOrigin.Begin);
+                        Assert.Contains("Press key F3 to simulate an arm-lift signal on COM3", new StreamReader(log).ReadToEnd());
+                    }
 
                     // The tag selects its job; the lift and the weight complete the bin.
                     reader.ReadTag("TAG-B", 0, -40);
                     WaitFor(() => AppVars.CurrentStop?.JobNumber == "10457");
+                    Barrier();
+                    Assert.Equal("10457", AppVars.RStopsList._TBList.OfType<JobListItem>().Single(t => t.IsSelected).Job.JobNumber);
                     PressF3();
                     WaitFor(() => AppVars.BinCollector.GetBins().Any(b => b.ArmLifted));
                     scale.Write("ST,GS,+     20kg\r\n");
@@ -206,6 +216,46 @@ namespace RMSLib.Tests
                     Assert.Equal(new[] { "10457", "TAG-A", "25" }, new[] { lifted["JobNum"], lifted["RFID"], lifted["WeightKg"] });
                     Assert.True(job().AllBinsAreLifted);
                     Assert.Equal(2, job().ContainersServiced);
+                }
+                finally
+                {
+                    uiMain.fMain.Invoke(new MethodInvoker(() =>
+                    {
+                        aSession.HasActiveSession = false;
+                        AppConfig.AppType = AppConfig.AppTypeEnum.Bulk;
+                        uiMain.RefreshAllData();
+                    }));
+                }
+            }
+        }
+
+        [Fact]
+        public void TimedOutBinsWithoutAnArmLiftAreNotRecorded()
+        {
+            using (var reader = new nsAlienRFID2.SimulatedAlienReader(s_readerPort, 1.5))
+            using (var scale = new Pty())
+            {
+                try
+                {
+                    OnTerminal(() =>
+                    {
+                        RunTests.LoadRun(AppConfig.AppTypeEnum.Regular);
+                        RunTests.ShowList(AppVars.RStopsList, 2, 2);
+                        aSession.HasActiveSession = true;
+                        Settings(scale.Port, "NONE", true);
+                        Config.Vars.MultiSignalMaxIntervalSec = 1;
+                    });
+                    WaitFor(() => Device.Peripheries.RfidReader.Status == ConnectionStatus.Connected);
+                    reader.ReadTag("TAG-C", 0, -40);
+                    WaitFor(() => AppVars.CurrentStop?.JobNumber == "10459");
+                    // Weights, but no arm lift: the bins time out.
+                    scale.Write("ST,GS,+   5420kg\r\n");
+                    WaitFor(() => AppVars.BinCollector.GetBins().Any(b => b.HasWeight));
+                    WaitFor(() => !AppVars.BinCollector.GetBins().Any());
+                    Barrier();
+                    Assert.Empty(Queued("binLifted"));
+                    Assert.Empty(Queued("job"));
+                    Assert.Equal(0, AppVars.dataStops.FindStop("10459").LiftedBinCount);
                 }
                 finally
                 {

@@ -36,6 +36,8 @@ namespace RMSLib.Tests
                     // A tile painted while another test class reloads the run under it must not end the
                     // form's message loop for the tests after it.
                     Application.ThreadException += (s, e) => Console.WriteLine("Terminal: " + e.Exception.Message);
+                    // A run an earlier test process saved is not resumed here.
+                    aSession.Clear(true);
                     s_main = uiMain.CreateMainForm();
                     s_main.Shown += (s, e) => ready.Set();
                     Application.Run(s_main);
@@ -70,7 +72,7 @@ namespace RMSLib.Tests
         /// <summary>
         /// Answers the next modal dialogs, one action each, in the order they open.
         /// </summary>
-        internal static void Answer(params Action<Form>[] answers)
+        internal static Timer Answer(params Action<Form>[] answers)
         {
             var queue = new Queue<Action<Form>>(answers);
             var seen = new HashSet<Form>();
@@ -84,6 +86,7 @@ namespace RMSLib.Tests
                 if (queue.Count == 0) timer.Stop();
             };
             timer.Start();
+            return timer;
         }
 
         internal static Control Find(Control parent, Func<Control, bool> match)

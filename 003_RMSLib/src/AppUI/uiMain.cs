@@ -15,6 +15,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using GenLib;
 using GenLib.ElvoRix;
+using GenLib.Threads;
 using GenLib.UI;
 using RMSLib.App;
 using RMSLib.AppData;
@@ -137,7 +138,7 @@ namespace RMSLib.AppUI
 
         /// <summary>
         /// Builds the main form with all screens and starts the peripherals' consumers. The login
-        /// screen shows first.
+        /// screen shows first, unless the saved session resumes its run.
         /// </summary>
         public static Form CreateMainForm()
         {
@@ -175,8 +176,34 @@ namespace RMSLib.AppUI
             _timer.Interval = 5000;
             _timer.Tick += (s, e) => Tick();
 
-            DisplayForm("login");
+            tQueue.QueueChanged += SaveRun;
+            Resume();
             return f;
+        }
+
+        /// <summary>
+        /// The queue and the run saved before a restart: a run that can resume goes on where it was left.
+        /// </summary>
+        private static void Resume()
+        {
+            tQueue.LoadQueue();
+            if (aSession.Restore() && aSession.CanResume)
+            {
+                aSession.HasActiveSession = true;
+                aSession.SetQueue();
+                LoginSuccess();
+            }
+            else
+                DisplayForm("login");
+        }
+
+        /// <summary>
+        /// The run is saved with each change of the queue, so that what was queued and the jobs it tells of survive a restart.
+        /// </summary>
+        private static void SaveRun()
+        {
+            if (aSession.HasActiveSession)
+                aSession.SaveSession();
         }
 
         /// <summary>
@@ -200,7 +227,7 @@ namespace RMSLib.AppUI
         }
 
         /// <summary>
-        /// Records each lifted bin on the job its tag belongs to, else on the current job: on the
+        /// Records each lifted bin (a timed-out one only with its arm lift) on the job its tag belongs to, else on the current job: on the
         /// expected bin it matches, or as an unscheduled one. With CompleteJobOnFirstLift the job
         /// counts its lifted bins as serviced and is serviced at its first lift.
         /// </summary>
@@ -215,6 +242,9 @@ namespace RMSLib.AppUI
                 return;
             foreach (AppData.BinCollecting.BinLiftData lifted in plLifted)
             {
+                // A bin that timed out without an arm lift was never lifted.
+                if (lifted.Status == AppData.BinCollecting.BinLiftStatus.TimedOut && !lifted.ArmLifted)
+                    continue;
                 dStopsRow job = string.IsNullOrEmpty(lifted.JobNumber) ? AppVars.CurrentStop : AppVars.dataStops.FindStop(lifted.JobNumber);
                 if (job == null)
                     continue;
@@ -244,8 +274,11 @@ namespace RMSLib.AppUI
                 fMain.BeginInvoke(new Action<string>(SelectJob), psJobNumber);
                 return;
             }
-            if (aSession.HasActiveSession)
-                AppVars.SelectJob(psJobNumber);
+            if (!aSession.HasActiveSession)
+                return;
+            AppVars.SelectJob(psJobNumber);
+            // The current job's tile shows it at once.
+            CurrentList.RefreshData();
         }
 
         /// <summary>
@@ -345,6 +378,15 @@ namespace RMSLib.AppUI
         }
 
         /// <summary>
+        /// A field raises its focus event (a pick list opens on it) once the tap that focused it is handled: a
+        /// list shown within the tap's mouse-down left the field holding the mouse under Mono, so every later tap reopened it.
+        /// </summary>
+        private class TapBox : TextBox
+        {
+            protected override void OnGotFocus(EventArgs e) { BeginInvoke(new Action(() => base.OnGotFocus(e))); }
+        }
+
+        /// <summary>
         /// Lays fields out in rows: a label and its box per row, buttons along the bottom.
         /// </summary>
         private static TextBox Field(Panel pn, string psLabel)
@@ -354,7 +396,7 @@ namespace RMSLib.AppUI
             l.Text = psLabel;
             l.Location = new Point(8, y + 4);
             l.Size = new Size(160, 24);
-            TextBox tb = new TextBox();
+            TextBox tb = new TapBox();
             tb.Name = psLabel;
             tb.Location = new Point(176, y);
             tb.Size = new Size(400, 28);
@@ -516,6 +558,8 @@ namespace RMSLib.AppUI
             uiTip.tbWTUOM = Field(pn, "Waste/UOM");
             uiTip.tbWeightIn = Field(pn, "Weight in");
             uiTip.tbWeightOut = Field(pn, "Weight out");
+            uiTip.tbWeightIn.TextChanged += uiTip.tbWeightIn_TextChanged;
+            uiTip.tbWeightOut.TextChanged += uiTip.tbWeightOut_TextChanged;
             uiTip.tbNetWeight = Field(pn, "Net weight");
             uiTip.tbDocketNumber = Field(pn, "Docket");
             uiTip.tbOdometer = Field(pn, "Odometer");
