@@ -11,7 +11,10 @@ rm -rf artifacts; mkdir -p artifacts
 rc=0
 for dll in tests/*/bin/Release/net48/*.Tests.dll; do
   name=$(basename "$dll" .dll)
-  xvfb-run -a -s "-screen 0 1280x1024x24" mono "$runner" "$dll" -noshadow -parallel none -xml "artifacts/$name.xml" || rc=1
+  run() { xvfb-run -a -s "-screen 0 1280x1024x24" mono "$runner" "$dll" -noshadow -parallel none -xml "artifacts/$name.xml"; }
+  # A runner that died without writing its results (Mono crashed natively once under load) runs once more;
+  # failed tests write their results and are not run again.
+  run || { [ ! -f "artifacts/$name.xml" ] && echo "$name: the runner ended without results; running it again" && run; } || rc=1
 done
 python3 - <<'PY'
 import glob, xml.etree.ElementTree as ET
