@@ -219,12 +219,7 @@ namespace RMSLib.Tests
                 }
                 finally
                 {
-                    uiMain.fMain.Invoke(new MethodInvoker(() =>
-                    {
-                        aSession.HasActiveSession = false;
-                        AppConfig.AppType = AppConfig.AppTypeEnum.Bulk;
-                        uiMain.RefreshAllData();
-                    }));
+                    LeaveRegularRun();
                 }
             }
         }
@@ -259,14 +254,22 @@ namespace RMSLib.Tests
                 }
                 finally
                 {
-                    uiMain.fMain.Invoke(new MethodInvoker(() =>
-                    {
-                        aSession.HasActiveSession = false;
-                        AppConfig.AppType = AppConfig.AppTypeEnum.Bulk;
-                        uiMain.RefreshAllData();
-                    }));
+                    LeaveRegularRun();
                 }
             }
+        }
+
+        /// <summary>
+        /// Back to the logged-off bulk terminal the other tests expect.
+        /// </summary>
+        static void LeaveRegularRun()
+        {
+            uiMain.fMain.Invoke(new MethodInvoker(() =>
+            {
+                aSession.HasActiveSession = false;
+                AppConfig.AppType = AppConfig.AppTypeEnum.Bulk;
+                uiMain.RefreshAllData();
+            }));
         }
 
         static string Nmea(string body)

@@ -39,6 +39,19 @@ namespace RMSLib.Tests
             for (int i = 0; i < 20; i++) { System.Threading.Thread.Sleep(50); Application.DoEvents(); }
         }
 
+        /// <summary>
+        /// The bulk run logged in, its checklist answered and job 10458 (Bell Cafe) on its Detail screen.
+        /// </summary>
+        static void OpenDetailOfBellCafe(Form main)
+        {
+            RunTests.LoadRun(AppConfig.AppTypeEnum.Bulk);
+            aSession.HasActiveSession = true;
+            uiRLogin.FireLoginSuccess();
+            AnswerChecklist(main);
+            AppVars.SelectJob("10458");
+            Click(main, "Detail");
+        }
+
         static string[] Requests(string process)
         {
             return tQueue.RequestQTable.Select("process='" + process + "'").Select(r => r["params"].ToString()).ToArray();
@@ -150,12 +163,7 @@ namespace RMSLib.Tests
         {
             OnTerminal(main =>
             {
-            RunTests.LoadRun(AppConfig.AppTypeEnum.Bulk);
-            aSession.HasActiveSession = true;
-            uiRLogin.FireLoginSuccess();
-            AnswerChecklist(main);
-            AppVars.SelectJob("10458");
-            Click(main, "Detail");
+            OpenDetailOfBellCafe(main);
             Click(main, "Bin On");
             uiBinOn.tbSerial.Text = "S200";
             Answer(Pick(0));
@@ -178,12 +186,7 @@ namespace RMSLib.Tests
         {
             OnTerminal(main =>
             {
-            RunTests.LoadRun(AppConfig.AppTypeEnum.Bulk);
-            aSession.HasActiveSession = true;
-            uiRLogin.FireLoginSuccess();
-            AnswerChecklist(main);
-            AppVars.SelectJob("10458");
-            Click(main, "Detail");
+            OpenDetailOfBellCafe(main);
             Click(main, "Tip");
             Click(main, "New");
             foreach (var w in new[] { Tuple.Create(uiTip.tbWeightIn, "18450"), Tuple.Create(uiTip.tbWeightOut, "11200") })

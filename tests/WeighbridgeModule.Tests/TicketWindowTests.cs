@@ -261,15 +261,7 @@ namespace WeighbridgeModule.Tests
             Click(form, "btnEditCustomer");
             Assert.True(WaitFor(() => vm.Ticket.CustomerNumber == 1001 && vm.Ticket.GetEmbeddedRate()?.PriceCode == "MSW-ACME"));
 
-            Answer<BookingListForm>(f =>
-            {
-                var booking = Find<ListView>(f, "lstBookings").Items.Cast<ListViewItem>().FirstOrDefault(i => i.Text == "5001.1");
-                if (booking == null) return false;
-                booking.Selected = true;
-                Find<Button>(f, "btnOk").PerformClick();
-                return true;
-            });
-            Click(form, "btnShowBookingList");
+            LinkBooking(form, "5001.1");
             Assert.Equal("5001.1", vm.Ticket.BookingNum);
             Assert.True(WaitFor(() => vm.Ticket.PONumber == "PO-1001" && vm.Ticket.SuburbName == "Northside"));
             Click(form, "btnUnlinkBooking");
@@ -314,6 +306,22 @@ namespace WeighbridgeModule.Tests
             Save(form, "btnComplete");
             Assert.Equal(TicketStatus.Completed, m_vm.LoadTicketDetails(number).Status);
             vm.Dispose();
+        }
+
+        /// <summary>
+        /// Picks the booking in the window's booking list.
+        /// </summary>
+        void LinkBooking(TicketEditorForm form, string number)
+        {
+            Answer<BookingListForm>(f =>
+            {
+                var booking = Find<ListView>(f, "lstBookings").Items.Cast<ListViewItem>().FirstOrDefault(i => i.Text == number);
+                if (booking == null) return false;
+                booking.Selected = true;
+                Find<Button>(f, "btnOk").PerformClick();
+                return true;
+            });
+            Click(form, "btnShowBookingList");
         }
 
         TicketEditorForm WeighedTicket(MainViewModel main, string truck, string subLocation, float inKg, float outKg)
@@ -625,15 +633,7 @@ namespace WeighbridgeModule.Tests
             ComboBox waste = Find<ComboBox>(form, "cmbWasteType"), container = Find<ComboBox>(form, "cmbContainerType");
             Assert.True(WaitFor(() => form.ViewModel.Ticket.WasteType == "MSW"));
             Assert.True(WaitFor(() => (waste.SelectedItem as WasteType)?.Code == "MSW"));
-            Answer<BookingListForm>(f =>
-            {
-                var booking = Find<ListView>(f, "lstBookings").Items.Cast<ListViewItem>().FirstOrDefault(i => i.Text == "5001.1");
-                if (booking == null) return false;
-                booking.Selected = true;
-                Find<Button>(f, "btnOk").PerformClick();
-                return true;
-            });
-            Click(form, "btnShowBookingList");
+            LinkBooking(form, "5001.1");
             Assert.True(WaitFor(() => form.ViewModel.Ticket.ContainerType == "SKIP" && form.ViewModel.Ticket.PONumber == "PO-1001"));
             Assert.Equal(new[] { "MSW", "SKIP" }, new[] { (waste.SelectedItem as WasteType)?.Code, (container.SelectedItem as ContainerType)?.Code });
             form.ViewModel.Dispose();
