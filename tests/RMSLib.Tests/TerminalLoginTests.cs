@@ -176,7 +176,8 @@ namespace RMSLib.Tests
                 m_server.Drop("message", "<out pr=\"msgtruck\"><txt>Call the office</txt></out>");
                 using (new DialogAnswerer())
                     SendUntil(() => strip.Items.Count > 0 && strip.Items[0].Text == "Message from Dispatcher: Call the office" && network.OverlayIcon == null);
-                Assert.Contains("Cydelio speech: New Message from Dispatcher: Call the office.", console.ToString());
+                // The speech comes on its own after the status bar shows the message.
+                SendUntil(() => console.ToString().Contains("Cydelio speech: New Message from Dispatcher: Call the office."));
                 var colours = new HashSet<System.Drawing.Color>();
                 for (int i = 0; i < 30; i++)
                 {
