@@ -30,6 +30,7 @@ namespace WeighbridgeModule.Tests
 
         private static readonly string Root = Path.Combine(Path.GetTempPath(), "WeighbridgeTests-" + Guid.NewGuid().ToString("N"));
         private readonly List<MainViewModel> _loggedIn = new List<MainViewModel>();
+        private readonly Dictionary<Session, ManualResetEventSlim> _firstUploadPassEnded = new Dictionary<Session, ManualResetEventSlim>();
 
         public string ServerFolder { get; } = Path.Combine(Root, "server-" + Guid.NewGuid().ToString("N"));
         public string ServerUrl => new Uri(ServerFolder + "/").AbsoluteUri;
@@ -78,8 +79,31 @@ namespace WeighbridgeModule.Tests
         public async Task<LoginAsyncResult> LoginAsync(string user = User, string password = Password)
         {
             LoginAsyncResult result = await new LoginViewModel().LoginAsync(user, password);
-            if (result.SessionViewModel != null) _loggedIn.Add(result.SessionViewModel);
+            if (result.SessionViewModel != null)
+            {
+                _loggedIn.Add(result.SessionViewModel);
+                var passEnded = new ManualResetEventSlim();
+                result.SessionViewModel.Session.UploadStatusChanged += (s, e) => { if (!e.InProgress) passEnded.Set(); };
+                _firstUploadPassEnded[result.SessionViewModel.Session] = passEnded;
+            }
             return result;
+        }
+
+        /// <summary>
+        /// The session's first upload pass starts a second after login and saves its own copy of each ticket it
+        /// uploaded, over a change saved meanwhile; a test that saves a ticket and changes it again waits for it here.
+        /// The pass's status events may come through a form of this thread, which is pumped meanwhile.
+        /// </summary>
+        public void WaitForFirstUploadPass(Session session)
+        {
+            ManualResetEventSlim passEnded = _firstUploadPassEnded[session];
+            DateTime end = DateTime.Now.AddSeconds(60);
+            while (!passEnded.IsSet && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            Assert(passEnded.IsSet, "the session's first upload pass ends");
         }
 
         public async Task<Session> LoginAndDownloadAsync()
