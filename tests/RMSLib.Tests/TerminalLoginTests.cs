@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -138,11 +139,15 @@ namespace RMSLib.Tests
                 aThreads.Stop();
                 aSession.HasActiveSession = false;
                 AppVars.dataStops.DataTable.Clear();
+                AppVars.dataTipLocations.DataTable.Clear();
+                AppVars.dataSections.DataTable.Clear();
                 tQueue.RequestQTable.Clear();
                 tQueue.RequestQTable.DataSet?.Tables.Clear();
                 typeof(uiMain).GetMethod("Resume", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
                 Assert.Equal("jobs", uiMain.CurrentForm);
                 Assert.Equal("C", AppVars.dataStops.FindStop("10457").JobStatus);
+                Assert.Contains(AppVars.dataTipLocations.DataTable.Rows.Cast<DataRow>(), r => (string)r["Description"] == "Northside landfill");
+                Assert.NotEmpty(AppVars.dataSections.DataTable.Rows);
                 SendUntil(() => m_server.Find("job").Any(r => r["JobNo"] == "10457" && r["Stat"] == "C"));
             }
             finally

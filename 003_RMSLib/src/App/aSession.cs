@@ -194,7 +194,7 @@ namespace RMSLib.App
 
         /// <summary>
         /// Ends the session: forgets its values and the saved file; with pbClearRunData also empties
-        /// the run's tables (stops, bins, tips, fuel, messages, notes, tags). Raises OnClear.
+        /// the run's tables (stops, bins, tips, fuel, messages, notes, tags, tip sites, sections). Raises OnClear.
         /// </summary>
         public static void Clear(bool pbClearRunData)
         {
@@ -245,13 +245,15 @@ namespace RMSLib.App
         }
 
         /// <summary>
-        /// The run's tables: stops, bins, tips, fuel, messages, notes, tags and lifted bins.
+        /// The run's tables: stops, bins, tips, fuel, messages, notes, tags and lifted bins, and the
+        /// tip sites and sections of the run reply, which a resumed run gets from no login.
         /// </summary>
         private static DataTable[] RunTables()
         {
             return new[] { AppVars.dataStops.DataTable, AppVars.dataBins.DataTable, AppVars.dataTip.DataTable,
                 AppVars.dataFuel.DataTable, AppVars.dataMsgDispatch.DataTable, AppVars.dataMsgTruck.DataTable,
-                AppVars.dataNotes.DataTable, AppVars.dataRfidTag.DataTable, AppVars.BinItems.DataTable };
+                AppVars.dataNotes.DataTable, AppVars.dataRfidTag.DataTable, AppVars.BinItems.DataTable,
+                AppVars.dataTipLocations.DataTable, AppVars.dataSections.DataTable };
         }
 
         private static string Text(Hashtable pht, string psKey)
