@@ -32,7 +32,7 @@ static class Program
     [STAThread]
     static void Main(string[] args)
     {
-        Mapping.MapDataFolder = args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MapData");
+        Mapping.MapDataFolder = args.Length > 0 ? Path.GetFullPath(args[0]) : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MapData");
         var form = new Form { Text = "Map example", ClientSize = new Size(640, 480) };
         var map = new Mapping { Dock = DockStyle.Fill };
         form.Controls.Add(map);

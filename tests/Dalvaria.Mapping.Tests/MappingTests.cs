@@ -75,11 +75,13 @@ public class MappingTests
             Assert.Equal(MapInitError.InvalidMapData, site.Map.InitError);
     }
 
-    [Fact]
-    public void Example_WithAWrongMapDataFolder_PrintsTheMapDataErrorAndEnds()
+    [Theory]
+    [InlineData("/nonexistent-map-data")]
+    [InlineData("relative-nope")]
+    public void Example_WithAWrongMapDataFolder_PrintsTheMapDataErrorAndEnds(string folder)
     {
         string exe = Path.Combine(MapSite.Root, "../../../examples/MapExample/bin/Release/net48/MapExample.exe");
-        var start = new System.Diagnostics.ProcessStartInfo("mono", $"\"{exe}\" /nonexistent-map-data") { UseShellExecute = false, RedirectStandardOutput = true };
+        var start = new System.Diagnostics.ProcessStartInfo("mono", $"\"{exe}\" {folder}") { UseShellExecute = false, RedirectStandardOutput = true };
         using (var example = System.Diagnostics.Process.Start(start))
         {
             string output = example.StandardOutput.ReadToEnd();
