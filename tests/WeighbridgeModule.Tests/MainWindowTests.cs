@@ -168,8 +168,7 @@ namespace WeighbridgeModule.Tests
             {
                 MainViewModel vm = window.Login(TestSite.User, TestSite.Password);
                 window.WaitForDownloads();
-                Thread.Sleep(1500);
-                Assert.True(window.WaitFor(() => !vm.Session.UploadInProgress));
+                TestSite.WaitForFirstUploadPass(vm.Session);
                 Ticket ticket = vm.Session.CreateNewTicket("TRK001");
                 TicketRepository.SaveTicket(ticket);
                 var refresh = typeof(MainViewModel).GetField("_autoRefreshTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(vm);
@@ -235,6 +234,7 @@ namespace WeighbridgeModule.Tests
                 Find<TextBox>("textBox2").Text = password;
                 Find<Button>("btnLogin").PerformClick();
                 WaitFor(() => login.MainViewModel != null || (Find<Button>("btnLogin").Enabled && MessageBoxes.Count > 0));
+                if (login.MainViewModel != null) TestSite.WatchUploadPasses(login.MainViewModel.Session);
                 return _vm = login.MainViewModel;
             }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -30,7 +31,7 @@ namespace WeighbridgeModule.Tests
 
         private static readonly string Root = Path.Combine(Path.GetTempPath(), "WeighbridgeTests-" + Guid.NewGuid().ToString("N"));
         private readonly List<MainViewModel> _loggedIn = new List<MainViewModel>();
-        private readonly Dictionary<Session, ManualResetEventSlim> _firstUploadPassEnded = new Dictionary<Session, ManualResetEventSlim>();
+        private static readonly ConditionalWeakTable<Session, ManualResetEventSlim> s_firstUploadPassEnded = new ConditionalWeakTable<Session, ManualResetEventSlim>();
 
         public string ServerFolder { get; } = Path.Combine(Root, "server-" + Guid.NewGuid().ToString("N"));
         public string ServerUrl => new Uri(ServerFolder + "/").AbsoluteUri;
@@ -82,11 +83,18 @@ namespace WeighbridgeModule.Tests
             if (result.SessionViewModel != null)
             {
                 _loggedIn.Add(result.SessionViewModel);
-                var passEnded = new ManualResetEventSlim();
-                result.SessionViewModel.Session.UploadStatusChanged += (s, e) => { if (!e.InProgress) passEnded.Set(); };
-                _firstUploadPassEnded[result.SessionViewModel.Session] = passEnded;
+                WatchUploadPasses(result.SessionViewModel.Session);
             }
             return result;
+        }
+
+        /// <summary>
+        /// Notes, from the login on, when the session's upload passes end (for WaitForFirstUploadPass).
+        /// </summary>
+        public static void WatchUploadPasses(Session session)
+        {
+            ManualResetEventSlim passEnded = s_firstUploadPassEnded.GetValue(session, s => new ManualResetEventSlim());
+            session.UploadStatusChanged += (s, e) => { if (!e.InProgress) passEnded.Set(); };
         }
 
         /// <summary>
@@ -94,9 +102,9 @@ namespace WeighbridgeModule.Tests
         /// uploaded, over a change saved meanwhile; a test that saves a ticket and changes it again waits for it here.
         /// The pass's status events may come through a form of this thread, which is pumped meanwhile.
         /// </summary>
-        public void WaitForFirstUploadPass(Session session)
+        public static void WaitForFirstUploadPass(Session session)
         {
-            ManualResetEventSlim passEnded = _firstUploadPassEnded[session];
+            ManualResetEventSlim passEnded = s_firstUploadPassEnded.GetValue(session, s => new ManualResetEventSlim());
             DateTime end = DateTime.Now.AddSeconds(60);
             while (!passEnded.IsSet && DateTime.Now < end)
             {

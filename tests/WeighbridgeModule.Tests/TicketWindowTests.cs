@@ -69,7 +69,7 @@ namespace WeighbridgeModule.Tests
 
             m_answer.Tick += AnswerDialogs;
             m_answer.Start();
-            m_site.WaitForFirstUploadPass(m_vm.Session);
+            TestSite.WaitForFirstUploadPass(m_vm.Session);
         }
 
         public void Dispose()
