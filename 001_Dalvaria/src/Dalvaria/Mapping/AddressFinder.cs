@@ -35,16 +35,15 @@ namespace Dalvaria.Mapping
         private readonly object m_spatialLocker = new object();
         private readonly object m_gnafLocker = new object();
         /// <summary>
-        /// Captured on the constructing thread; async results are posted here, so callbacks run on
-        /// that thread rather than the native notification thread.
+        /// Captured on the constructing thread (a default, thread-pool context when it has none);
+        /// async results are posted here, so callbacks run off the native notification thread.
         /// </summary>
         private SynchronizationContext m_context;
         /// <summary>
-        /// A single slot shared by all async requests. Each FindAsyn call replaces it, and the
-        /// posted delegate reads it when it runs, so any pending result goes to whichever callback
-        /// was stored last.
+        /// The callback of each pending async request, by its native query.
         /// </summary>
-        private FindAddressCallback m_findAddrCallback;
+        private readonly Dictionary<mvGNAF, FindAddressCallback> m_pendingCallbacks =
+            new Dictionary<mvGNAF, FindAddressCallback>();
         /// <summary>
         /// Search radius in metres used by Find(mvLatLongPos).
         /// </summary>
@@ -68,7 +67,7 @@ namespace Dalvaria.Mapping
             m_mapApp = mapApp;
             m_gnaf = m_mapApp.AllocateGNAF();
             m_spatial = m_mapApp.AllocateSpatial();
-            m_context = SynchronizationContext.Current;
+            m_context = SynchronizationContext.Current ?? new SynchronizationContext();
         }
 
         private AddressFinder() { }
@@ -190,13 +189,13 @@ namespace Dalvaria.Mapping
             if (callback == null)
                 throw new ArgumentNullException("callback");
 
+            mvGNAF gnaf = null;
             try
             {
-                m_findAddrCallback = callback;
-
                 // Each request gets its own mvGNAF, so it never touches m_gnaf or its lock; the
                 // ready handler unsubscribes and disposes it.
-                var gnaf = m_mapApp.AllocateGNAF(); // when call GetResult() to get the ADDRESS, it'll call gnaf.Dispose()
+                gnaf = m_mapApp.AllocateGNAF(); // when call GetResult() to get the ADDRESS, it'll call gnaf.Dispose()
+                lock (m_pendingCallbacks) m_pendingCallbacks[gnaf] = callback;
                 // Subscribed before the query starts, so the ready notification cannot fire before
                 // a handler is attached.
                 gnaf.ReadyStatus += new EventHandler(OnGNAFReadyStatus);
@@ -205,6 +204,12 @@ namespace Dalvaria.Mapping
             catch (Exception ex)
             {
                 GenLib.Utils.Log.Add(String.Format("CydeLio error: {0}. STACK:{1}", ex.Message, ex.StackTrace), LogSource);
+                if (gnaf != null)
+                {
+                    lock (m_pendingCallbacks) m_pendingCallbacks.Remove(gnaf);
+                    gnaf.ReadyStatus -= new EventHandler(OnGNAFReadyStatus);
+                    DisposeGnafSafely(gnaf);
+                }
             }
         }
 
@@ -215,11 +220,11 @@ namespace Dalvaria.Mapping
             if (callback == null)
                 throw new ArgumentNullException("callback");
 
+            mvGNAF gnaf = null;
             try
             {
-                m_findAddrCallback = callback;
-
-                var gnaf = m_mapApp.AllocateGNAF(); // when complete, it'll call gnaf.Dispose()
+                gnaf = m_mapApp.AllocateGNAF(); // when complete, it'll call gnaf.Dispose()
+                lock (m_pendingCallbacks) m_pendingCallbacks[gnaf] = callback;
                 gnaf.ReadyStatus += new EventHandler(OnGNAFReadyStatus);
 
                 mvAddressMatch match = gnaf.ParseAddress(address);
@@ -231,6 +236,12 @@ namespace Dalvaria.Mapping
             catch (Exception ex)
             {
                 Log.Add(String.Format("CydeLio error: {0}. STACK:{1}", ex.Message, ex.StackTrace), LogSource);
+                if (gnaf != null)
+                {
+                    lock (m_pendingCallbacks) m_pendingCallbacks.Remove(gnaf);
+                    gnaf.ReadyStatus -= new EventHandler(OnGNAFReadyStatus);
+                    DisposeGnafSafely(gnaf);
+                }
             }
         }
 
@@ -245,18 +256,25 @@ namespace Dalvaria.Mapping
             mvGNAF gnaf = sender as mvGNAF;
             if (gnaf == null) return;
 
+            FindAddressCallback callback;
+            lock (m_pendingCallbacks)
+            {
+                if (m_pendingCallbacks.TryGetValue(gnaf, out callback))
+                    m_pendingCallbacks.Remove(gnaf);
+            }
+
             try
             {
                 mvAddressMatch[] addr = gnaf.GetResult();
                 // Null results are dropped silently, so the callback only ever receives a non-null
                 // array.
-                if (addr != null && m_findAddrCallback != null)
+                if (addr != null && callback != null)
                 {
                     // Post returns at once, so the native notification thread is not held while
                     // the callback runs later on the captured context.
                     m_context.Post(delegate(Object state) // context thread safe
                     {
-                        m_findAddrCallback((mvAddressMatch[])state);
+                        callback((mvAddressMatch[])state);
                     }, addr);
                 }
             }
