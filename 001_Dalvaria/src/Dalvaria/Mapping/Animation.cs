@@ -212,6 +212,10 @@ namespace Dalvaria.Mapping
         /// Wakes the animation thread when the animation is cancelled.
         /// </summary>
         private AutoResetEvent m_quitFlag = new AutoResetEvent(false);
+        /// <summary>
+        /// Signalled when the animation thread has left its work loop.
+        /// </summary>
+        private ManualResetEvent m_doneFlag = new ManualResetEvent(true);
         
         /// <summary>
         /// Run the animation.Do not run when animation is running.
@@ -224,12 +228,14 @@ namespace Dalvaria.Mapping
                 m_worker = new BackgroundWorker();
                 m_worker.DoWork += new DoWorkEventHandler(m_worker_DoWork);
                 m_worker.WorkerReportsProgress = true;
+                m_worker.WorkerSupportsCancellation = true;
                 m_worker.ProgressChanged += new ProgressChangedEventHandler(m_worker_ProgressChanged);
                 m_worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(m_worker_RunWorkerCompleted);
             }
             // A call made while a run is in progress is ignored, not queued.
             if (m_worker.IsBusy)
                 return;
+            m_doneFlag.Reset();
 			m_worker.RunWorkerAsync();
         }
         /// <summary>
@@ -258,6 +264,8 @@ namespace Dalvaria.Mapping
         {
             //run while repeat count is not reached
             int repeat = 1;
+            try
+            {
             // Each pass restarts from m_StartValue with a fresh start time.
             do
             {//if reverse in repeat capture
@@ -319,10 +327,10 @@ namespace Dalvaria.Mapping
                 }
                 while (!m_worker.CancellationPending && elapsed < m_duration);
                 //sleep repate interval
-                if (repeat < m_repeatCount)
+                if (!m_worker.CancellationPending && (m_repeatCount <= 0 || repeat < m_repeatCount))
                 {
-                    // Skipped after the final pass, so Completed is not delayed by the repeat
-                    // interval.
+                    // Skipped after the final pass or a cancel, so Completed is not delayed by the
+                    // repeat interval.
                     m_quitFlag.WaitOne(m_repeatInterval, false);
                 }
                 // For example, RepeatCount 3 runs passes 1, 2 and 3, and the loop stops when
@@ -330,6 +338,11 @@ namespace Dalvaria.Mapping
                 repeat++;
             }
             while (!m_worker.CancellationPending && (m_repeatCount <= 0 || repeat <= m_repeatCount));
+            }
+            finally
+            {
+                m_doneFlag.Set();
+            }
         }
         /// <summary>
         /// Updataing the current animation frame in foreground thread
@@ -380,16 +393,18 @@ namespace Dalvaria.Mapping
 
         public void Dispose()
         {
-            // Cancels a running animation and then blocks the calling thread, polling every 100
-            // ms, until the worker stops before disposing it. Before Start this does nothing.
+            // Cancels a running animation and then blocks the calling thread until the worker
+            // stops before disposing it. Before Start this does nothing.
             if (m_worker != null)
             {
                 //wait for complete
                 if (m_worker.IsBusy)
                     Cancel();
-                while (m_worker.IsBusy) { System.Threading.Thread.Sleep(100); };
+                m_doneFlag.WaitOne();
                 m_worker.Dispose();
             }
+            m_doneFlag.Close();
+            m_quitFlag.Close();
         }
 
         #endregion
