@@ -106,6 +106,8 @@ namespace Dalvaria.Mapping
             g.DrawImage(m_arrow, Point.Empty);
 
             g.Transform = savedTransform;
+            transform.Dispose();
+            savedTransform.Dispose();
         }
     }
 }
