@@ -164,11 +164,11 @@ namespace Dalvaria.Mapping
             get
             {
                 // When no file has been loaded or saved, a name is built from the times, e.g.
-                // "2024-03-05_02_15_00~02_40_10". "hh" is the 12-hour clock, so morning and
-                // afternoon times look the same.
+                // "2024-03-05_02_15_00~02_40_10". "HH" is the 24-hour clock, so morning and
+                // afternoon times differ.
                 if (m_filename == null)
                 {
-                    m_filename = string.Format("{0:yyyy-MM-dd_hh_mm_ss}~{1:hh_mm_ss}", m_startTime, m_endTime);
+                    m_filename = string.Format("{0:yyyy-MM-dd_HH_mm_ss}~{1:HH_mm_ss}", m_startTime, m_endTime);
                 }
 
                 return m_filename;
