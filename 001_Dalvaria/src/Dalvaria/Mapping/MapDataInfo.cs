@@ -45,6 +45,7 @@ namespace Dalvaria.Mapping
 		/// Data Path
 		/// </summary>
 		[NonSerialized()]
+		[XmlIgnore]
 		public string DataPath;
 		/// <summary>
 		/// Description
