@@ -159,7 +159,9 @@ namespace Dalvaria.Mapping
 				{
 					// Resizing copies and scales the old image, so something is shown until the
 					// redraw finishes.
-					m_buff = new Bitmap(m_buff, m_mapSize);
+					Image oldBuff = m_buff;
+					m_buff = new Bitmap(oldBuff, m_mapSize);
+					oldBuff.Dispose();
 					Logger.Info(LogSource, string.Format("change image buffer size to ={0}", m_mapSize));	
 				}
 			}
@@ -296,8 +298,10 @@ namespace Dalvaria.Mapping
 				g.Transform = gdiMatrix;
 
 				this.DrawImage(g, 1.0f);
+				gdiMatrix.Dispose();
 			}
 			g.Transform = matrix; //Restore
+			matrix.Dispose();
 		}
 
 		private void DrawImage(Graphics g, float alpha)
@@ -386,6 +390,14 @@ namespace Dalvaria.Mapping
 			{
 				Log.Add("Calling m_map.Dispose...", LogSource);
 				m_map.Dispose();
+			}
+
+			lock (m_locker)
+			{
+				if (m_buff != null)
+				{
+					m_buff.Dispose();
+				}
 			}
 
 			Log.Add("Disposed.", LogSource);
