@@ -41,9 +41,9 @@ namespace Dalvaria.Mapping
         internal Navigator(mvMapApp mapApp)
         {
             m_mapApp = mapApp;
-            // Captures the constructing thread's context. It is null when the object is built off
-            // a UI thread, and the later Post calls rely on it.
-            m_context = SynchronizationContext.Current;
+            // Captures the constructing thread's context. When the object is built off a UI thread
+            // there is none, so a default context is used and callbacks run on the thread pool.
+            m_context = SynchronizationContext.Current ?? new SynchronizationContext();
 
             //Allocate navigate object
             m_nav = m_mapApp.AllocateNavigate();
