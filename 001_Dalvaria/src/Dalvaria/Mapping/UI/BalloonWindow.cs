@@ -41,11 +41,14 @@ namespace Dalvaria.Mapping.UI
 			// The path comes back in frame-local coordinates, with the tail tip at TailLocation
 			// minus Location: (10,10) − (100,100) = (−90,−90). Translating by Location below puts
 			// the tip back at (10,10) in window coordinates.
+			if (m_regionPath != null)
+				m_regionPath.Dispose();
 			m_regionPath = FrameRenderer.GetFramePath(f);
 
 			Matrix m = new Matrix();
 			m.Translate(f.Location.X, f.Location.Y);
 			m_regionPath.Transform(m);
+			m.Dispose();
 		}
 
 		protected override void OnSizeChanged(EventArgs e)
@@ -53,7 +56,10 @@ namespace Dalvaria.Mapping.UI
 			base.OnSizeChanged(e);
 			UpdateRegionPath();
 			Region r = new Region(m_regionPath);
+			Region old = this.Region;
 			this.Region = r;
+			if (old != null)
+				old.Dispose();
 		}
 
 		protected override void OnPaintBackground(PaintEventArgs e)
@@ -72,6 +78,7 @@ namespace Dalvaria.Mapping.UI
 				Pen p = new Pen(Color.Blue);
 				p.Width = 2;
 				e.Graphics.DrawPath(p, m_regionPath);
+				p.Dispose();
 			}
 		}
 
