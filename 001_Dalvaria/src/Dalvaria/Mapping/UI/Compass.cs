@@ -217,6 +217,21 @@ namespace Dalvaria.Mapping.UI
 		private int m_count = 0;
 		private void TimerCallback(object o)
 		{
+			// A tick already in flight when the compass was disposed finds its timer gone.
+			if (IsDisposed)
+				return;
+			if (InvokeRequired)
+			{
+				try
+				{
+					BeginInvoke(new TimerCallback(TimerCallback), o);
+				}
+				catch (InvalidOperationException)
+				{
+				}
+				return;
+			}
+
 			if (m_count == m_segment)
 			{
 				m_timer.Change(-1, -1);
@@ -419,6 +434,10 @@ namespace Dalvaria.Mapping.UI
 			if (disposing && (components != null))
 			{
 				components.Dispose();
+			}
+			if (disposing && m_timer != null)
+			{
+				m_timer.Dispose();
 			}
 			base.Dispose(disposing);
 		}
