@@ -97,6 +97,7 @@ namespace Dalvaria.Mapping.UI
 
 				b = new SolidBrush(Color.FromArgb(100, Color.Black));
 				g.FillPath(b, path);
+				b.Dispose();
 
 				m.Reset();
 			}
@@ -124,6 +125,9 @@ namespace Dalvaria.Mapping.UI
 			}
 
 			g.Transform = org;
+			org.Dispose();
+			m.Dispose();
+			path.Dispose();
 		}
 		#endregion
 
