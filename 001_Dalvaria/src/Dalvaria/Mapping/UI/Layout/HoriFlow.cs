@@ -74,9 +74,35 @@ namespace Dalvaria.Mapping.UI.Layout
 
 			SizeF preSize = GetPreferSize(maxSize);
 
+			RectangleF fit = new RectangleF(0, 0, preSize.Width, preSize.Height);
+
 			if (preSize.Width > maxSize.Width)
 			{
-				Box.EnsureFit(preSize, maxSize);
+				fit = Box.EnsureFit(preSize, maxSize);
+			}
+
+			float scale = preSize.Width > 0 ? fit.Width / preSize.Width : 1;
+
+			base.DoLayout(actualRect);
+
+			float x = actualRect.X;
+
+			foreach (IBox box in m_children)
+			{
+				SizeF size = box.GetPreferSize(maxSize);
+
+				if (size.Width > maxSize.Width || size.Height > maxSize.Height)
+				{
+					RectangleF childFit = Box.EnsureFit(size, maxSize);
+
+					size = new SizeF(childFit.Width, childFit.Height);
+				}
+
+				size = new SizeF(size.Width * scale, size.Height * scale);
+
+				box.DoLayout(new RectangleF(x, actualRect.Y, size.Width, size.Height));
+
+				x += size.Width + Gap * scale;
 			}
 		}
 	}
