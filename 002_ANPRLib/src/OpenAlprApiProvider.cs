@@ -103,6 +103,9 @@ namespace ANPRLib
 
         public override async Task<AnprResult> RecognizeAsync(Image image)
         {
+            // Only the temp file SaveImage makes when ImagePath is empty is deleted; a file under
+            // ImagePath is the kept archive.
+            bool tempFile = string.IsNullOrEmpty(ImagePath);
             string filename;
             try
             {
@@ -113,7 +116,24 @@ namespace ANPRLib
                 // SaveImage has already logged the IOException.
                 return new AnprResult { Error = ioe.Message };
             }
-            return await RecognizeAsync(filename);
+            try
+            {
+                return await RecognizeAsync(filename);
+            }
+            finally
+            {
+                if (tempFile)
+                {
+                    try
+                    {
+                        File.Delete(filename);
+                    }
+                    catch (IOException ioe)
+                    {
+                        Logger.Error(LogSource, $"Failed to delete {filename}: {ioe.Message}");
+                    }
+                }
+            }
         }
 
         public override async Task<AnprResult> RecognizeAsync(string filename)
