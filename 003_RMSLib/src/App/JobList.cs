@@ -75,8 +75,10 @@ namespace RMSLib.App {
             var tbl = new TableLayoutPanel();
             tbl.Dock = DockStyle.Fill;
             tbl.ColumnCount = cols;
-            tbl.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50F));
-            tbl.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50F));
+            float colPct = 100.0F / cols;
+            for (int c = 0; c < cols; c++) {
+                tbl.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, colPct));
+            }
 
             tbl.RowCount = rows;    // Set table rows.
             tbl.CellBorderStyle = TableLayoutPanelCellBorderStyle.None;
