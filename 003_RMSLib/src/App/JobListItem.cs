@@ -87,13 +87,14 @@ namespace RMSLib.App {
 
             // An asterisk marks a modified job; the number is drawn bold at 1.2 times the base
             // size, e.g. 10 pt becomes 12 pt.
+            var boldFont = new Font(this.Font.FontFamily,
+                this.Font.SizeInPoints * 1.2F,
+                FontStyle.Bold);
             layout.Draw(new TextLabelItem(jobNum + (Job.IsModified ? "*" : string.Empty))
             {
                 Color = this.ColorScheme.WindowText,
                 Margin = 0,
-                Font = new Font(this.Font.FontFamily,
-                    this.Font.SizeInPoints * 1.2F,
-                    FontStyle.Bold),
+                Font = boldFont,
                 NoWrap = true
             });
 
@@ -106,9 +107,7 @@ namespace RMSLib.App {
             {
                 Color = this.ColorScheme.ListText,
                 Margin = 0,
-                Font = new Font(this.Font.FontFamily,
-                    this.Font.SizeInPoints * 1.2F,
-                    FontStyle.Bold),
+                Font = boldFont,
                 NoWrap = true
             });
 
@@ -155,6 +154,8 @@ namespace RMSLib.App {
                 Color = this.ColorScheme.WindowText,
                 Alignment = StringAlignment.Far
             });
+
+            boldFont.Dispose();
         }
     }
 }
