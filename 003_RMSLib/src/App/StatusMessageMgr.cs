@@ -86,6 +86,9 @@ namespace RMSLib.App
                 // subscribed, without an Added event.
                 if (!m_msg.ContainsValue(value))
                 {
+                    StatusMessage old;
+                    if (m_msg.TryGetValue(id, out old))
+                        old.Updated -= new EventHandler(msg_Updated);
                     m_msg[id] = value;
                     value.Updated += new EventHandler(msg_Updated);
                 }
