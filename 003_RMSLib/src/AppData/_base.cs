@@ -198,8 +198,8 @@ namespace RMSLib.AppData
 		}
 
         /// <summary>
-        /// Escapes a value for a DataTable filter expression. Quotes are doubled and '*' is always
-        /// bracketed. Square brackets are bracketed only for LIKE comparisons. For example,
+        /// Escapes a value for a DataTable filter expression. Quotes are doubled. Square brackets,
+        /// '*' and '%' are bracketed only for LIKE comparisons. For example,
         /// "O'Neil*" becomes "O''Neil[*]".
         /// </summary>
         public static string EscapeFilterValue(string value, bool valueIsForLIKEcomparison = true)
@@ -223,7 +223,15 @@ namespace RMSLib.AppData
                         continue;
 
                     case '*':
-                        builder.Append('[').Append(c).Append(']');
+                    case '%':
+                        if (valueIsForLIKEcomparison)
+                        {
+                            builder.Append('[').Append(c).Append(']');
+                        }
+                        else
+                        {
+                            builder.Append(c);
+                        }
                         continue;
 
                     case '\'':
