@@ -214,7 +214,7 @@ namespace RMSLib.AppData
             {
                 // Any failure is only logged, so callers cannot tell whether the files were
                 // written.
-                Logger.Warn(LogSource, string.Format(e.Message, "Unable to save code lists"));
+                Logger.Warn(LogSource, string.Format("Unable to save code lists: {0}", e.Message));
             }
         }
 
@@ -250,7 +250,7 @@ namespace RMSLib.AppData
             }
             catch (Exception e)
             {
-                Logger.Warn(LogSource, string.Format(e.Message, "Unable to load code lists"));
+                Logger.Warn(LogSource, string.Format("Unable to load code lists: {0}", e.Message));
             }
 
             // Raised even when reading failed, so listeners see whatever part was loaded.
