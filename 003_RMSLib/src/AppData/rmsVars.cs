@@ -785,10 +785,11 @@ namespace RMSLib.AppData
             else
                 pm.Icon = ResourceCache.Job;
 
-            // OverlayIcon is assigned only for dispatched stops; otherwise it keeps whatever it
-            // held before.
+            // OverlayIcon shows the ring only for dispatched stops; otherwise it is cleared.
             if (stop.Dispatched)
                 pm.OverlayIcon = ResourceCache.JobRingInOverlay;
+            else
+                pm.OverlayIcon = null;
             // Large and normal icons share the same cached bitmap.
             pm.LargeIcon = pm.Icon;
             pm.ShadowIcon = ResourceCache.JobShadow;
