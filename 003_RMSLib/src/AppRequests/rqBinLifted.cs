@@ -26,7 +26,7 @@ namespace RMSLib.AppRequests
             pParms["RFID"] = bin.BinID;
             // Weight in kilograms in general format, e.g. 12.5 becomes "12.5"; "0" when the bin
             // has no weight.
-            pParms["WeightKg"] = bin.HasWeight ? bin.WeightInKg.ToString("G") : "0";
+            pParms["WeightKg"] = bin.HasWeight ? bin.WeightInKg.ToString("G", System.Globalization.CultureInfo.InvariantCulture) : "0";
 
             tQueue.AddRequest("binLifted", pParms, "gps");
             
