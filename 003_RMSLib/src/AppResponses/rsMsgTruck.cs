@@ -22,9 +22,12 @@ namespace RMSLib.AppResponses
 
         public static void Process( QResponse pqr)
         {
-            // Without a txt node the method returns at once and nothing is stored.
+            // Without a txt node nothing is stored; the queue entry is still marked processed.
             if (pqr.XmlData.GetXmlNode("out/txt") == null) 
+            {
+                tQueue.ResponseProcessed(pqr.QueueId);
                 return;
+            }
 
             var row = AppVars.dataMsgTruck.DataTable.NewRow();                
             row[dMsgTruck.Fields.DateTime.ToString()] = DateTime.Now.ToString();
