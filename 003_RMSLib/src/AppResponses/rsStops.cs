@@ -26,6 +26,8 @@ namespace RMSLib.AppResponses
             var rootNode = pqr.XmlDocument.DocumentElement;
             if (!rootNode.HasChildNodes)
             {
+                AppVars.dataStops.EndLoadData();
+                AppVars.RefreshStops();
                 tQueue.ResponseProcessed(pqr.QueueId);
                 return;
             }
