@@ -187,6 +187,7 @@ namespace RMSLib.AppUI.Checklist
                 checkItem.Answer = codeSelectorForm.SelectedCode;
                 UpdateView();
             }
+            codeSelectorForm.Dispose();
         }
 
         /// <summary>
