@@ -147,9 +147,9 @@ namespace RMSLib.AppUI
                 // A null manager is rejected so the bar always has a source to fall back on when a
                 // message is removed.
                 if (value == null) throw new ArgumentNullException("Messages");
-                // The old manager is unsubscribed only when it differs, and the handler is always
-                // added again, so assigning the same manager twice leaves two handlers attached.
-                if ((m_messages != null) && (!object.ReferenceEquals(m_messages, value)))
+                // The old manager is always unsubscribed before the handler is added again, so
+                // assigning the same manager twice leaves one handler attached.
+                if (m_messages != null)
                 {
                     m_messages.Updated -= new EventHandler<RMSLib.App.StatusMessageMgr.UpdatedEventArgs>(m_manager_Updated);
                 }
@@ -358,6 +358,10 @@ namespace RMSLib.AppUI
             if (disposing && (m_mapApp != null))
             {
                 m_mapApp.Dispose();
+            }
+            if (disposing && (m_messages != null))
+            {
+                m_messages.Updated -= new EventHandler<RMSLib.App.StatusMessageMgr.UpdatedEventArgs>(m_manager_Updated);
             }
             base.Dispose(disposing);
         }
