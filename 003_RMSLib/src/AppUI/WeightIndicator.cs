@@ -221,8 +221,8 @@ namespace RMSLib.AppUI
             // at 0.5 gets a 62-pixel bar. The labels have transparent backgrounds, so the bar
             // shows behind the text.
             bounds.Width = (int)(m_percent * bounds.Width);
-            SolidBrush brush = new SolidBrush(Colors[(int)m_status].Bar);
-            e.Graphics.FillRectangle(brush, bounds);
+            using (SolidBrush brush = new SolidBrush(Colors[(int)m_status].Bar))
+                e.Graphics.FillRectangle(brush, bounds);
         }
 
         #region WINDOWS FORMS STUFF
