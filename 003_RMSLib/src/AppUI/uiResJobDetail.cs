@@ -149,8 +149,9 @@ namespace RMSLib.AppUI
 			if (string.IsNullOrEmpty(tbxDirections.Text))
 			{
 				tbxDirections.Text = "No Direction.";
-				// Each refresh builds a new Font from the current one, changing only its style.
-				tbxDirections.Font = new System.Drawing.Font(tbxDirections.Font, System.Drawing.FontStyle.Bold | System.Drawing.FontStyle.Italic);
+				// Each refresh replaces the font with one of this style built from the current one; the
+				// font made last time is disposed.
+				SetDirectionsFont(System.Drawing.FontStyle.Bold | System.Drawing.FontStyle.Italic);
 				tbxDirections.ForeColor = m_colorScheme.ButtonText;
 				tbxDirections.BackColor = m_colorScheme.Button;
 				tbxDirections.Enabled = false;
@@ -161,7 +162,7 @@ namespace RMSLib.AppUI
 			}
 			else
 			{
-				tbxDirections.Font = new System.Drawing.Font(tbxDirections.Font, System.Drawing.FontStyle.Bold);
+				SetDirectionsFont(System.Drawing.FontStyle.Bold);
 				tbxDirections.Enabled = true;
 				// The icon is added only when the directions control is a Button.
 				m_colorScheme.ApplyTo(tbxDirections as Button);
@@ -173,6 +174,15 @@ namespace RMSLib.AppUI
 			RefreshButtons(AppVars.CurrentStop);
             if (OnRefreshData != null) { OnRefreshData.Invoke(); }
         }
+
+		static System.Drawing.Font m_directionsFont = null;
+		private static void SetDirectionsFont(System.Drawing.FontStyle style)
+		{
+			System.Drawing.Font old = m_directionsFont;
+			m_directionsFont = new System.Drawing.Font(tbxDirections.Font, style);
+			tbxDirections.Font = m_directionsFont;
+			if (old != null) old.Dispose();
+		}
 		
 		/// <summary>
 		/// Shows a window of up to five stops around the current row, two either side. Example:
@@ -219,11 +229,10 @@ namespace RMSLib.AppUI
 						lvi.StateImageIndex = 4;
 					else
 						lvi.StateImageIndex = 1;
-					// scrollTo holds the stop index, which is then used as a list position; the
-					// two only match when i1 is 0 and no rows were skipped.
+					// scrollTo holds the list position the current stop's item is added at.
 					if (i == current)
 					{
-						scrollTo = i;
+						scrollTo = FollowingJobsList.Items.Count;
 						lvi.BackColor = m_colorScheme.ListSelectedBack;
 						lvi.ForeColor = m_colorScheme.ListSelectedText;
 					}
