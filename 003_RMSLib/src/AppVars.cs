@@ -276,7 +276,8 @@ namespace RMSLib
             }
 
             foreach (System.Data.DataRow dr in dataTip.DataTable.Rows)
-                pfTipM3 += float.Parse(dr[dTip.Fields.NetWeight.ToString()].ToString());
+                if ((dr[dTip.Fields.NetWeight.ToString()] != System.DBNull.Value) && (dr[dTip.Fields.NetWeight.ToString()].ToString() != ""))
+                    pfTipM3 += float.Parse(dr[dTip.Fields.NetWeight.ToString()].ToString());
         }
         /// <summary>
         /// The volume completed since the last tip visit.
