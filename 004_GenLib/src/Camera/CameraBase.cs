@@ -153,6 +153,9 @@ namespace GenLib.Camera
 
 			this.Disconnect();
 
+			if (m_autoShutterTimer != null)
+				m_autoShutterTimer.Dispose();
+
 			// Detaches outside subscribers so this object no longer raises events to them after
 			// disposal.
 			GenLib.Utils.EventHelper.RemoveAllEventHandlers(this);
@@ -327,7 +330,7 @@ namespace GenLib.Camera
 			string text = string.Empty;
 
 			if (this.CameraNameOnPhoto)
-				text = this.DisplayName;
+				text = this.DisplayName ?? string.Empty;
 
 			if (this.TimestampOnPhoto)
 			{
@@ -348,6 +351,7 @@ namespace GenLib.Camera
 			using (GraphicsPath path = new GraphicsPath())
 			using (StringFormat format = StringFormat.GenericDefault)
 			using (Pen pen = new Pen(Color.Black))
+			using (Font font = SystemFonts.DefaultFont)
 			{
 				g.SmoothingMode = SmoothingMode.HighQuality;
 				format.Alignment = StringAlignment.Near;
@@ -355,7 +359,6 @@ namespace GenLib.Camera
 				format.Trimming = StringTrimming.EllipsisCharacter;
 
 				Rectangle partToFill = new Rectangle(0,0,image.Width, image.Height);
-				Font font = SystemFonts.DefaultFont;
 				// The em size is a fixed 14, whatever the frame resolution, so the text takes up
 				// more of a small frame.
 				path.AddString(text, font.FontFamily, (int)font.Style, 14, partToFill, format);
@@ -556,21 +559,35 @@ namespace GenLib.Camera
 
 		/// <summary>
 		/// Runs on a thread-pool thread. It keeps re-arming after stop but takes no photo while
-		/// stopped, so the timer is never released.
+		/// stopped; the timer is released when this object is disposed.
 		/// </summary>
 		private void AutoShutterCallback(object param)
 		{
-			// Stopped first so a slow capture cannot make callbacks overlap.
-			m_autoShutterTimer.Change(-1, -1);	//Anti-reentry
+			try
+			{
+				// Stopped first so a slow capture cannot make callbacks overlap.
+				m_autoShutterTimer.Change(-1, -1);	//Anti-reentry
 
-			m_cameraRoll.RemoveOldPhotos();
+				m_cameraRoll.RemoveOldPhotos();
 
-			if (m_autoShutterHasStarted && this.Status == CameraStatus.Connected)
-				this.TakePhoto(false);
+				if (m_autoShutterHasStarted && this.Status == CameraStatus.Connected)
+					this.TakePhoto(false);
+			}
+			catch (Exception ex)
+			{
+				Logger.Warn(LogSource, string.Format("Auto shutter error: {0}", ex.Message));
+			}
 
-			// The interval is counted from the end of this shot, so the real period is the
-			// interval plus the capture time.
-			m_autoShutterTimer.Change(m_intervalInMillisecond, -1);
+			try
+			{
+				// The interval is counted from the end of this shot, so the real period is the
+				// interval plus the capture time.
+				if (!this.IsDisposed)
+					m_autoShutterTimer.Change(m_intervalInMillisecond, -1);
+			}
+			catch (ObjectDisposedException)
+			{
+			}
 		}
 
 		/// <summary>
