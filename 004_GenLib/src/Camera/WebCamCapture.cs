@@ -36,7 +36,7 @@ namespace GenLib.Camera
     }
 
     [ToolboxBitmap(typeof(WebCamCapture), "CAMERA.ICO"),
-      Designer("Sytem.Windows.Forms.Design.ParentControlDesigner,System.Design", typeof(System.ComponentModel.Design.IDesigner))]
+      Designer("System.Windows.Forms.Design.ParentControlDesigner,System.Design", typeof(System.ComponentModel.Design.IDesigner))]
     public class WebCamCapture : UserControl
     {
         public delegate void WebCamEventHandler(object source, WebCamEventArgs e);
@@ -134,6 +134,7 @@ namespace GenLib.Camera
         /// Integer division turns this into whole seconds for the log, so 4000 is reported as 4.
         /// </summary>
         private int m_retryIntervalOnError = 4000;
+        private System.Threading.Timer m_retryTimer;
 
         // Destructor: Will run if the application calling the Dispose method forgets to do so
         ~WebCamCapture()
@@ -245,7 +246,7 @@ namespace GenLib.Camera
                     Log.Add(string.Format("Failed to connect to video device (Error: {0}), will retry in {1} seconds", ex.Message, m_retryIntervalOnError / 1000), "WebCamCapture");
                     // A one-shot timer (period -1) calls Restart once on a thread-pool thread
                     // after m_retryIntervalOnError milliseconds.
-                    new System.Threading.Timer(Restart, null, m_retryIntervalOnError, -1);
+                    m_retryTimer = new System.Threading.Timer(Restart, null, m_retryIntervalOnError, -1);
                 }
                 else
                 {
@@ -287,16 +288,11 @@ namespace GenLib.Camera
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread. The device is released here, and Start is then sent to the
-        /// UI thread because it touches timer1 and raises events.
+        /// Runs on a thread-pool thread. The device release and Start are sent to the UI thread
+        /// because they touch the device, timer1 and raise events.
         /// </summary>
         private void Restart(object state)
         {
-            if (m_webCap != null)
-            {
-                m_webCap.Dispose();
-                m_webCap = null;
-            }
             DoRestart();
         }
 
@@ -307,6 +303,11 @@ namespace GenLib.Camera
             {
                 BeginInvoke(new MethodInvoker(DoRestart));
                 return;
+            }
+            if (m_webCap != null)
+            {
+                m_webCap.Dispose();
+                m_webCap = null;
             }
             Start(m_FrameNumber);
         }
@@ -355,12 +356,19 @@ namespace GenLib.Camera
                 // Rotate180FlipX is the same as a vertical flip, so the image is turned top to
                 // bottom in place.
                 bitmap.RotateFlip(RotateFlipType.Rotate180FlipX);
+                Image previousImage = x.WebCamImage;
                 x.WebCamImage = bitmap.GetThumbnailImage(m_Width, m_Height, null, IntPtr.Zero);
+                if (previousImage != null)
+                    previousImage.Dispose();
+                x.FrameNumber = m_FrameNumber++;
+                x.Time = DateTime.Now;
                 ImageCaptured(this, x);
                 // Reading the interval again here lets a change to TimeToCapture_milliseconds take
                 // effect from the next frame onward.
                 timer1.Interval = m_TimeToCapture_milliseconds;
             }
+            if (bitmap != null)
+                bitmap.Dispose();
             Application.DoEvents();
             // A Stop called from a handler or during DoEvents sets bStopped, and that ends the
             // capture loop here.
