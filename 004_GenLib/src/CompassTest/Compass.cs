@@ -186,7 +186,21 @@ namespace CompassTest
 
         private void TimerCallback(object o)
         {
-            if (m_count == m_segment)
+            // A tick already in flight when the compass was disposed finds its timer gone.
+            if (IsDisposed)
+                return;
+            if (InvokeRequired)
+            {
+                try
+                {
+                    BeginInvoke(new TimerCallback(TimerCallback), o);
+                }
+                catch (InvalidOperationException)
+                {
+                }
+                return;
+            }
+            if (m_count >= m_segment)
             {
                 m_timer.Change(-1, -1);
                 return;
@@ -343,6 +357,10 @@ namespace CompassTest
                 if (components != null)
                 {
                     components.Dispose();
+                }
+                if (m_timer != null)
+                {
+                    m_timer.Dispose();
                 }
             }
             base.Dispose(disposing);
