@@ -128,6 +128,7 @@ namespace GenLib
                 if (String.IsNullOrEmpty(sCode))
                 {
                     bool foundInDic = false;
+                    lock (_missedItem)
                     if (!_missedItem.TryGetValue(psCode, out foundInDic))
                     {
                         //need to add into dict
@@ -319,8 +320,8 @@ namespace GenLib
 
                     // On the XML path, the hashtable is first rebuilt from the rows just read so
                     // that _GetSetting sees them. The legacy bundle is then mapped into a V2
-                    // bundle and saved, so the next start takes the JSON path. The save also runs
-                    // when migration returns false, and that false is what LoadConfig returns.
+                    // bundle and saved, so the next start takes the JSON path. The save runs only
+                    // when migration succeeds; a false from migration is what LoadConfig returns.
                     if (loadFileSucc)
                     {
                         // Success or LastWorkingConfigSuccess
@@ -330,7 +331,8 @@ namespace GenLib
                         // migrate old config to config V2
                         loadFileSucc = MigrateConfigsToV2();
 
-                        SaveConfig();
+                        if (loadFileSucc)
+                            SaveConfig();
                     }
                     else
                     {
@@ -388,7 +390,7 @@ namespace GenLib
         /// rebuilt from the new scheme, Authority (host plus any explicit port) and PathAndQuery,
         /// so a fragment or user info is not carried over. A host that contains either listed
         /// domain, matched as a substring of the lowercased host, must use https; every other host
-        /// gets http.
+        /// gets http unless it already uses https.
         /// </summary>
         private static string UpdateUrlWithCorrectScheme(string url)
         {
@@ -419,7 +421,7 @@ namespace GenLib
                 }
                 else
                 {
-                    if (desiredScheme == "http")
+                    if (desiredScheme == "http" || desiredScheme == "https")
                     {
                         return url;
                     }
@@ -427,8 +429,8 @@ namespace GenLib
                     desiredScheme = "http";
                 }
 
-                // Example: an unlisted host given with scheme https, port 8080 and path /q.p?a=1
-                // comes back with scheme http, port 8080 and the same path and query.
+                // Example: a listed host given with scheme http, port 8080 and path /q.p?a=1
+                // comes back with scheme https, port 8080 and the same path and query.
                 var newUrl = string.Format("{0}://{1}{2}", desiredScheme, uri.Authority, uri.PathAndQuery);
                 Logger.Info(LogSource, string.Format("Changed URL \"{0}\" to \"{1}\"", url, newUrl));
                 return newUrl;
@@ -659,12 +661,14 @@ namespace GenLib
                     serializer.DefaultValueHandling = DefaultValueHandling.IgnoreAndPopulate;
                     serializer.NullValueHandling = NullValueHandling.Ignore;
 
-                    m_varsV2 = serializer.Deserialize<ConfigBundleV2>(reader);
+                    var loaded = serializer.Deserialize<ConfigBundleV2>(reader);
 
-                    if (m_varsV2 == null)
+                    if (loaded == null)
                     {
                         throw new ApplicationException("Deserialize returned nothing, config file is probably corrupted.");
                     }
+
+                    m_varsV2 = loaded;
                 }
 
                 Logger.Info(LogSource, "Config file loaded succ.");
