@@ -773,7 +773,7 @@ namespace GenLib.Configuration
         [ConfigItemName("Map_ShowResidentialJobStops")]
         [DefaultValue(false)]
         [Description("[XRE only] Whether to show residential job stops on the map.")]
-        public bool MapShowResidentialJobStops { get { return Config._GetSetting("Map_ShowResidentialJobStops", true); } set { Config._SetSetting("Map_ShowResidentialJobStops", value.ToString()); } }
+        public bool MapShowResidentialJobStops { get { return Config._GetSetting("Map_ShowResidentialJobStops", false); } set { Config._SetSetting("Map_ShowResidentialJobStops", value.ToString()); } }
 
         [Category("Map")]
         [ConfigItemName("Map_TruckTracker")]
@@ -1362,9 +1362,9 @@ namespace GenLib.Configuration
             }
             set
             {
-                // The old count is captured before the list is replaced. It bounds the removal
+                // The old indices are captured before the list is replaced. They drive the removal
                 // loop below.
-                var count = m_armLiftSensors.Count;
+                var oldIndices = ArmLiftSensors.Select(s => s.Index).ToList();
                 // The new items are copied before Clear. A caller that hands back the same list
                 // the getter returned would otherwise see its items wiped before AddRange.
                 var items = new List<ArmLiftSensorSetting>(value);
@@ -1375,10 +1375,9 @@ namespace GenLib.Configuration
                 {
                     Config._SetSetting("Arm_Lift_Sensor_" + item.Index, item.ToString());
                 }
-                // Stale keys are removed by position, from new count + 1 up to old count. For
-                // example, going from 3 sensors to 2 removes Arm_Lift_Sensor_3. This matches the
-                // saved keys only when the indices run 1..n.
-                for (int i = m_armLiftSensors.Count + 1; i <= count; i += 1)
+                // Stale keys are removed by slot: every old index not kept in the new list. For
+                // example, dropping the sensor in slot 3 removes Arm_Lift_Sensor_3.
+                foreach (var i in oldIndices.Except(m_armLiftSensors.Select(s => s.Index)))
                 {
                     Config.RemoveSetting("Arm_Lift_Sensor_" + i.ToString());
                 }
@@ -1486,7 +1485,7 @@ namespace GenLib.Configuration
             }
             set
             {
-                var count = m_hopperSwitchSensors.Count;
+                var oldIndices = HopperSwitchSensors.Select(s => s.Index).ToList();
                 // Copied before Clear for the same reason as in ArmLiftSensors: the incoming list
                 // may be the cached one.
                 var items = new List<ArmLiftSensorSetting>(value);
@@ -1496,9 +1495,9 @@ namespace GenLib.Configuration
                 {
                     Config._SetSetting("Hopper_Switch_Sensor_" + item.Index, item.ToString());
                 }
-                // Removes trailing hopper keys by position. Going from 2 sensors to 1 removes
-                // Hopper_Switch_Sensor_2.
-                for (int i = m_hopperSwitchSensors.Count + 1; i <= count; i += 1)
+                // Removes hopper keys by slot for every old index not kept. Dropping the sensor
+                // in slot 2 removes Hopper_Switch_Sensor_2.
+                foreach (var i in oldIndices.Except(m_hopperSwitchSensors.Select(s => s.Index)))
                 {
                     Config.RemoveSetting("Hopper_Switch_Sensor_" + i.ToString());
                 }
