@@ -454,9 +454,9 @@ namespace GenLib
             {
                 s_lastMovements[type] = GetSystemUpTime();
                 s_lastMovementType = type;
+                // Reads the dictionary inside the lock for logging only.
+                Log.AddDebug(string.Format("UpdateMovement: type={0}, time={1}", type, s_lastMovements[type]), "Device");
             }
-            // Reads the dictionary outside the lock for logging only.
-            Log.AddDebug(string.Format("UpdateMovement: type={0}, time={1}", type, s_lastMovements[type]), "Device");
         }
         /// <summary>
         /// Measures idle time against the most recently reported movement kind only, not the latest
@@ -489,10 +489,10 @@ namespace GenLib
 
         public static TimeSpan GetSystemUpTime()
         {
-            // TickCount is a signed 32-bit count that turns negative after about 24.9 days of
-            // uptime, so differences taken across that point are wrong.
-            int millisecondsSinceBoot = System.Environment.TickCount;
-            return TimeSpan.FromMilliseconds(millisecondsSinceBoot);
+            // Stopwatch's timestamp is a 64-bit monotonic count (the system's high-resolution
+            // counter on Windows, the monotonic clock under Mono), so it does not wrap in practice.
+            long ticks = System.Diagnostics.Stopwatch.GetTimestamp();
+            return TimeSpan.FromSeconds((double)ticks / System.Diagnostics.Stopwatch.Frequency);
         }
 
         public static TimeSpan GetProgramUpTime()
