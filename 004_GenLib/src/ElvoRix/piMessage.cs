@@ -60,6 +60,9 @@ namespace GenLib.ElvoRix
     /// </summary>
     public static void Show(string psText, string psTitle)
     {
+      // A form still on screen (a prompt this message interrupts) is left to its own ShowDialog.
+      if (_fWCEMessage != null && !_fWCEMessage.Visible)
+        _fWCEMessage.Dispose();
       _fWCEMessage = null;
       WCEMessageForm.InitButtons("OK");
       WCEMessageForm.SetText(psText, psTitle);
