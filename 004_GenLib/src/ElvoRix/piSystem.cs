@@ -39,7 +39,7 @@ namespace GenLib.ElvoRix
       get
       {
         lock (_oDALock)
-          return DialogCount == 0;
+          return DialogCount != 0;
       }
     }
 
