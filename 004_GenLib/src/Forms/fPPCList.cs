@@ -358,9 +358,9 @@ namespace GenLib.Forms
 
 		private void bClear_Click(object sender, System.EventArgs e)
 		{
-			// bClear's label is set by HideButtons to Clear or Custom, so ShowList handles the
-			// result as that option.
-			this.ButtonPressed = bClear.Text;
+			// The pressed button's label (bClear's is set by HideButtons to Clear or Custom) is
+			// reported, so ShowList handles the result as that option.
+			this.ButtonPressed = ((Button)sender).Text;
 			this.CloseForm();
 		}
 
