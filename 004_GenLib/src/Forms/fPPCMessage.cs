@@ -57,6 +57,11 @@ namespace GenLib.Forms
 		protected override void Dispose( bool disposing )
 		{
 			base.Dispose( disposing );
+			if(disposing && this._fLblAlert != null)
+			{
+				this._fLblAlert.Dispose();
+				this._fLblAlert = null;
+			}
 		}
 
 		private void InitializeComponent()
@@ -163,7 +168,10 @@ namespace GenLib.Forms
 		public void PPCShowDialog()
 		{
 			if(this.PPCForm == null)
+			{
+				ButtonPressed = "";
 				this.ShowDialog(Main.MainForm);
+			}
 			else
 			{
 				piSystem.CloseForms = false;
