@@ -57,6 +57,7 @@ namespace GenLib.Forms
 			ptb.Text = psText;
 			_NPad.ShowTitle(ptb, psType);
 			_NPad.SetField(psTitle, ptb, psType);
+			_sPressed = "";
 			this.ShowDialog(Main.MainForm);
 			// psText receives the edited text whatever the outcome, so callers depend on the
 			// return value to decide whether to use it.
