@@ -44,6 +44,8 @@ namespace GenLib.Forms
 		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
+			if (disposing)
+				piDownload.UpdateProgress -= new GenLib.ElvoRix.piDownload.UpdateProgressDelegate(piDownload_UpdateProgress);
 			base.Dispose( disposing );
 		}
 
