@@ -28,8 +28,7 @@ namespace GenLib.Forms
         const string _keyBackspc = "¬";
 
         /// <summary>
-        /// Built once and reused across GetInput calls, so _tb keeps its text between showings
-        /// unless the string overload overwrites it.
+        /// Built once and reused across GetInput calls; each call seeds _tb from its caller.
         /// </summary>
         Form kform = new Form();
         TextBox _tb = new TextBox();
@@ -197,13 +196,14 @@ namespace GenLib.Forms
             // Manual is needed so that ShowDialog keeps the Location computed above instead of
             // choosing its own position.
             kform.StartPosition = FormStartPosition.Manual;
+            _tb.Text = inputField.Text;
             _cancel = false;
             GenLib.UI.ColorScheme.Current.ApplyTo(kform);
             // Blocks until OK or Cancel closes the form.
             kform.ShowDialog(Main.MainForm);
 
 
-            if (!_cancel) { return true; } else { return false; }
+            if (!_cancel) { inputField.Text = _tb.Text; return true; } else { return false; }
         }
 
         public bool GetInput(string caption, ref string pText)
@@ -278,7 +278,7 @@ namespace GenLib.Forms
             {
                 // Inserts the two characters exactly in the order written, replacing any
                 // selection.
-                _tb.SelectedText = "\n\r";
+                _tb.SelectedText = "\r\n";
             }
         }
 
