@@ -114,6 +114,8 @@ namespace GenLib.Forms
 
             // Blocks until a handler closes the form, which sets ButtonPressed first.
             ShowDialog(GenLib.Forms.Main.MainForm);
+            timer1.Enabled = false;
+            m_autoSelectTime = DateTime.MaxValue;
             this.Close();
 
             if (ButtonPressed == "Accept")
@@ -160,6 +162,7 @@ namespace GenLib.Forms
             {
                 bAccept.Visible = false;
                 bClear.Visible = false;
+                bClear.Text = "Clear";
                 bCancel.Visible = false;
 
                 bAccept2.Visible = true;
@@ -193,6 +196,7 @@ namespace GenLib.Forms
 
         protected override void Dispose( bool disposing )
         {
+            if (disposing && components != null) { components.Dispose(); }
             base.Dispose( disposing );
         }
 
