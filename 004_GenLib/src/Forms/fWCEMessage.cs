@@ -40,8 +40,10 @@ namespace GenLib.Forms
             InitializeComponent();
             GenLib.Utils.UI.CenterForm(this);
 
-            // Captured before the colour scheme is applied at the end of the constructor, so
-            // NormalStyle restores this earlier background, not the scheme's.
+            UI.ColorScheme.Current.ApplyTo(this);
+
+            // Captured after the colour scheme is applied, so
+            // NormalStyle restores the scheme's background.
             _cBGStd = this.BackColor;
             _fLblStd = lblText.Font;
             // The alert font keeps the standard face and style and only changes the size to 30.
@@ -49,14 +51,14 @@ namespace GenLib.Forms
 
             _cBGAlert = Color.Red;
 
-            UI.ColorScheme.Current.ApplyTo(this);
-
             ShowInTaskbar = false;
         }
 
 
         protected override void Dispose( bool disposing )
         {
+            if (disposing && _fLblAlert != null)
+                _fLblAlert.Dispose();
             base.Dispose( disposing );
         }
 
