@@ -147,6 +147,7 @@ namespace GenLib.Location {
             if (hours > 0) {
                 // For example, 0.5 km over 1 minute (0.01667 h) gives 30 km/h.
                 speedKPH = distance / hours;
+                heading = Utils.Mapping.bearingBtwPoints((double)prev.Latitude, (double)prev.Longitude, (double)curr.Latitude, (double)curr.Longitude);
                 return true;
             }
             return false;
