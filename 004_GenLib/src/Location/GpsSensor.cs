@@ -34,6 +34,7 @@ namespace GenLib.Location {
                 m_gps.GpsCommState += new OpenNETCF.IO.Serial.GPS.GPS.GpsCommStateEventHandler(_GPS_GpsCommState);
                 m_gps.Satellite += new OpenNETCF.IO.Serial.GPS.GPS.SatelliteEventHandler(_GPS_Satellite);
                 m_gps.Fix += new OpenNETCF.IO.Serial.GPS.GPS.FixEventHandler(GPS_Fix);
+                m_gps.Error += _GPS_Error;
                 UpdateTraceFileSettings();
                 // Returns false when the port is NONE or empty. The receiver is then never started
                 // and the status stays Disconnected.

@@ -4,7 +4,8 @@
  * pty as well as a real port. Each line is checked against its checksum (sentences with a wrong or
  * missing one are dropped); GGA gives satellites used and altitude, GSV the satellites in view
  * (Satellite), and RMC the position, time and status: a valid RMC raises Fix, and every RMC raises
- * GpsStatus. A port that cannot be opened or is lost moves State to Stopped (GpsCommState).
+ * GpsStatus; a sentence that cannot be parsed raises Error. A port that cannot be opened or is lost
+ * moves State to Stopped (GpsCommState).
  */
 using System;
 using System.Collections.Generic;
@@ -22,11 +23,13 @@ namespace OpenNETCF.IO.Serial.GPS
 		public delegate void GpsCommStateEventHandler(object sender, GpsCommStateEventArgs e);
 		public delegate void SatelliteEventHandler(object sender, objSatellite[] satellites);
 		public delegate void FixEventHandler(object sender, objPosition pos, FixType fixtype);
+		public delegate void ErrorEventHandler(object sender, Exception exception, string message, string gps_data);
 
 		public event GpsStatusEventHandler GpsStatus;
 		public event GpsCommStateEventHandler GpsCommState;
 		public event SatelliteEventHandler Satellite;
 		public event FixEventHandler Fix;
+		public event ErrorEventHandler Error;
 
 		static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 		readonly object m_lock = new object();
@@ -124,6 +127,7 @@ namespace OpenNETCF.IO.Serial.GPS
 			catch (Exception ex) when (ex is FormatException || ex is IndexOutOfRangeException || ex is ArgumentException)
 			{
 				GenLib.Utils.Logger.Warn("GPS", string.Format("Bad NMEA sentence \"{0}\": {1}", line, ex.Message));
+				Error?.Invoke(this, ex, "Bad NMEA sentence", line);
 			}
 		}
 
