@@ -35,6 +35,10 @@ namespace GenLib.Location {
         public virtual void Dispose() {
             Utils.EventHelper.RemoveAllEventHandlers(this);
             Disconnect();
+            if (m_gpsSignalWatchDog != null) {
+                m_gpsSignalWatchDog.Dispose();
+                m_gpsSignalWatchDog = null;
+            }
         }
 
         #endregion ILocationProvider interface
