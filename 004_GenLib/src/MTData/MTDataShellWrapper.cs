@@ -76,6 +76,11 @@ namespace GenLib.MTData {
                 ConfigSerialPort();
             }
             else {
+                if (m_shellApi != null) {
+                    Utils.EventHelper.RemoveAllEventHandlers(m_shellApi);
+                    m_shellApi.Dispose();
+                    m_shellApi = null;
+                }
                 SetStatus(Periphery.PeripheryDeviceStatus.Connecting);
                 m_ipAddr = ip;
                 // Connecting from Connect runs DoConnect on the calling thread, so Dispose tears
@@ -264,8 +269,8 @@ namespace GenLib.MTData {
         }
 
         /// <summary>
-        /// Re-arms the one-shot timer for 10 s from now. A ShellAPI event after an error also moves
-        /// the status back to Connected.
+        /// Re-arms the one-shot timer for 10 s from now. A ShellAPI event after an error or a lost
+        /// connection also moves the status back to Connected.
         /// </summary>
         void ResetWatchDog() {
             if(m_watchDogTimer == null) {
@@ -273,8 +278,8 @@ namespace GenLib.MTData {
             }
             // The period is Infinite, so the timer fires once unless it is reset again.
             m_watchDogTimer.Change(m_watchDogCheckInterval, Timeout.Infinite);
-            // clear ErrorOccured status
-            if (m_status == Periphery.PeripheryDeviceStatus.ErrorOccured && m_shellApi != null) {
+            // clear ErrorOccured or Connecting status
+            if ((m_status == Periphery.PeripheryDeviceStatus.ErrorOccured || m_status == Periphery.PeripheryDeviceStatus.Connecting) && m_shellApi != null) {
                 SetStatus(Periphery.PeripheryDeviceStatus.Connected, "MTData box is back online.");
             }
         }
