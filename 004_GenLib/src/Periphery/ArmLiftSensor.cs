@@ -109,8 +109,6 @@ namespace GenLib.Periphery
     void m_device_StatusChanged(object sender, StatusChangedEventArgs e)
     {
       Status = e.NewStatus;
-      if (StatusChanged != null)
-        StatusChanged(this, e);
     }
     public event EventHandler<StatusChangedEventArgs> StatusChanged;
     //.................................................................
@@ -226,6 +224,12 @@ namespace GenLib.Periphery
       if (explicitly && m_dataProvider != null)
       {
         this.Disconnect();
+      }
+
+      if (m_dataProvider != null)
+      {
+        m_dataProvider.StatusChanged -= m_device_StatusChanged;
+        m_dataProvider.ErrorOccurred -= m_device_ErrorOccurred;
       }
 
       m_isDisposed = true;
