@@ -419,7 +419,7 @@ namespace GenLib.Periphery.DataSource
             var count = 0;
             try
             {               
-                count = m_serialPort.Read(buffer, 0, m_serialPort.BytesToRead);
+                count = m_serialPort.Read(buffer, 0, buffer.Length);
             }
             catch(Exception)
             {
