@@ -79,6 +79,11 @@ namespace GenLib.Periphery.DataSource
             Status = PeripheryDeviceStatus.Connecting;
             // A fresh client per attempt; assigning it here makes any earlier attempt that is
             // still pending stale.
+            if (m_tcpClient != null)
+            {
+                EventHelper.RemoveAllEventHandlers(m_tcpClient);
+                m_tcpClient.Close();
+            }
             m_tcpClient=new TcpClient();
             try
             {              
@@ -151,7 +156,9 @@ namespace GenLib.Periphery.DataSource
                 ex = nex;   
             }
             
-            if(ex!=null)
+            // A stale attempt's failure (its client was replaced or closed) leaves the current
+            // link alone.
+            if(ex!=null && object.ReferenceEquals(ar.AsyncState, m_tcpClient))
             {
                 // Waits one second before reporting and scheduling the reconnect, so every failed
                 // attempt adds that second to the reconnect interval.
@@ -199,7 +206,7 @@ namespace GenLib.Periphery.DataSource
             {
                 ex = nex;   
             }
-            if (ex != null)
+            if (ex != null && object.ReferenceEquals(ar.AsyncState, m_tcpClient))
             {
                 RaiseError(ex);
                 // Receive failures set ErrorOccured rather than Disconnected; Connect accepts both
