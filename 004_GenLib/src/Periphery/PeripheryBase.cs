@@ -142,7 +142,7 @@ namespace GenLib.Periphery
                 }
             }
 
-            if (m_locationProvider != null) { m_locationProvider.Connect(); }
+            if (GPS != null) { GPS.Connect(); }
         }
 
         public void DisconnectAll()
@@ -422,6 +422,12 @@ namespace GenLib.Periphery
             }
             
 
+            foreach (ArmLiftSensor old in m_HopperSwitchSensors)
+            {
+                EventHelper.RemoveAllEventHandlers(old);
+                old.Disconnect();
+                old.Dispose();
+            }
             m_HopperSwitchSensors.Clear();
 
             foreach (ArmLiftSensorSetting item in configedHopperSwitchDevices)
@@ -470,21 +476,12 @@ namespace GenLib.Periphery
         }
 
         /// <summary>
-        /// Error events come from the data provider, so the sensor is looked up by provider. It
-        /// stays null if none matches, and the event is raised with a null sender.
+        /// The sender is the sensor: ArmLiftSensor raises its provider's errors with itself as
+        /// sender.
         /// </summary>
         private void HopperSwitch_ErrorOccurred(object sender, ErrorEventArgs e)
         {
-            ArmLiftSensor sensor = null;
-            for (int i = 0; i < m_HopperSwitchSensors.Count; i++)
-            {
-                ArmLiftSensor s = m_HopperSwitchSensors[i];
-                if (s.DataProvider == sender)
-                {
-                    sensor = s;
-                    break;
-                }
-            }
+            ArmLiftSensor sensor = sender as ArmLiftSensor;
 
             if (HopperSwitchSensorError != null)
             {
@@ -567,6 +564,12 @@ namespace GenLib.Periphery
                 return;
             }
 
+            foreach (ArmLiftSensor old in m_armLiftSensors)
+            {
+                EventHelper.RemoveAllEventHandlers(old);
+                old.Disconnect();
+                old.Dispose();
+            }
             m_armLiftSensors.Clear();
 
             foreach (ArmLiftSensorSetting item in Config.Vars.ArmLiftSensors)
@@ -637,7 +640,7 @@ namespace GenLib.Periphery
         }
 
         /// <summary>
-        /// Unlike hopper errors, the sensor is taken from the sender directly.
+        /// Like hopper errors, the sensor is taken from the sender directly.
         /// </summary>
         private void ArmLiftSensorErrorOccured(object sender, ErrorEventArgs e)
         {
@@ -706,8 +709,9 @@ namespace GenLib.Periphery
         {
             if (m_locationProvider != null)
             {
-                // The field still holds the disposed provider afterwards.
+                // The field is cleared afterwards so the next InitGps builds a new provider.
                 m_locationProvider.Dispose();
+                m_locationProvider = null;
                 Log.Add("GPS sensor disposed.", LogSource);
             }
         }
