@@ -128,7 +128,11 @@ namespace GenLib.Periphery.Rfid {
       }
       // The timer is one-shot and re-armed after every round, so rounds never overlap; a slow
       // reader only stretches the interval.
-      m_pollingTimer.Change(m_pollingInterval, Timeout.Infinite);
+      try {
+        m_pollingTimer.Change(m_pollingInterval, Timeout.Infinite);
+      } catch (ObjectDisposedException) {
+        // Disposed while this round ran: no next round.
+      }
     }
 
 
@@ -254,6 +258,7 @@ namespace GenLib.Periphery.Rfid {
         EventHelper.RemoveAllEventHandlers(m_reader);
         m_reader.Dispose();
       }
+      if (m_pollingTimer != null) { m_pollingTimer.Dispose(); }
       base.Dispose(explicitly);
     }
 
