@@ -37,7 +37,7 @@ namespace GenLib.Periphery.Scale
                 m_stringFormat = value;
                 // Every format uses the same separator, so it is reset here on each format change;
                 // stripping it makes the payload lengths below exclude the separator.
-                LineSeparator = "\n\r";
+                LineSeparator = "\r\n";
                 LineSeparationMode = DataProvider.ModeOfLineSeparation.Characters;
                 StripLineSeparator = true;
 
@@ -158,19 +158,31 @@ namespace GenLib.Periphery.Scale
         /// </summary>
         private void OnRetrieveMppDataTimerCallback(object state)
         {
-            if (this.Status == PeripheryDeviceStatus.Connected)
+            // A tick that arrives while the previous one is still running is skipped.
+            if (Interlocked.CompareExchange(ref m_retrieveInProgress, 1, 0) != 0)
             {
-                if (StringFormat == FormatOfString.Mpp || StringFormat == FormatOfString.AutoDetect)
+                return;
+            }
+            try
+            {
+                if (this.Status == PeripheryDeviceStatus.Connected)
                 {
-                    if (!RetrieveMppDataRepeatedly)
+                    if (StringFormat == FormatOfString.Mpp || StringFormat == FormatOfString.AutoDetect)
                     {
-                        Log.Add("Stopping timer because RetrieveMppDataRepeatedly is false.", LogSource);
-                        // The timer is stopped before the request, so a single request is still
-                        // sent on this tick.
-                        StopMppDataTimer();
+                        if (!RetrieveMppDataRepeatedly)
+                        {
+                            Log.Add("Stopping timer because RetrieveMppDataRepeatedly is false.", LogSource);
+                            // The timer is stopped before the request, so a single request is still
+                            // sent on this tick.
+                            StopMppDataTimer();
+                        }
+                        this.RequestMppMemorisedWeight();
                     }
-                    this.RequestMppMemorisedWeight();
                 }
+            }
+            finally
+            {
+                Interlocked.Exchange(ref m_retrieveInProgress, 0);
             }
         }   
         /// <summary>
@@ -199,6 +211,9 @@ namespace GenLib.Periphery.Scale
                 {
                     case 7: // CbString format
                         formatToProcess = FormatOfString.CbString;
+                        break;
+                    case 2: // MPP no-stored-weight reply ("NP")
+                        formatToProcess = FormatOfString.Mpp;
                         break;
                     case 28: // Extended String format
                         formatToProcess = FormatOfString.ExtendedString;
@@ -615,6 +630,7 @@ namespace GenLib.Periphery.Scale
         private bool m_clearMppBeforeRetrieve = true;
         private int m_retrieveMppDataIntervalInMs = 500;
         private Timer m_retrieveMppDataTimer;
+        private int m_retrieveInProgress;
 
         private static readonly string LogSource = "ScaleBilanciaiD400";
 
