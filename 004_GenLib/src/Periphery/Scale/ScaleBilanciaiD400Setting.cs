@@ -94,10 +94,9 @@ namespace GenLib.Periphery.Scale
             }
         }
         /// <summary>
-        /// The attribute says false but the field starts true, so the grid shows the initial value
-        /// as changed and a reset sets it to false.
+        /// The attribute matches the field default, which starts true.
         /// </summary>
-        [DefaultValue(false)]
+        [DefaultValue(true)]
         [Description("When in MPP mode, whether to clear the momorized weight data before retrieving new one.")]
         [Category("MPP")]
         public bool ClearMppBeforeRetrieve
