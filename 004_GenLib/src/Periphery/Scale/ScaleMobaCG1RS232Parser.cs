@@ -2292,7 +2292,7 @@ namespace GenLib.Periphery.Scale
             // 16-bit host-order value at offset 2. It must equal byteStreamLen exactly.
             fletcherChecksum = BitConverter.ToUInt16(pByteStream, byteStreamIterator);
             byteStreamIterator += 2;
-            if (fletcherChecksum != byteStreamLen)
+            if (fletcherChecksum != byteStreamLen || fletcherChecksum < 8)
             {
                 ret = EMPTYINGDATADESERIALIZATION_ERROR_BYTESTREAMWRONGLENGTH;
                 return ret;
@@ -3368,7 +3368,22 @@ namespace GenLib.Periphery.Scale
 
             // Decoding starts at offset 4, right after start marker, version and length. The byte
             // index is advanced through every section and is then used for the trailer positions.
-            ret = EventData_deserialize(ref pEmptyingDataDeserialization.eventData, pByteStream, ref byteStreamIterator);
+            try
+            {
+                ret = EventData_deserialize(ref pEmptyingDataDeserialization.eventData, pByteStream, ref byteStreamIterator);
+            }
+            catch (ArgumentException)
+            {
+                return EMPTYINGDATADESERIALIZATION_ERROR_BYTESTREAMWRONGLENGTH;
+            }
+            catch (IndexOutOfRangeException)
+            {
+                return EMPTYINGDATADESERIALIZATION_ERROR_BYTESTREAMWRONGLENGTH;
+            }
+            if (ret == EMPTYINGDATADESERIALIZATION_CODE_SUCCESS && byteStreamIterator + 4 > byteStreamLen)
+            {
+                return EMPTYINGDATADESERIALIZATION_ERROR_BYTESTREAMWRONGLENGTH;
+            }
             if (ret == EMPTYINGDATADESERIALIZATION_CODE_SUCCESS)
             {
                 //CHECKSUM
