@@ -317,7 +317,7 @@ namespace GenLib.UI
 				// A trailing dot left from typing is stripped on accept, so "12." becomes "12".
 				// The length test is needed because IndexOf returns -1 and Length - 1 is also -1
 				// on empty text.
-				if (_InputField.Text.IndexOf (".") == _InputField.Text.Length - 1 && _InputField.Text.Length > 0) {
+				if (_Type == "float" && _InputField.Text.IndexOf (".") == _InputField.Text.Length - 1 && _InputField.Text.Length > 0) {
 					_Field.Text = _InputField.Text.Substring (0, _InputField.Text.Length - 1);
 				} else {
 					_Field.Text = _InputField.Text;
@@ -359,11 +359,11 @@ namespace GenLib.UI
 					return;
 				}
 
-				if (pKey == "*" && _Type == "float") {
+				if (pKey == "*" && (_Type == "float" || (_Type == "text" && this ["#"].Text == "ABC"))) {
 					pKey = ".";
-				}
-				if ((_Type == "text") && (this [pKey].Text == "space")) {
+				} else if ((_Type == "text") && (this [pKey].Text == "space")) {
 					pKey = " ";
+					this._LastKey = '\n';
 				} else if (_Type == "text" && this ["#"].Text == "123") {
 					string keys = this [pKey].Text.ToUpper ();
 					keys = keys.Replace (" ", "");
@@ -848,6 +848,8 @@ namespace GenLib.UI
 		}
 
 		private void InitMemoryBitmap() {
+			if (_graphics != null) _graphics.Dispose();
+			if (_bmp != null) _bmp.Dispose();
 			_bmp = new Bitmap(Width, Height);
 			_graphics = Graphics.FromImage(_bmp);
 			// Each new bitmap starts with the SignHere.png image from the code path stretched over
