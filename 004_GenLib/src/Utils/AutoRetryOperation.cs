@@ -20,10 +20,9 @@ namespace GenLib.Utils
         {
             if (operation == null) throw new ArgumentNullException("operation");
             m_context = SynchronizationContext.Current;
-            // Throws only when there is no context and callFromUIThread is false, the opposite of
-            // its message; a null context with callFromUIThread true fails later when posting.
-            if (m_context == null && !callFromUIThread) throw new InvalidOperationException(
-                "AutoRetryOperation object must be created in UI thread when callFromUIThread is set to 'false'.");
+            // Throws when there is no context to post to and callFromUIThread is true.
+            if (m_context == null && callFromUIThread) throw new InvalidOperationException(
+                "AutoRetryOperation object must be created in UI thread when callFromUIThread is set to 'true'.");
             m_operation = operation;
             m_param = param;
             m_callFromUIThread = callFromUIThread;
@@ -403,15 +402,20 @@ namespace GenLib.Utils
         #region IDisposable 成员
 
         /// <summary>
-        /// Signals stop and closes only the stop event; the retry event is left open.
+        /// Signals stop and closes the stop and retry events.
         /// </summary>
         public void Dispose()
         {
+            if (m_disposed) return;
             Stop();
             m_disposed = true;
             if (m_stop != null)
             {
                 m_stop.Close();
+            }
+            if (m_retryNow != null)
+            {
+                m_retryNow.Close();
             }
         }
 
