@@ -68,6 +68,7 @@ namespace WeighbridgeModule.Config
             };
 
             dlg.ShowDialog(this);
+            dlg.Dispose();
         }
 
         protected override void Dispose(bool disposing)
