@@ -313,6 +313,18 @@ namespace WeighbridgeModule.Config
 			if (disposing && components != null)
 				components.Dispose();
 
+			if (disposing)
+			{
+				// Cached editors that are not currently shown have no parent, so they are not
+				// disposed with the form's control tree.
+				foreach (Control editor in new Control[] { m_editorGeneral, m_editorScales, m_editorCamera, m_editorAnpr,
+					m_editorPos, m_editorDocket, m_editorLegislation, m_editorAdvanced })
+				{
+					if (editor != null)
+						editor.Dispose();
+				}
+			}
+
 			base.Dispose(disposing);
 		}
 
