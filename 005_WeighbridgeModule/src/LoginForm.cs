@@ -63,7 +63,7 @@ namespace WeighbridgeModule {
 			}
 			this.RefreshViews();
 
-			// This subscription is not removed on dispose; only handlers on PrevSession are.
+			// This subscription is removed again on dispose, together with handlers on PrevSession.
 			SessionManager.Instance.LoginProgressChanged += Instance_LoginProgressChanged;
 			this.Disposed += LoginForm_Disposed;
 		}
@@ -76,6 +76,7 @@ namespace WeighbridgeModule {
 		}
 
 		private void LoginForm_Disposed(object sender, EventArgs e) {
+			SessionManager.Instance.LoginProgressChanged -= Instance_LoginProgressChanged;
 			if (PrevSession != null) {
 				// Unhooks this control from the previous session so the session does not keep
 				// calling into a disposed form.
