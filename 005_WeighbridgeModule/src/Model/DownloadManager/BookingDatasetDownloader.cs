@@ -65,11 +65,12 @@ namespace WeighbridgeModule.Model.DownloadManager
 
             var newLatestUpdatedTime = DateTime.MinValue;
             var consecutiveErrorTimes = 0;
+            string exception = null;
 
             do
             {
                 List<Booking> bookings = null;
-                string exception = null;
+                exception = null;
 
                 try
                 {
@@ -88,6 +89,7 @@ namespace WeighbridgeModule.Model.DownloadManager
                         OperationGroup.Bulk,
                         continuationIn,
                         out continuationOut);
+                    consecutiveErrorTimes = 0;
                 }
                 catch (Exception x)
                 {
@@ -100,8 +102,8 @@ namespace WeighbridgeModule.Model.DownloadManager
                     this.ReportProgress(message);
                 }
                 
-                // Ten consecutive failures stop the download; failures on different pages still
-                // add up, because the counter is never reset after a success.
+                // Ten consecutive failures stop the download; the counter is reset after each
+                // successful request.
                 if (consecutiveErrorTimes >= 10)
                 {
                     Logger.Error(LogSource, string.Format("Failed too many times ({0} of {1}), aborting.", consecutiveErrorTimes, 10));
@@ -113,7 +115,7 @@ namespace WeighbridgeModule.Model.DownloadManager
                     break;
                 }
 
-                if (!string.IsNullOrEmpty(exception))
+                if (exception != null)
                 {
                     Thread.Sleep(5000);
                     continue;
@@ -141,7 +143,7 @@ namespace WeighbridgeModule.Model.DownloadManager
 
                 this.ReportProgress(string.Format("Downloaded {0} items...", items));
             }
-            while (!this.Worker.CancellationPending && !string.IsNullOrEmpty(continuationOut));
+            while (!this.Worker.CancellationPending && (!string.IsNullOrEmpty(continuationOut) || exception != null));
 
             // The watermark is saved only after the loop, so a cancelled or failed run leaves it
             // unchanged and pages already received are fetched again next time.
