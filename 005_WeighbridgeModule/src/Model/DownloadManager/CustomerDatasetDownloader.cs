@@ -69,6 +69,7 @@ namespace WeighbridgeModule.Model.DownloadManager
                 try
                 {
                     customers = this.Session.Service.GetCustomers(localDateTime, numberOfItemsReturned, pageSize, out hasMoreData);
+                    consecutiveErrorTimes = 0;
                 }
                 catch (Exception x)
                 {
@@ -81,8 +82,8 @@ namespace WeighbridgeModule.Model.DownloadManager
                     this.ReportProgress(message);
                 }
 
-                // Ten consecutive failures abort; the count carries over across pages because it
-                // is never reset after a success.
+                // Ten consecutive failures abort; the count is reset after each successful
+                // request.
                 if (consecutiveErrorTimes >= 10)
                 {
                     Logger.Error(LogSource, string.Format("Failed too many times ({0} of {1}), aborting.", consecutiveErrorTimes, 10));
@@ -94,7 +95,7 @@ namespace WeighbridgeModule.Model.DownloadManager
                     break;
                 }
 
-                if (!string.IsNullOrEmpty(exception))
+                if (exception != null)
                 {
                     Thread.Sleep(5000);
                     continue;
