@@ -203,6 +203,7 @@ namespace WeighbridgeModule.Model.DownloadManager
             m_worker.DoWork += (a, b) =>
             {
                 DoWork();   // do work in a separate thread.
+                b.Cancel = ((BackgroundWorker)a).CancellationPending;
             };
 
             // When DoWork finishes
@@ -376,11 +377,12 @@ namespace WeighbridgeModule.Model.DownloadManager
                 try
                 {
                     items = doDownloadOnePage.Invoke(nextOffset, count, out hasMore);
+                    failedTimes = 0;
                 }
                 catch (Exception exp)
                 {
-                    // The failure counter is never reset by a success, so 10 failures spread
-                    // across all pages end the download.
+                    // The failure counter is reset by each successful page, so 10 failures in a
+                    // row end the download.
                     failedTimes++;
                     error = exp.Message;
 
@@ -404,7 +406,7 @@ namespace WeighbridgeModule.Model.DownloadManager
                     break;
 
                 // Still good
-                if (!string.IsNullOrEmpty(error))
+                if (error != null)
                 {
                     System.Threading.Thread.Sleep(failSleepSec * 1000);
                     continue;
