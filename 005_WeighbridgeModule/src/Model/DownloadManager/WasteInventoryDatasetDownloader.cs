@@ -72,7 +72,7 @@ namespace WeighbridgeModule.Model.DownloadManager
                     break;
 
                 // Still good
-                if (!string.IsNullOrEmpty(error))
+                if (error != null)
                 {
                     System.Threading.Thread.Sleep(failSleepSec * 1000);
                     continue;
