@@ -137,7 +137,7 @@ namespace WeighbridgeModule.Model.PaymentTerminal.PCEFTPOS
             {
                 ShowNotification("CONTACTING EFT-CLIENT, PLEASE WAIT...", "", "", NotificationType.Normal, false);
 
-                string errorMessage;
+                string errorMessage = "";
 
                 bool success = false;
 
@@ -145,13 +145,12 @@ namespace WeighbridgeModule.Model.PaymentTerminal.PCEFTPOS
                 {
                     success = await _eft.ConnectAsync(Settings.IpAddress, Settings.Port, false, false);
                 }
-                catch(Exception)
+                catch(Exception ex)
                 {
                     success = false;
+                    errorMessage = ex.Message;
                 }
                 
-
-                errorMessage = "";
 
                 if (success)
                 {
@@ -226,11 +225,13 @@ namespace WeighbridgeModule.Model.PaymentTerminal.PCEFTPOS
                     do
                     {
                         EFTResponse response = null;
+                        CancellationTokenSource cts = null;
                         try
                         {
                             // Each read gets a fresh five-minute limit, so the overall wait can
                             // exceed five minutes when intermediate responses keep arriving.
-                            CancellationToken token = new CancellationTokenSource(new TimeSpan(0, 5, 0)).Token;// 5 Mins
+                            cts = new CancellationTokenSource(new TimeSpan(0, 5, 0));// 5 Mins
+                            CancellationToken token = cts.Token;
 
 
                             response = await _eft.ReadResponseAsync(token);
@@ -338,6 +339,10 @@ namespace WeighbridgeModule.Model.PaymentTerminal.PCEFTPOS
 
                             throw;
                         }
+                        finally
+                        {
+                            cts?.Dispose();
+                        }
                     } while (waitingForResponse);
                 }
                 else
@@ -442,8 +447,11 @@ namespace WeighbridgeModule.Model.PaymentTerminal.PCEFTPOS
                     ReturnType = ControlPanelReturnType.Immediately
                 }, "DisplayControlPanelAsync");
 
-                CancellationToken token = new CancellationTokenSource(new TimeSpan(0, 5, 0)).Token;
-                var response = await _eft.ReadResponseAsync(token);
+                using (var cts = new CancellationTokenSource(new TimeSpan(0, 5, 0)))
+                {
+                    CancellationToken token = cts.Token;
+                    var response = await _eft.ReadResponseAsync(token);
+                }
 
             }
             catch (Exception x)
