@@ -115,9 +115,15 @@ namespace WeighbridgeModule.Model.TrafficLight
 
         public async Task<string> GetCurrentStatusAsync()
         {
-            // Creates the switch lazily; if the settings are invalid it stays null and the status
-            // read that follows depends on it.
-            this.InitLightSwitch();
+            // Creates the switch lazily; if the settings are invalid it stays null and the
+            // validation error is returned instead.
+            var initError = this.InitLightSwitch();
+            if (!string.IsNullOrEmpty(initError))
+            {
+                this.LastError = initError;
+                return initError;
+            }
+
             Logger.Info(LogSource, string.Format("Getting current status of the lights..."));
             var result = await this.m_lightSwitch.GetCurrentStatusAsync();
 
