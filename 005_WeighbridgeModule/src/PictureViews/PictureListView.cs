@@ -18,6 +18,7 @@ namespace WeighbridgeModule.PictureViews
     public partial class PictureListView : UserControl
     {
         private static readonly string LogSource = "PictureListView";
+        private static readonly Random DelayRandom = new Random();
 
         public PictureListView()
         {
@@ -90,12 +91,18 @@ namespace WeighbridgeModule.PictureViews
 
             // A new ImageList is built on every refresh, so image indexes start at zero and line
             // up with the items added below. Each list is owned by the components container.
+            ImageList oldImageList = listPictures.LargeImageList;
             ImageList imageList = new ImageList(components);
             imageList.ColorDepth = ColorDepth.Depth32Bit;
             // Thumbnails are 10 px smaller than the tile in each direction. The 120x100 tile gives
             // 110x90 images.
             imageList.ImageSize = new Size(listPictures.TileSize.Width - 10, listPictures.TileSize.Height - 10);
             listPictures.LargeImageList = imageList;
+            if (oldImageList != null)
+            {
+                components.Remove(oldImageList);
+                oldImageList.Dispose();
+            }
 
             List<Photo> brokenPhotos = new List<Photo>();
             int highlightIdx = -1;
@@ -179,8 +186,11 @@ namespace WeighbridgeModule.PictureViews
                 {
                     try
                     {
-                        Image image = Image.FromFile(localPath);
-                        imageList.Images.Add(image);
+                        using (Image fileImage = Image.FromFile(localPath))
+                        {
+                            Image image = new Bitmap(fileImage);
+                            imageList.Images.Add(image);
+                        }
                     }
                     catch (Exception)
                     {
@@ -271,7 +281,7 @@ namespace WeighbridgeModule.PictureViews
 
                 // A random 200 to 1199 ms delay spreads out the many downloads that ReloadPhotos
                 // starts at once.
-                await Task.Delay(200 + new Random().Next(1000));
+                await Task.Delay(200 + DelayRandom.Next(1000));
 
                 using (var client = new HttpClient())
                 {
@@ -280,6 +290,7 @@ namespace WeighbridgeModule.PictureViews
                     // LastError.
                     client.Timeout = new TimeSpan(0, 0, 10);
                     var response = await client.GetAsync(uri);
+                    response.EnsureSuccessStatusCode();
 
                     var filePath = GetAttachmentFilePath(ViewModel.Session.AttachmentFileFolder, photo.FileName);
                     Logger.Info(LogSource, $"Saving to '{filePath}'...");
