@@ -241,9 +241,8 @@ namespace WeighbridgeModule
             CopyFolder(DocketPdfBuilder.JasperFilesFolderName);
             CopyFolder("SoundFiles");
 
-            // The stream returned here is not disposed, so the marker file stays open until the
-            // process exits.
-            File.CreateText(copied);
+            // The stream returned here is disposed at once, so the marker file is not left open.
+            File.CreateText(copied).Dispose();
         }
 
         static bool LoadSettings()
