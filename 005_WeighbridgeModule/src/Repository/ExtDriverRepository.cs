@@ -17,12 +17,12 @@ namespace WeighbridgeModule.Repository
 
             // The driver row and its induction rows are written in one transaction, so a failure
             // leaves neither half saved.
-            SQLiteDb.Conn.RunInTransaction(() => {
+            SQLiteDb.RunInTransactionThreadSafe(() => {
                 SQLiteDb.Conn.InsertOrReplace(item);
                 // Induction rows are inserted, not replaced, so saving the same induction twice
                 // can fail on a duplicate key.
                 SQLiteDb.Conn.InsertAll(item.Inductions, true);
-            });
+            }, nameof(SaveExtDriver));
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace WeighbridgeModule.Repository
             var cmd = new SQLite.SQLiteCommand(SQLiteDb.Conn)
             {
                 CommandText = $"SELECT * FROM {nameof(ExtDriver)} WHERE " +
-                    "(Id || Company || FirstName || MidName || LastName || Mobile || Phone) LIKE ?"
+                    "(Id || IFNULL(Company, '') || IFNULL(FirstName, '') || IFNULL(MidName, '') || IFNULL(LastName, '') || IFNULL(Mobile, '')) LIKE ?"
             };
             // The term is bound as a parameter, but % and _ typed by the user still act as LIKE
             // wildcards.
