@@ -40,7 +40,7 @@ namespace WeighbridgeModule.Repository
 
         /// <summary>
         /// A missing key or a value the type converter cannot parse gives default(T); only
-        /// NotSupportedException is caught.
+        /// NotSupportedException and wrapped format errors are caught.
         /// </summary>
         public static T GetGenericInfo<T>(string key)
         {
@@ -55,6 +55,10 @@ namespace WeighbridgeModule.Repository
                 return (T)x.ConvertFromString(str);
             }
             catch (NotSupportedException)
+            {
+                return default(T);
+            }
+            catch (Exception ex) when (ex.InnerException is FormatException)
             {
                 return default(T);
             }
