@@ -88,8 +88,8 @@ namespace WeighbridgeModule.Repository {
             // update sub tickets too
             foreach (var item in wasteToUpload) {
                 var subTickets = GetSubTickets(item.TicketNumber).Where(sub =>
-                    (sub.Sync.Status == SyncStatus.LocalModified) ||
-                    (sub.Sync.Status == SyncStatus.ErrorOccured) &&
+                    ((sub.Sync.Status == SyncStatus.LocalModified) ||
+                    (sub.Sync.Status == SyncStatus.ErrorOccured)) &&
                         !(sub.Sync.IsNewlyCreated && sub.Status == TicketStatus.Void) // never been to server, so no need to do anything
                         && !sub.Sync.InProgress
                     );
@@ -351,10 +351,9 @@ namespace WeighbridgeModule.Repository {
                     if (existing != null) {
                         Logger.Info(LogSource, string.Format("Uploaded ticket has an existing record: {0}", existing));
 
-                        // Only the confirmation time is taken from the uploaded copy; the rest of
-                        // the stored ticket row is left as it is.
+                        // Only the confirmation time and sync link are taken from the uploaded copy;
+                        // the rest of the stored ticket row is left as it is.
                         existing.CompletedStatusConfirmedTimeUTC = ticket.CompletedStatusConfirmedTimeUTC;
-                        SQLiteDb.Conn.Update(existing);
 
                         var time = existing.Sync.LocalModifiedTimeUTC;
                         var serverTime = ticket.Sync.LocalModifiedTimeUTC;
@@ -369,10 +368,13 @@ namespace WeighbridgeModule.Repository {
                             Logger.Info(LogSource, string.Format(
                                 "Existing ticket's sync status is overwritten: \"{0}\" -> \"{1}\".",
                                 existing.Sync, ticket.Sync));
-                            // Writes the uploaded copy's SyncInfo but not its ticket row, so only
-                            // SyncInfoId and SyncStatus on the passed object change.
+                            // Writes the uploaded copy's SyncInfo but not its ticket row; the new
+                            // SyncInfoId and SyncStatus are copied onto the stored row.
                             SaveSyncInfo(ticket);
+                            existing.SyncInfoId = ticket.SyncInfoId;
+                            existing.SyncStatus = ticket.SyncStatus;
                         }
+                        SQLiteDb.Conn.Update(existing);
                     } else {
                         Logger.Info(LogSource, string.Format(
                             "Uploaded ticket \"{0}\" is new.", ticket.TicketNumber));
@@ -557,7 +559,7 @@ namespace WeighbridgeModule.Repository {
             foreach (var item in ticketNumberIndex) {
                 // The master must be in the same download; a master held only locally does not get
                 // its totals recalculated.
-                Ticket masterTicket = downloaded.Find(x => x.TicketNumber == item.Key);
+                Ticket masterTicket = result.Find(x => x.TicketNumber == item.Key);
                 if (masterTicket == null) {
                     Logger.Warn(LogSource, string.Format(
                         "Failed to update master ticket's ({0}) grand total charge: not found in download list.",
@@ -606,8 +608,8 @@ namespace WeighbridgeModule.Repository {
             }
 
             SQLiteDb.RunInTransactionThreadSafe(() => {
-                // Writes the master objects from the download list; a master that was kept locally
-                // above is still overwritten here with the server copy plus new totals.
+                // Writes the master objects that were actually saved; a master that was kept locally
+                // above is written as the local copy plus new totals.
                 SQLiteDb.Conn.UpdateAll(modified, true);
             }, "SaveAndMergeDownloadedTickets");
 
