@@ -24,7 +24,19 @@ namespace WeighbridgeModule
         /// </summary>
         public void InitSubViews()
         {
+            // The scale outlives this panel: the old tile's view model stops listening to it.
+            if (m_scaleView != null && m_scaleView.ViewModel != null)
+                GenLib.Utils.EventHelper.RemoveAllEventHandlersdSubscribedBySubscriber(m_scaleView.ViewModel.Scale, m_scaleView.ViewModel);
+            m_scaleView = null;
+            var oldControls = new Control[Controls.Count];
+            Controls.CopyTo(oldControls, 0);
             Controls.Clear();
+            foreach (var oldControl in oldControls)
+            {
+                var oldFont = oldControl is Label ? oldControl.Font : null;
+                oldControl.Dispose();
+                oldFont?.Dispose();
+            }
 
             if (Settings == null || ScaleSettings == null)
             {
