@@ -46,8 +46,13 @@ namespace WeighbridgeModule
             }
             set
             {
-                // The view model's events are subscribed on each set and never unsubscribed from a
+                // The view model's events are subscribed on each set, after unsubscribing from any
                 // previous view model.
+                if (_scaleViewModel != null)
+                {
+                    _scaleViewModel.StatusChanged -= ScaleViewModel_StatusChanged;
+                    _scaleViewModel.WeightUpdated -= ScaleViewModel_WeightUpdated;
+                }
                 _scaleViewModel = value;
                 _scaleViewModel.StatusChanged += ScaleViewModel_StatusChanged;
                 _scaleViewModel.WeightUpdated += ScaleViewModel_WeightUpdated;
@@ -66,7 +71,7 @@ namespace WeighbridgeModule
         {
             labScaleWeight.Text = _scaleViewModel.WeightText;
             // While the weight is in motion it takes the motion label's colour.
-            labScaleWeight.ForeColor = _scaleViewModel.WeightIsMotion ? labMotion.ForeColor : System.Drawing.Color.White;
+            labScaleWeight.ForeColor = _scaleViewModel.WeightIsMotion ? labMotion.ForeColor : (_scaleViewModel.IsSelected ? System.Drawing.Color.Orange : System.Drawing.Color.White);
             labMotion.Visible = _scaleViewModel.WeightIsMotion;
             labTruckIsOn.Visible = _scaleViewModel.Scale.WeightIsOverThreshold;
         }
