@@ -110,13 +110,13 @@ namespace WeighbridgeModule.Service.TrafficLight.MoxaIoLogik
 
 		private int GetChannelIndex(string channel)
 		{
-			// TryParse sets index to 0 on failure, so the -1 here is only a default and a bad
-			// channel comes back as 0.
+			// TryParse sets index to 0 on failure, so a bad channel is reset to -1 below.
 			int index = -1;
 			if (!int.TryParse(channel, out index))
 			{
 				Logger.Error(LogSource, string.Format(
 					"Invalid channel: \"{0}\"", channel));
+				index = -1;
 			}
 			return index;
 		}
