@@ -303,7 +303,14 @@ namespace WeighbridgeModule
                 {
                     year += 2000;
                 }
-                return new DateTime(year, month, day, 0, 0, 0, DateTimeKind.Local);  //Assume day/month order doesn't depend on locale settings...
+                try
+                {
+                    return new DateTime(year, month, day, 0, 0, 0, DateTimeKind.Local);  //Assume day/month order doesn't depend on locale settings...
+                }
+                catch (ArgumentOutOfRangeException)
+                {
+                    return null;
+                }
             }
             else
             {
@@ -373,7 +380,8 @@ namespace WeighbridgeModule
         private static void OnPlaybackStopped(object sender, StoppedEventArgs args)
         {
             Logger.Info(LogSource, string.Format("Stopped playing audio file. Error: \"{0}\".", args.Exception));
-            DisposeAudio();
+            if (sender == _audioOutputDevice)
+                DisposeAudio();
         }
 
         #endregion
