@@ -463,9 +463,11 @@ namespace WeighbridgeModule.TicketEditorViews
 			_view.Session = ViewModel.Session;
 			_view.ViewModel = ViewModel;
 
-			if (_view.ShowDialog(this) == DialogResult.OK)
+			bool accepted = _view.ShowDialog(this) == DialogResult.OK;
+			Booking bk = accepted ? _view.SelectedBooking : null;
+			_view.Dispose();
+			if (accepted)
 			{
-				Booking bk = _view.SelectedBooking;
 				ViewModel.SetBooking(bk);
 				this.SelectedBooking = bk;
 				SelectedBookingChanged?.Invoke(this, EventArgs.Empty);
