@@ -210,14 +210,16 @@ namespace WeighbridgeModule.TicketEditorViews
         /// </summary>
         private void btnEditDriver_Click(object sender, EventArgs e)
         {
-            DriverSearchForm dlg = new DriverSearchForm();
-            dlg.Session = Session;
-            dlg.ShowSkipButton = false;
-            if (dlg.ShowDialog(this) == DialogResult.OK)
+            using (DriverSearchForm dlg = new DriverSearchForm())
             {
-                Offence.Driver = dlg.SelectedDriver;
-                Offence.DriverId = dlg.SelectedDriver.Id;
-                Refresh();
+                dlg.Session = Session;
+                dlg.ShowSkipButton = false;
+                if (dlg.ShowDialog(this) == DialogResult.OK)
+                {
+                    Offence.Driver = dlg.SelectedDriver;
+                    Offence.DriverId = dlg.SelectedDriver.Id;
+                    Refresh();
+                }
             }
         }
 
@@ -289,11 +291,13 @@ namespace WeighbridgeModule.TicketEditorViews
             if (showPreview)
             {   // Show report BEFORE saving to ticket so that we don't save arbitrary report
                 Logger.Info(LogSource, "Showing print preview.");
-                PdfReviewForm pdfview = new PdfReviewForm();
-                pdfview.PdfFilename = fullFilename;
-                if (pdfview.ShowDialog(this) == DialogResult.Cancel)
+                using (PdfReviewForm pdfview = new PdfReviewForm())
                 {
-                    return false;
+                    pdfview.PdfFilename = fullFilename;
+                    if (pdfview.ShowDialog(this) == DialogResult.Cancel)
+                    {
+                        return false;
+                    }
                 }
             }
             else
