@@ -189,7 +189,7 @@ namespace WeighbridgeModule.TicketEditorViews
                 // Rows are selected by matching the Tag to the current id, which keeps the
                 // selection across reloads.
                 li.Selected = item.Id == SelectedRouteSumId;
-                li.ImageIndex = li.Selected ? 0 : -1;
+                li.StateImageIndex = li.Selected ? 0 : -1;
                 routeList.Items.Add(li);
             }
             routeList.EndUpdate();
