@@ -33,6 +33,7 @@ namespace WeighbridgeModule.TicketEditorViews
         private WeightData _total;
         private WeightData _containerTare;
         private WeightData _truckTare;
+        private bool _saving;
 
         internal TicketViewModel ViewModel { get; set; }
 
@@ -128,7 +129,7 @@ namespace WeighbridgeModule.TicketEditorViews
             _truckTare = _total - _containerTare;
             valid &= UpdateWeightLable(labelTruckTare, _truckTare);
 
-            btnSave.Enabled = valid;
+            btnSave.Enabled = valid && !_saving;
         }
 
         private void Scale_WeightUpdated(object sender, WeightUpdatedEventArgs e)
@@ -192,6 +193,7 @@ namespace WeighbridgeModule.TicketEditorViews
             labelStatus.Show();
             btnModifyContainer.Enabled = false;
             btnModifyTotal.Enabled = false;
+            _saving = true;
             btnSave.Enabled = false;
             btnCancel.Enabled = false;
 
@@ -201,7 +203,8 @@ namespace WeighbridgeModule.TicketEditorViews
             labelStatus.Hide();
             btnModifyContainer.Enabled = true;
             btnModifyTotal.Enabled = true;
-            btnSave.Enabled = true;
+            _saving = false;
+            UpdateView();
             btnCancel.Enabled = true;
 
             if (!string.IsNullOrEmpty(error))
