@@ -361,7 +361,7 @@ namespace WeighbridgeModule.TicketEditorViews
             {
               exceededLimit = (combinedExceededLimit != null);
             }
-            var maxWeightTooltip = exceededLimit ? limit.Detail : string.Empty;
+            var maxWeightTooltip = exceededLimit ? _exceededWeightLimit.Detail : string.Empty;
             _showOverWeightWarningForm = exceededLimit;
             
             // A zero max weight yields empty text, which hides the label in the lines below.
@@ -562,6 +562,7 @@ namespace WeighbridgeModule.TicketEditorViews
           {
             this.ViewModel.UseManualWeightIn(inputForm.Weight);
           }
+          inputForm.Dispose();
         }
 
         private void btnModifyWeightOut_Click(object sender, EventArgs e)
@@ -577,6 +578,7 @@ namespace WeighbridgeModule.TicketEditorViews
           {
             this.ViewModel.UseManualWeightOut(inputForm.Weight);
           }
+          inputForm.Dispose();
         }
 
         private void btnTareWeight_Click(object sender, EventArgs e)
@@ -593,6 +595,7 @@ namespace WeighbridgeModule.TicketEditorViews
           {
             _viewModel.UseTruckTareWeight(inputForm.NoContainer);
           }
+          inputForm.Dispose();
         }
 
         private void OnSelectedTrailerChanged()
