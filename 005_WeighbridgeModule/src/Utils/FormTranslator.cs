@@ -181,7 +181,7 @@ namespace WeighbridgeModule.Utils
                             {
                                 // Matches written all in lower case get the replacement as is;
                                 // otherwise its first letter is upper-cased.
-                                return (match.Value.ToLower() == match.Value) ?
+                                return (match.Value.ToLower() == match.Value || string.IsNullOrEmpty(replacement)) ?
                                         replacement : replacement.Substring(0, 1).ToUpper() + replacement.Substring(1);
                             },
                             RegexOptions.IgnoreCase);
@@ -234,7 +234,7 @@ namespace WeighbridgeModule.Utils
                 var txtBox = (TextBox)control;
                 // Editable and password text boxes are never translated, so user input is not
                 // overwritten.
-                if (txtBox.PasswordChar != ' ' || txtBox.UseSystemPasswordChar || !txtBox.ReadOnly)
+                if (txtBox.PasswordChar != '\0' || txtBox.UseSystemPasswordChar || !txtBox.ReadOnly)
                     return;
             }
             else if (control is ListView)
