@@ -535,7 +535,7 @@ namespace WeighbridgeModule.ViewModel
             else if (totalMinutes < 120) {
                 return string.Format("{0} hour {1} min ago ({2})", ts.Hours, ts.Minutes, localFormatedTime);
             }
-            else return string.Format("{0} hours {1} min ago ({2})", ts.Hours, ts.Minutes, localFormatedTime);
+            else return string.Format("{0} hours {1} min ago ({2})", (int)ts.TotalHours, ts.Minutes, localFormatedTime);
         }
 
         /// <summary>
