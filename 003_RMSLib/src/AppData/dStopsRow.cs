@@ -323,7 +323,7 @@ namespace RMSLib.AppData {
                 decimal total = 0.00m;
                 foreach (string w in list) {
                     try {
-                        total += decimal.Parse(w);
+                        total += decimal.Parse(w, System.Globalization.CultureInfo.InvariantCulture);
                     } catch (FormatException) {}
                 }
                 return new WeightData(Convert.ToSingle(total));
@@ -336,8 +336,8 @@ namespace RMSLib.AppData {
                 weight += ",";
             }
             // Appends rather than replaces: "12.5" plus 7 becomes "12.5,7". The number is written
-            // in the current culture's format.
-            weight += weightInKg;
+            // with a dot, whatever the culture, as the commas separate the entries.
+            weight += weightInKg.ToString(System.Globalization.CultureInfo.InvariantCulture);
             this[dStops.Fields.Weight] = weight;
         }
 

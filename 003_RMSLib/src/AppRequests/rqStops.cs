@@ -142,7 +142,7 @@ namespace RMSLib.AppRequests
                             binIds.Add(String.Empty);
                         }
 
-                        binWeights.Add(Convert.ToString(binItem.WeightInKg));
+                        binWeights.Add(Convert.ToString(binItem.WeightInKg, System.Globalization.CultureInfo.InvariantCulture));
                         hoppers.Add(Convert.ToString(binItem.HopperNum));
                     }
                 }

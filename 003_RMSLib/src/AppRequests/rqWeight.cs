@@ -18,7 +18,7 @@ namespace RMSLib.AppRequests
             // Net weights are sent as "Net"; every other weight type is reported as "Gross".
             ht["Type"] = weight.WeightType == WeightType.Net ? "Net" : "Gross";
             // Three decimals in kilograms, for example 1234.5 kg is sent as "1234.500".
-            ht["Weight"] = string.Format("{0:F3}", weight.AmountInKg);
+            ht["Weight"] = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:F3}", weight.AmountInKg);
             ht["WeightUom"] = "Kg";
             ht["Time"] = General.ToProgressDateTime(DateTime.UtcNow);
 
