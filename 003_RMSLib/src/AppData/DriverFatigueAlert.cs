@@ -11,11 +11,11 @@ namespace RMSLib.AppData
 
         public string GetHumanText()
         {
-            // Hours from TimeSpan drop whole days, so an offset of 1500 minutes shows "After 1h 0
-            // min" rather than 25h.
+            // Whole hours are counted past a day, so an offset of 1500 minutes shows "After 25h 0
+            // min".
             TimeSpan fromLoginSpan = new TimeSpan(0, this.TriggerTimeOffsetInMinutes, 0);
             return string.Format("After {0}h {1} min, Rest time of {2} min."
-                , fromLoginSpan.Hours, fromLoginSpan.Minutes
+                , (int)fromLoginSpan.TotalHours, fromLoginSpan.Minutes
                 , RestTimeInMinutes);
         }
 
