@@ -191,6 +191,7 @@ namespace Dalvaria.Mapping.UI
 
 			// Restore state.
 			e.Graphics.Transform = saveState;
+			saveState.Dispose();
 		}
 	}
 }
