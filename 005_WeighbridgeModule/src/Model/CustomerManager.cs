@@ -64,9 +64,8 @@ namespace WeighbridgeModule.Model
             }
             if (!string.IsNullOrEmpty(addr))
             {
-                // A null address column makes the joined string null, so that customer never
-                // matches on address.
-                condList.Add("(AddressLine1 || AddressLine2 || Suburb || City || State || PostalCode) LIKE ?");
+                // Null address parts count as empty, so a customer missing one can still match.
+                condList.Add("(IFNULL(AddressLine1, '') || IFNULL(AddressLine2, '') || IFNULL(Suburb, '') || IFNULL(City, '') || IFNULL(State, '') || IFNULL(PostalCode, '')) LIKE ?");
                 cmd.Bind($"%{addr}%");
             }
             // Only customers of this site's branch are returned when the setting is on.
