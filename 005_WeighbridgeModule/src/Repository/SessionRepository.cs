@@ -127,7 +127,7 @@ namespace WeighbridgeModule.Repository
             // Delete and insert run outside a transaction, so a failed insert leaves the table
             // empty.
             SQLiteDb.Conn.Table<Branch>().Delete(x => true);
-            SQLiteDb.Conn.InsertAll(data, true);
+            SQLiteDb.RunInTransactionThreadSafe(() => SQLiteDb.Conn.InsertAll(data, false));
         }
 
         public static List<TermsCode> GetTermsCodes()
@@ -139,7 +139,7 @@ namespace WeighbridgeModule.Repository
         {
             Logger.Info(LogSource, "Saving TermsCodes.");
             SQLiteDb.Conn.Table<TermsCode>().Delete(x => true);
-            SQLiteDb.Conn.InsertAll(data, true);
+            SQLiteDb.RunInTransactionThreadSafe(() => SQLiteDb.Conn.InsertAll(data, false));
         }
 
         private static string TicketNumberFileName

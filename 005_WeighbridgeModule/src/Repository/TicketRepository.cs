@@ -36,7 +36,7 @@ namespace WeighbridgeModule.Repository {
             }
 
             // With an empty list nothing is written.
-            SQLiteDb.Conn.UpdateAll(save, true);
+            SQLiteDb.RunInTransactionThreadSafe(() => SQLiteDb.Conn.UpdateAll(save, false));
         }
 
         private static void SaveSyncInfo(Ticket ticket) {

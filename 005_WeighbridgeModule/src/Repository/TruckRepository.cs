@@ -85,7 +85,7 @@ namespace WeighbridgeModule.Repository
         public static void SaveVehicleClass(List<VehicleClass> items)
         {
             SQLiteDb.Conn.DeleteAll<VehicleClass>();
-            SQLiteDb.Conn.InsertAll(items, true);
+            SQLiteDb.RunInTransactionThreadSafe(() => SQLiteDb.Conn.InsertAll(items, false));
         }
         public static List<VehicleClass> GetVehicleClass()
         {
