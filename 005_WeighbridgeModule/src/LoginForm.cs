@@ -211,6 +211,7 @@ namespace WeighbridgeModule {
 				Program.SaveSettings();
 				RefreshViews();
 			}
+			configEditor.Dispose();
 		}
 
 		void button1_Click(object sender, EventArgs e) {
@@ -233,7 +234,8 @@ namespace WeighbridgeModule {
 		
 		private void btnRecoverMode_Click(object sender, EventArgs e) {
 			var session = SessionManager.Instance.StartRecovery(_viewModel.User);
-			new RecoveryForm() { Session = session }.ShowDialog();
+			using (var form = new RecoveryForm() { Session = session })
+				form.ShowDialog();
 		}
 
 		private void btnDebugTest_Click(object sender, EventArgs e) {

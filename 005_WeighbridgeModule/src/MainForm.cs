@@ -227,6 +227,7 @@ namespace WeighbridgeModule
                 General.OverwriteFieldValues(configEditor.InstallationSettings, Program.InstallationSettings);
                 Program.SaveSettings();
             }
+            configEditor.Dispose();
             // The editor disconnects every device when it closes.
             Device.Instance.Settings = Program.Settings;
             ConnectDevices();

@@ -290,14 +290,16 @@ namespace WeighbridgeModule
             // and the program exits without saving or opening the database.
             if (isFirstRun)
             {
-                var fsForm = new ConfigEditor {Settings = _settings, InstallationSettings = _installationSettings};
-                if (fsForm.ShowDialog() == DialogResult.OK)
+                using (var fsForm = new ConfigEditor {Settings = _settings, InstallationSettings = _installationSettings})
                 {
-                    SaveSettings();
-                }
-                else
-                {
-                    return false;
+                    if (fsForm.ShowDialog() == DialogResult.OK)
+                    {
+                        SaveSettings();
+                    }
+                    else
+                    {
+                        return false;
+                    }
                 }
             }
 

@@ -165,6 +165,8 @@ namespace GenLib.ElvoRix
         if (Environment.PlatformWinCE)
         {
           // The cached WinCE list form is dropped here, so each WinCE prompt builds a new one.
+          if (_fWCEList != null && !_fWCEList.Visible)
+            _fWCEList.Dispose();
           _fWCEList = null;
           return WCEListForm.ShowList(psTitle, ptbCodeField, ptbDescField,
             pdt, psCodeCol, psDescCol, pbClear, pbCustom, autoSelectTimeOutInSec);

@@ -49,7 +49,8 @@ namespace GenLib.ElvoRix
       else if (Environment.Platform == Environment.PlatformEnum.WindowsCE)
       {
         // WinCE prompts always use a throwaway pad instead of the cached one.
-        return new fWCENumberPad().Prompt(psTitle, ref psText, iMaxLength, psType);
+        using (var pad = new fWCENumberPad())
+          return pad.Prompt(psTitle, ref psText, iMaxLength, psType);
       }
 
       return false;

@@ -198,8 +198,8 @@ namespace WeighbridgeModule.Config
 
             // The preview uses the newly built settings, so the camera can be tried before the
             // dialog is closed with Ok.
-            var dlg = new CameraPreviewForm() { Settings = cameraSettings };
-            dlg.ShowDialog(this);
+            using (var dlg = new CameraPreviewForm() { Settings = cameraSettings })
+                dlg.ShowDialog(this);
         }
 
         protected override void Dispose(bool disposing)

@@ -78,6 +78,7 @@ namespace WeighbridgeModule.PictureViews
 
                 UpdatePictureList(newPhotos);
             }
+            addPictureForm.Dispose();
         }
 
         //

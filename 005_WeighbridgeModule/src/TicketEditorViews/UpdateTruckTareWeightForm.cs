@@ -170,6 +170,7 @@ namespace WeighbridgeModule.TicketEditorViews
                 _total = form.Weight;
                 UpdateView();
             }
+            form.Dispose();
         }
 
         private void btnModifyContainer_Click(object sender, EventArgs e)
@@ -183,6 +184,7 @@ namespace WeighbridgeModule.TicketEditorViews
                 _containerTare = form.Weight;
                 UpdateView();
             }
+            form.Dispose();
         }
 
         private async void btnSave_Click(object sender, EventArgs e)
