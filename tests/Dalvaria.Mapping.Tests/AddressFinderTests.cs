@@ -34,10 +34,13 @@ public class AddressFinderTests
             Assert.Equal("Park Ave", finder.FindStreetNameOnly(new mvLatLongPos(-33.8530, 151.2108), out centre));
             Assert.Equal(151.2107, centre.nLong, 6);
 
-            mvAddressMatch[] async = null;
+            // The second lookup starts before the first is done; each callback gets its own.
+            mvAddressMatch[] async = null, async2 = null;
             finder.FindAsyn("50 Hill Rd Fairview", null, r => async = r);
-            Assert.True(MapSite.Pump(3000, () => async != null));
+            finder.FindAsyn("12 King St Fairview", null, r => async2 = r);
+            Assert.True(MapSite.Pump(3000, () => async != null && async2 != null));
             Assert.Equal("50 Hill", async.Single().sNumber + " " + async.Single().sStreetName);
+            Assert.Equal("12 King", async2.Single().sNumber + " " + async2.Single().sStreetName);
         }
     }
 

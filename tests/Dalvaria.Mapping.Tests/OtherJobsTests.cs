@@ -6,6 +6,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Cydelio;
 using Dalvaria.Mapping;
 using Xunit;
@@ -67,6 +68,16 @@ public class OtherJobsTests
     }
 
     [Fact]
+    public void GpsTrack_DefaultFilename_UsesTheTwentyFourHourClock()
+    {
+        var session = new GpsRecordSession();
+        // An afternoon recording; a morning one at the same clock time must not share its name.
+        typeof(GpsRecordSession).GetField("m_startTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(session, new DateTime(2026, 12, 18, 14, 15, 0));
+        typeof(GpsRecordSession).GetField("m_endTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(session, new DateTime(2026, 12, 18, 14, 40, 10));
+        Assert.Equal("2026-12-18_14_15_00~14_40_10", session.Filename);
+    }
+
+    [Fact]
     public void MapDataInfo_WrittenAndRead_AndABrokenFileReadsAsNull()
     {
         Directory.CreateDirectory(Dir);
@@ -92,6 +103,24 @@ public class OtherJobsTests
         Assert.True(values.Count >= 3, values.Count.ToString());
         Assert.Equal(30f, values.Last());
         Assert.True(values.Zip(values.Skip(1), (x, y) => y >= x).All(up => up));
+    }
+
+    [Fact]
+    public void Animation_RepeatingUntilCancelled_WaitsBetweenPasses_AndStopsOnDispose()
+    {
+        MapSite.TakeWindowsFormsContext();
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        var passStarts = new System.Collections.Generic.List<long>();
+        bool done = false;
+        var animation = new Animation(10f, 30f, 50, (s, e) => { if (e.RepeatNum > passStarts.Count) passStarts.Add(clock.ElapsedMilliseconds); });
+        animation.RepeatCount = 0;
+        animation.RepeatInterval = 300;
+        animation.Completed += (s, e) => done = true;
+        animation.Start();
+        Assert.True(MapSite.Pump(3000, () => passStarts.Count >= 3));
+        animation.Dispose();
+        Assert.True(MapSite.Pump(3000, () => done));
+        Assert.True(passStarts[2] - passStarts[1] >= 250, (passStarts[2] - passStarts[1]).ToString());
     }
 
     [Fact]
