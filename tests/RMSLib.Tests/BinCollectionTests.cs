@@ -225,6 +225,23 @@ namespace RMSLib.Tests
         }
 
         [Fact]
+        public void LiftedBinWeightIsSentWithADotUnderACommaCulture()
+        {
+            tQueue.ClearQueue(true);
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                AppRequests.rqBinLifted.Add(new AppData.BinCollecting.BinItem { JobNumber = "10457", BinID = "TAG-A", WeightInKg = 12.5f });
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+            Assert.Equal("12.5", Queued("binLifted").Single()["WeightKg"]);
+        }
+
+        [Fact]
         public void TimedOutBinsWithoutAnArmLiftAreNotRecorded()
         {
             using (var reader = new nsAlienRFID2.SimulatedAlienReader(s_readerPort, 1.5))

@@ -221,6 +221,10 @@ namespace RMSLib.Tests
             aSession.StartOdometer = "120345";
             aSession.LoginTime = new DateTime(2026, 12, 18, 6, 30, 0);
             Job("10457").RStopServiced();
+            // A tip may be saved with its net weight left empty; it adds no weight.
+            string error = "";
+            Assert.True(rqTip.Save("TIP1", "GEN,T", "", "", "", "D-1", "10457", "", "", ref error), error);
+            Assert.True(rqTip.Save("TIP1", "GEN,T", "", "", "4000", "D-2", "10458", "", "", ref error), error);
 
             string summary = AppVars.SummaryInfo();
             Assert.Contains("Scheduled Sites:   3\r\n", summary);
@@ -228,6 +232,7 @@ namespace RMSLib.Tests
             Assert.Contains("Scheduled Bins:    6\r\n", summary);
             Assert.Contains("Start Time:        06:30\r\n", summary);
             Assert.Contains("Start Odometer:    120345\r\n", summary);
+            Assert.Contains("Total Tip Visits:  2\r\nTotal Wght Tipped: 4000\r\n", summary);
             Assert.EndsWith("Total Fuel Stops:  0", summary);
             Assert.Equal(120345, AppVars.LargestOdometer(true));
         }
