@@ -130,6 +130,10 @@ namespace WeighbridgeModule.Tests
             {
                 var login = await site.LoginAsync();
                 site.LogOff(login.SessionViewModel);
+                // A cancelled download is no completion.
+                var customers = TestSite.Task(login.SessionViewModel.Session, "Customers");
+                Assert.NotEqual(DownloadStatus.Completed, customers.Status);
+                Assert.Equal(DateTime.MinValue, customers.LastCompletedTime);
                 int count = Count<Customer>();
                 Assert.InRange(count, 0, 299);
                 System.Threading.Thread.Sleep(1500);

@@ -88,6 +88,8 @@ namespace WeighbridgeModule.Tests
                 Assert.Equal(ExtDriverStatus.Normal, jane.Status);
                 Assert.Equal("I101", jane.LatestInduction.Id);
                 Assert.Equal(new[] { 2, 1, 0 }, jane.LatestInduction.OffencesByLevel.Take(3));
+                // The server search cached her: the local search finds her too.
+                Assert.Equal(new[] { 101 }, session.Drivers.Find(new ExtDriverSearchParams { FirstName = "jan" }, false).Select(d => d.Id));
                 Assert.Equal(ExtDriverStatus.Banned, session.Drivers.Find(new ExtDriverSearchParams { TruckNum = "TRK002" }).Single().Status);
                 Assert.Equal(ExtDriverStatus.NoInduction, session.Service.GetExtDriver(103).Status);
                 Assert.Equal(site.ServerUrl + "induction/form.html?App=WB&Site=400.0&DriverID=101", session.Drivers.GetInductionUrlForDriver(jane.Id));

@@ -120,6 +120,38 @@ namespace WeighbridgeModule.Tests
         }
 
         [Fact]
+        public void ARefreshKeepsALocallyChangedMasterTicketAndGivesItTheTotalsOfItsDownloadedSubTicket()
+        {
+            using (var site = new TestSite())
+            using (var window = new Window())
+            {
+                MainViewModel vm = window.Login(TestSite.User, TestSite.Password);
+                Assert.True(window.WaitFor(() => window.Find<DataGridView>("gridTickets").Rows.Count == 1));
+                window.WaitForDownloads();
+                TestSite.WaitForFirstUploadPass(vm.Session);
+                vm.Session.AutoUploadModifiedTickets = false;
+                Ticket master = vm.LoadTicketDetails("4000000000005");
+                master.PONumber = "PO-LOCAL";
+                vm.Session.SaveTicketWithoutChecking(master);
+
+                // Meanwhile the server changed the master and has a sub-ticket of it.
+                TestSite.EditJson(site.ServerFolder, "landfill.booking.json", json =>
+                {
+                    json[0]["update_timestamp"] = "today-1T11:30:00";
+                    JToken sub = json[0].DeepClone();
+                    sub["$id"] = "0.LDA400|4000000000006";
+                    sub["ticket_number"] = "4000000000006";
+                    sub["MasterTicketNumber"] = "4000000000005";
+                    sub["total_chgs"] = 50;
+                    ((JArray)json).Add(sub);
+                });
+                window.Find<Button>("btnRefresh").PerformClick();
+                Assert.True(window.WaitFor(() => TicketRepository.GetTicketWithSyncStatus("4000000000005").SubTicketsTotalChargeExcTax == 50m));
+                Assert.Equal("PO-LOCAL", TicketRepository.GetTicketWithSyncStatus("4000000000005").PONumber);
+            }
+        }
+
+        [Fact]
         public void AWrongPasswordShowsTheErrorAndLeavesTheLoginUsable()
         {
             using (new TestSite())
@@ -145,6 +177,9 @@ namespace WeighbridgeModule.Tests
                 TicketRepository.SaveTicket(vm.Session.CreateNewTicket("TRK001"));
                 vm.Session.StartUploadModifiedTickets();
                 Assert.True(window.WaitFor(() => status.Text == "Uploaded just now."), status.Text);
+                // Past a day the whole hours are counted.
+                vm.Session.LastUploadTimeUTC = DateTime.UtcNow.AddHours(-26).AddMinutes(-5);
+                Assert.StartsWith("Uploaded 26 hours 5 min ago", vm.UploadStatusText);
 
                 window.Find<Button>("btnLogOff").PerformClick();
                 Application.DoEvents();

@@ -293,6 +293,19 @@ namespace WeighbridgeModule.Tests
         }
 
         [Fact]
+        public void ATicketWhoseRouteHasAnImpossibleDateOpensWithTheDateShownAsNA()
+        {
+            TicketViewModel vm = m_vm.AddTicket("TRK001", 0, null, ScaleDirection.Inbound);
+            vm.Ticket.RouteSumId = "N1|TRK001|31/02/24|RL";
+            using (TicketEditorForm form = Show(vm))
+            {
+                ListViewItem route = Find<ListView>(form, "routeList").Items[0];
+                Assert.Equal(new[] { vm.Ticket.RouteSumId, "N/A" }, new[] { (string)route.Tag, route.SubItems[1].Text });
+            }
+            vm.Dispose();
+        }
+
+        [Fact]
         public void ASavedTicketWeighsOutLaterChargesByItsPriceAndCompletes()
         {
             string number = SaveFirstWeight("12340 kg");
