@@ -1,1289 +1,1568 @@
-/*
- * Holds every device setting in one serializable object. Category, Description, DefaultValue,
- * ReadOnly and Browsable attributes drive how a property grid shows and resets each value, and
- * Newtonsoft.Json writes the public properties plus the private fields marked JsonProperty.
- * Settings that vary by index sit in private lists and are read through GetItemOrDefault, which
- * falls back to a fixed value. Some getters clamp or derive their value from other settings, and
- * ScaleWasteTypeIndex is kept outside the object through Config. The waste-stream lookups map an
- * RFID antenna or a waste-type name to a configured stream and fall back to the first stream.
- */
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using GenLib.Periphery.Scale;
+using System.Linq;
+using System.Collections.ObjectModel;
+using System.Text.RegularExpressions;
+using System.Drawing;
+using System.Drawing.Design;
 using Newtonsoft.Json;
+using NBug;
+using NBug.Enums;
+using GenLib.Utils;
 
 namespace GenLib.Configuration
 {
     /// <summary>
-    /// This class is the configuration bundle.
-    ///
-    /// Note:
-    /// -----
-    /// 1. Use "DefaultValue" to specify the default value for an item, otherwise other (such as PropertyGrid) won't work properly.
+    /// Typed view over the device's flat key/value configuration. Each property reads its key
+    /// through Config._GetSetting and writes it back as a string through Config._SetSetting, so the
+    /// stored form of every value is its ToString() text. The attributes drive how the editable
+    /// settings grid shows each item: Category groups it, Browsable(false) hides it, ReadOnly
+    /// blocks editing, and TypeConverter supplies the value list.
     /// </summary>
-    [Serializable]
-    public class ConfigBundleV2
+    public class ConfigBundle
     {
+        #region Properties
+
         /// <summary>
-        /// DefaultValue attributes never assign anything, so a new instance holds 0, false or null
-        /// except where this constructor or an initializer sets a value. Creating the lists here
-        /// means ChangeLogs, the sensor lists and WasteStreams start empty rather than null, so
-        /// AppendLog and the waste-stream lookups can run on a new instance.
+        /// The colour properties are read-only. Each stored value is 6-digit hex text converted by
+        /// HexColor, and the getter's literal is used when the key is absent.
         /// </summary>
-        public ConfigBundleV2()
+        [Category("Appearance")]
+        [Description("Panel background color.")]
+        [Browsable(false)]
+        [Obsolete]
+        [ConfigItemName("Clr_PanelBG")]
+        public Color ClrPanelBG { get { return Utils.General.HexColor(Config._GetSetting("Clr_PanelBG", "FFFF00")); } }
+
+        [Category("Appearance")]
+        [Description("Completed job color.")]
+        [Browsable(false)]
+        [Obsolete]
+        [ConfigItemName("Clr_JobCompleted")]
+        public Color ClrJobCompleted { get { return Utils.General.HexColor(Config._GetSetting("Clr_JobCompleted", "94EF94")); } }
+
+        [Category("Appearance")]
+        [Description("Dispatched (ring-in) job color.")]
+        [Browsable(false)]
+        [Obsolete]
+        [ConfigItemName("Clr_JobDispatched")]
+        public Color ClrJobDispatched { get {return Utils.General.HexColor(Config._GetSetting("Clr_JobDispatched", "E7FFFF")); } }
+
+        [Category("Appearance")]
+        [Description("")]
+        [Browsable(false)]
+        [Obsolete]
+        [ConfigItemName("Clr_JobEven")]
+        public Color ClrJobEven { get { return Utils.General.HexColor(Config._GetSetting("Clr_JobEven", "FFFF00")); } }
+
+        [Category("Appearance")]
+        [Description("Failed job background color.")]
+        [Browsable(false)]
+        [Obsolete]
+        [ConfigItemName("Clr_JobFailed")]
+        public Color ClrJobFailed { get { return Utils.General.HexColor(Config._GetSetting("Clr_JobFailed", "FFA27B")); } }
+
+        [Category("Appearance")]
+        [Description("")]
+        [Obsolete]
+        [ConfigItemName("Clr_JobOdd")]
+        [Browsable(false)]
+        public Color ClrJobOdd { get { return Utils.General.HexColor(Config._GetSetting("Clr_JobOdd", "FFFFFF")); } }
+
+        [Category("Appearance")]
+        [Description("Job priority color")]
+        [Browsable(false)]
+        [Obsolete]
+        [ConfigItemName("Clr_JobPriority")]
+        public Color ClrJobPriority { get { return Utils.General.HexColor(Config._GetSetting("Clr_JobPriority", "FF9900")); } }
+
+        [Category("CrashReport")]
+        [DefaultValue(typeof(FatalErrorAction), "RestartProgram")]
+        public FatalErrorAction FatalErrorAction
         {
-            ConfigVersion = string.Empty;
-            ChangeLogs = new List<string>();
-            HopperSwitchSensors = new List<ArmLiftSensorSetting>();
-            ArmLiftSensors = new List<ArmLiftSensorSetting>();
-            WasteStreams = new List<WasteStream>();
+            get
+            {
+                FatalErrorAction result;
+                // An empty or unknown value fails TryParse and falls back to RestartProgram.
+                // Enum.TryParse also accepts numeric text, and its name match is case-sensitive.
+                if (!Enum.TryParse(Config._GetSetting("FatalErrorAction", string.Empty), out result))
+                {
+                    result = FatalErrorAction.RestartProgram;
+                }
+                return result;
+            }
+            set
+            {
+                // Saved as the enum name, then logged so the change shows in the device log.
+                Config._SetSetting("FatalErrorAction", value.ToString());
+                Log.Add(string.Format("FatalErrorAction={0}", value), "ConfigBundle");
+            }
         }
 
-        #region Log file related
-
-        /// <summary>
-        /// Has no setter, so the list created in the constructor is the only one for the object's
-        /// life. Callers add to it through AppendLog and never replace it.
-        /// </summary>
-        [Category("Debug"), Description("Change logs of this config file")]
-        public List<string> ChangeLogs { get; }
-
-        /// <summary>
-        /// Each entry is the local time in the "s" pattern (yyyy-MM-ddTHH:mm:ss), then a tab and a
-        /// space, then the message. Entries are appended in call order and nothing here trims the
-        /// list, so it grows with every call.
-        /// </summary>
-        public void AppendLog(string msg)
+        [Category("CrashReport")]
+        [DefaultValue(typeof(MiniDumpType), "Tiny"), Description("What type of Mini Dump file should be generated in case of fatal error.")]
+        public MiniDumpType FatalErrorMiniDump
         {
-            ChangeLogs.Add($"{DateTime.Now.ToString("s")}\t {msg}");
+            get
+            {
+                MiniDumpType type;
+                // An empty or unrecognised stored value fails TryParse and becomes Tiny before the
+                // Full check below runs.
+                if (!Enum.TryParse(Config._GetSetting("FatalErrorMiniDump", string.Empty), out type))
+                {
+                    type = MiniDumpType.Tiny;
+                }
+                // Reading this property can write to the configuration. A stored "Full" is
+                // accepted only while FatalErrorMiniDumpFullEnabled is true. Otherwise it is
+                // downgraded to Tiny and saved back through the setter, which also logs the
+                // change. Turning the flag off therefore resets the stored value the next time it
+                // is read.
+                if (type == MiniDumpType.Full && !this.FatalErrorMiniDumpFullEnabled)
+                {
+                    type = MiniDumpType.Tiny;
+                    this.FatalErrorMiniDump = type;
+                }
+                return type;
+            }
+            set
+            {
+                Config._SetSetting("FatalErrorMiniDump", value.ToString());
+                Log.Add(string.Format("FatalErrorMiniDump={0}", value), "ConfigBundle");
+            }
         }
 
-        #endregion Log file related
-
-        #region CrashReport category
-
-        /// <summary>
-        /// The property grid shows this as default only while it equals RestartProgram. Because the
-        /// enum declares RestartProgram = 0, a new instance already starts with that value.
-        /// </summary>
         [Category("CrashReport")]
-        [DefaultValue(FatalErrorAction.RestartProgram)]
-        public FatalErrorAction FatalErrorAction { get; set; }
+        [ConfigItemName("FatalErrorMiniDumpFullEnabled")]
+        [DefaultValue(false)]
+        [Description("Whether to allow using \"Full\" Mini Dump.")]
+        public bool FatalErrorMiniDumpFullEnabled
+        {
+            get
+            {
+                return Config._GetSetting("FatalErrorMiniDumpFullEnabled", false);
+            }
+            set
+            {
+                Config._SetSetting("FatalErrorMiniDumpFullEnabled", value.ToString());
+            }
+        }
 
         [Category("CrashReport")]
-        [DefaultValue(NBug.Enums.MiniDumpType.Tiny)]
-        public NBug.Enums.MiniDumpType FatalErrorMiniDump { get; set; }
-
-        [Category("CrashReport")]
-        [Description("How many seconds shall we wait (maximum) before rebooting the device when fatal error occures. Device will reboot immediately after mini dump file is generated.")]
+        [ConfigItemName("FatalErrorRebootMaxDelay")]
         [DefaultValue(30)]
-        public int FatalErrorRebootMaxDelay { get; set; }
+        [Description("How many seconds shall we wait (maximum) before rebooting the device when fatal error occures. Device will reboot immediately after mini dump file is generated.")]
+        public int FatalErrorRebootMaxDelay
+        {
+            get
+            {
+                return Config._GetSetting("FatalErrorRebootMaxDelay", 30);
+            }
+            set
+            {
+                Config._SetSetting("FatalErrorRebootMaxDelay", value.ToString());
+            }
+        }
 
-        /// <summary>
-        /// Read together with CrashReportDestinations, which holds the target used when submission
-        /// is on.
-        /// </summary>
         [Category("CrashReport")]
-        [Description("Whether to submit crash report.")]
         [ConfigItemName("CrashReportSubmissionEnabled")]
         [DefaultValue(true)]
-        public bool CrashReportSubmissionEnabled { get; set; }
+        [Description("Whether to submit crash report.")]
+        public bool CrashReportSubmissionEnabled
+        {
+            get
+            {
+                return Config._GetSetting("CrashReportSubmissionEnabled", true);
+            }
+            set
+            {
+                Config._SetSetting("CrashReportSubmissionEnabled", value.ToString());
+            }
+        }
 
         [Category("CrashReport")]
-        [Description("Crash report destinations.")]
         [ConfigItemName("CrashReportDestinations")]
         [DefaultValue("https://bugreport.example/api")]
-        public string CrashReportDestinations { get; set; }
+        [Description("Crash report destinations.")]
+        public string CrashReportDestinations
+        {
+            get
+            {
+                return Config._GetSetting("CrashReportDestinations", "https://bugreport.example/api");
+            }
+            set
+            {
+                Config._SetSetting("CrashReportDestinations", value.ToString());
+            }
+        }
 
-
-        /// <summary>
-        /// Expressed in seconds, with a default check every 10 seconds. Pairs with
-        /// MemoryUsageAlertThreshold, which is given in megabytes.
-        /// </summary>
         [Category("CrashReport")]
-        [Description("The internval in seconds between process monitor check up.")]
         [ConfigItemName("ProcessMonitorInterval")]
         [DefaultValue(10)]
-        public int ProcessMonitorInterval { get; set; }
+        [Description("The internval in seconds between process monitor check up.")]
+        public int ProcessMonitorInterval
+        {
+            get
+            {
+                return Config._GetSetting("ProcessMonitorInterval", 10);
+            }
+            set
+            {
+                int piInterval = value;
+                // The interval is never saved below 1 second. Values of 0 or less are stored as 1.
+                // The getter does not re-check values written by other means.
+                if (piInterval < 1) piInterval = 1;
+                Config._SetSetting("ProcessMonitorInterval", piInterval.ToString());
+            }
+        }
 
         [Category("CrashReport")]
-        [Description("When process memory usage exceeds this amount (in MB), it will trigger an alert / reboot.")]
         [ConfigItemName("MemoryUsageAlertThreshold")]
         [DefaultValue(800)]
-        public int MemoryUsageAlertThreshold { get; set; }
-
-        #endregion CrashReport category
-
-        #region Defaults category
+        [Description("When process memory usage exceeds this amount (in MB), it will trigger an alert / reboot.")]
+        public int MemoryUsageAlertThreshold
+        {
+            get
+            {
+                return Config._GetSetting("MemoryUsageAlertThreshold", 800);
+            }
+            set
+            {
+                int piInterval = value;
+                // The threshold is never saved below 500 MB. A value of 300 is stored as 500. The
+                // getter returns whatever is stored.
+                if (piInterval < 500) piInterval = 500;
+                Config._SetSetting("MemoryUsageAlertThreshold", piInterval.ToString());
+            }
+        }
 
         [Category("Debug")]
         [DefaultValue(false)]
-        public bool Debug { get; set; }
-
-        [Category("Debug")]
-        [DefaultValue(false)]
-        public bool DebugVerboseLog { get; set; }
+        public bool Debug
+        {
+            get { return Config._GetSetting("Debug", false); }
+            set
+            {
+                Config._SetSetting("Debug", value.ToString());
+                Log.Add(string.Format("Debug={0}", value), "ConfigBundle");
+            }
+        }
 
         [Category("Debug")]
         [DefaultValue(false)]
         [Description("Whether to log First Chance Exceptions.")]
-        public bool LogFirstChanceExceptions { get; set; }
+        public bool LogFirstChanceExceptions
+        {
+            get { return Config._GetSetting("LogFirstChanceExceptions", false); }
+            set
+            {
+                Config._SetSetting("LogFirstChanceExceptions", value.ToString());
+                Log.Add(string.Format("LogFirstChanceExceptions={0}", value), "ConfigBundle");
+            }
+        }
 
-        /// <summary>
-        /// The stored key differs from the property name, so text that searches for the key must
-        /// use the attribute's value and not "ExitCode".
-        /// </summary>
         [Category("Debug")]
+        [ConfigItemName("Exit_Code"), DefaultValue(true)]
         [Description("Whether to ask for exit code when trying to quit the program.")]
-        [ConfigItemName("Exit_Code")]
-        [DefaultValue(true)]
-        public bool ExitCode { get; set; }
+        public bool ExitCode
+        {
+            get { return Config._GetSetting("Exit_Code", true); }
+            set
+            {
+                Config._SetSetting("Exit_Code", value.ToString());
+            }
+        }
 
-        /// <summary>
-        /// The constructor sets this to string.Empty to match the DefaultValue, so a new instance
-        /// shows as unmodified in the grid.
-        /// </summary>
         [Category("Debug")]
         [ConfigItemName("Config_Version")]
-        [DefaultValue("")]
-        public string ConfigVersion { get; set; }
+        public string ConfigVersion
+        {
+            get { return Config._GetSetting("Config_Version"); }
+            set { Config._SetSetting("Config_Version", value); }
+        }
 
-        /// <summary>
-        /// Works with WatchDogTimeout, whose default is 60 seconds.
-        /// </summary>
-        [Category("Debug")]
+        [Category("Debug"), ConfigItemName("WatchDogEnabled"), DefaultValue(true)]
         [Description("Whether to enable Watch Dog on device (will reboot on program hangs).")]
-        [ConfigItemName("WatchDogEnabled")]
-        [DefaultValue(true)]
-        public bool WatchDogEnabled { get; set; }
+        public bool WatchDogEnabled
+        {
+            get { return Config._GetSetting("WatchDogEnabled", true); }
+            set { Config._SetSetting("WatchDogEnabled", value.ToString()); }
+        }
 
-        [Category("Debug")]
+        [Category("Debug"), ConfigItemName("WatchDogTimeout"), DefaultValue(60)]
         [Description("How many seconds before the Watch Dog reboot device.")]
-        [ConfigItemName("WatchDogTimeout")]
-        [DefaultValue(60)]
-        public int WatchDogTimeout { get; set; }
+        public int WatchDogTimeout
+        {
+            get { return Config._GetSetting("WatchDogTimeout", 60); }
+            set { Config._SetSetting("WatchDogTimeout", value.ToString()); }
+        }
 
-        #endregion Defaults category
-
-        #region Server category
-
-        /// <summary>
-        /// ReadOnly(true) lets the grid show the value but not edit it there. The setter stays
-        /// public, so code and deserialization can still change it.
-        /// </summary>
         [Category("Server")]
+        [ConfigItemName("Queue_Interval"), ReadOnly(true)]
         [DefaultValue(60)]
         [Description("(Config on server) The time interval (in seconds) between each contact with the server.")]
-        [ReadOnly(true)]
-        [ConfigItemName("Queue_Interval")]
-        public int QueueInterval { get; set; }
+        public int QueueInterval
+        {
+            get { return Config._GetSetting("Queue_Interval", 60); }
+            set { Config._SetSetting("Queue_Interval", value.ToString()); }
+        }
 
-        /// <summary>
-        /// Browsable(false) hides this from the property grid. It can still be set in code or from
-        /// JSON.
-        /// </summary>
         [Category("Server")]
+        [ConfigItemName("Queue_MaxTries")]
         [DefaultValue(1)]
         [Description("")]
         [Browsable(false)]
-        [ConfigItemName("Queue_MaxTries")]
-        public int QueueMaxTries { get; set; }
+        public int QueueMaxTries { get { return Config._GetSetting("Queue_MaxTries", 1); } }
 
-        /// <summary>
-        /// Returns list[index] when the list has an entry at that position and defaultValue when
-        /// the list is null or too short. For list [30, 40], index 1 gives 40 and index 2 gives the
-        /// default. A negative index passes the count test and makes the list indexer throw
-        /// ArgumentOutOfRangeException.
-        /// </summary>
-        private T GetItemOrDefault<T>(List<T> list, int index, T defaultValue)
-        {
-            if (list == null || list.Count <= index)
-            {
-                return defaultValue;
-            }
-
-            return list[index];
-        }
-
-        /// <summary>
-        /// The attributes only describe the grid entry; the value comes from the private list
-        /// below.
-        /// </summary>
         [Category("Server")]
+        [DefaultValue(20)]
         [Description("")]
         [Browsable(false)]
-        public int GetQueueSendMax(int piNum)
+        public int QueueSendMax(int piNum)
         {
-            // Looks up by piNum and falls back to 20. With an empty list, every piNum returns 20.
-            return GetItemOrDefault(_queueSendMax, piNum, 20);
+            // A per-queue key is formed by appending the number. For example, piNum 2 reads
+            // "Queue_SendMax2", with 20 when that key is absent.
+            return Config._GetSetting("Queue_SendMax" + piNum.ToString(), 20);
         }
-
-        /// <summary>
-        /// Private, but JsonProperty makes Newtonsoft.Json read and write it under the key
-        /// "QueueSendMax". The initializer keeps it non-null for a new instance.
-        /// </summary>
-        [JsonProperty("QueueSendMax")]
-        List<int> _queueSendMax = new List<int>();
 
         [Category("Server")]
         [DefaultValue(25)]
         [Description("The time out threshold (in seconds) while contacting the server.")]
         [Browsable(false)]
-        public int GetQueueTimeout(int piNum)
+        public int QueueTimeout(int piNum)
         {
-            // Falls back to 25 seconds whenever _queueTimeout has no entry at piNum.
-            return GetItemOrDefault(_queueTimeout, piNum, 25);
+            // Per-queue key, for example "Queue_Timeout2". Defaults to 25 seconds.
+            return Config._GetSetting("Queue_Timeout" + piNum.ToString(), 25);
         }
-
-        /// <summary>
-        /// Saved under the key "QueueTimeout". Entry i belongs to piNum i.
-        /// </summary>
-        [JsonProperty("QueueTimeout")]
-        List<int> _queueTimeout = new List<int>();
 
         [Browsable(false)]
         public string getActionSettings(int piNum)
         {
-            // Falls back to string.Empty, never null, when no entry exists at piNum.
-            return GetItemOrDefault(_actionSettings, piNum, string.Empty);
+            // Per-action key, for example "Action_3". Defaults to empty text.
+            return Config._GetSetting("Action_" + piNum.ToString(), "");
         }
 
-        /// <summary>
-        /// Saved under the key "ActionSettings", indexed the same way as the other per-piNum lists.
-        /// </summary>
-        [JsonProperty("ActionSettings")]
-        List<string> _actionSettings = new List<string>();
-
-        /// <summary>
-        /// An expression-bodied getter with no backing field, so it always returns 2 × 60 = 120
-        /// seconds and cannot be changed from the grid or from JSON.
-        /// </summary>
         [Category("Server")]
+        [ConfigItemName("Queue_SyncTimeout")]
         [DefaultValue(25)]
         [Description("The time out threshold (in seconds) while making synchronise call to server.")]
         [Browsable(false)]
-        public int QueueSyncTimeout => (60 * 2);
+        public int QueueSyncTimeout
+        {
+            get
+            {
+                // Always returns 120, whatever is stored under Queue_SyncTimeout.
+                return 120;
+            }
+        }
 
-        /// <summary>
-        /// ServerUrlConverter controls how the grid converts and offers values for this string.
-        /// QueueUrl below uses the same converter.
-        /// </summary>
         [Category("Server")]
-        [DefaultValue("https://mdt-server.example/scripts/cgiip.exe/WService=wsRMS/MDT/WEB/qmgr.p")]
+        [ConfigItemName("Queue_SyncUrl")]
+        [DefaultValue("http://www2.server.example/scripts/cgiip.exe/WService=wsRMS/MDT/WEB/qmgr.p")]
         [Description("Server URL for synchronised calls.")]
         [TypeConverter(typeof(ServerUrlConverter))]
-        [ConfigItemName("Queue_SyncUrl")]
-        public string QueueSyncUrl { get; set; }
+        public string QueueSyncUrl
+        {
+            get { return Config._GetSetting("Queue_SyncUrl"); }
+            set
+            {
+                // An empty URL is rejected before anything is written. The getter has no fallback,
+                // so an unset key returns whatever _GetSetting gives for a missing item.
+                if (string.IsNullOrEmpty(value)) { throw new ArgumentNullException("QueueSyncUrl cannot be empty."); }
+                Config._SetSetting("Queue_SyncUrl", value);
+            }
+        }
 
         [Category("Server")]
-        [DefaultValue("https://mdt-server.example/scripts/cgiip.exe/WService=wsRMS/MDT/WEB/qmgr.p")]
+        [ConfigItemName("Queue_Url")]
+        [DefaultValue("http://www2.server.example/scripts/cgiip.exe/WService=wsRMS/MDT/WEB/qmgr.p")]
         [Description("Server URL.")]
         [TypeConverter(typeof(ServerUrlConverter))]
-        [ConfigItemName("Queue_Url")]
-        public string QueueUrl { get; set; }
+        public string QueueUrl
+        {
+            get { return Config._GetSetting("Queue_Url"); }
+            set
+            {
+                // Same empty-value rejection as QueueSyncUrl.
+                if (string.IsNullOrEmpty(value)) { throw new ArgumentNullException("QueueUrl cannot be empty."); }
+                Config._SetSetting("Queue_Url", value);
+            }
+        }
 
-        #endregion Server category
+        [Obsolete]
+        [ConfigItemName("Ras_Name")]
+        [Browsable(false)]
+        public string RasName { get { return Config._GetSetting("Ras_Name"); } }
 
-        #region Login category
-
-        /// <summary>
-        /// An empty category string puts this group under a blank heading in the grid, apart from
-        /// the named categories.
-        /// </summary>
         [Category("")]
-        [DefaultValue(true)]
-        [Description("Whether to show \"Resume\" button on Login page.")]
         [ConfigItemName("Resume")]
-        public bool Resume { get; set; }
+        [DefaultValue(false)]
+        [Description("Whether to show \"Resume\" button on Login page.")]
+        public bool Resume
+        {
+            get { return Config._GetSetting("Resume", false); }
+            set { Config._SetSetting("Resume", value.ToString()); }
+        }
 
-        /// <summary>
-        /// The property name ends in InSec, while the stored key does not.
-        /// </summary>
         [Category("")]
+        [ConfigItemName("AutoResumeTimeout")]
         [DefaultValue(30)]
         [Description("The time out (in seconds) when automatically resume previous session after reboot.")]
-        [ConfigItemName("AutoResumeTimeout")]
-        public int AutoResumeTimeoutInSec { get; set; }
+        public int AutoResumeTimeoutInSec
+        {
+            get { return Config._GetSetting("AutoResumeTimeout", 30); }
+            set { Config._SetSetting("AutoResumeTimeout", value.ToString()); }
+        }
 
-        [Browsable(false)]
-        [ConfigItemName("Restart_Code")]
         [Obsolete]
-        public bool RestartCode { get; set; }
+        [ConfigItemName("Restart_Code")]
+        [Browsable(false)]
+        public bool RestartCode { get { return Config._GetSetting("Restart_Code", false); } }
 
         [Category("")]
         [ConfigItemName("Site_Name")]
-        [DefaultValue("")]
-        public string SiteName { get; set; }
+        public string SiteName { get { return Config._GetSetting("Site_Name"); } }
 
-        /// <summary>
-        /// Has no attributes besides Browsable(false), so it is kept only through JSON and code.
-        /// </summary>
+        [Obsolete]
+        [ConfigItemName("Signature")]
         [Browsable(false)]
-        public bool UpdateFuel { get; set; }
+        public bool Signature { get { return Config._GetSetting("Signature", false); } set { Config._SetSetting("Signature", value.ToString()); } }
+
+        [Browsable(false)]
+        [ConfigItemName("Update_Fuel")]
+        public bool UpdateFuel { get { return Config._GetSetting("Update_Fuel", false); } }
 
         [Browsable(false)]
         [ConfigItemName("Update_Tip")]
-        public bool UpdateTip { get; set; }
+        public bool UpdateTip { get { return Config._GetSetting("Update_Tip", false); } }
 
-        /// <summary>
-        /// Has no Category attribute, so the property grid lists it in its default "Misc" group,
-        /// and it carries no ConfigItemName.
-        /// </summary>
-        [DefaultValue(10)]
-        public int Correction_Thread_Period { get; set; }
+        public int Correction_Thread_Period { get { return Config._GetSetting("Correction_Thread_Period", 0); } }
 
-        /// <summary>
-        /// Listed under "Server" in the grid even though it sits in the login region of the class.
-        /// </summary>
         [Category("Server")]
-        [Description("The maximum time (in minutes) allowing to reset a job after it's failed or completed.")]
         [ConfigItemName("ModMin")]
-        [DefaultValue(1)]
-        public int ModMin { get; set; }
-
-        #endregion Login category
-
-        #region Arm-lift category
+        [Description("The maximum time (in minutes) allowing to reset a job after it's failed or completed.")]
+        public int ModMin
+        {
+            get { return Config._GetSetting("ModMin", 1); }
+            set { Config._SetSetting("ModMin", value.ToString()); }
+        }
 
         [Browsable(false)]
         [Obsolete]
-        public bool WebInterface { get; set; }
+        public bool WebInterface
+        {
+            get { return Config._GetSetting("Web_Interface", false); }
+        }
+
+        [Browsable(false)]
+        [Obsolete]
+        [ConfigItemName("RFID_Heart_Beat_Port")]
+        public int RFIDHeartBeatPort { get { return Config._GetSetting("RFID_Heart_Beat_Port", 3988); } }
+
+        [Browsable(false)]
+        [Obsolete]
+        [ConfigItemName("Read_RFIDs")]
+        public bool ReadRFIDs { get { return Config._GetSetting("Read_RFIDs", false) == true; } }
 
         [Category("Arm-lift")]
+        [ConfigItemName("Lift_Complete_Threshold")]
         [DefaultValue(60)]
         [Description("")]
-        [ConfigItemName("Lift_Complete_Threshold")]
-        public int LiftCompleteThreshold { get; set; }
+        public int LiftCompleteThreshold { get { return Config._GetSetting("Lift_Complete_Threshold", 60); } set { Config._SetSetting("Lift_Complete_Threshold", value.ToString()); } }
 
         [Category("Arm-lift")]
-        [DefaultValue(false)]
-        [Description("")]
         [ConfigItemName("Side_Of_Street_Confirmation")]
-        public bool SideOfStreetConfirmation { get; set; }
-
-        /// <summary>
-        /// Unlike most flags here, the initializer makes the real starting value match
-        /// DefaultValue(true), so a new instance completes on the first lift.
-        /// </summary>
-        [Category("Arm-lift")]
-        [DefaultValue(true)]
-        [Description("Complete the job when the first bin is lifted. Subsequent bin lifts will be sent back via 'binLifted' messages.")]
-        [ConfigItemName("Finish_Job_On_First_Lift")]
-        public bool CompleteJobOnFirstLift { get; set; } = true;
-
-        [Category("Arm-lift")]
         [DefaultValue(false)]
         [Description("")]
+        public bool SideOfStreetConfirmation { get { return Config._GetSetting("Side_Of_Street_Confirmation", false); } set { Config._SetSetting("Side_Of_Street_Confirmation", value.ToString()); } }
+
+        [Category("Arm-lift")]
         [ConfigItemName("Arm_Lift_Sensor_Enabled")]
-        public bool ArmLiftSensorEnabled { get; set; }
-
-        [Category("Arm-lift")]
         [DefaultValue(false)]
         [Description("")]
-        [ConfigItemName("Arm_Lift_Debug_Mode")]
-        public bool ArmLiftDebugMode { get; set; }
+        public bool ArmLiftSensorEnabled { get { return Config._GetSetting("Arm_Lift_Sensor_Enabled", false); } set { Config._SetSetting("Arm_Lift_Sensor_Enabled", value.ToString()); } }
 
-        /// <summary>
-        /// Stored as a string, so a consumer must parse "0" or any other value itself.
-        /// </summary>
         [Category("Arm-lift")]
+        [ConfigItemName("Arm_Lift_Debug_Mode"), DefaultValue(false)]
+        [Description("")]
+        public bool ArmLiftDebugMode { get { return Config._GetSetting("Arm_Lift_Debug_Mode", false); } set { Config._SetSetting("Arm_Lift_Debug_Mode", value.ToString()); } }
+
+        [Category("Arm-lift")]
+        [ConfigItemName("Arm_Lift_Search_Method")]
         [DefaultValue("0")]
         [Description("")]
         [Browsable(false)]
-        [ConfigItemName("Arm_Lift_Search_Method")]
-        public string ArmLiftSearchMethod { get; set; }
+        public string ArmLiftSearchMethod { get { return Config._GetSetting("Arm_Lift_Search_Method", "0"); } set { Config._SetSetting("Arm_Lift_Search_Method", value.ToString()); } }
 
         [Category("Arm-lift")]
-        [DefaultValue(false)]
-        [Description("")]
-        [ConfigItemName("Serial_Arm_Lift_Sensor_Trace")]
-        public bool ArmliftSensorTrace { get; set; }
-
-        /// <summary>
-        /// Created empty by the constructor. It holds the same setting type as HopperSwitchSensors.
-        /// </summary>
-        [Category("Arm-lift")]
-        public List<ArmLiftSensorSetting> ArmLiftSensors { get; set; }
-
-        #endregion Arm-lift category
-
-        #region ImageCapture category
-
-        /// <summary>
-        /// Computed on each read from ImageCaptureEnabled and ImageUploadURL; it has no setter and
-        /// stores nothing. It is true only when capture is on and Utils.General.IsValidUrl accepts
-        /// the upload URL.
-        /// </summary>
-        public bool ImageCaptureIsValid
-        {
-            get
-            {
-                // && stops early, so the URL is checked only when capture is enabled.
-                return ImageCaptureEnabled &&
-                    Utils.General.IsValidUrl(ImageUploadURL);
-            }
-        }
-
-        [Category("Image Capture")]
-        [DefaultValue(false)]
-        [ConfigItemName("ImageUpload_ToAzure")]
-        public bool ImageUploadToAzure { get; set; }
-
-        /// <summary>
-        /// The grid converts and offers values for this string through ImageUploadUrlConverter.
-        /// </summary>
-        [Category("Image Capture")]
-        [DefaultValue("https://mdt-server.example/scripts/cgiip.exe/WService=wsRMS/MDT/WEB/imgr.p")]
-        [TypeConverter(typeof(ImageUploadUrlConverter))]
-        [ConfigItemName("ImageUpload_URL")]
-        public string ImageUploadURL { get; set; }
-
-        [Category("Image Capture")]
+        [ConfigItemName("Arm_Lift_Sensor_Type")]
         [DefaultValue("")]
+        [Description("")]
+        [TypeConverter(typeof(ArmLiftSensorTypeConverter))]
+        public string ArmLiftSensorType { get { return Config._GetSetting("Arm_Lift_Sensor_Type"); } set { Config._SetSetting("Arm_Lift_Sensor_Type", value.ToString()); } }
+
+        [Category("Arm-lift")]
+        [ConfigItemName("Serial_Arm_Lift_Sensor_Port")]
+        [DefaultValue("COM1")]
+        [Description("")]
+        public string SerialArmLiftSensorPort { get { return Config._GetSetting("Serial_Arm_Lift_Sensor_Port", "COM1"); } set { Config._SetSetting("Serial_Arm_Lift_Sensor_Port", value.ToString()); } }
+
+        [Category("Arm-lift")]
+        [ConfigItemName("Serial_Arm_Lift_Sensor_Baud_Rate")]
+        [DefaultValue(9600)]
+        [Description("")]
+        public int SerialArmLiftSensorBaudRate { get { return Config._GetSetting("Serial_Arm_Lift_Sensor_Baud_Rate", 9600); } set { Config._SetSetting("Serial_Arm_Lift_Sensor_Baud_Rate", value.ToString()); } }
+
+        [Category("Arm-lift")]
+        [ConfigItemName("Serial_Arm_Lift_Sensor_Trace"), DefaultValue(false)]
+        [Description("")]
+        public bool ArmliftSensorTrace { get { return Config._GetSetting("Serial_Arm_Lift_Sensor_Trace", false); } set { Config._SetSetting("Serial_Arm_Lift_Sensor_Trace", value.ToString()); } }
+
+        [Category("Image Capture")]
+        [ConfigItemName("ImageUpload_URL")]
+        [DefaultValue("http://www2.server.example/scripts/cgiip.exe/WService=wsRMS/MDT/WEB/imgr.p")]
+        [TypeConverter(typeof(ImageUploadUrlConverter))]
+        public string ImageUploadURL { get { return Config._GetSetting("ImageUpload_URL", ""); } set { Config._SetSetting("ImageUpload_URL", value.ToString()); } }
+
+        [Category("Image Capture")]
         [ConfigItemName("ImageDownload_URL")]
-        public string ImageDownloadURL { get; set; }
+        [DefaultValue("")]
+        public string ImageDownloadURL { get { return Config._GetSetting("ImageDownload_URL", ""); } set { Config._SetSetting("ImageDownload_URL", value.ToString()); } }
 
         [Category("Image Capture")]
-        [DefaultValue(60)]
         [ConfigItemName("Image_Timeout")]
-        public int ImageTimeout { get; set; }
+        [DefaultValue(60)]
+        public int ImageTimeout { get { return Config._GetSetting("Image_Timeout", 60); } set { Config._SetSetting("Image_Timeout", value.ToString()); } }
 
         [Category("Image Capture")]
-        [DefaultValue(3)]
-        [ConfigItemName("Image_MaxTries")]
-        public int ImageMaxTries { get; set; }
+        [ConfigItemName("Image_MaxTries"), DefaultValue(3)]
+        public int ImageMaxTries { get { return Config._GetSetting("Image_MaxTries", 3); } set { Config._SetSetting("Image_MaxTries", value.ToString()); } }
 
-        /// <summary>
-        /// ImageCaptureIsValid reads this flag, so turning it off makes that property false
-        /// whatever the URL holds.
-        /// </summary>
+
         [Category("Image Capture")]
+        [ConfigItemName("ImageCapture_Enabled")]
         [DefaultValue(false)]
         [Description("Is image capture feature enabled.")]
-        [ConfigItemName("ImageCapture_Enabled")]
-        public bool ImageCaptureEnabled { get; set; }
+        public bool ImageCaptureEnabled { get { return Config._GetSetting("ImageCapture_Enabled", false); } set { Config._SetSetting("ImageCapture_Enabled", value.ToString()); } }
 
         [Category("Image Capture")]
+        [ConfigItemName("ImageRecording_Enabled")]
         [DefaultValue(false)]
         [Description("Is image recording feature enabled (taking and saving a image every second).")]
-        [ConfigItemName("ImageRecording_Enabled")]
-        public bool ImageRecordingEnabled { get; set; }
+        public bool ImageRecordingEnabled { get { return Config._GetSetting("ImageRecording_Enabled", false); } set { Config._SetSetting("ImageRecording_Enabled", value.ToString()); } }
 
-        #endregion ImageCapture category
-
-        #region GPS category
-
-        /// <summary>
-        /// Port name and baud rate are both kept as strings; code that opens the port must convert
-        /// GPSBaud to a number.
-        /// </summary>
         [Category("GPS")]
-        [DefaultValue("COM1")]
+        [ConfigItemName("GPS_Com"), DefaultValue("COM1")]
         [Description("COM port of GPS device")]
-        [ConfigItemName("GPS_Com")]
-        public string GPSCom { get; set; }
+        public string GPSCom { get { return Config._GetSetting("GPS_Com", "COM1"); } set { Config._SetSetting("GPS_Com", value); } }
 
         [Category("GPS")]
-        [DefaultValue("9600")]
+        [ConfigItemName("GPS_Baud"), DefaultValue("9600")]
         [Description("Baud rate of GPS COM port")]
-        [ConfigItemName("GPS_Baud")]
-        public string GPSBaud { get; set; }
+        public string GPSBaud { get { return Config._GetSetting("GPS_Baud"); } set { Config._SetSetting("GPS_Baud", value); } }
 
-        /// <summary>
-        /// Read-only in the grid, like QueueInterval, because the value is provided by the server.
-        /// </summary>
         [Category("GPS")]
+        [ConfigItemName("GPS_Interval")]
         [DefaultValue(10)]
         [Description("(Comes from server) The interval time (in seconds) between each GPS points.")]
         [ReadOnly(true)]
-        [ConfigItemName("GPS_Interval")]
-        public int GPSInterval { get; set; }
+        public int GPSInterval { get { return Config._GetSetting("GPS_Interval", 10); } set { Config._SetSetting("GPS_Interval", value.ToString()); } }
 
         [Category("GPS")]
+        [ConfigItemName("GPS_MaxTries")]
         [DefaultValue(1)]
         [Description("")]
         [Browsable(false)]
-        [ConfigItemName("GPS_MaxTries")]
-        public int GPSMaxTries { get; set; }
+        public int GPSMaxTries { get { return Config._GetSetting("GPS_MaxTries", 1); } set { Config._SetSetting("GPS_MaxTries", value.ToString()); } }
 
         /// <summary>
-        /// Same lookup as the queue settings, falling back to 15 when _gpsTimeout has no entry at
-        /// piNum.
+        /// Per-channel key, for example "GPS_Timeout1". Defaults to 15.
         /// </summary>
-        public int GPSTimeout(int piNum)
-        {
-            return GetItemOrDefault(_gpsTimeout, piNum, 15);
-        }
-
-        /// <summary>
-        /// Unlike the queue lists, this private field carries no JsonProperty attribute.
-        /// </summary>
-        List<int> _gpsTimeout = new List<int>();
+        public int GPSTimeout(int piNum) { return Config._GetSetting("GPS_Timeout" + piNum.ToString(), 15); }
 
         [Category("GPS")]
-        [DefaultValue(-1)]
-        [Description("")]
-        [ObsoleteAttribute]
-        [Browsable(false)]
         [ConfigItemName("Speed_Limit")]
-        public int SpeedLimit { get; set; }
-
-        /// <summary>
-        /// Defaults to -1 here, as DistanceThreshold below does.
-        /// </summary>
-        [Category("GPS")]
         [DefaultValue(-1)]
         [Description("")]
-        [ConfigItemName("Track_Threshold")]
-        public int TrackThreshold { get; set; }
+        [Browsable(false)]
+        [Obsolete]
+        public int SpeedLimit { get { return Config._GetSetting("Speed_Limit", -1); } set { Config._SetSetting("Speed_Limit", value.ToString()); } }
 
         [Category("GPS")]
+        [ConfigItemName("Track_Threshold")]
+        [DefaultValue(-1)]
+        [Description("")]
+        public int TrackThreshold { get { return Config._GetSetting("Track_Threshold", -1); } set { Config._SetSetting("Track_Threshold", value.ToString()); } }
+
+        [Category("GPS")]
+        [ConfigItemName("GPS_Accuracy")]
         [DefaultValue(30)]
         [Description("")]
-        [ObsoleteAttribute]
         [Browsable(false)]
-        [ConfigItemName("GPS_Accuracy")]
-        public int GPSAccuracy { get; set; }
+        [Obsolete]
+        public int GPSAccuracy { get { return Config._GetSetting("GPS_Accuracy", 30); } set { Config._SetSetting("GPS_Accuracy", value.ToString()); } }
 
         [Category("GPS")]
+        [ConfigItemName("Track_Flux_Threshold")]
         [DefaultValue(150)]
         [Description("")]
-        [ObsoleteAttribute]
         [Browsable(false)]
-        [ConfigItemName("Track_Flux_Threshold")]
-        public int TrackFluxThreshold { get; set; }
+        [Obsolete]
+        public int TrackFluxThreshold { get { return Config._GetSetting("Track_Flux_Threshold", 150); } set { Config._SetSetting("Track_Flux_Threshold", value.ToString()); } }
 
         [Category("GPS")]
+        [ConfigItemName("Distance_Threshold")]
         [DefaultValue(-1)]
         [Description("")]
-        [ConfigItemName("Distance_Threshold")]
-        public int DistanceThreshold { get; set; }
+        public int DistanceThreshold { get { return Config._GetSetting("Distance_Threshold", -1); } set { Config._SetSetting("Distance_Threshold", value.ToString()); } }
 
         [Category("GPS")]
+        [ConfigItemName("GPS_HDOP_Max_Error")]
         [DefaultValue(6)]
         [Description("")]
         [Browsable(false)]
-        [ConfigItemName("GPS_HDOP_Max_Error")]
-        public int GPSHDOPMaxError { get; set; }
+        public int GPSHDOPMaxError { get { return Config._GetSetting("GPS_HDOP_Max_Error", 6); } set { Config._SetSetting("GPS_HDOP_Max_Error", value.ToString()); } }
 
         [Category("GPS")]
+        [ConfigItemName("GPS_Drift_Threshold")]
         [DefaultValue(5)]
         [Description("")]
-        [ConfigItemName("GPS_Drift_Threshold")]
-        public int GpsDriftThreshold { get; set; }
+        public int GpsDriftThreshold { get { return Config._GetSetting("GPS_Drift_Threshold", 5); } set { Config._SetSetting("GPS_Drift_Threshold", value.ToString()); } }
 
-        #endregion GPS category
-
-        #region Login category
-
-        /// <summary>
-        /// Together with LoginAutoRetryMaxInterval this sets a range of 15 to 40 seconds by
-        /// default. Nothing in this class checks that the minimum stays below the maximum.
-        /// </summary>
         [Category("Login")]
-        [DefaultValue(15)]
+        [ConfigItemName("LoginAutoRetry_MinInterval"), DefaultValue(15)]
         [Description("The minimum time internval (in seconds) between login attemps.")]
-        [ConfigItemName("LoginAutoRetry_MinInterval")]
-        public int LoginAutoRetryMinInterval { get; set; }
+        public int LoginAutoRetryMinInterval { get { return Config._GetSetting("LoginAutoRetry_MinInterval", 15); } set { Config._SetSetting("LoginAutoRetry_MinInterval", value.ToString()); } }
 
         [Category("Login")]
-        [DefaultValue(40)]
+        [ConfigItemName("LoginAutoRetry_MaxInterval"), DefaultValue(40)]
         [Description("The maxinum time internval (in seconds) between login attemps.")]
-        [ConfigItemName("LoginAutoRetry_MaxInterval")]
-        public int LoginAutoRetryMaxInterval { get; set; }
+        public int LoginAutoRetryMaxInterval { get { return Config._GetSetting("LoginAutoRetry_MaxInterval", 40); } set { Config._SetSetting("LoginAutoRetry_MaxInterval", value.ToString()); } }
 
-        /// <summary>
-        /// Zero is the special "no limit" value described above, so it must not be treated as "no
-        /// attempts".
-        /// </summary>
         [Category("Login")]
-        [DefaultValue(0)]
+        [ConfigItemName("LoginAutoRetry_MaxAttempt"), DefaultValue(0)]
         [Description("The maximum number of login attempts. 0 means no limitation.")]
-        [ConfigItemName("LoginAutoRetry_MaxAttempt")]
-        public int LoginAutoRetryMaxAttempt { get; set; }
+        public int LoginAutoRetryMaxAttempt { get { return Config._GetSetting("LoginAutoRetry_MaxAttempt", 0); } set { Config._SetSetting("LoginAutoRetry_MaxAttempt", value.ToString()); } }
 
-        /// <summary>
-        /// Gives the whole retry period in seconds (300 by default), separate from the attempt
-        /// count limit.
-        /// </summary>
         [Category("Login")]
-        [DefaultValue(300)]
+        [ConfigItemName("LoginAutoRetry_MaxDuration"), DefaultValue(300)]
         [Description("The maximum time duration (in seconds) for login attempts.")]
-        [ConfigItemName("LoginAutoRetry_MaxDuration")]
-        public int LoginAutoRetryMaxDuration { get; set; }
+        public int LoginAutoRetryMaxDuration { get { return Config._GetSetting("LoginAutoRetry_MaxDuration", 300); } set { Config._SetSetting("LoginAutoRetry_MaxDuration", value.ToString()); } }
 
         [Category("Login")]
-        [DefaultValue(false)]
+        [ConfigItemName("LoginAutoRetry_AutoReboot"), DefaultValue(false)]
         [Description("Whether to reboot the device if failed to login too many times.")]
-        [ConfigItemName("LoginAutoRetry_AutoReboot")]
-        public bool LoginAutoRetryAutoReboot { get; set; }
+        public bool LoginAutoRetryAutoReboot { get { return Config._GetSetting("LoginAutoRetry_AutoReboot", false); } set { Config._SetSetting("LoginAutoRetry_AutoReboot", value.ToString()); } }
 
-        /// <summary>
-        /// Read together with LoginAutoRetryAutoReboot, which turns automatic reboots on or off.
-        /// </summary>
         [Category("Login")]
-        [DefaultValue(2)]
+        [ConfigItemName("LoginAutoRetry_MaxRebootCount"), DefaultValue(2)]
         [Description("How many reboot attempts before geving up.")]
-        [ConfigItemName("LoginAutoRetry_MaxRebootCount")]
-        public int LoginAutoRetryMaxRebootCount { get; set; }
+        public int LoginAutoRetryMaxRebootCount { get { return Config._GetSetting("LoginAutoRetry_MaxRebootCount", 2); } set { Config._SetSetting("LoginAutoRetry_MaxRebootCount", value.ToString()); } }
 
         [Category("Login")]
+        [ConfigItemName("RunDate_Always_Today"), DefaultValue(true)]
         [Description("Whether to always set the \"Run date\" on login page to today when app starts.")]
-        [DefaultValue(true)]
-        [ConfigItemName("RunDate_Always_Today")]
-        public bool RunDateAlwaysToday { get; set; }
+        public bool RunDateAlwaysToday { get { return Config._GetSetting("RunDate_Always_Today", true); } set { Config._SetSetting("RunDate_Always_Today", value.ToString()); } }
 
         [Category("Login")]
-        [DefaultValue(false)]
+        [ConfigItemName("AutoLogin_Enabled"), DefaultValue(false)]
         [Description("Whether login automatically when program starts up (if username/password/... are provided)")]
-        [ConfigItemName("AutoLogin_Enabled")]
-        public bool AutoLoginEnabled { get; set; }
+        public bool AutoLoginEnabled { get { return Config._GetSetting("AutoLogin_Enabled", false); } set { Config._SetSetting("AutoLogin_Enabled", value.ToString()); } }
 
-        /// <summary>
-        /// 2 * 60 gives a default of 120 seconds.
-        /// </summary>
         [Category("Login")]
-        [DefaultValue(2 * 60)]
+        [ConfigItemName("AutoLogin_IdleTime"), DefaultValue(120)]
         [Description("How many seconds shall we wait before login automatically (Only work when AutoLoginEnabled=true)")]
-        [ConfigItemName("AutoLogin_IdleTime")]
-        public int AutoLoginIdleTime { get; set; }
+        public int AutoLoginIdleTime { get { return Config._GetSetting("AutoLogin_IdleTime", 120); } set { Config._SetSetting("AutoLogin_IdleTime", value.ToString()); } }
 
-        #endregion Login category
-
-        #region Log off category
-
-        /// <summary>
-        /// JsonIgnore keeps this property out of JSON. The raw value is saved instead through the
-        /// _logOffInterval field under the same key name, so the file keeps exactly what was set
-        /// and only the getter applies the minimum.
-        /// </summary>
         [Category("Log Off")]
-        [Description("(Config on server) How many seconds of inactivity before logging-off automatically.")]
-        [ReadOnly(true)]
         [ConfigItemName("LogOff_Interval")]
-        [JsonIgnore]
+        [ReadOnly(true)]
+        [Description("(Config on server) How many seconds of inactivity before logging-off automatically.")]
         public int LogOffInterval
-        { 
-            get 
-            {
-                // Only a positive value below MinLogOffInterval * 60 = 60 seconds is raised. For
-                // example 45 reads as 60, 120 stays 120, and 0 or a negative value comes back
-                // unchanged.
-                int time = _logOffInterval;
-
-                if (time > 0 && time < (MinLogOffInterval * 60))
-                {
-                    time = (MinLogOffInterval * 60);
-                }
-                
-                return time; 
-            }
-            set
-            {
-                _logOffInterval = value;
-            }
-        }
-
-        /// <summary>
-        /// Unlike LogOffInterval, this public property is serialized through its getter and its
-        /// backing field is not, so a value of 30 is written back to JSON as 60.
-        /// </summary>
-        [Category("Log Off")]
-        [Description("How many minutes before rebooting the device automatically (for resource clear-up).")]
-        [ConfigItemName("Reboot_Interval")]
-        [DefaultValue(0)]
-        public int RebootIntervalInMinute
         {
             get
             {
-                // Positive values below 60 minutes are raised to 60. For example 15 reads as 60,
-                // and 0, the default, stays 0.
-                int time = _rebootIntervalInMinute;
-
-                // Let's stick to the minimum interval of 60 mins (1hr).
-                if (time > 0 && time < 60)
+                var logOffInterval = Config._GetSetting("LogOff_Interval", 0);
+                // Zero and negative values pass through unchanged. Only a positive value shorter
+                // than MinLogOffInterval minutes is raised. With MinLogOffInterval = 1, a stored
+                // 30 reads back as 60, while 0 stays 0.
+                if (logOffInterval > 0 && logOffInterval < MinLogOffInterval * 60)
                 {
-                    time = 60;
+                    logOffInterval = MinLogOffInterval * 60;
                 }
+                return logOffInterval;
+            }
+            set { Config._SetSetting("LogOff_Interval", value.ToString()); }
+        }
 
-                return time;
+        [Category("Log Off")]
+        [ConfigItemName("Reboot_Interval")]
+        [Description("How many minutes before rebooting the device automatically (for resource clear-up).")]
+        public int RebootIntervalInMinute
+        {
+            // -1 is returned when the key is absent.
+            get { return Config._GetSetting("Reboot_Interval", -1); }
+            set { Config._SetSetting("Reboot_Interval", value.ToString()); }
+        }
+
+        [Category("Map")]
+        [ConfigItemName("Map_Enabled")]
+        [DefaultValue(false)]
+        [Description("Is map feature enabled")]
+        public bool MapEnabled { get { return Config._GetSetting("Map_Enabled", false); } set { Config._SetSetting("Map_Enabled", value.ToString()); } }
+
+        [Category("Map")]
+        [ConfigItemName("Map_UseRealGps")]
+        [DefaultValue(true)]
+        [Description("Whether to use real GPS signal (instead of keyboard simulation)")]
+        [Browsable(false)]
+        public bool MapUseRealGps { get { return Config._GetSetting("Map_UseRealGps", true); } set { Config._SetSetting("Map_UseRealGps", value.ToString()); } }
+
+        [Category("Map")]
+        [ConfigItemName("Map_RecordGpsData")]
+        [DefaultValue(false)]
+        [Description("Whether to automatically record GPS data and store locally (for route replay)")]
+        public bool MapRecordGpsData { get { return Config._GetSetting("Map_RecordGpsData", false); } set { Config._SetSetting("Map_RecordGpsData", value.ToString()); } }
+
+        [Category("Map")]
+        [ConfigItemName("Map_RouteReplay")]
+        [DefaultValue(false)]
+        [Description("Whether to enable route replay feature.")]
+        public bool MapRouteReplayEnabled { get { return Config._GetSetting("Map_RouteReplay", false); } set { Config._SetSetting("Map_RouteReplay", value.ToString()); } }
+
+        [Category("Map")]
+        [ConfigItemName("Map_RouteReplayVoice")]
+        [DefaultValue(true)]
+        [Description("Whether to enable route replay voice instruction.")]
+        public bool MapRouteReplayVoice { get { return Config._GetSetting("Map_RouteReplayVoice", true); } set { Config._SetSetting("Map_RouteReplayVoice", value.ToString()); } }
+
+        [Category("Map")]
+        [ConfigItemName("Map_NavigationEnabled")]
+        [DefaultValue(false)]
+        [Description("Is map navigation feature enabled")]
+        public bool MapNavigationEnabled { get { return Config._GetSetting("Map_NavigationEnabled", false); } set { Config._SetSetting("Map_NavigationEnabled", value.ToString()); } }
+
+        [Category("Map")]
+        [ConfigItemName("Map_OptionsMgrEnabled")]
+        [DefaultValue(false)]
+        [Description("Is map options feature enabled")]
+        [Browsable(false)]
+        public bool MapOptionsMgrEnabled { get { return Config._GetSetting("Map_OptionsMgrEnabled", false); } set { Config._SetSetting("Map_OptionsMgrEnabled", value.ToString()); } }
+
+        [Category("Map")]
+        [ConfigItemName("Map_ShowWayPoints")]
+        [DefaultValue(false)]
+        [Description("[XRE only] Whether to show sections on the map (as way points)")]
+        public bool MapShowWayPoints { get { return Config._GetSetting("Map_ShowWayPoints", false); } set { Config._SetSetting("Map_ShowWayPoints", value.ToString()); } }
+
+        [Category("Map")]
+        [ConfigItemName("Map_OptimiseWayPoints")]
+        [DefaultValue(false)]
+        [Description("Is map way point optimisation feature enabled.")]
+        [Browsable(false)]
+        public bool MapOptimiseWayPoints { get { return Config._GetSetting("Map_OptimiseWayPoints", false); } set { Config._SetSetting("Map_OptimiseWayPoints", value.ToString()); } }
+
+        [Category("Map")]
+        [ConfigItemName("Map_OptimiseWayPointsTimeout")]
+        [Description("Maximum time allowed for way point optimisation (in seconds)")]
+        [DefaultValue(20)]
+        [Browsable(false)]
+        public int MapOptimiseWayPointsTimeout { get { return Config._GetSetting("Map_OptimiseWayPointsTimeout", 20); } }
+
+        [Category("Map")]
+        [ConfigItemName("Map_ShowResidentialJobStops")]
+        [DefaultValue(false)]
+        [Description("[XRE only] Whether to show residential job stops on the map.")]
+        public bool MapShowResidentialJobStops { get { return Config._GetSetting("Map_ShowResidentialJobStops", false); } set { Config._SetSetting("Map_ShowResidentialJobStops", value.ToString()); } }
+
+        [Category("Map")]
+        [ConfigItemName("Map_TruckTracker")]
+        [DefaultValue(false)]
+        [Description("Whether to enable truck tracker feature.")]
+        public bool MapTruckTrackerEnabled { get { return Config._GetSetting("Map_TruckTracker", false); } set { Config._SetSetting("Map_TruckTracker", value.ToString()); } }
+
+        [Category("Phone")]
+        [ConfigItemName("Phone_Enabled")]
+        [DefaultValue(false)]
+        [Description("Is phone feature enabled.")]
+        [Browsable(true)]
+        public bool PhoneEnabled { get { return Config._GetSetting("Phone_Enabled", false); } set { Config._SetSetting("Phone_Enabled", value.ToString()); } }
+
+        [Category("Phone")]
+        [ConfigItemName("Phone_DialpadEnabled")]
+        [DefaultValue(true)]
+        [Description("Is phone dialpad visible to driver.")]
+        [Browsable(false)]
+        [Obsolete]
+        public bool PhoneDialpadEnabled { get { return Config._GetSetting("Phone_DialpadEnabled", true); } }
+
+        [Category("Phone")]
+        [ConfigItemName("Phone_Provider")]
+        [DefaultValue("Skype")]
+        [Description("Phone provider.")]
+        [Browsable(true)]
+        [TypeConverter(typeof(PhoneProviderConverter))]
+        public string PhoneProvider { get { return Config._GetSetting("Phone_Provider", "Skype"); } set { Config._SetSetting("Phone_Provider", value); } }
+
+        [Category("Phone")]
+        [ConfigItemName("Phone_Dialer_Path")]
+        [DefaultValue("")]
+        [Description("The full path of the external phone dialer program. (Only used when PhoneProvider is \"Other\")")]
+        [Browsable(true)]
+        public string PhoneDialerPath { get { return Config._GetSetting("Phone_Dialer_Path", string.Empty); } set { Config._SetSetting("Phone_Dialer_Path", value); } }
+
+        [Category("Phone")]
+        [ConfigItemName("Phone_Dialer_Name")]
+        [DefaultValue("")]
+        [Description("The name of the external phone dialer program. (Only used when PhoneProvider is \"Other\")")]
+        [Browsable(true)]
+        public string PhoneDialerName { get { return Config._GetSetting("Phone_Dialer_Name", string.Empty); } set { Config._SetSetting("Phone_Dialer_Name", value); } }
+
+        [Category("Phone")]
+        [ConfigItemName("Phone_Dialer_Window_Embedded")]
+        [DefaultValue(false)]
+        [Description("Whether the main window of the external phone dialer program can be embedded in our program's Phone tab. (Only used when PhoneProvider is \"Other\")")]
+        [Browsable(true)]
+        public bool PhoneDialerWindowEmbedded { get { return Config._GetSetting("Phone_Dialer_Window_Embedded", false); } set { Config._SetSetting("Phone_Dialer_Window_Embedded", value.ToString()); } }
+
+        [Category("Phone")]
+        [ConfigItemName("Phone_Dialer_Window_Offset_Top")]
+        [DefaultValue(0)]
+        [Description("The top offset of the main window of the external phone dialer program when it's embedded in our program's Phone tab. (Only used when PhoneProvider is \"Other\")")]
+        [Browsable(true)]
+        public int PhoneDialerWindowOffsetTop { get { return Config._GetSetting("Phone_Dialer_Window_Offset_Top", 0); } set { Config._SetSetting("Phone_Dialer_Window_Offset_Top", value.ToString()); } }
+
+        [Category("Phone")]
+        [ConfigItemName("Phone_Dialer_Window_Offset_Left")]
+        [DefaultValue(0)]
+        [Description("The Left offset of the main window of the external phone dialer program when it's embedded in our program's Phone tab. (Only used when PhoneProvider is \"Other\")")]
+        [Browsable(true)]
+        public int PhoneDialerWindowOffsetLeft { get { return Config._GetSetting("Phone_Dialer_Window_Offset_Left", 0); } set { Config._SetSetting("Phone_Dialer_Window_Offset_Left", value.ToString()); } }
+
+        [Category("Phone")]
+        [ConfigItemName("Phone_Dialer_Window_Offset_Right")]
+        [DefaultValue(0)]
+        [Description("The Right offset of the main window of the external phone dialer program when it's embedded in our program's Phone tab. (Only used when PhoneProvider is \"Other\")")]
+        [Browsable(true)]
+        public int PhoneDialerWindowOffsetRight { get { return Config._GetSetting("Phone_Dialer_Window_Offset_Right", 0); } set { Config._SetSetting("Phone_Dialer_Window_Offset_Right", value.ToString()); } }
+
+        [Category("Phone")]
+        [ConfigItemName("Phone_Dialer_Window_Offset_Bottom")]
+        [DefaultValue(0)]
+        [Description("The Bottom offset of the main window of the external phone dialer program when it's embedded in our program's Phone tab. (Only used when PhoneProvider is \"Other\")")]
+        [Browsable(true)]
+        public int PhoneDialerWindowOffsetBottom { get { return Config._GetSetting("Phone_Dialer_Window_Offset_Bottom", 0); } set { Config._SetSetting("Phone_Dialer_Window_Offset_Bottom", value.ToString()); } }
+
+        [Category("Phone")]
+        [ConfigItemName("Phone_CountryCode")]
+        [DefaultValue("+61")]
+        [Description("The country code for making calls to landline / mobile .")]
+        [Browsable(false)]
+        [Obsolete]
+        public string PhoneCountryCode { get { return Config._GetSetting("Phone_CountryCode", "+61"); } }
+
+        [Category("Phone")]
+        [ConfigItemName("Phone_MaxDigitCount")]
+        [DefaultValue(9)]
+        [Description("The maximum digit count for making calls to landline / mobile (excluding country code)")]
+        [Browsable(false)]
+        [Obsolete]
+        public int PhoneMaxDigitCount { get { return Config._GetSetting("Phone_MaxDigitCount", 9); } }
+
+        [Category("Phone")]
+        [ConfigItemName("Skype_AccountUsername"), DefaultValue("")]
+        [Description("Skype acount user name.")]
+        [Browsable(false)]
+        [Obsolete]
+        public string SkypeAccountUsername { get { return Config._GetSetting("Skype_AccountUsername", ""); } }
+
+        [Category("Phone")]
+        [ConfigItemName("Skype_AccountPassword"), DefaultValue("")]
+        [Description("Skype acount user password.")]
+        [Browsable(false)]
+        [Obsolete]
+        public string SkypeAccountPassword { get { return Config._GetSetting("Skype_AccountPassword", ""); } }
+
+        [Category("Phone")]
+        [ConfigItemName("Skype_ChangeFullname"), DefaultValue(true)]
+        [Description("Whether to change Skype account's fullname to a more readable format such as \"ASP02B (Sam Driver)\"")]
+        [Browsable(false)]
+        [Obsolete]
+        public bool SkypeChangeFullname { get { return Config._GetSetting("Skype_ChangeFullname", true); } }
+
+        [Category("Phone")]
+        [ConfigItemName("Skype_ChangeMoodText"), DefaultValue(true)]
+        [Description("Whether to change Skype account's moodtext to the route name.")]
+        [Browsable(false)]
+        [Obsolete]
+        public bool SkypeChangeMoodText { get { return Config._GetSetting("Skype_ChangeMoodText", true); } }
+
+        [Category("Misc")]
+        [ConfigItemName("Tip_Enabled"), DefaultValue(true)]
+        [Description("Is Tip page visible.")]
+        public bool TipEnabled { get { return Config._GetSetting("Tip_Enabled", true); } set { Config._SetSetting("Tip_Enabled", value.ToString()); } }
+
+        [Category("Misc")]
+        [ConfigItemName("DeviceStatusNote_Enabled"), DefaultValue(true)]
+        [Description("Whether to send back device status back to server when something important happens, eg. failed to open GPS port, armlift wrong wiring detected, power cable offline, etc..")]
+        public bool DeviceStatusNoteEnabled { get { return Config._GetSetting("DeviceStatusNote_Enabled", true); } set { Config._SetSetting("DeviceStatusNote_Enabled", value.ToString()); } }
+
+        [Category("Misc")]
+        [ConfigItemName("Allow_Remember_Pin"), DefaultValue(true)]
+        [Description("Whether to show a \"Remember Pin\" checkbox on Login page.")]
+        public bool AllowRememberPin { get { return Config._GetSetting("Allow_Remember_Pin", true); } set { Config._SetSetting("Allow_Remember_Pin", value.ToString()); } }
+
+        [Category("Misc")]
+        [ConfigItemName("Hourmeter_Enabled"), DefaultValue(false)]
+        [Browsable(false)]
+        [Description("Whether to use \"Hourmeter\" instead of \"Odometer\" in login and logoff pages.")]
+        public bool HourmeterEnabled { get { return Config._GetSetting("Hourmeter_Enabled", false); } }
+
+        /// <summary>
+        /// Trimmed and lower-cased, so stored values such as " OBD2" or "Manual" compare as "obd2"
+        /// or "manual".
+        /// </summary>
+        [Category("Misc")]
+        [ConfigItemName("Hourmeter_Provider"), DefaultValue(false)]
+        [Browsable(false)]
+        [Description("Where to get Hourmeter data. (can be 'Manual' or 'OBD2')")]
+        public string HourmeterProvider { get { return Config._GetSetting("Hourmeter_Provider", "obd2").ToString().Trim().ToLower(); } }
+
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        [Browsable(false)]
+        public bool LoadCellEnabled
+        {
+            get
+            {
+                // Enabled unless the device name is exactly "None" (case-sensitive) or empty.
+                // Because the getter's default is "elphinstone", an unset device counts as
+                // enabled.
+                return LoadCellDevice != "None" && !string.IsNullOrEmpty(LoadCellDevice);
+            }
+        }
+
+        [Category("Load Cell")]
+        [ConfigItemName("Load_Cell_DataProvider")]
+        [DefaultValue(typeof(DataProviderType), "SerialPort")]
+        [Description("The data provider type of weighing device.")]
+        [TypeConverter(typeof(DataProviderTypeConverter))]
+        public DataProviderType LoadCellDataProvider
+        {
+            get
+            {
+                DataProviderType result;
+                if (!Enum.TryParse(Config._GetSetting("Load_Cell_DataProvider", DataProviderType.SerialPort.ToString()), out result))
+                {
+                    result = DataProviderType.SerialPort;
+                }
+                return result;
             }
             set
             {
-                _rebootIntervalInMinute = value;
+                Config._SetSetting("Load_Cell_DataProvider", value.ToString());
             }
         }
 
-        /// <summary>
-        /// Instance and readonly, so it is fixed at 1 for every object. LogOffInterval multiplies
-        /// it by 60 to compare it with seconds.
-        /// </summary>
-        private readonly int MinLogOffInterval = 1;    // In minutes
-        /// <summary>
-        /// Holds the unclamped log-off value; JsonProperty makes this private field the one that is
-        /// serialized.
-        /// </summary>
-        [JsonProperty("LogOffInterval")]
-        private int _logOffInterval;
-        /// <summary>
-        /// Has no JSON attribute; its value reaches JSON only through the RebootIntervalInMinute
-        /// getter.
-        /// </summary>
-        private int _rebootIntervalInMinute;
-
-        #endregion
-
-        #region Map category
-
-        [Category("Map")]
-        [DefaultValue(true)]
-        [Description("Is map feature enabled")]
-        [ConfigItemName("Map_Enabled")]
-        public bool MapEnabled { get; set; }
-
-        /// <summary>
-        /// Hidden from the grid, and its starting value is false until it is set, whatever
-        /// DefaultValue says.
-        /// </summary>
-        [Category("Map")]
-        [DefaultValue(true)]
-        [Description("Whether to use real GPS signal (instead of keyboard simulation)")]
-        [ConfigItemName("Map_UseRealGps")]
-        [Browsable(false)]
-        public bool MapUseRealGps { get; set; }
-
-        [Category("Map")]
-        [DefaultValue(false)]
-        [Description("Whether to automatically record GPS data and store locally (for route replay)")]
-        [ConfigItemName("Map_RecordGpsData")]
-        public bool MapRecordGpsData { get; set; }
-
-        [Category("Map")]
-        [DefaultValue(false)]
-        [Description("Whether to enable route replay feature.")]
-        [ConfigItemName("Map_RouteReplay")]
-        public bool MapRouteReplayEnabled { get; set; }
-
-        [Category("Map")]
-        [DefaultValue(true)]
-        [Description("Whether to enable route replay voice instruction.")]
-        [ConfigItemName("Map_RouteReplayVoice")]
-        public bool MapRouteReplayVoice { get; set; }
-
-        [Category("Map")]
-        [DefaultValue(false)]
-        [Description("Is map navigation feature enabled")]
-        [ConfigItemName("Map_NavigationEnabled")]
-        public bool MapNavigationEnabled { get; set; }
-
-        [Category("Map")]
-        [DefaultValue(false)]
-        [Description("Is map options feature enabled")]
-        [ConfigItemName("Map_OptionsMgrEnabled")]
-        [Browsable(false)]
-        public bool MapOptionsMgrEnabled { get; set; }
-
-        [Category("Map")]
-        [DefaultValue(false)]
-        [Description("[XRE only] Whether to show sections on the map (as way points)")]
-        [ConfigItemName("Map_ShowWayPoints")]
-        public bool MapShowWayPoints { get; set; }
-
-        [Category("Map")]
-        [DefaultValue(false)]
-        [Description("Is map way point optimisation feature enabled.")]
-        [ConfigItemName("Map_OptimiseWayPoints")]
-        [Browsable(false)]
-        public bool MapOptimiseWayPoints { get; set; }
-
-        /// <summary>
-        /// A timeout in seconds that belongs with MapOptimiseWayPoints.
-        /// </summary>
-        [Category("Map")]
-        [DefaultValue(20)]
-        [Description("Maximum time allowed for way point optimisation (in seconds)")]
-        [ConfigItemName("Map_OptimiseWayPointsTimeout")]
-        [Browsable(false)]
-        public int MapOptimiseWayPointsTimeout { get; set; }
-
-        [Category("Map")]
-        [DefaultValue(false)]
-        [Description("Whether to enable truck tracker feature.")]
-        [ConfigItemName("Map_TruckTracker")]
-        public bool MapTruckTrackerEnabled { get; set; }
-
-        #endregion Map category
-
-        #region Misc category
-
-        [Category("Misc")]
-        [DefaultValue(true)]
-        [Description("Is Tip page visible.")]
-        [ConfigItemName("Tip_Enabled")]
-        public bool TipEnabled { get; set; }
-
-        [Category("Misc")]
-        [DefaultValue(true)]
-        [Description("Whether to raise an error if the tip docket number is duplicated.")]
-        [ConfigItemName("TipDocketNumDuplicatedCheckEnabled")]
-        public bool TipDocketNumDuplicatedCheckEnabled { get; set; }
-
-        [Category("Misc")]
-        [DefaultValue(true)]
-        [Description("Whether to send back device status back to server when something important happens, eg. failed to open GPS port, armlift wrong wiring detected, power cable offline, etc..")]
-        [ConfigItemName("DeviceStatusNote_Enabled")]
-        public bool DeviceStatusNoteEnabled { get; set; }
-
-        [Category("Misc")]
-        [DefaultValue(true)]
-        [Description("Whether to show a \"Remember Pin\" checkbox on Login page.")]
-        [ConfigItemName("Allow_Remember_Pin")]
-        public bool AllowRememberPin { get; set; }
-
-        [Category("Misc")]
-        [DefaultValue(false)]
-        [Description("Whether to use \"Hourmeter\" instead of \"Odometer\" in login and logoff pages.")]
-        [ConfigItemName("Hourmeter_Enabled")]
-        [Browsable(false)]
-        public bool HourmeterEnabled { get; set; }
-
-        /// <summary>
-        /// A free-form string; this class does not restrict it to the two values named in the
-        /// description.
-        /// </summary>
-        [Category("Misc")]
-        [DefaultValue("Manual")]
-        [Description("Where to get Hourmeter data. (can be 'Manual' or 'OBD2')")]
-        [ConfigItemName("Hourmeter_Provider")]
-        [Browsable(false)]
-        public string HourmeterProvider { get; set; }
-
-        #endregion Misc category
-
-        #region Load Cell category
-        
-        /// <summary>
-        /// The grid presents and parses the enum through DataProviderTypeConverter.
-        /// </summary>
         [Category("Load Cell")]
-        [DefaultValue(DataProviderType.SerialPort)]
-        [Description("The data provider type of weighing device.")]
-        [TypeConverter(typeof(DataProviderTypeConverter))]
-        [ConfigItemName("Load_Cell_DataProvider")]
-        public DataProviderType LoadCellDataProvider { get; set; }
-
-        /// <summary>
-        /// The text "None" is the value for "no device"; LoadCellEnabled checks for that exact,
-        /// case-sensitive string.
-        /// </summary>
-        [Category("Load Cell")]
-        [DefaultValue("None")]
+        [ConfigItemName("Load_Cell_Device")]
+        [DefaultValue("elphinstone")]
         [Description("The name of weighing device.")]
         [TypeConverter(typeof(LoadCellDeviceNameConverter))]
-        [ConfigItemName("Load_Cell_Device")]
-        public string LoadCellDevice { get; set; }
-
-        /// <summary>
-        /// Derived from LoadCellDevice on each read, with no setter.
-        /// DesignerSerializationVisibility.Hidden keeps designer serialization from writing it.
-        /// </summary>
-        [Browsable(false)]
-        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        public bool LoadCellEnabled
+        public string LoadCellDevice
         {
-            // True only for a non-empty name other than "None". null, "" and "None" all give
-            // false, and a different spelling such as "none" counts as a device.
-            get { return LoadCellDevice != "None" && !string.IsNullOrEmpty(LoadCellDevice); }
+            get { return Config._GetSetting("Load_Cell_Device", "elphinstone"); }
+            set { Config._SetSetting("Load_Cell_Device", value); }
         }
 
-        /// <summary>
-        /// Kept as strings like the GPS port settings, so the consumer parses the baud rate itself.
-        /// </summary>
         [Category("Load Cell")]
+        [ConfigItemName("Load_Cell_Com")]
         [DefaultValue("COM17")]
         [Description("Port name for serial port weighing device.")]
-        [ConfigItemName("Load_Cell_Com")]
-        public string LoadCellCom { get; set; }
+        public string LoadCellCom
+        {
+            get { return Config._GetSetting("Load_Cell_Com", "COM17"); }
+            set { Config._SetSetting("Load_Cell_Com", value); }
+        }
 
         [Category("Load Cell")]
+        [ConfigItemName("Load_Cell_Baud")]
         [DefaultValue("1200")]
         [Description("Baud rate for serial port weighing device.")]
-        [ConfigItemName("Load_Cell_Baud")]
-        public string LoadCellBaud { get; set; }
+        public string LoadCellBaud
+        {
+            get { return Config._GetSetting("Load_Cell_Baud", "1200"); }
+            set { Config._SetSetting("Load_Cell_Baud", value); }
+        }
 
         [Category("Load Cell")]
-        [DefaultValue(false)]
-        [Description("(Ralvobex only) Whether to show a weight indicator on the status bar.")]
         [ConfigItemName("Load_Cell_Show_Indicator")]
-        [Obsolete]
-        public bool LoadCellShowIndicator { get; set; }
-
-        /// <summary>
-        /// The default warning weight of 30000 sits below this 40000 maximum. Nothing here makes
-        /// sure the warning stays below the maximum.
-        /// </summary>
-        [Category("Load Cell")]
-        [DefaultValue(40000)]
-        [Description("(Ralvobex only) The maxinum weight of weighing device.")]
-        [ConfigItemName("Load_Cell_Max_Weight")]
-        public int LoadCellMaxWeight { get; set; }
-
-        [Category("Load Cell")]
-        [DefaultValue(30000)]
-        [Description("(Ralvobex only) The warning weight of weighing device.")]
-        [ConfigItemName("Load_Cell_Warning_Weight")]
-        public int LoadCellWarningWeight { get; set; }
-
-        [Category("Load Cell")]
-        [DefaultValue("")]
-        [Description("The file for weighing device's debug information.")]
-        [ConfigItemName("Load_Cell_Trace_File")]
-        public string LoadCellTraceFile { get; set; }
-
-        [Category("Load Cell")]
         [DefaultValue(false)]
+        [Description("(Elphinestone only) Whether to show a weight indicator on the status bar.")]
+        [Obsolete]
+        public bool LoadCellShowIndicator
+        {
+            get { return Config._GetSetting("Load_Cell_Show_Indicator", false); }
+            set { Config._SetSetting("Load_Cell_Show_Indicator", value.ToString()); }
+        }
+
+        [Category("Load Cell")]
+        [ConfigItemName("Load_Cell_Max_Weight")]
+        [Description("(Elphinestone only) The maxinum weight of weighing device.")]
+        [DefaultValue(40000)]
+        public int LoadCellMaxWeight
+        {
+            get { return Config._GetSetting("Load_Cell_Max_Weight", 30000); }
+            set { Config._SetSetting("Load_Cell_Max_Weight", value.ToString()); }
+        }
+
+        [Category("Load Cell")]
+        [ConfigItemName("Load_Cell_Warning_Weight")]
+        [Description("(Elphinestone only) The warning weight of weighing device.")]
+        [DefaultValue(30000)]
+        public int LoadCellWarningWeight
+        {
+            get { return Config._GetSetting("Load_Cell_Warning_Weight", 20000); }
+            set { Config._SetSetting("Load_Cell_Warning_Weight", value.ToString()); }
+        }
+
+        [Category("Load Cell")]
+        [ConfigItemName("Load_Cell_Trace_File"), Description("The file for weighing device's debug information.")]
+        public string LoadCellTraceFile
+        {
+            get { return Config._GetSetting("Load_Cell_Trace_File"); }
+            set { Config._SetSetting("Load_Cell_Trace_File", value); }
+        }
+
+        [Category("Load Cell")]
+        [ConfigItemName("Load_Cell_Trace"), DefaultValue(false)]
         [Description("Whether to log debug information from weighing device.")]
-        [ConfigItemName("Load_Cell_Trace")]
-        public bool LoadCellTrace { get; set; }
+        public bool LoadCellTrace
+        {
+            get { return Config._GetSetting("Load_Cell_Trace", false); }
+            set { Config._SetSetting("Load_Cell_Trace", value.ToString()); }
+        }
 
         [Category("Load Cell")]
-        [DefaultValue(UnitOfMessure.Kg)]
-        [Description("The display unit of messurement for weight.")]
-        [ConfigItemName("Display_Weight_Unit")]
-        public UnitOfMessure DisplayWeightUnit { get; set; }
+        [ConfigItemName("Weight_Arm_Lift_Max_Interval")]
+        [DefaultValue(30)]
+        [Description("The max interval (in seconds) between weight and arm lift signal.")]
+        public int WeightArmfLiftMaxInterval
+        {
+            get { return Config._GetSetting("Weight_Arm_Lift_Max_Interval", 30); }
+            set { Config._SetSetting("Weight_Arm_Lift_Max_Interval", value.ToString()); }
+        }
 
-        /// <summary>
-        /// Has no backing field. Each get builds a new list from Config, so changing the returned
-        /// list in place saves nothing; assign a whole list to store it.
-        /// </summary>
         [Category("Load Cell")]
+        [DefaultValue(0)]
         [Description("On multipe waste type truck, the index (could be multiple) of the waste type that's linked to the scale.")]
         public List<int> ScaleWasteTypeIndex
         {
-            // If Config holds no value, the default "0" gives the list [0].
+            // The default "0" means a single scale linked to waste type 0.
             get { return GetIntList("Scale_Waste_Type_Index", "0"); }
-            // Writes the list as comma-separated text through SaveIntList. A null value makes
-            // string.Join throw ArgumentNullException.
             set { SaveIntList("Scale_Waste_Type_Index", value); }
         }
-        
-        /// <summary>
-        /// A static array shared by all instances and used only as the Split separator.
-        /// </summary>
-        private static char[] _separator = new char[] { ',' };
-        /// <summary>
-        /// Reads one setting as text and returns the integers in it, in order. For example "0,
-        /// 2,,x" gives [0, 2]: the empty entry is removed by Split, " 2" parses because
-        /// int.TryParse allows surrounding spaces, and "x" is skipped.
-        /// </summary>
+
         private List<int> GetIntList(string name, string defaultValue)
         {
-            string rawVal = Config._GetSetting(name, defaultValue);
-            // RemoveEmptyEntries drops the gaps left by doubled or trailing commas, so "1,2,"
-            // gives two entries.
-            string[] strVals = rawVal.Split(_separator, StringSplitOptions.RemoveEmptyEntries);
-            List<int> scaleWasteTypeIndex = new List<int>();
-
-            foreach (string val in strVals)
+            var result = new List<int>();
+            var setting = Config._GetSetting(name, defaultValue);
+            // Comma-separated. Empty entries are dropped and non-integer entries are skipped
+            // silently, so "1,,x,3" yields [1, 3]. An empty setting yields an empty list.
+            var items = setting.Split(_separator, StringSplitOptions.RemoveEmptyEntries);
+            foreach (var item in items)
             {
-                int intVal;
-                // Values that do not parse, or that overflow int, are left out without an error,
-                // so the result can be shorter than the stored list or even empty.
-                if (int.TryParse(val, out intVal))
+                int index;
+                if (int.TryParse(item, out index))
                 {
-                    scaleWasteTypeIndex.Add(intVal);
+                    result.Add(index);
                 }
             }
-
-            return scaleWasteTypeIndex;
-        }
-
-        /// <summary>
-        /// Turns the list into text in the form GetIntList reads back; for example [0, 2] becomes
-        /// "0,2". The same text is returned to the caller.
-        /// </summary>
-        private string SaveIntList(string name, List<int> list)
-        {
-            string result = string.Join(",", list);
-
-            Config._SetSetting(name, result);
-
             return result;
         }
 
-        #endregion Load Cell category
-
-        #region Driver Fatigue Tab
+        private string SaveIntList(string name, List<int> list)
+        {
+            // Writes the same comma form that GetIntList reads. [0, 2] is stored as "0,2".
+            var result = string.Join(",", list);
+            Config._SetSetting(name, result);
+            return result;
+        }
 
         [Category("Misc")]
-        [DefaultValue(false)]
         [ConfigItemName("Driver_Fatigue_Tab_Enabled")]
+        [DefaultValue(false)]
         [Description("Whether to show \"Fatigue\" tab on the screen.")]
-        public bool DriverFatigueTabEnabled { get; set; }
+        public bool DriverFatigueTabEnabled { get { return Config._GetSetting("Driver_Fatigue_Tab_Enabled", false); } set { Config._SetSetting("Driver_Fatigue_Tab_Enabled", value.ToString()); } }
 
-        #endregion
-
-        #region Rfid category
-
-        /// <summary>
-        /// A master switch; the reader connection settings below are edited separately and are not
-        /// cleared when this is off.
-        /// </summary>
         [Category("RFID")]
+        [ConfigItemName("Rfid_Enabled")]
         [DefaultValue(false)]
         [Description("Whether to enable RFID reader.")]
-        [ConfigItemName("Rfid_Enabled")]
-        public bool RfidEnabled { get; set; }
-
-        /// <summary>
-        /// The manufacturer/provider of the RFID reader, which defines how to talk to the RFID reader (TCP / serial port, protocol, etc..)
-        /// </summary>
-        [Category("RFID")]
-        [DefaultValue(RfidReaderModels.Alien9900)]
-        [Description("The model of RFID reader.")]
-        [ConfigItemName("Rfid_Reader_Model")]
-        public RfidReaderModels RfidReaderModel { get; set; }
-
-        /// <summary>
-        /// Chooses which connection settings apply: the network address and port, or the COM port
-        /// and baud rate.
-        /// </summary>
-        [Category("RFID")]
-        [Description("The connection type of RFID reader.")]
-        [ConfigItemName("Rfid_Reader_Connection")]
-        [DefaultValue(RfidReaderConnectionType.Network)]
-        public RfidReaderConnectionType RfidReaderConnection { get; set; }
-
-        [Category("RFID")]
-        [DefaultValue("192.168.2.100")]
-        [Description("The address of RFID reader.")]
-        [ConfigItemName("Rfid_Reader_Address")]
-        public string RfidReaderAddress { get; set; }
-
-        /// <summary>
-        /// Has no DefaultValue, so the grid always shows it in bold as changed, and a new instance
-        /// holds null.
-        /// </summary>
-        [Category("RFID")]
-        [Description("The MAC address of RFID reader.")]
-        [ConfigItemName("Rfid_Reader_MacAddress")]
-        public string RfidReaderMacAddress { get; set; }
-
-        [Category("RFID")]
-        [DefaultValue(23)]
-        [Description("The port number of the RFID reader url.")]
-        [ConfigItemName("Rfid_Reader_AddressPort")]
-        public int RfidReaderAddressPort { get; set; }
-
-        [Category("RFID")]
-        [Description("The serial port name of RFID reader.")]
-        [ConfigItemName("Rfid_Reader_ComPort")]
-        public string RfidReaderComPort { get; set; }
-
-        [Category("RFID")]
-        [DefaultValue(115200)]
-        [Description("The serial port baud rate of RFID reader.")]
-        [ConfigItemName("Rfid_Reader_ComBaudRate")]
-        public int RfidReaderComBaudRate { get; set; }
-
-        [Category("RFID")]
-        [DefaultValue(false)]
-        [Description("Whether to beep when a tag is read.")]
-        [ConfigItemName("Rfid_Beep_On_Read")]
-        public bool RfidBeepOnRead { get; set; }
-
-        /// <summary>
-        /// A negative dBm threshold, so a tag at -60 is weaker than the default limit and a tag at
-        /// -40 is stronger.
-        /// </summary>
-        [Category("RFID")]
-        [DefaultValue(-50)]
-        [Description("The minimum RSSI (in dbm) when detecting tag.")]
-        [ConfigItemName("Rfid_Rssi_Threshold")]
-        public int RfidRssiThreshold { get; set; }
-
-        /// <summary>
-        /// This setting and the ones below it have no ConfigItemName and are stored only under
-        /// their property names.
-        /// </summary>
-        [Category("RFID")]
-        [DefaultValue(true)]
-        [Description("Whether to send a high signal to GPIO port when a tag is detected.")]
-        public bool RfidVtcGpioEnabled { get; set; }
-
-        [Category("RFID")]
-        [DefaultValue(1)]
-        [Description("The index of the GPIO port.")]
-        public int RfidVtcGpioIndex { get; set; }
-
-        [Category("RFID")]
-        [DefaultValue(2)]
-        [Description("The timeout in seconds to reset GPIO port from high to low.")]
-        public int RfidVtcGpioTimeout { get; set; }
-
-        /// <summary>
-        /// A single index, unlike ScaleWasteTypeIndex, which can list several waste types.
-        /// </summary>
-        [Category("RFID")]
-        [DefaultValue(0)]
-        [Description("On multipe waste type truck, the index of the waste type that's linked to the RFID reader.")]
-        public int RfidReaderWasteTypeIndex { get; set; }
-
-        [Category("RFID")]
-        [DefaultValue(6)]
-        [Description("How long (in seconds) before a detected RFID tag is removed from the list.")]
-        public int RfidTagListPersistTimeInSec { get; set; }
-
-        [Category("RFID")]
-        [DefaultValue(3)]
-        [Description("Maximum number of tags that can be detected / reported at the same time.")]
-        public int RfidMaxConcurrentTagCount { get; set; }
-
-        /// <summary>
-        /// ExpandableObjectConverter lets the grid open the nested settings object in place so its
-        /// own properties can be edited.
-        /// </summary>
-        [Category("RFID")]
-        [Description("Settings for AMCS RFID reader.")]
-        [TypeConverter(typeof(ExpandableObjectConverter))]
-        public GenLib.Periphery.Rfid.AmcsRfidReaderSettings AmcsRfidReaderSetting 
+        public bool RfidEnabled
         {
             get
             {
-                // Replaces a null, such as one assigned through the setter or read from JSON, with
-                // a fresh default object, so the getter never returns null.
-                if (m_amcsRfidReaderSettings == null)
-                {
-                    m_amcsRfidReaderSettings = new Periphery.Rfid.AmcsRfidReaderSettings();
-                }
-                return m_amcsRfidReaderSettings; 
+                return Config._GetSetting("Rfid_Enabled", false);
             }
             set
             {
-                m_amcsRfidReaderSettings = value;
+                Config._SetSetting("Rfid_Enabled", value.ToString());
             }
         }
-        /// <summary>
-        /// The initializer gives a new instance a settings object before the getter is first used.
-        /// </summary>
-        private Periphery.Rfid.AmcsRfidReaderSettings m_amcsRfidReaderSettings = new Periphery.Rfid.AmcsRfidReaderSettings();
 
-        #endregion Rfid category
+        [Category("RFID")]
+        [ConfigItemName("Rfid_Reader_Model")]
+        [Description("The model of RFID reader.")]
+        public RfidReaderModels RfidReaderModel
+        {
+            get
+            {
+                string s = Config._GetSetting("Rfid_Reader_Model");
+                // Prefix match, ignoring case. Anything else, including an empty value, reads as
+                // Alien9900. The setter stores the enum name, and "ImpinjSpeedway" and "Test" both
+                // match their own prefixes on read-back.
+                if (s.StartsWith("Impinj", StringComparison.OrdinalIgnoreCase))
+                {
+                    return RfidReaderModels.ImpinjSpeedway;
+                }
+                else if (s.StartsWith("test", StringComparison.OrdinalIgnoreCase))
+                {
+                    return RfidReaderModels.Test;
+                }
+                return RfidReaderModels.Alien9900;
+            }
+            set
+            {
+                Config._SetSetting("Rfid_Reader_Model", value.ToString());
+            }
+        }
 
-        #region Dual Collection category
+        [Category("RFID")]
+        [ConfigItemName("Rfid_Reader_Connection")]
+        [Description("The connection type of RFID reader.")]
+        public RfidReaderConnectionType RfidReaderConnection
+        {
+            get
+            {
+                var strConn = Config._GetSetting("Rfid_Reader_Connection");
+                // Only a value starting with "Serial" (any case) selects SerialPort. Everything
+                // else, empty included, is Network. The stored name "SerialPort" round-trips.
+                if (strConn.StartsWith("Serial", StringComparison.OrdinalIgnoreCase))
+                {
+                    return RfidReaderConnectionType.SerialPort;
+                }
+                else
+                {
+                    return RfidReaderConnectionType.Network;
+                }
+            }
+            set
+            {
+                Config._SetSetting("Rfid_Reader_Connection", value.ToString());
+            }
+        }
+
+        [Category("RFID")]
+        [ConfigItemName("Rfid_Reader_Address")]
+        [Description("The address of RFID reader.")]
+        public string RfidReaderAddress
+        {
+            get
+            {
+                return Config._GetSetting("Rfid_Reader_Address");
+            }
+            set
+            {
+                Config._SetSetting("Rfid_Reader_Address", value);
+            }
+        }
+
+        [Category("RFID")]
+        [ConfigItemName("Rfid_Reader_MacAddress")]
+        [Description("The MAC address of RFID reader.")]
+        public string RfidReaderMacAddress
+        {
+            get
+            {
+                return Config._GetSetting("Rfid_Reader_MacAddress");
+            }
+            set
+            {
+                Config._SetSetting("Rfid_Reader_MacAddress", value);
+            }
+        }
+
+        [Category("RFID")]
+        [ConfigItemName("Rfid_Reader_AddressPort")]
+        [DefaultValue(23)]
+        [Description("The port number of the RFID reader url.")]
+        public int RfidReaderAddressPort
+        {
+            get
+            {
+                return Config._GetSetting("Rfid_Reader_AddressPort", 23);
+            }
+            set
+            {
+                Config._SetSetting("Rfid_Reader_AddressPort", value.ToString());
+            }
+        }
+
+        [Category("RFID")]
+        [ConfigItemName("Rfid_Reader_ComPort")]
+        [Description("The serial port name of RFID reader.")]
+        public string RfidReaderComPort
+        {
+            get
+            {
+                return Config._GetSetting("Rfid_Reader_ComPort");
+            }
+            set
+            {
+                Config._SetSetting("Rfid_Reader_ComPort", value);
+            }
+        }
+
+        [Category("RFID")]
+        [ConfigItemName("Rfid_Reader_ComBaudRate")]
+        [DefaultValue(115200)]
+        [Description("The serial port baud rate of RFID reader.")]
+        public int RfidReaderComBaudRate
+        {
+            get
+            {
+                return Config._GetSetting("Rfid_Reader_ComBaudRate", 115200);
+            }
+            set
+            {
+                Config._SetSetting("Rfid_Reader_ComBaudRate", value.ToString());
+            }
+        }
+
+        [Category("RFID")]
+        [ConfigItemName("Rfid_Beep_On_Read")]
+        [DefaultValue(false)]
+        [Description("Whether to beep when a tag is read.")]
+        public bool RfidBeepOnRead
+        {
+            get
+            {
+                return Config._GetSetting("Rfid_Beep_On_Read", false);
+            }
+            set
+            {
+                Config._SetSetting("Rfid_Beep_On_Read", value.ToString());
+            }
+        }
+
+        [Category("RFID")]
+        [ConfigItemName("Rfid_Rssi_Threshold")]
+        [DefaultValue(-50)]
+        [Description("The minimum RSSI (in dbm) when detecting tag.")]
+        public int RfidRssiThreshold
+        {
+            get
+            {
+                return Config._GetSetting("Rfid_Rssi_Threshold", -50);
+            }
+            set
+            {
+                Config._SetSetting("Rfid_Rssi_Threshold", value.ToString());
+            }
+        }
+
+        [Category("RFID")]
+        [ConfigItemName("Rfid_External_Output_Timeout")]
+        [DefaultValue(3)]
+        [Description("The timeout in seconds to reset External Output (Alien 9900 reader).")]
+        public int RfidExternalOutputTimeout
+        {
+            get
+            {
+                return Config._GetSetting("Rfid_External_Output_Timeout", 3);
+            }
+            set
+            {
+                Config._SetSetting("Rfid_External_Output_Timeout", value.ToString());
+            }
+        }
+
+        [Category("RFID")]
+        [ConfigItemName("Rfid_Weight_Max_Interval")]
+        [DefaultValue(10)]
+        [Description("The max interval between (in seconds) RFID tag signal and weight data.")]
+        public int RfidWeightMaxInterval
+        {
+            get
+            {
+                return Config._GetSetting("Rfid_Weight_Max_Interval", 10);
+            }
+            set
+            {
+                Config._SetSetting("Rfid_Weight_Max_Interval", value.ToString());
+            }
+        }
+
+        [Category("RFID")]
+        [DefaultValue(0)]
+        [Description("On multipe waste type truck, the index of the waste type that's linked to the RFID reader.")]
+        public int RfidReaderWasteTypeIndex
+        {
+            get
+            {
+                // A single index, unlike ScaleWasteTypeIndex, which can hold several.
+                return Config._GetSetting("Rfid_Reader_Waste_Type_Index", 0);
+            }
+            set
+            {
+                Config._SetSetting("Rfid_Reader_Waste_Type_Index", value.ToString());
+            }
+        }
+
+        private List<ArmLiftSensorSetting> m_armLiftSensors;
+        [Category("Arm-lift")]
+        public List<ArmLiftSensorSetting> ArmLiftSensors
+        {
+            // Built once and cached in m_armLiftSensors. Configuration changes made later through
+            // other paths are not reflected until a new ConfigBundle is created.
+            get
+            {
+                if (m_armLiftSensors == null)
+                {
+                    m_armLiftSensors = new List<ArmLiftSensorSetting>();
+                    // Slots Arm_Lift_Sensor_1 to Arm_Lift_Sensor_10 are scanned. Empty or
+                    // unparsable slots are skipped, so gaps are allowed, and each item keeps its
+                    // slot number as Index.
+                    for (int i = 1; i <= 10; i += 1)
+                    {
+                        var item = ArmLiftSensorSetting.Parse(Config._GetSetting("Arm_Lift_Sensor_" + i.ToString()));
+                        if (item != null)
+                        {
+                            item.Index = i;
+                            m_armLiftSensors.Add(item);
+                        }
+                    }
+                    // With no slot configured, one sensor is built from the single-sensor
+                    // settings. The text has the form ";port;baud;type" with an empty first field.
+                    // With the defaults and no type set, that is ";COM1;9600;". The result is
+                    // given Index 1.
+                    if (m_armLiftSensors.Count == 0)
+                    {
+                        // Same single-sensor fallback text as in ArmLiftSensors, parsed by
+                        // ArmLiftSensorSetting.Parse. A null result leaves the list empty.
+                        var item = ArmLiftSensorSetting.Parse(string.Format("{0};{1};{2};{3}", string.Empty, this.SerialArmLiftSensorPort, this.SerialArmLiftSensorBaudRate.ToString(), this.ArmLiftSensorType));
+                        if (item != null)
+                        {
+                            item.Index = 1;
+                            m_armLiftSensors.Add(item);
+                        }
+                    }
+                }
+                return m_armLiftSensors;
+            }
+            set
+            {
+                // The old indices are captured before the list is replaced. They drive the removal
+                // loop below.
+                var oldIndices = ArmLiftSensors.Select(s => s.Index).ToList();
+                // The new items are copied before Clear. A caller that hands back the same list
+                // the getter returned would otherwise see its items wiped before AddRange.
+                var items = new List<ArmLiftSensorSetting>(value);
+                m_armLiftSensors.Clear();
+                m_armLiftSensors.AddRange(items);
+                // Each item is saved under its own Index, not under its position in the list.
+                foreach (var item in m_armLiftSensors)
+                {
+                    Config._SetSetting("Arm_Lift_Sensor_" + item.Index, item.ToString());
+                }
+                // Stale keys are removed by slot: every old index not kept in the new list. For
+                // example, dropping the sensor in slot 3 removes Arm_Lift_Sensor_3.
+                foreach (var i in oldIndices.Except(m_armLiftSensors.Select(s => s.Index)))
+                {
+                    Config.RemoveSetting("Arm_Lift_Sensor_" + i.ToString());
+                }
+            }
+        }
 
         [Category("Dual Collection")]
-        [Description("Whether to complete the selected job automatically when truck starts moving.")]
+        [ConfigItemName("Dual_Collection_Enabled")]
+        [DefaultValue(false)]
+        [Description("Whether Dual Collection is enabled.")]
+        public bool DualCollectionEnabled
+        {
+            get
+            {
+                return Config._GetSetting("Dual_Collection_Enabled", false);
+            }
+            set
+            {
+                Config._SetSetting("Dual_Collection_Enabled", value.ToString());
+            }
+        }
+
+        [Category("Dual Collection")]
         [ConfigItemName("Auto_Complete_On_Start_Moving")]
         [DefaultValue(true)]
-        public bool AutoCompleteOnStartMoving { get; set; }
+        [Description("Whether to complete the selected job automatically when truck starts moving.")]
+        public bool AutoCompleteOnStartMoving
+        {
+            get
+            {
+                return Config._GetSetting("Auto_Complete_On_Start_Moving", true);
+            }
+            set
+            {
+                Config._SetSetting("Auto_Complete_On_Start_Moving", value.ToString());
+            }
+        }
 
-        /// <summary>
-        /// The property name and the stored key name differ. The value is in seconds, with a
-        /// default of 30.
-        /// </summary>
         [Category("Dual Collection")]
-        [Description("The max interval (in seconds) between multiple signals (arm lift sensor, RFID reader, and scale).")]
         [ConfigItemName("Rfid_Weight_Max_Interval_Sec")]
-        [DefaultValue(30)]
-        public int MultiSignalMaxIntervalSec { get; set; }
+        [DefaultValue(10)]
+        [Description("The max interval (in seconds) between weight data and RFID tag.")]
+        public int RfidWeightMaxIntervalSec
+        {
+            get
+            {
+                return Config._GetSetting("Rfid_Weight_Max_Interval_Sec", 10);
+            }
+            set
+            {
+                Config._SetSetting("Rfid_Weight_Max_Interval_Sec", value.ToString());
+            }
+        }
 
         [Category("Dual Collection")]
-        [Description("How to switch between waste types (0 = By Hopper Switch; 1 = By multiple arm-lift sensors)")]
         [ConfigItemName("Waste_Type_Detector")]
-        [DefaultValue(WasteTypeDetector.ArmLift)]
-        public WasteTypeDetector WasteTypeDetector { get; set; }
+        [Description("How to switch between waste types (0 = By Hopper Switch; 1 = By multiple arm-lift sensors)")]
+        public WasteTypeDetector WasteTypeDetector
+        {
+            get
+            {
+                // Stored as an integer and cast without a range check. A number outside the enum
+                // reads back as an undefined WasteTypeDetector value.
+                return (WasteTypeDetector)Config._GetSetting("Waste_Type_Detector", (int)WasteTypeDetector.ByHopperSwitch);
+            }
+            set
+            {
+                Config._SetSetting("Waste_Type_Detector", ((int)value).ToString());
+            }
+        }
 
-        /// <summary>
-        /// Created empty by the constructor, with the same element type as ArmLiftSensors.
-        /// </summary>
+        private List<ArmLiftSensorSetting> m_hopperSwitchSensors;
         [Category("Dual Collection")]
-        public List<ArmLiftSensorSetting> HopperSwitchSensors { get; set; }
-
-        /// <summary>
-        /// Hidden from the grid, so streams are set only through code or JSON. The three lookups
-        /// below read it and fail with NullReferenceException if it is set to null.
-        /// </summary>
-        [Browsable(false)]
-        public List<WasteStream> WasteStreams { get; set; }
-
-        public WasteStream GetWasteStreamByRfidAntenna(int antennaId)
+        public List<ArmLiftSensorSetting> HopperSwitchSensors
         {
-            // Only streams with HasRfidReader true are candidates. The first one whose
-            // RfidReaderIndex equals antennaId wins.
-            WasteStream stream = WasteStreams.Find(e => e.HasRfidReader && e.RfidReaderIndex == antennaId);
-
-            // If no stream matches, the first stream is returned, so an unknown antenna maps to
-            // stream 0. The result is null only when the list is empty.
-            if (stream == null && WasteStreams.Count > 0)
+            get
             {
-                stream = WasteStreams[0];
+                // Same caching and 1..10 slot scan as ArmLiftSensors, using the
+                // Hopper_Switch_Sensor_ keys.
+                if (m_hopperSwitchSensors == null)
+                {
+                    m_hopperSwitchSensors = new List<ArmLiftSensorSetting>();
+                    for (int i = 1; i <= 10; i += 1)
+                    {
+                        var item = ArmLiftSensorSetting.Parse(Config._GetSetting("Hopper_Switch_Sensor_" + i.ToString()));
+                        if (item != null)
+                        {
+                            item.Index = i;
+                            m_hopperSwitchSensors.Add(item);
+                        }
+                    }
+                    // The fallback also draws on the arm-lift single-sensor settings (port, baud,
+                    // type), because no hopper-specific equivalents exist.
+                    if (m_hopperSwitchSensors.Count == 0)
+                    {
+                        var item = ArmLiftSensorSetting.Parse(string.Format("{0};{1};{2};{3}", string.Empty, this.SerialArmLiftSensorPort, this.SerialArmLiftSensorBaudRate.ToString(), this.ArmLiftSensorType));
+                        if (item != null)
+                        {
+                            item.Index = 1;
+                            m_hopperSwitchSensors.Add(item);
+                        }
+                    }
+                }
+                return m_hopperSwitchSensors;
             }
-
-            return stream;
-        }
-
-        public WasteStream GetWasteStream(string wasteType)
-        {
-            // The comparison ignores case, so "General" matches "general". The first match in list
-            // order is returned.
-            WasteStream stream = WasteStreams.Find(e => string.Compare(e.WasteType, wasteType, true) == 0);
-
-            // Falls back to the first stream the same way as the antenna lookup, so an unknown
-            // waste type never returns null unless the list is empty.
-            if (stream == null && WasteStreams.Count > 0)
+            set
             {
-                stream = WasteStreams[0];
+                var oldIndices = HopperSwitchSensors.Select(s => s.Index).ToList();
+                // Copied before Clear for the same reason as in ArmLiftSensors: the incoming list
+                // may be the cached one.
+                var items = new List<ArmLiftSensorSetting>(value);
+                m_hopperSwitchSensors.Clear();
+                m_hopperSwitchSensors.AddRange(items);
+                foreach (var item in m_hopperSwitchSensors)
+                {
+                    Config._SetSetting("Hopper_Switch_Sensor_" + item.Index, item.ToString());
+                }
+                // Removes hopper keys by slot for every old index not kept. Dropping the sensor
+                // in slot 2 removes Hopper_Switch_Sensor_2.
+                foreach (var i in oldIndices.Except(m_hopperSwitchSensors.Select(s => s.Index)))
+                {
+                    Config.RemoveSetting("Hopper_Switch_Sensor_" + i.ToString());
+                }
             }
-
-            return stream;
         }
 
-        public WasteStream GetWasteStreamExpectingWeight()
-        {
-            // Returns the first stream with HasScale. Unlike the other two lookups it has no
-            // fallback, so it returns null when no stream has a scale.
-            return WasteStreams.Find(e => e.HasScale);
-        }
-
-        #endregion Dual Collection category
-
-        #region MTData Shell category
-
-        /// <summary>
-        /// These shell settings default to off. The address and baud rate below apply only when
-        /// this is enabled.
-        /// </summary>
         [Category("MTData")]
-        [DefaultValue(false)]
         [ConfigItemName("MTDataShellEnabled")]
+        [DefaultValue(false)]
         [Description("Whether to use MTData Shell.")]
-        public bool MTDataShellEnabled { get; set; }
+        public bool MTDataShellEnabled
+        {
+            get
+            {
+                return Config._GetSetting("MTDataShellEnabled", false);
+            }
+            set
+            {
+                Config._SetSetting("MTDataShellEnabled", value.ToString());
+            }
+        }
 
         [Category("MTData")]
-        [DefaultValue("10.1.2.1")]
         [ConfigItemName("MTDataShellAddress")]
+        [DefaultValue("10.1.2.1")]
         [Description("MTData Shell target address (IP address).")]
-        public string MTDataShellAddress { get; set; }
+        public string MTDataShellAddress
+        {
+            get
+            {
+                return Config._GetSetting("MTDataShellAddress", "10.1.2.1");
+            }
+            set
+            {
+                Config._SetSetting("MTDataShellAddress", value);
+            }
+        }
 
         [Category("MTData")]
-        [DefaultValue(9600)]
         [ConfigItemName("MTDataShellSeiralPortBaudRate")]
+        [DefaultValue("9600")]
         [Description("MTData Shell serial port baud rate.")]
-        public int MTDataShellSerialPortBaudRate { get; set; }
-
+        public int MTDataShellSerialPortBaudRate
+        {
+            get
+            {
+                // The key is spelled "MTDataShellSeiralPortBaudRate". Stored configurations use
+                // this exact spelling, so renaming it would lose existing values.
+                return Config._GetSetting("MTDataShellSeiralPortBaudRate", 9600);
+            }
+            set
+            {
+                Config._SetSetting("MTDataShellSeiralPortBaudRate", value.ToString());
+            }
+        }
         #endregion
-    }
 
-    /// <summary>
-    /// The numbers are set explicitly, and an enum value saved as a number in JSON keeps its
-    /// meaning only while these values stay the same. RestartProgram being 0 is what makes a new
-    /// instance start with the default action.
-    /// </summary>
-    public enum FatalErrorAction
-    {
-        RestartProgram = 0,
-        ExitProgram = 1
+        /// <summary>
+        /// In minutes. LogOffInterval multiplies it by 60 to compare against its value in seconds.
+        /// </summary>
+        private readonly int MinLogOffInterval = 1;
+
+        /// <summary>
+        /// Shared by all instances and used only for splitting. Only commas separate list items.
+        /// </summary>
+        private static char[] _separator = new char[] { ',' };
     }
 }
