@@ -36,7 +36,7 @@ namespace WeighbridgeModule.Model
         /// </summary>
         public async Task<LoginResult> LoginAsync(User user)
         {
-            ITicketService service = ServiceFatory.GetTicketService();
+            ITicketService service = ServiceFactory.GetTicketService();
             LoginResult result = await Task.Run(() => service.Login(user, ReportProgress));
             if (result.Succ)
             {
@@ -56,7 +56,7 @@ namespace WeighbridgeModule.Model
         /// </summary>
         public Session StartRecovery(User user)
         {
-            ITicketService service = ServiceFatory.GetTicketService();
+            ITicketService service = ServiceFactory.GetTicketService();
             service.StartRecovery(user);
             service.CurrentSession.AttachmentFileFolder = GetAttachmentFileFolder();
             return service.CurrentSession;

@@ -18,7 +18,7 @@ namespace WeighbridgeModule.Service
 	/// <summary>
 	/// DalvariaApi 服务类实例的工厂类
 	/// </summary>
-	static class ServiceFatory
+	static class ServiceFactory
 	{
 		/// <summary>
 		/// Each call builds a new DalvariaTicketService, so callers never share one instance and
