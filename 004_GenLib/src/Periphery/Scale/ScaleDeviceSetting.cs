@@ -30,7 +30,7 @@ namespace GenLib.Periphery.Scale
         /// replaced from outside.
         /// </summary>
         [Editor("System.Windows.Forms.Design.StringCollectionEditor,System.Design, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a", typeof(UITypeEditor))]
-        [TypeConverter(typeof(BravobexConverter))]
+        [TypeConverter(typeof(TabJoinedListConverter))]
         public List<string> DemoData
         {
             get
@@ -70,7 +70,7 @@ namespace GenLib.Periphery.Scale
     /// Shows the demo list in the property grid as a single tab-joined string; only conversion to a
     /// string is handled.
     /// </summary>
-    public class BravobexConverter : TypeConverter
+    public class TabJoinedListConverter : TypeConverter
     {
         public override object ConvertTo(
            ITypeDescriptorContext context,
