@@ -23,7 +23,7 @@ namespace WeighbridgeModule.Model
 
         public static bool IsCODCustomer(decimal custNum)
         {
-            return custNum == 1 || custNum == 0;
+            return custNum == CODCustomerNumber || custNum == 0;
         }
 
         /// <summary>

@@ -503,16 +503,16 @@ namespace WeighbridgeModule.Model
         private decimal GetLinkedCustomer(string truckNumber)
         {
             // If no truck record is found, the customer number defaults to 1.
-            decimal CustomerNumber = 1;
+            decimal customerNumber = Customer.CODCustomerNumber;
 
             List<Truck> trucks = Repository.TruckRepository.GetTrucks(truckNumber);
 
             if (trucks != null && trucks.Count > 0)
             {
-                CustomerNumber = trucks[0].CustomerNumber;
+                customerNumber = trucks[0].CustomerNumber;
             }
 
-            return CustomerNumber;
+            return customerNumber;
         }
 
         private string GetCurrentTicketNumber()
@@ -521,7 +521,7 @@ namespace WeighbridgeModule.Model
             // A missing sequence number, or one at 9999 or more, takes a fresh base from the
             // server. This method fails if the server returns an error or a number that is not
             // positive.
-            if( num == null || num.LocalSeqNum >= 9999)
+            if( num == null || num.LocalSeqNum >= TicketNumber.MaxLocalSeqNum)
             {
                 string error = Service.GetNewUniqueSeqNum(out int smallestSeqNum);
                 if (string.IsNullOrEmpty(error) && smallestSeqNum > 0)

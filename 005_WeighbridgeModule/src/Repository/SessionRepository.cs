@@ -161,7 +161,7 @@ namespace WeighbridgeModule.Repository
             var ticketNumber = GetCurrentTicketNumber();
             // At 9999 the counter stops advancing and the same number is returned again; a null
             // result means no number file exists yet.
-            if (ticketNumber != null && ticketNumber.LocalSeqNum < 9999)
+            if (ticketNumber != null && ticketNumber.LocalSeqNum < TicketNumber.MaxLocalSeqNum)
             {
                 ticketNumber.LocalSeqNum++;
                 XmlFileHelper.SaveToXmlEncrypted(TicketNumberFileName, ticketNumber);
