@@ -150,18 +150,18 @@ namespace WeighbridgeModule
             try
             {
                 
-                var file1 = Path.Combine(AppDataPath, DatabaseFilename);
-                var newFilename =  Path.GetFileNameWithoutExtension(file1) + DateTime.Now.ToString("_yyyyMMdd_HHmmss");
-                var backupFobler = Path.Combine(AppDataPath, @"DbBackup");
+                var databaseFile = Path.Combine(AppDataPath, DatabaseFilename);
+                var newFilename =  Path.GetFileNameWithoutExtension(databaseFile) + DateTime.Now.ToString("_yyyyMMdd_HHmmss");
+                var backupFolder = Path.Combine(AppDataPath, @"DbBackup");
 
-                if (!Directory.Exists(backupFobler))
+                if (!Directory.Exists(backupFolder))
                 {
-                    Directory.CreateDirectory(backupFobler);
+                    Directory.CreateDirectory(backupFolder);
                 }
 
-                var newLocation = Path.Combine(backupFobler, newFilename);
+                var newLocation = Path.Combine(backupFolder, newFilename);
 
-                File.Move(file1, newLocation);
+                File.Move(databaseFile, newLocation);
             }
             catch (Exception ex)
             {

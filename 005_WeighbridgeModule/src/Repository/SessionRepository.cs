@@ -152,8 +152,7 @@ namespace WeighbridgeModule.Repository
 
         public static TicketNumber GetCurrentTicketNumber()
         {
-            var ret = XmlFileHelper.LoadFromXmlEncrypted<TicketNumber>(TicketNumberFileName);
-            return ret;
+            return XmlFileHelper.LoadFromXmlEncrypted<TicketNumber>(TicketNumberFileName);
         }
 
         public static TicketNumber GenerateNextTicketNumber()
@@ -368,14 +367,12 @@ namespace WeighbridgeModule.Repository
 
         public static int GetBookingsCount()
         {
-            var count = SQLiteDb.Conn.Table<Booking>().Count();
-            return count;
+            return SQLiteDb.Conn.Table<Booking>().Count();
         }
 
         public static List<RouteSummary> GetRouteSummaries(string truckNumber, DateTime startDate, DateTime endDate)
         {
-            var result = SQLiteDb.Conn.Table<RouteSummary>().Where(item => item.TruckNumber == truckNumber && item.RouteDate >= startDate && item.RouteDate <= endDate).ToList();
-            return result;
+            return SQLiteDb.Conn.Table<RouteSummary>().Where(item => item.TruckNumber == truckNumber && item.RouteDate >= startDate && item.RouteDate <= endDate).ToList();
         }
 
         public static void SaveRouteSummaries(List<RouteSummary> items)

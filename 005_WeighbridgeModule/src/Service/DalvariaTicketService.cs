@@ -244,10 +244,10 @@ namespace WeighbridgeModule.Service
 
 				string grossMassLimitValidationThreshold = string.Empty;
 				systemStandardItems.TryGetValue("IgnoreGrossWeightValidationLimit", out grossMassLimitValidationThreshold);
-				decimal gmlvt;
+				decimal threshold;
 				// An unparsable or missing threshold leaves 0.
-				decimal.TryParse(grossMassLimitValidationThreshold, out gmlvt);
-				TruckManager.GrossMassLimitValidationThreshold = gmlvt;
+				decimal.TryParse(grossMassLimitValidationThreshold, out threshold);
+				TruckManager.GrossMassLimitValidationThreshold = threshold;
 
 				// Translations
 				string translations = string.Empty;

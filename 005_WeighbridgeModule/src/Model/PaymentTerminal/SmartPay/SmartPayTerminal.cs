@@ -37,9 +37,8 @@ namespace WeighbridgeModule.Model.PaymentTerminal.SmartPay
             Console.WriteLine(response.ToString());
             if (response.Content != null)
             {
-                string res = await response.Content.ReadAsStringAsync();
-                string res2 = await response.Content.ReadAsStringAsync();
-                Console.WriteLine(res2);
+                string body = await response.Content.ReadAsStringAsync();
+                Console.WriteLine(body);
             }
             Console.WriteLine();
 
@@ -144,8 +143,8 @@ namespace WeighbridgeModule.Model.PaymentTerminal.SmartPay
             }
             else
             {
-                string strResult2 = JsonConvert.SerializeObject(result, Newtonsoft.Json.Formatting.Indented);
-                Logger.Info(LogSource, string.Format("ParseResponse: \n{0}", strResult2));
+                string resultJson = JsonConvert.SerializeObject(result, Newtonsoft.Json.Formatting.Indented);
+                Logger.Info(LogSource, string.Format("ParseResponse: \n{0}", resultJson));
             }
 
             return result;
