@@ -116,7 +116,7 @@ namespace GenLib.Tests
             Assert.False(Device.IsIdleForTooLong(-1));
             Assert.True(Device.ElapseSinceLastMovement(MovementTypes.PowerOnline) >= Device.ElapseSinceLastMovement());
 
-            // No VTC1010 here: power comes from the system, GPIO calls do nothing (F.12).
+            // No VTC1010 here: power comes from the system, GPIO calls do nothing.
             Assert.False(Device.IsVTC1010);
             Device.GetPowerLineStatus();
             Device.IsBatteryLifeTooLow();
@@ -343,7 +343,7 @@ namespace GenLib.Tests
                 Config.Vars.ArmLiftSensorEnabled = true;
                 Config.Vars.ArmLiftSensors = new List<ArmLiftSensorSetting> {
                     new ArmLiftSensorSetting { WasteType = "Glass", DataProvider = DataProviderType.SerialPort, ComPort = pty.Port, SensorType = ArmLiftSensorType.GenV, Enabled = true } };
-                // Hopper switches exist in hopper-switch mode (F.1); their settings survive the legacy text form (F.4).
+                // Hopper switches exist in hopper-switch mode; their settings survive the legacy text form.
                 Config.Vars.WasteTypeDetector = WasteTypeDetector.HopperSwith;
                 Config.Vars.HopperSwitchSensors = new[] { "General;Keyboard;COM3;9600;Switch;0;True", "Paper;Keyboard;COM4;9600;Switch;0;True" }
                     .Select(s => ArmLiftSensorSetting.Parse(ArmLiftSensorSetting.Parse(s).ToString())).ToList();

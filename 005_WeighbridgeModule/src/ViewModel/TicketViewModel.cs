@@ -3857,7 +3857,7 @@ namespace WeighbridgeModule.ViewModel
             {
                 Logger.Debug(LogSource, $"Overwriting original fields with: {Ticket}");
                 //This is a ticket loaded from Current Tickets for edit.
-                General.OverwriteFieldValues(Ticket, _originalTicket); // #54 Existing PO Number not updated, so it needs to be overwritten
+                General.OverwriteFieldValues(Ticket, _originalTicket); // Existing PO Number not updated, so it needs to be overwritten
                 Session.ModifyOpenTicket(_originalTicket);
                 Ticket = _originalTicket;
             }
