@@ -355,7 +355,7 @@ namespace WeighbridgeModule.ViewModel
                 // Customer numbers 0 and 1 on the truck count as "no linked customer", so only a
                 // real truck customer that differs from the ticket is reported. SetCustomer stores
                 // 1 when the number text cannot be parsed.
-                return (Truck != null && Truck.CustomerNumber != Customer.CODCustomerNumber && Truck.CustomerNumber != 0 && Ticket.CustomerNumber != Truck.CustomerNumber);
+                return (Truck != null && !Customer.IsCODCustomer(Truck.CustomerNumber) && Ticket.CustomerNumber != Truck.CustomerNumber);
             }
         }
         #endregion
