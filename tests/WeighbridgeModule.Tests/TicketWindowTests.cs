@@ -47,6 +47,9 @@ namespace WeighbridgeModule.Tests
             TestSite.WaitForDownloads(m_vm.Session);
             // A download at login now and then gets "(401) Unauthorized" (see the report); those lists are loaded again.
             if (m_vm.Session.WasteTypesWithPrice.Count == 0) m_vm.Session.LoadPrices();
+            // The Prices download joins its waste types with the local ones while the WasteTypes download, running beside
+            // it, may still be saving them; joined then, a waste type lacks its instructions and questions. They are joined again.
+            else m_vm.Session.LoadWasteTypesWithPrice();
             if (!m_vm.Session.SubLocations.Any(v => v.Id == "400.001" && (v.WasteTypes ?? "").Contains("MSW"))) m_vm.Session.LoadVendors(true);
             if (m_vm.Session.Suburbs.Count == 0) m_vm.Session.LoadSuburbs(true);
 
