@@ -148,7 +148,8 @@ namespace WeighbridgeModule.Tests
                     m_main.Session.StartUploadModifiedTickets();
                     nextPass = DateTime.Now.AddSeconds(5);
                 }
-                return (found = tickets().FirstOrDefault(t => (string)t["ticket_number"] == number && condition(t))) != null;
+                // WaitFor asks once more after the last try, maybe while a pass writes the file: a find is kept.
+                return (found = found ?? tickets().FirstOrDefault(t => (string)t["ticket_number"] == number && condition(t))) != null;
             }, 30);
             return found;
         }
