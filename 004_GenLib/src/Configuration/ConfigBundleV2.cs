@@ -1141,6 +1141,29 @@ namespace GenLib.Configuration
         public int RfidMaxConcurrentTagCount { get; set; }
 
         /// <summary>
+        /// The reader accounts below keep their default when an old config file is migrated.
+        /// </summary>
+        [Category("RFID")]
+        [DefaultValue("alien")]
+        [Description("The user name for logging in to a networked Alien RFID reader.")]
+        public string RfidReaderLoginUser { get; set; } = "alien";
+
+        [Category("RFID")]
+        [DefaultValue("password")]
+        [Description("The password for logging in to a networked Alien RFID reader.")]
+        public string RfidReaderLoginPassword { get; set; } = "password";
+
+        [Category("RFID")]
+        [DefaultValue("root")]
+        [Description("The user name of the Impinj reader's shell, used to reboot it.")]
+        public string RfidReaderShellUser { get; set; } = "root";
+
+        [Category("RFID")]
+        [DefaultValue("impinj")]
+        [Description("The password of the Impinj reader's shell, used to reboot it.")]
+        public string RfidReaderShellPassword { get; set; } = "impinj";
+
+        /// <summary>
         /// ExpandableObjectConverter lets the grid open the nested settings object in place so its
         /// own properties can be edited.
         /// </summary>

@@ -99,7 +99,7 @@ namespace GenLib.Periphery.Rfid {
       } else {
         // A network link also needs a login; on failure the link is closed and the connect message
         // is thrown.
-        if (ConnectionType == nsAlien.ComInterface.Network && !m_reader.Login("alien", "password")) {
+        if (ConnectionType == nsAlien.ComInterface.Network && !m_reader.Login(Config.Vars.RfidReaderLoginUser, Config.Vars.RfidReaderLoginPassword)) {
           m_reader.Disconnect();
           throw new ApplicationException(msg);
         }

@@ -161,7 +161,7 @@ namespace GenLib.Periphery.Rfid {
         // The reader link is closed before the shell session is opened to the same address.
         reader.Disconnect();
         Log.Add("Disconnected from reader. Opening RShell.", LogSource);
-        reader.RShell.Open(this.ReaderAddress, "root", "impinj", 5000);
+        reader.RShell.Open(this.ReaderAddress, Vars.RfidReaderShellUser, Vars.RfidReaderShellPassword, 5000);
         reader.RShell.Send("reboot", out res);
         reader.RShell.Close();
       } catch (OctaneSdkException ex) {
