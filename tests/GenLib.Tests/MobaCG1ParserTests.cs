@@ -17,7 +17,7 @@ namespace GenLib.Tests
             v is byte b ? new[] { b } : v is ushort u ? BitConverter.GetBytes(u) : v is short s ? BitConverter.GetBytes(s)
             : v is int i ? BitConverter.GetBytes(i) : v is uint n ? BitConverter.GetBytes(n) : BitConverter.GetBytes((float)v)).ToArray();
 
-        private static byte[] Record()
+        private static byte[] Record(int spareBytes = 0)
         {
             byte[] data = Bytes(
                 (ushort)0xBC,                                                   // device number, time, transponder, weighing, way point
@@ -26,7 +26,7 @@ namespace GenLib.Tests
                 (ushort)0x0B, (byte)4, (byte)0xDE, (byte)0xAD, (byte)0xBE, (byte)0xEF, (byte)2, // identifier, type
                 (ushort)0x13B, (byte)5).Concat("AB123".Select(c => (byte)c)).Concat(Bytes( // plate, brutto, netto, tara, id
                 (ushort)0x07, 15230, (byte)1, (byte)1, (ushort)0x01, 12890, (ushort)0x01, 2340, 492u,
-                (ushort)0x06, 51.5f, -0.25f)).ToArray();                        // way point latitude, longitude
+                (ushort)0x06, 51.5f, -0.25f)).Concat(new byte[spareBytes]).ToArray(); // way point latitude, longitude
             int sum1 = 0, sum2 = 0;
             foreach (byte b in data) { sum1 = (sum1 + b) % 255; sum2 = (sum2 + sum1) % 255; }
             var frame = new List<byte> { 0xED, 0x01 };
@@ -80,6 +80,14 @@ namespace GenLib.Tests
             byte[] frame = Record();
             frame[offset < 0 ? frame.Length + offset : offset] = (byte)value;
             Assert.Equal(expected, Load(frame, out var d));
+            Assert.Equal(P.EmptyingDataDeserializationState.EMPTYINGDATADESERIALIZATIONSTATE_OPENED, d.state);
+        }
+
+        [Fact]
+        public void RecordWhoseSectionsEndBeforeItsLengthIsRefused()
+        {
+            // A spare byte after the flagged sections, counted in the length and the checksum.
+            Assert.Equal(P.EMPTYINGDATADESERIALIZATION_ERROR_BYTESTREAMWRONGLENGTH, Load(Record(1), out var d));
             Assert.Equal(P.EmptyingDataDeserializationState.EMPTYINGDATADESERIALIZATIONSTATE_OPENED, d.state);
         }
     }

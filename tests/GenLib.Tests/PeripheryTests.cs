@@ -323,6 +323,8 @@ namespace GenLib.Tests
                 Thread.Sleep(300);
                 Assert.Equal(new[] { "Organics", "General" }, lifts);
                 p.DisconnectAll();
+                // The disposed sensors are let go, so a later ConnectAll does not reach them.
+                Assert.Empty(p.ArmLiftSensors);
             }
             Config.Vars.MTDataShellEnabled = false;
         }
@@ -378,6 +380,11 @@ namespace GenLib.Tests
                 Assert.Same(paper, p.CurrentHopper);
                 Assert.Equal(1, hoppers[0].Sensor.LiftCount);
                 Assert.Equal(-37.5, hoppers[0].Location.Lat, 6);
+
+                // A keyboard switch that is disconnected can be connected again.
+                paper.DataProvider.Disconnect();
+                Assert.Equal(PeripheryDeviceStatus.Disconnected, paper.DataProvider.Status);
+                paper.DataProvider.Connect();
 
                 // Rapid repeats are not lifts; past the limit the sensor reports bad wiring.
                 var sw = (ArmLiftSensorSwitch)paper;

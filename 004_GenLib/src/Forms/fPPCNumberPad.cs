@@ -180,9 +180,13 @@ namespace GenLib.Forms
 		private void bAccept_Click(object sender, System.EventArgs e)
 		{
 			_sPressed = "accept";
-			// The pad finishes its accept step before the form is deactivated.
+			// The pad finishes its accept step before the form is closed or deactivated.
 			_NPad.DoAccept();
-			this.OnDeactivate(System.EventArgs.Empty);
+			// The modal prompt is closed; the one shown in the PPCForm is deactivated.
+			if(this.Modal)
+				this.Close();
+			else
+				this.OnDeactivate(System.EventArgs.Empty);
 		}
 
 		private void bBackspace_Click(object sender, System.EventArgs e)
@@ -193,7 +197,11 @@ namespace GenLib.Forms
 		private void bCancel_Click(object sender, EventArgs e)
 		{
 			_sPressed = "cancel";
-			this.OnDeactivate(System.EventArgs.Empty);
+			// The modal prompt is closed; the one shown in the PPCForm is deactivated.
+			if(this.Modal)
+				this.Close();
+			else
+				this.OnDeactivate(System.EventArgs.Empty);
 		}
 
 		private void _NPad_OnPadActivated()

@@ -132,6 +132,7 @@ namespace GenLib.Periphery
         public override void Disconnect()
         {
             Application.RemoveMessageFilter(this);
+            Status = PeripheryDeviceStatus.Disconnected;
         }
 
         public override bool IsStillConnected()

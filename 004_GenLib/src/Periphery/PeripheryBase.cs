@@ -167,6 +167,7 @@ namespace GenLib.Periphery
                     device.Disconnect();
                     device.Dispose();
                 }
+                m_HopperSwitchSensors.Clear();
                 Log.Add("Hopper switch sensor disposed.", LogSource);
             }
             if (m_armLiftSensors != null && m_armLiftSensors.Count > 0)
@@ -176,6 +177,7 @@ namespace GenLib.Periphery
                     device.Disconnect();
                     device.Dispose();
                 }
+                m_armLiftSensors.Clear();
                 Log.Add("Arm lift sensor disposed.", LogSource);
             }
 

@@ -190,14 +190,18 @@ namespace GenLib.Threads
                 Log.Add($"DoRemoveRequests, Filter=\"{filter}\", Description={logDesc}", LogSource);
                 int countRemoved = 0;
                 // This sets the shared DefaultView filter; every reader resets it before use, so
-                // no caller may rely on an earlier filter surviving.
-                RequestQTable.DefaultView.RowFilter = filter;
-                foreach (DataRowView drv in RequestQTable.DefaultView)
+                // no caller may rely on an earlier filter surviving. The request lock keeps other
+                // readers from changing it before the loop ends.
+                lock (_oRQQLock)
                 {
-                    drv.Row.Delete();
-                    countRemoved++;
+                    RequestQTable.DefaultView.RowFilter = filter;
+                    foreach (DataRowView drv in RequestQTable.DefaultView)
+                    {
+                        drv.Row.Delete();
+                        countRemoved++;
+                    }
+                    RequestQTable.AcceptChanges();
                 }
-                RequestQTable.AcceptChanges();
 
                 // Responses are discarded on every removal, including ones not yet processed.
                 ResponseQTable.Clear();
@@ -1424,9 +1428,8 @@ namespace GenLib.Threads
                     XmlDocument xmlResponse = new XmlDocument();
                     if (Utils.Network.SendRequests(ServerUrl, sQsWithoutSessionKey, (double)piTimeoutSecs, ref xmlResponse))
                     {
-                        // iRequest covers both batches, so when both are sent piSent is counted
-                        // twice.
-                        piSent += iRequest;
+                        // Each batch counts only its own requests.
+                        piSent += requestsWithoutSessionKeySent.Count;
 
                         // Requests sent without a key are acknowledged as soon as delivery
                         // succeeds, because their reply is not parsed for acks.
@@ -1440,8 +1443,8 @@ namespace GenLib.Threads
                 }
 
                 // Whenever a session key is set, a request is sent even if there are no rows, so
-                // the server is still contacted. Without a key, session-key rows are counted as
-                // sent but never transmitted.
+                // the server is still contacted. Without a key, session-key rows are not
+                // transmitted and not counted as sent.
                 if (!string.IsNullOrEmpty(SessionKey))
                 {
                     if (string.IsNullOrEmpty(sQsWithSessionKey)) sQsWithSessionKey = QueryStringPrefix;
@@ -1450,7 +1453,7 @@ namespace GenLib.Threads
                     XmlDocument xmlResponse = new XmlDocument();
                     if (Utils.Network.SendRequests(ServerUrl, sQsWithSessionKey, (double)piTimeoutSecs, ref xmlResponse))
                     {
-                        piSent += iRequest;
+                        piSent += iRequest - requestsWithoutSessionKeySent.Count;
 
                         // Now process responses
                         ProcessQueueResponses(xmlResponse, ref bHasChanged, ref bAutoRespond, false);

@@ -575,7 +575,8 @@ namespace GenLib.UI
 				if (navsize > 0) {
 					foreach (var f in navstack) {
 						nb++;
-						if ((pFormName == f)) {
+						// Slots past navsize are stale pages left by back navigation.
+						if ((pFormName == f) && nb <= navsize) {
 							navsize = nb;
 							return;
 						}
@@ -591,8 +592,8 @@ namespace GenLib.UI
 				if (navsize > 1) {
 					try {
 						// This goes back two because ShowForm pushes the target again. For a stack
-						// A,B,C of size 3: size becomes 1, then showing B finds it at position 2,
-						// so the size is 2.
+						// A,B,C of size 3: size becomes 1, then showing B pushes it again at
+						// position 2, so the size is 2.
 						navsize -= 2;
 						ShowForm (navstack [navsize]);
 					} catch (Exception) {

@@ -2,8 +2,8 @@
  * Keeps IComparable items in an array-backed binary max-heap, where slot i has children at 2i+1
  * and 2i+2, so GetTop returns the greatest item. Insert writes the item to the next free slot and,
  * unless bubble is false, swaps it upward past smaller parents. An insert with bubble false leaves
- * the item where it lands and sets a flag. GetTop then runs BubbleCreated before swapping the new
- * root down, and it needs at least one item.
+ * the item where it lands and sets a flag. GetTop then runs BubbleCreated before it reads the root,
+ * and it needs at least one item.
  */
 using System;
 
@@ -101,6 +101,13 @@ namespace GenLib.Utils
         //When dequeued is called, shifts down the queue to correct spot
         public IComparable GetTop()
         {
+            // Items inserted without floating up are lifted first, so the root read here is the
+            // greatest item.
+            if (bubbleNextDequeue)
+            {
+                BubbleCreated();
+            }
+
             IComparable ret = data[0];
             // The last item fills the root, and its old slot is nulled before the count drops, so
             // the sift-down only sees live items.
@@ -115,13 +122,6 @@ namespace GenLib.Utils
             int maxHeight = (int)(Math.Log(_numberOfNodes) / Math.Log(2));
             
             bool flagSwap = true;
-
-            // Items inserted without floating up are lifted first, so the sift-down works on
-            // parent-child order.
-            if (bubbleNextDequeue)
-            {
-                BubbleCreated();
-            }
 
             //Float down until correct position has been found
             while (i < maxHeight && flagSwap)

@@ -3394,13 +3394,16 @@ namespace GenLib.Periphery.Scale
                 //END_OF_MESSAGE
                 byteStreamIterator++;
                 // The walk through the flagged sections must end exactly on the declared length.
-                // If it does not, the state is not set to LOADED, yet ret still holds the
-                // CODE_SUCCESS from the event-data decode. Callers need to look at state as well
-                // as the return code.
+                // If it does not, the state is not set to LOADED and the frame is refused for its
+                // length.
                 if (byteStreamIterator == byteStreamLen)
                 {
                     ret = EMPTYINGDATADESERIALIZATION_CODE_SUCCESS;
                     pEmptyingDataDeserialization.state = EmptyingDataDeserializationState.EMPTYINGDATADESERIALIZATIONSTATE_LOADED;
+                }
+                else
+                {
+                    ret = EMPTYINGDATADESERIALIZATION_ERROR_BYTESTREAMWRONGLENGTH;
                 }
             }
 

@@ -57,6 +57,7 @@ namespace GenLib.Periphery.Scale
 		public ScaleVishay1300(DataProvider dataProvider):
 			base(dataProvider, "VISHAY 1155 / 1300")
 		{
+			ScaleType = ScaleType.Vishay1300;
 			IsUnderbodyScale = true;
 			// The provider delivers raw bytes, so ParseBinaryPayload is called instead of a text
 			// parser.
