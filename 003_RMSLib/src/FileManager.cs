@@ -573,6 +573,8 @@ namespace RMSLib
             for (int i = 0; i < rows.Length; i++)
             {
                 FileName = rows[i]["filename"].ToString();
+                // Each row starts as not downloaded, so an earlier row's success is not carried over.
+                DLWorked = false;
                 try
                 {
                     WebRequest Req;

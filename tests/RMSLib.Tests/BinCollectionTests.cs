@@ -258,7 +258,9 @@ namespace RMSLib.Tests
                         Config.Vars.MultiSignalMaxIntervalSec = 1;
                     });
                     WaitFor(() => Device.Peripheries.RfidReader.Status == ConnectionStatus.Connected);
+                    // A tag of no job read with it leaves the match selected.
                     reader.ReadTag("TAG-C", 0, -40);
+                    reader.ReadTag("TAG-NONE", 0, -40);
                     WaitFor(() => AppVars.CurrentStop?.JobNumber == "10459");
                     // Weights, but no arm lift: the bins time out.
                     scale.Write("ST,GS,+   5420kg\r\n");

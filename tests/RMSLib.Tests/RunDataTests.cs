@@ -37,6 +37,21 @@ namespace RMSLib.Tests
             Assert.Equal("Take a 30 minute break", fatigue.NextAlert.Description);
             Assert.True(fatigue.NextAlert.TriggerTime > DateTime.Now);
             Assert.Equal("After 8h 0 min, Rest time of 30 min.", fatigue.NextAlert.GetHumanText());
+            // No alert is current any more, so a break taken now is not a valid one.
+            Assert.Null(fatigue.CurrentAlert);
+            fatigue.StartBreak();
+            Assert.False(fatigue.LastBreak.IsValidBreak);
+        }
+
+        [Fact]
+        public void TheLatestMessageOfOneTypeIsTheNewest()
+        {
+            var messages = new StatusMessageMgr();
+            var older = new StatusMessage("a", "Older");
+            System.Threading.Thread.Sleep(20);
+            messages["b"] = new StatusMessage("b", "Newer");
+            messages["a"] = older;
+            Assert.Equal("Newer", messages.GetLatestUpdated().Text);
         }
 
         [Fact]

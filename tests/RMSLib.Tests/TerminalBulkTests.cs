@@ -154,6 +154,8 @@ namespace RMSLib.Tests
             Assert.Contains("Stat=C", update);
             Assert.Contains("JNCd=JN1", update);
             Assert.Contains("Sign=" + job.Signature, update);
+            // Sending reduces a copy; the job keeps its note's code and text.
+            Assert.Equal(new[] { "JN1", "Bin damaged" }, new[] { job.BJobNoteCode, job.BJobNoteText });
             uiMain.FireLogOff(false);
             });
         }

@@ -138,11 +138,11 @@ namespace RMSLib.App
             foreach (StatusMessage m in m_msg.Values)
             {
                 // Takes a message if it is newer than the current pick or, with higherLevelFirst,
-                // if its Type is not below the pick's. In that second case latestTime can move
-                // back to an older time, so the result depends on the order the dictionary yields
-                // its values. An empty collection returns null.
+                // if its Type is above the pick's, so of two messages of one Type the newer one
+                // is kept. In that second case latestTime can move back to an older time. An empty
+                // collection returns null.
                 if (m.LastUpdated > latestTime
-                    || (higherLevelFirst && ret != null && ret.Type <= m.Type))
+                    || (higherLevelFirst && ret != null && ret.Type < m.Type))
                 {
                     latestTime = m.LastUpdated;
                     ret = m;

@@ -105,15 +105,16 @@ namespace RMSLib.AppData
 
         public void UpdateCurrentAndNextAlert()
         {
-            // The next alert is the earliest one still to come. CurrentAlert is never cleared here
-            // once set; it only moves to another current alert.
+            // The next alert is the earliest one still to come. CurrentAlert is cleared once no
+            // alert is current.
             DriverFatigueAlert newNextAlert = null;
+            DriverFatigueAlert newCurrentAlert = null;
 
             foreach (DriverFatigueAlert alert in m_alerts)
             {
                 if (alert.IsCurrent)
                 {
-                    CurrentAlert = alert;
+                    newCurrentAlert = alert;
                     break;
                 }
                 else if (alert.TriggerTime > DateTime.Now)
@@ -126,6 +127,7 @@ namespace RMSLib.AppData
                 }
             }
 
+            CurrentAlert = newCurrentAlert;
             NextAlert = newNextAlert;
         }
 

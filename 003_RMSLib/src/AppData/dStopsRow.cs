@@ -696,14 +696,19 @@ namespace RMSLib.AppData {
                 SendDataToServer();
             } else {
                 // The delayed send runs once on a thread-pool thread after sendAfterSec seconds;
-                // Infinite stops it from repeating.
-                System.Threading.Timer timer = new System.Threading.Timer(OnSendDataToServer);
-                timer.Change(sendAfterSec * 1000, System.Threading.Timeout.Infinite);
+                // Infinite stops it from repeating. The field keeps the timer from being collected
+                // before it fires.
+                m_sendTimer = new System.Threading.Timer(OnSendDataToServer);
+                m_sendTimer.Change(sendAfterSec * 1000, System.Threading.Timeout.Infinite);
             }
         }
 
-        // Event handler for calling SendDataToServer via a Threading.Timer.
+        private System.Threading.Timer m_sendTimer;
+
+        // Event handler for calling SendDataToServer via a Threading.Timer, which is then released.
         private void OnSendDataToServer(object state) {
+            // The one-argument constructor hands the timer itself in as the state.
+            ((System.Threading.Timer)state).Dispose();
             SendDataToServer();
         }
 

@@ -22,35 +22,36 @@ namespace RMSLib.AppRequests
         public static bool BUpdate(dStopsRow job, ref string psError) {
             // Both code/text pairs are reduced so only one side goes out: a "__CUSTOM" code sends
             // its free text with an empty code, any other code sends the code with empty text.
-            // Unlike RUpdate, this writes the blanked values back onto the row itself.
+            // As in RUpdate, copies are reduced, so the row keeps "__CUSTOM" and both texts.
             Hashtable ht = new Hashtable();
             ht["JobNo"] = job.JobNumber;
             ht["Stat"] = job.JobStatus;
 
-			// This blanks the row's own fields, so calling BUpdate twice on a custom note sends an
-			// empty code and the kept text both times, but the "__CUSTOM" marker is lost after the
-			// first call.
-			if(job.BJobNoteCode=="__CUSTOM")
+			string noteCodeValue=job.BJobNoteCode;
+			string noteTextValue=job.BJobNoteText;
+			if(noteCodeValue=="__CUSTOM")
 			{
-				job.BJobNoteCode="";
+				noteCodeValue="";
 			}
 			else
 			{
-				job.BJobNoteText="";
+				noteTextValue="";
 			}
-			ht["JNCd"]=job.BJobNoteCode;
-			ht["JNTxt"]=job.BJobNoteText;
+			ht["JNCd"]=noteCodeValue;
+			ht["JNTxt"]=noteTextValue;
 
-			if(job.FailureCode=="__CUSTOM")
+			string failureCodeValue=job.FailureCode;
+			string failureTextValue=job.FailureText;
+			if(failureCodeValue=="__CUSTOM")
 			{
-				job.FailureCode="";
+				failureCodeValue="";
 			}
 			else
 			{
-				job.FailureText="";
+				failureTextValue="";
 			}
-			ht["FailCd"]=job.FailureCode;
-			ht["FailTxt"]=job.FailureText;
+			ht["FailCd"]=failureCodeValue;
+			ht["FailTxt"]=failureTextValue;
 
 			ht["Sign"] = job.Signature;
 			ht["PayMd"] = job.PayMethod;

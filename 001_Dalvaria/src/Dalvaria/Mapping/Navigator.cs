@@ -440,8 +440,8 @@ namespace Dalvaria.Mapping
         }
 
         /// <summary>
-        /// Arrival means the next turn is a destination turn closer than the threshold in metres.
-        /// The parameter is not used.
+        /// Arrival means the next turn is a destination turn and the destination is closer than the
+        /// threshold in metres. The parameter is not used.
         /// </summary>
         private bool HasReachedDestination(double metrePerDegree)
         {
@@ -459,7 +459,7 @@ namespace Dalvaria.Mapping
             bool result = (nextTurn.Value.eTurnType == mvNavigateTurnType.mvNAVTURN_DESTINATION_LEFT ||
                 nextTurn.Value.eTurnType == mvNavigateTurnType.mvNAVTURN_DESTINATION_RIGHT ||
                 nextTurn.Value.eTurnType == mvNavigateTurnType.mvNAVTURN_DESTINATION_STRAIGHT) &&
-                nextTurn.Value.nMetresFromLastTurn < m_destinationReachedThreshold;
+                this.GetRouteProgress().nMetresToDest < m_destinationReachedThreshold;
 
             return result;
         }

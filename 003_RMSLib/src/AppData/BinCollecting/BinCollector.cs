@@ -348,9 +348,10 @@ namespace RMSLib.AppData.BinCollecting
                 string jobNum = string.Empty;
                 // When several tags arrive together, only the last matched job is selected. A
                 // later tag with no match still leaves jobToSelect set.
-                jobToSelect = m_jobs.FindStopByRfid(tag.TagID);
-                if (jobToSelect != null) 
+                dStopsRow matchedJob = m_jobs.FindStopByRfid(tag.TagID);
+                if (matchedJob != null) 
                 {
+                    jobToSelect = matchedJob;
                     Logger.Info(LogSource, string.Format("(MAJOR-EVENT) Found a matching job {0} for RFID tag \"{1}\"", jobToSelect.JobNumber, tag.TagID));
 
                     jobNum = jobToSelect.JobNumber;
