@@ -47,6 +47,18 @@ namespace WeighbridgeModule.Tests
         }
 
         [Fact]
+        public async Task AServerWithoutAnInductionPortalStillLogsInOnline()
+        {
+            using (var site = new TestSite(folder => TestSite.EditJson(folder, "system.standard.json",
+                j => j.Children().First(x => (string)x["code"] == "InductionPortal").Remove())))
+            {
+                var result = await site.LoginAsync();
+                Assert.True(result.Result.Succ, result.Result.ErrorMessage);
+                Assert.False(result.SessionViewModel.Session.Token.User.OfflineAuthenticatedOnly);
+            }
+        }
+
+        [Fact]
         public async Task TheDownloadsStartedByTheLoginCallTheServerInParallelWithoutBeingRefused()
         {
             // Pages of one row keep the downloads calling the server while the login screen saves the user.

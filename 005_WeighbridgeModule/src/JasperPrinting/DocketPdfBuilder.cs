@@ -227,11 +227,11 @@ namespace WeighbridgeModule.JasperPrinting
             }
             else
             {
-                if (embeddedRate.SwingRateEnabled)
+                if (embeddedRate.SwingRateEnabled && session != null)
                 {
                     // A swing rate that fails to resolve is logged and flagged false, and the PDF
-                    // is still produced. When swing rates are off, "swing_rate_enabled" is never
-                    // set.
+                    // is still produced. When swing rates are off, or there is no session to
+                    // resolve them, "swing_rate_enabled" is never set.
                     var swingInfo = session.GetSwingRateInfo(ticket, embeddedRate);
                     if (string.IsNullOrEmpty(swingInfo.Error))
                     {

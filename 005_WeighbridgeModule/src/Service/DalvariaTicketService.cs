@@ -232,7 +232,11 @@ namespace WeighbridgeModule.Service
 				LoadNoteTypes(root);
 
 				string inductionFormUrl = string.Empty;
-				systemStandardItems.TryGetValue("InductionPortal", out inductionFormUrl);
+				// A missing entry leaves an empty path rather than null.
+				if (!systemStandardItems.TryGetValue("InductionPortal", out inductionFormUrl))
+				{
+					inductionFormUrl = string.Empty;
+				}
 				// The induction portal value may be a relative path; in that case it is prefixed
 				// with the installation's server URL.
 				if (!inductionFormUrl.StartsWith("http"))
