@@ -49,6 +49,9 @@ namespace RMSLib
                         catch (Exception E)
                         {
                             GenLib.Utils.Log.Add("Unable to read file registry. Exception: " + E.Message, LogSource);
+                            // The unreadable register is kept beside it, so the empty one saved next
+                            // does not lose its records.
+                            File.Copy(Path.Combine(_FileStoreDirectory, _XMLDataStore), Path.Combine(_FileStoreDirectory, _XMLDataStore + ".bad"), true);
                         }
                         // Registers saved before the thumb column existed get it added here.
                         // Thumbnails are then built from each row's file, and a missing file only
@@ -63,7 +66,7 @@ namespace RMSLib
 
                     // Reached both when no register file exists and when reading it threw. A
                     // register that could not be read is replaced by an empty one, and the next
-                    // StoreDataSet overwrites it on disk.
+                    // StoreDataSet overwrites it on disk; its copy ".bad" keeps the records.
                     if (!_read)
                     {
                         _ds = new DataSet();
@@ -114,14 +117,14 @@ namespace RMSLib
                     for (int i = 0; i < dr.Length; i++)
                     {
                         // Parameters are stored as key_value pairs joined by ';', for example
-                        // "JobNo_123;mode_Add". Split('_') keeps only the text before a second
-                        // underscore as the value. A pair with no underscore makes j[1] throw, and
+                        // "JobNo_123;mode_Add". Only the first underscore splits, so a value keeps
+                        // its own underscores. A pair with no underscore makes j[1] throw, and
                         // a repeated key makes Hashtable.Add throw.
                         string[] ht = (dr[i]["parameters"].ToString().Split(';'));
                         Hashtable ht2 = new Hashtable();
                         foreach(string x in ht)
                         {
-                            string[] j = x.Split('_');
+                            string[] j = x.Split(new char[] { '_' }, 2);
                             ht2.Add(j[0], j[1]);
                         }
                         _fq.AddFile(dr[i]["filename"].ToString(), dr[i]["type"].ToString(),dr[i]["id"].ToString(),new FileQueue.UploadFinishedDelegate(UploadFinished), ht2);
@@ -566,8 +569,7 @@ namespace RMSLib
 
             URL = Vars.ImageDownloadURL;
             if (URL == "") return;
-            // Only the Select runs under the lock. The later row updates rely on StoreDataSet
-            // taking the lock when it saves.
+            // The Select and the later row updates run under the lock.
             lock (_dataSetLock)
                 rows = DataSet.Tables["files"].Select("download='True'");
             for (int i = 0; i < rows.Length; i++)
@@ -575,12 +577,12 @@ namespace RMSLib
                 FileName = rows[i]["filename"].ToString();
                 // Each row starts as not downloaded, so an earlier row's success is not carried over.
                 DLWorked = false;
+                HttpWebResponse Resp = null;
                 try
                 {
                     WebRequest Req;
-                    HttpWebResponse Resp;
-                    // Every row requests the same URL, and no id or file name is sent.
-                    Req = System.Net.WebRequest.Create(URL);
+                    // Each row asks for its own file by its id, the UniqueKey it was uploaded under.
+                    Req = System.Net.WebRequest.Create(URL + "?UniqueKey=" + Uri.EscapeDataString(rows[i]["id"].ToString()));
                     Req.Method = "GET";
                     Req.PreAuthenticate = false;
                     Req.Timeout = Vars.ImageTimeout * 1000;
@@ -635,10 +637,11 @@ namespace RMSLib
                     if (stream != null) stream.Close();
                     if (writer != null) writer.Close();
                     if (reader != null) reader.Close();
+                    if (Resp != null) Resp.Close();
                 }
                 if (!DLWorked)
                     GenLib.Utils.Log.Add(message, "File Download");
-                else
+                else lock (_dataSetLock)
                 {
                     rows[i]["download"] = (false).ToString();
                     rows[i]["havelocalcopy"] = (true).ToString();

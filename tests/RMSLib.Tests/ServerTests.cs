@@ -436,25 +436,43 @@ namespace RMSLib.Tests
             using (var thumb = new System.Drawing.Bitmap(new MemoryStream((byte[])files.GetDataByJobNum("10457")[0]["thumb"])))
                 Assert.Equal(new System.Drawing.Size(50, 50), thumb.Size);
             Assert.Equal(1, files.GetHighestExtra("10457-"));
+            string other = Path.Combine(dir, "other.jpg");
+            using (var bmp = new System.Drawing.Bitmap(100, 50))
+                bmp.Save(other, System.Drawing.Imaging.ImageFormat.Jpeg);
+            files.UploadAsync(other, "10457_2", "Photo", new System.Collections.Hashtable { { "JobNo", "10457" } });
+            // A restart: the queue is built again from the register's stored parameters.
+            files = new FileManager(Path.Combine(dir, "store"), 1000000, m_server.ImageUrl, m_server.ImageUrl, GenLib.Configuration.ImageUploadDestination.DalvariaServer);
             try
             {
                 files.StartUploadDownload();
-                WaitFor(() => m_server.Find("Job-Image-Capture").Count == 1 && files.GetDataByJobNum("10457")[0]["upload"].ToString() == "False");
-                var upload = m_server.Find("Job-Image-Capture").Single();
+                WaitFor(() => m_server.Find("Job-Image-Capture").Count == 2 && files.GetDataByJobNum("10457").All(r => r["upload"].ToString() == "False"));
+                var upload = m_server.Find("Job-Image-Capture").Single(u => u["UniqueKey"] == "10457-1");
                 Assert.Equal(new[] { "10457", "10457-1.jpg", "MDT-0001" }, new[] { upload["JobNo"], upload["DocName"], upload["Mdt"] });
                 Assert.Equal(File.ReadAllBytes(photo), File.ReadAllBytes(Path.Combine(m_server.WorkFolder, "images", "10457-1.jpg")));
+                Assert.Equal(File.ReadAllBytes(other), File.ReadAllBytes(Path.Combine(m_server.WorkFolder, "images", "10457_2.jpg")));
 
-                var row = files.GetDataByJobNum("10457")[0];
-                File.Delete(row["filename"].ToString());
-                row["download"] = "True";
-                WaitFor(() => row["download"].ToString() == "False");
-                Assert.Equal(File.ReadAllBytes(photo), File.ReadAllBytes(row["filename"].ToString()));
+                // Each row flagged for download gets its own file back.
+                var rows = files.GetDataByJobNum("10457");
+                foreach (var row in rows)
+                {
+                    File.Delete(row["filename"].ToString());
+                    row["download"] = "True";
+                }
+                WaitFor(() => rows.All(r => r["download"].ToString() == "False"));
+                Assert.Equal(File.ReadAllBytes(photo), File.ReadAllBytes(rows[0]["filename"].ToString()));
+                Assert.Equal(File.ReadAllBytes(other), File.ReadAllBytes(rows[1]["filename"].ToString()));
             }
             finally
             {
                 files.StopUploadDownload();
             }
-            Assert.Single(m_server.Find("Job-Image-Capture"));
+            Assert.Equal(2, m_server.Find("Job-Image-Capture").Count);
+
+            // A register that cannot be read is kept when the empty one that replaces it is saved.
+            File.Delete(Path.Combine(dir, "store", "Register.xsd.txt"));
+            files = new FileManager(Path.Combine(dir, "store"), 1000000, m_server.ImageUrl, m_server.ImageUrl, GenLib.Configuration.ImageUploadDestination.DalvariaServer);
+            files.UploadAsync(photo, "10458-1", "Photo", new System.Collections.Hashtable { { "JobNo", "10458" } });
+            Assert.Contains("10457_2", File.ReadAllText(Path.Combine(dir, "store", "Register.xml.txt.bad")));
         }
     }
 }
