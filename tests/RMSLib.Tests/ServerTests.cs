@@ -218,6 +218,21 @@ namespace RMSLib.Tests
             Assert.Equal(new[] { "R2", "2" }, new[] { aSession.RouteNumber, aSession.ShiftNumber });
             Assert.Equal("Dune Motors", Job("20501").CustName);
             Assert.Null(Job("10457"));
+
+            // Completed, reopened and completed again after the first completion is acknowledged,
+            // the job sends its completion again.
+            Job("20501").BulkJobComplete();
+            SendNow("job");
+            WaitFor(() =>
+            {
+                var queue = tQueue.RequestQTable.Clone();
+                tQueue.CopyRequests(ref queue);
+                return queue.Select("process='job' AND ack=false").Length == 0;
+            });
+            Job("20501").BulkJobFailedOrCompletedClear();
+            Job("20501").BulkJobComplete();
+            SendNow("job", 3);
+            Assert.Equal(new[] { "C", "P", "C" }, m_server.Find("job").Select(j => j["Stat"]));
         }
 
         [Fact]

@@ -518,15 +518,17 @@ namespace GenLib.Threads
         /// <param name="psId">The p strings.</param>
         public static void ResponseProcessed(string psId)
         {
-            // Marks only the first matching response, and does so without taking the response
-            // lock.
-            foreach (DataRow drResponseRow in ResponseQTable.Rows)
+            // Marks only the first matching response, under the response lock.
+            lock (_oRSQLock)
             {
-                QResponse oQResponse = new QResponse(drResponseRow.ItemArray);
-                if (oQResponse.QueueId == psId)
+                foreach (DataRow drResponseRow in ResponseQTable.Rows)
                 {
-                    drResponseRow["processed"] = true;
-                    break;
+                    QResponse oQResponse = new QResponse(drResponseRow.ItemArray);
+                    if (oQResponse.QueueId == psId)
+                    {
+                        drResponseRow["processed"] = true;
+                        break;
+                    }
                 }
             }
         }
@@ -760,12 +762,15 @@ namespace GenLib.Threads
                     DebugPrintResponseQueueTable(false);
 
                     // Clean out previous sync responses:
-                    ResponseQTable.DefaultView.RowFilter = "syn=true and processed=false and process<>'route'";
-                    // Unprocessed sync responses from earlier calls are retired, except "route"
-                    // ones, so GetResponse returns this call's reply rather than an old one.
-                    foreach (DataRowView drvQuery in ResponseQTable.DefaultView)
+                    lock (_oRSQLock)
                     {
-                        drvQuery.Row["processed"] = true;
+                        ResponseQTable.DefaultView.RowFilter = "syn=true and processed=false and process<>'route'";
+                        // Unprocessed sync responses from earlier calls are retired, except "route"
+                        // ones, so GetResponse returns this call's reply rather than an old one.
+                        foreach (DataRowView drvQuery in ResponseQTable.DefaultView)
+                        {
+                            drvQuery.Row["processed"] = true;
+                        }
                     }
 
                     DebugPrintResponseQueueTable(false);
@@ -835,11 +840,11 @@ namespace GenLib.Threads
 
                 // Requests whose action starts with "gps" skip the duplicate check, so every
                 // position report is queued. For other actions, the same action with identical
-                // params is dropped, including requests already acknowledged.
+                // params is dropped while the earlier request is not yet acknowledged.
                 if (!psAction.StartsWith("gps"))
                 {
                     // check on duplicates
-                    string sFilter = string.Format("process='{0}' AND params='{1}'", EscapeFilterValue(psAction), EscapeFilterValue(sCmd));
+                    string sFilter = string.Format("process='{0}' AND params='{1}' AND ack=false", EscapeFilterValue(psAction), EscapeFilterValue(sCmd));
                     if (RequestQTable.Select(sFilter).Length > 0)
                     {
                         // duplicate, ignore
