@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using WeighbridgeModule.Model;
 using WeighbridgeModule.Model.DownloadManager;
 using WeighbridgeModule.Repository;
@@ -46,11 +47,18 @@ namespace WeighbridgeModule.Tests
             }
         }
 
-        [Fact]
-        public async Task AServerWithoutAnInductionPortalStillLogsInOnline()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task AServerWithoutAnInductionPortalOrWithATermsCodeInTwoBranchesStillLogsInOnline(bool termsCodeInTwoBranches)
         {
-            using (var site = new TestSite(folder => TestSite.EditJson(folder, "system.standard.json",
-                j => j.Children().First(x => (string)x["code"] == "InductionPortal").Remove())))
+            using (var site = new TestSite(folder => TestSite.EditJson(folder, "system.standard.json", j =>
+            {
+                if (termsCodeInTwoBranches)
+                    ((JArray)j).Add(JToken.Parse("{ \"$id\": \"terms_code|30D|1\", \"code\": \"30D\", \"description\": \"30 days\", \"standard\": \"terms_code\", \"org\": \"1\" }"));
+                else
+                    j.Children().First(x => (string)x["code"] == "InductionPortal").Remove();
+            })))
             {
                 var result = await site.LoginAsync();
                 Assert.True(result.Result.Succ, result.Result.ErrorMessage);

@@ -81,7 +81,12 @@ namespace WeighbridgeModule.Tests
         [Fact]
         public async Task DriversAreFoundWithTheirInductionsAndOffenceLevels()
         {
-            using (var site = new TestSite())
+            // Ann's id is above what a 16-bit number holds.
+            using (var site = new TestSite(folder =>
+            {
+                TestSite.EditJson(folder, "landfill.external_driver.json", j => j[2]["$id"] = j[2]["driver_id"] = 40003);
+                TestSite.EditJson(folder, "landfill.external_driver_induction.json", j => j[3]["driver_id"] = 40003);
+            }))
             {
                 Session session = await site.LoginAndDownloadAsync();
                 ExtDriver jane = session.Drivers.Find(new ExtDriverSearchParams { FirstName = "jan" }).Single();
@@ -91,7 +96,7 @@ namespace WeighbridgeModule.Tests
                 // The server search cached her: the local search finds her too.
                 Assert.Equal(new[] { 101 }, session.Drivers.Find(new ExtDriverSearchParams { FirstName = "jan" }, false).Select(d => d.Id));
                 Assert.Equal(ExtDriverStatus.Banned, session.Drivers.Find(new ExtDriverSearchParams { TruckNum = "TRK002" }).Single().Status);
-                Assert.Equal(ExtDriverStatus.NoInduction, session.Service.GetExtDriver(103).Status);
+                Assert.Equal(ExtDriverStatus.NoInduction, session.Service.GetExtDriver(40003).Status);
                 Assert.Equal(site.ServerUrl + "induction/form.html?App=WB&Site=400.0&DriverID=101", session.Drivers.GetInductionUrlForDriver(jane.Id));
 
                 Func<float, int> level = t => new ExtDriverOffence { Weight = new WeightData(t, UnitOfMessure.Tonne), MaxWeight = new WeightData(20f, UnitOfMessure.Tonne) }.GetOffenceLevel();

@@ -366,9 +366,8 @@ namespace WeighbridgeModule.Service
 					term.Code = termsCode;
 					term.Description = System.Convert.ToString(jo["description"]);
 					term.BranchId = System.Convert.ToString(jo["org"]);
-					// Add throws on a duplicate terms code, which aborts the login with an
-					// exception none of the login handlers catch.
-					termsCodes.Add(termsCode, term);
+					// If a terms code repeats, for example in two branches, the last row wins.
+					termsCodes[termsCode] = term;
 				}
 			}
 
@@ -3125,8 +3124,7 @@ namespace WeighbridgeModule.Service
 		private static ExtDriver CreateExtDriver(ResultSet reader)
 		{
 			ExtDriver ext = new ExtDriver();
-			// Convert.ToInt16 overflows for driver ids above 32767.
-			ext.Id = System.Convert.ToInt16(reader["$id"]);
+			ext.Id = System.Convert.ToInt32(reader["$id"]);
 			ext.Banned = System.Convert.ToBoolean(reader["banned"]);
 			ext.BannedReason = System.Convert.ToString(reader["banned_reason"]);
 			ext.Company = System.Convert.ToString(reader["company"]);
