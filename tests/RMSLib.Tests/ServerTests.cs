@@ -443,7 +443,8 @@ namespace RMSLib.Tests
             string photo = Path.Combine(dir, "shot.jpg");
             using (var bmp = new System.Drawing.Bitmap(200, 100))
                 bmp.Save(photo, System.Drawing.Imaging.ImageFormat.Jpeg);
-            var files = new FileManager(Path.Combine(dir, "store"), 1000000, m_server.ImageUrl, m_server.ImageUrl, GenLib.Configuration.ImageUploadDestination.DalvariaServer);
+            Func<FileManager> open = () => new FileManager(Path.Combine(dir, "store"), 1000000, m_server.ImageUrl, m_server.ImageUrl, GenLib.Configuration.ImageUploadDestination.DalvariaServer);
+            var files = open();
 
             files.UploadAsync(photo, "10457-1", "Photo", new System.Collections.Hashtable { { "JobNo", "10457" } });
             files.UploadAsync(photo, "10457-1", "Photo", new System.Collections.Hashtable { { "JobNo", "10457" } });
@@ -456,7 +457,7 @@ namespace RMSLib.Tests
                 bmp.Save(other, System.Drawing.Imaging.ImageFormat.Jpeg);
             files.UploadAsync(other, "10457_2", "Photo", new System.Collections.Hashtable { { "JobNo", "10457" } });
             // A restart: the queue is built again from the register's stored parameters.
-            files = new FileManager(Path.Combine(dir, "store"), 1000000, m_server.ImageUrl, m_server.ImageUrl, GenLib.Configuration.ImageUploadDestination.DalvariaServer);
+            files = open();
             try
             {
                 files.StartUploadDownload();
@@ -485,7 +486,7 @@ namespace RMSLib.Tests
 
             // A register that cannot be read is kept when the empty one that replaces it is saved.
             File.Delete(Path.Combine(dir, "store", "Register.xsd.txt"));
-            files = new FileManager(Path.Combine(dir, "store"), 1000000, m_server.ImageUrl, m_server.ImageUrl, GenLib.Configuration.ImageUploadDestination.DalvariaServer);
+            files = open();
             files.UploadAsync(photo, "10458-1", "Photo", new System.Collections.Hashtable { { "JobNo", "10458" } });
             Assert.Contains("10457_2", File.ReadAllText(Path.Combine(dir, "store", "Register.xml.txt.bad")));
         }
